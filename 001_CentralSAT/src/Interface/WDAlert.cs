@@ -1,0 +1,68 @@
+using CentralSAT.Suporte;
+using System;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+
+namespace CentralSAT.Interface
+{
+    /// <summary>
+    /// Progress window driven through static fields: callers set mensagem and etapa, and a message
+    /// containing "[FIM]" closes the window.
+    /// </summary>
+    public class WDAlert
+    {
+        public static bool ligado;
+        public static string mensagem = "";
+        public static int etapa = 0;
+
+        public static void iniciar()
+        {
+            mensagem = "";
+            etapa = 0;
+            ligado = true;
+            WDAlert wa = new WDAlert();
+            var autoEvent = new AutoResetEvent(false);
+            var timer = new System.Threading.Timer(wa.ComecaMensagem, autoEvent, 1, 0);
+        }
+
+        /// <summary>
+        /// Runs on a timer thread, shows the form and polls mensagem every 50 ms, pumping messages
+        /// with Application.DoEvents until "[FIM]" arrives.
+        /// </summary>
+        public void ComecaMensagem(Object stateInfo)
+        {
+            ligado = true;
+            FormAlertaExec fae = new FormAlertaExec();
+            fae.Show();
+            while (!mensagem.Contains("[FIM]"))
+            {
+                string msg = mensagem;
+                // Each message is taken and then cleared, so a value written between the read and
+                // the clear is lost.
+                mensagem = "";
+                int etp = etapa;
+                etapa = 0;
+                // A message tagged "[tit]" replaces the window title instead of adding a line.
+                if(msg.Contains("[tit]"))
+                {
+                    msg = msg.Replace("[tit]","");
+                    fae.mudaTitulo(msg);
+                }
+                else
+                {
+                    if (msg.Length > 0)
+                    {
+                        fae.setMensagemAlerta(msg, etp);
+                    }
+                }
+                Thread.Sleep(50);
+                Application.DoEvents();
+            }
+            fae.Hide();
+            fae.Close();
+            fae=null;
+            ligado = false;
+        }
+    }
+}

@@ -1,0 +1,57 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace CentralSAT.Objetos
+{
+    /// <summary>
+    /// Keeps the run log in memory for the whole process, shared by all callers through static
+    /// members.
+    /// </summary>
+    public class ObLogExecucao
+    {
+        public static List<string> log;
+
+        public static void AddMessage(string msg)
+        {
+            if (log == null)
+            {
+                log = new List<string>();
+            }
+            msg = DateTime.Now.ToLongTimeString() + "> " + msg + "\r\n";
+            log.Add(msg);
+
+            // When the list reaches 2000 entries the oldest 1999 are removed, so only the newest
+            // message remains after the trim.
+            if (log.Count >= 2000)
+            {
+                log.RemoveRange(0, 1999);
+            }
+        }
+
+        public static string GetMessage()
+        {
+            if (log != null)
+            {
+                // Concatenates a snapshot array, so the loop reads a fixed copy rather than the
+                // live list.
+                string[] _log = log.ToArray();
+                if (log != null)
+                {
+                    string msg = "";
+                    foreach (string t in _log)
+                    {
+                        msg += t;
+                    }
+                    return msg;
+                }
+                else
+                {
+                    return "";
+                }                
+
+            }
+            return "";
+        }
+    }
+}

@@ -1,0 +1,23 @@
+using System.Data.SqlClient;
+using System.Drawing.Printing;
+using CentralSAT.SATENV;
+using CentralSAT.SATSave;
+using CentralSAT.Suporte;
+using DevExpress.XtraReports.UI;
+using CentralSAT.Relatorio;
+using System.Windows.Forms;
+
+namespace CentralSAT.Relatorio
+{
+    /// <summary>
+    /// Holds no data or behaviour; the constructor does nothing.
+    /// </summary>
+    class DtEmpresaMestre
+    {
+
+        public DtEmpresaMestre()
+        {
+
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace FrameworkMVC.Classes
+{
+    public enum ETipoLayout
+    {
+        /// <summary>
+        /// Only member, so default and zero value of this enum.
+        /// </summary>
+        Padrao
+    }
+}

@@ -1,0 +1,261 @@
+using FrameworkMVC.Classes.Relatorio;
+using FrameworkMVC.Classes.Relatorio.ValueObjects;
+using FrameworkMVC.Code;
+using FrameworkMVC.Models.RelatorioModel;
+using FrameworkMVC.Services;
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.IO;
+using System.Web;
+using System.Web.Mvc;
+using DevExpress.XtraReports.Extensions;
+using DevExpress.XtraReports.UI;
+using FrameworkMVC.Code.Repositorio;
+using FrameworkMVC.Repositorio;
+using FrameworkMVC.Classes.Relatorio.Services;
+using FrameworkMVC.Relatorios.Models;
+using System.Linq;
+using System.Text;
+
+namespace FrameworkMVC.Controllers
+{
+    public partial class RelatorioController : BaseController
+    {
+        [AllowAnonymous]
+        public ActionResult ImprimeRelatorioMatricial(int idUsuario, int idEmpresa, int idPedido, string idRelatorio, string idLayout, string impressoraMatricial, int imprimeMargemPedido)
+        {
+            try
+            {
+                base.EfetuaLogin(idUsuario, idEmpresa);
+
+                List<string> parametros = new List<string>();
+                parametros.Add("ftPedido=" + idPedido);
+                parametros.Add("Imprimir=I.NumOriginal");
+                parametros.Add("exibeMargem=" + imprimeMargemPedido);
+
+                string[] parametrosFinal = parametros.ToArray();
+
+                ServiceRelatorio srt = new ServiceRelatorio(idRelatorio, idLayout, false);
+
+                dynamic arquivoTxt = srt.GerarMatricial(parametrosFinal);
+
+                HttpContext.Application[Session.SessionID] = arquivoTxt.arquivoTexto;
+                ViewBag.ConteudoTexto = Convert.ToString(arquivoTxt.arquivoTextoTela);
+                ViewBag.SessionID = Session.SessionID;
+                ViewBag.ImpressoraMatricial = impressoraMatricial;
+                
+                return View("GeraRelatorioMatricial");
+            }
+            catch (Exception ex)
+            {
+                throw new Code.IxviniaWebException("Erro ao Gerar Relatório Matricial. Erro: " + ex.Message);
+            }
+        }
+
+        [AllowAnonymous]
+        public ActionResult ImprimeRelatorio(int idUsuario, int idEmpresa, int idPedido, string idRelatorio, string idLayout, bool imprimirPedidoDireto, int imprimeMargemPedido)
+        {
+            base.EfetuaLogin(idUsuario, idEmpresa);
+
+            List<string> parametros = new List<string>();
+            parametros.Add("ftPedido=" + idPedido);
+            parametros.Add("Imprimir=I.NumOriginal");
+            parametros.Add("exibeMargem=" + imprimeMargemPedido);
+
+            string[] parametrosFinal = parametros.ToArray();
+
+            string noDDA = "Pedido";
+            string noDDA2 = "Pedido gerado pelo Sistema";
+
+            List<string> Cc = new List<string>();
+            
+            bool editar = false;
+
+
+            var rep = GetRepoFactory.NewRepoRelatorio(editar);
+            Classes.Relatorio.RelatorioBase relatorio = rep.GetRelatorio(idRelatorio);
+
+            relatorio.SetComandoConfiguracaoGeral();
+
+            DataSet dsRelatorio = new DataSet();
+            dsRelatorio.EnforceConstraints = false;
+
+            foreach (ParametroRelatorio pr in relatorio.ListaParametrosRelatorio)
+            {
+                //se for um parametro de sistema preenche com o valor apropriado
+                if (pr.TipoParametro == ParametroRelatorio.TipoParametroEnum.Sistema)
+                {
+                    switch (pr.ParametroSistema)
+                    {
+                        case ParametroRelatorio.ParametroSistemaEnum.EmpresaLogada:
+                            pr.Valor = FrameworkMVC.Code.ConfigurationApplication.EmpresaAtual.IdEmpresa;
+                            break;
+                        case ParametroRelatorio.ParametroSistemaEnum.UsuarioLogado:
+                            pr.Valor = FrameworkMVC.Code.ConfigurationApplication.UsuarioAtual.IdUsuario;
+                            break;
+                        case ParametroRelatorio.ParametroSistemaEnum.SelecaoEmpresas:
+                            foreach (string u in parametrosFinal)
+                            {
+                                string[] variaveisRecebidas = u.Split('=');
+
+                                if (pr.IdParametro == variaveisRecebidas[0])
+                                {
+                                    pr.Valor = variaveisRecebidas[1];
+                                    pr.FlagValorUnico = true;
+                                    pr.TipoCampo = ParametroRelatorio.TipoCampoEnum.String;
+                                }
+                            }
+                            break;
+                    }
+                }
+                else
+                {
+                    foreach (string u in parametrosFinal)
+                    {
+                        string[] variaveisRecebidas = u.Split('=');
+
+                        if (pr.IdParametro == variaveisRecebidas[0])
+                        {
+                            pr.Valor = variaveisRecebidas[1];
+                        }
+                    }  
+                }
+            }
+
+            foreach (ComandoRelatorio cr in relatorio.ListaComandosRelatorio)
+            {
+                ProcessadorRelatorioSql processadorRelatorioSqlFinal = new ProcessadorRelatorioSql(relatorio.ListaRegrasRelatorio,
+                                                                                                   relatorio.ListaParametrosRelatorio, cr.Comando);
+
+                string sql = processadorRelatorioSqlFinal.Analisar();
+
+                FrameworkMVC.Repositorio.ExecutorConsultaSimples exec = new ExecutorConsultaSimples(ConfigurationApplication.ConexaoBancoAtual.ConnectionString(), false);
+                exec.ExecutarDataSet(sql, cr.Id, null, dsRelatorio);
+            }
+
+            foreach (LigacaoRelatorio ligacao in relatorio.ListaLigacoesRelatorio)
+            {
+                List<DataColumn> ici = new List<DataColumn>();
+                List<DataColumn> idf = new List<DataColumn>();
+                foreach (ItemLigacaoRelatorio item in ligacao.ItemsLigacao)
+                {
+                    ici.Add(dsRelatorio.Tables[ligacao.ComandoPai].Columns[item.CampoPai]);
+                    idf.Add(dsRelatorio.Tables[ligacao.ComandoFilho].Columns[item.CampoFilho]);
+                }
+                DataRelation rel = new DataRelation(string.Format("{0}#{1}", ligacao.ComandoPai, ligacao.ComandoFilho),
+                    ici.ToArray(), idf.ToArray(), false);
+                dsRelatorio.Relations.Add(rel);
+            }
+
+            foreach (ImagemRelatorio img in relatorio.Imagens)
+            {
+                DataColumn dataColumn = new DataColumn(img.Nome);
+                dataColumn.DataType = Type.GetType("System.Byte[]");
+                dataColumn.AllowDBNull = true;
+                dataColumn.Caption = img.Nome;
+                dsRelatorio.Tables["ConfiguracaoRelatorio"].Columns.Add(dataColumn);
+                var imgb = Convert.FromBase64String(img.Imagem64);
+                dsRelatorio.Tables["ConfiguracaoRelatorio"].Rows[0][img.Nome] = imgb;
+            }
+
+            bool storeada = false;
+            string xml = "";
+
+            if (relatorio.GetType() == typeof(Classes.Relatorio.Relatorio))
+            {
+                foreach (LayoutRelatorio lr in (relatorio as Classes.Relatorio.Relatorio).LayoutsRelatorio)
+                {
+                    if (lr.Id == idLayout)
+                    {
+                        Session["XmlCompilado"] = lr.XmlCompilado;
+                        xml = lr.Xml;
+
+                        if (!String.IsNullOrEmpty(lr.XmlCompilado)) storeada = true;
+                    }
+                }
+            }
+            else
+            {
+                foreach (LayoutRelatorioDinamico lr in (relatorio as RelatorioDinamico).LayoutsRelatorio)
+                {
+                    if (lr.Id == idLayout)
+                    {
+                        Session["XmlCompilado"] = lr.XmlCompilado;
+                        xml = lr.Xml;
+
+                        if (!String.IsNullOrEmpty(lr.XmlCompilado)) storeada = true;
+                    }
+                }
+            }
+
+            XtraReport report;
+            
+            if(storeada)
+            {
+                CustomReportStorage reportStorage = new CustomReportStorage();
+                ReportStorageExtension.RegisterExtensionGlobal(reportStorage);
+                report = reportStorage.GetReport(idLayout, dsRelatorio);
+            }
+            else
+            {
+                report = new XtraReport();
+
+                if (!string.IsNullOrEmpty(xml))
+                {
+                    byte[] byteArray = Encoding.UTF8.GetBytes(xml);
+                    MemoryStream stream = new MemoryStream(byteArray);
+                    report.LoadLayout(stream);
+                }
+
+                report.Name = idLayout;
+                report.ScriptReferencesString = "FrameworkMVC.FuncoesRelatorio.dll";
+                report.DataSourceSchema = null;
+                report.DataSource = dsRelatorio;
+            }
+
+            RelatorioDto relatorioDtoAgenda = RelatorioDto.GetDto(relatorio);
+
+            ViewData["Report"] = report;
+
+            Random rnd = new Random();
+            string numberExibicao = Convert.ToString(rnd.Next(99999));
+
+            ViewBag.IdSessionReport = numberExibicao;
+            Session["ds" + ViewBag.IdSessionReport] = dsRelatorio;
+            ViewBag.DataSet = dsRelatorio;
+
+            var r = report;
+            Session[("report" + numberExibicao)] = report;
+            Session["idRelatorio"] = relatorioDtoAgenda.Id;
+            Session["idLayout"] = idLayout;
+            ViewBag.Assunto = noDDA;
+            ViewBag.CorpoEmail = noDDA2;
+            ViewBag.Destinatarios = Cc;
+
+            if (imprimirPedidoDireto == true)
+            {
+                String baseDir = System.AppDomain.CurrentDomain.BaseDirectory;
+
+                String diretorioTemporario = Path.Combine(baseDir, "Temp");
+
+                String caminhoRelatorioPDF = Path.Combine(diretorioTemporario, "PDPf" + numberExibicao + ".pdf");
+
+                if (File.Exists(caminhoRelatorioPDF))
+                {
+                    File.Delete(caminhoRelatorioPDF);
+                }
+
+                report.ExportToPdf(caminhoRelatorioPDF);
+
+                Session["ArquivoImpressaoPDF"] = caminhoRelatorioPDF;
+
+                return View("GeraRelatorioPDF", r);
+            }
+            else
+            {
+                return View("GeraRelatorio", r);
+            }
+        }
+    }
+}

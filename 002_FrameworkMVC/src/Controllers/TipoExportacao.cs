@@ -1,0 +1,16 @@
+using System.Web;
+using Griffin.MvcContrib;
+using FrameworkMVC.Utils;
+using System.Web.Security;
+
+namespace FrameworkMVC.Controllers
+{
+    public enum TipoExportacao
+    {
+        Formulario,
+        Consulta,
+        Menu,
+        ComandoServer,
+        Todos
+    }
+}

@@ -1,0 +1,37 @@
+using System;
+using FrameworkMVC.Services;
+using System.Web.Mvc;
+using FrameworkMVC.Classes;
+using FrameworkMVC.Classes.Consulta;
+
+namespace FrameworkMVC.HtmlHelpers
+{
+    /// <summary>
+    /// Subclasses render either a form field or a report parameter. A non-empty Valor takes
+    /// precedence over the field's initial value.
+    /// </summary>
+    public abstract class HtmlGenerator
+    {
+        #region Atributos
+        private string _valor;
+        #endregion Atributos
+
+        #region Propriedades
+        public string Valor
+        {
+            get { return _valor; }
+            set { _valor = value; }
+        }
+        #endregion Propriedades
+
+        #region Métodos
+        /// <summary>
+        /// Implementations return raw HTML markup. They may change the passed campo while
+        /// rendering.
+        /// </summary>
+        public abstract String ToHtml(CampoFormulario campo);
+        public abstract string ToHtml(ParametroConsulta parametro);
+       
+        #endregion Métodos
+    }
+}

@@ -1,0 +1,11 @@
+namespace BrilaNex.SatFrame
+{
+    /// <summary>
+    /// Supported SAT layout versions.
+    /// </summary>
+    public enum EnumVersaoSat
+    {
+        Versao006,
+        Versao007
+    }
+}
