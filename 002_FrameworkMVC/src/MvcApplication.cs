@@ -1,4 +1,5 @@
 using FrameworkMVC;
+using FrameworkMVC.Classes;
 using FrameworkMVC.Code;
 using FrameworkMVC.Configs;
 using FrameworkMVC.Controllers;

@@ -1,7 +1,5 @@
 using System.Data.SqlClient;
 using System.Drawing.Printing;
-using CentralSAT.SATENV;
-using CentralSAT.SATSave;
 using CentralSAT.Suporte;
 using DevExpress.XtraReports.UI;
 using CentralSAT.Relatorio;

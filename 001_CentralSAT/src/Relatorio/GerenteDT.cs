@@ -8,7 +8,6 @@ using CentralSAT.Suporte;
 using CentralSAT.Objetos;
 using CentralSAT.SAT.Operacoes;
 using CentralSAT.DataBase;
-using CentralSAT.Relatorio.Objetos;
 using System.Windows.Forms;
 
 

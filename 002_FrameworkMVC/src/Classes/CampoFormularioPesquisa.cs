@@ -7,7 +7,6 @@ using System.Web;
 using System.Web.Mvc;
 using FrameworkMVC.Classes.Consulta;
 using FrameworkMVC.Models;
-using ExpressionEvaluator;
 
 #endregion
 

@@ -1081,7 +1081,7 @@ namespace FrameworkMVC.Classes
 						(componente as ObjetoHtml.ObjetoHtml).PosicaoColuna = coluna;
 						if ((componente as ObjetoHtml.ObjetoHtml).TamanhoColuna == 0)
 							(componente as ObjetoHtml.ObjetoHtml).TamanhoColuna = tamanhoColuna;
-						var referencia = ListaArvoreObjetos.FirstOrDefault(x => x.TipoReferencia == ObjetoReferenciado.TipoReferenciaEnum.Objeto && x.ObjetoFilho.IdObjeto == ((ObjetoHtml.ObjetoHtml) componente).IdObjeto);
+						var referencia = ListaArvoreObjetos.FirstOrDefault(x => x.TipoReferencia == ObjetoReferenciado.TipoReferenciaEnum.ObjetoHtml && x.ObjetoFilho.IdObjeto == ((ObjetoHtml.ObjetoHtml) componente).IdObjeto);
 						if (referencia != null)
 						{
 							(componente as ObjetoHtml.ObjetoHtml).ItemSalvo = true;
@@ -1141,7 +1141,7 @@ namespace FrameworkMVC.Classes
 			var filho = ObjetosHtml.FirstOrDefault(x => x.IdObjeto == idObjetoFilho);
 			if (filho != null)
 			{
-				var referencia = ListaArvoreObjetos.FirstOrDefault(x => x.TipoReferencia == ObjetoReferenciado.TipoReferenciaEnum.Objeto && x.ObjetoFilho.IdObjeto == idObjetoFilho);
+				var referencia = ListaArvoreObjetos.FirstOrDefault(x => x.TipoReferencia == ObjetoReferenciado.TipoReferenciaEnum.ObjetoHtml && x.ObjetoFilho.IdObjeto == idObjetoFilho);
 				if (referencia != null)
 				{
 					filho.ItemSalvo = true;
@@ -1164,7 +1164,7 @@ namespace FrameworkMVC.Classes
 		/// </summary>
 		public virtual void RemoverObjetosEnvolvidosNaoSalvos()
 		{
-			var listaItensNaoSalvos = ListaArvoreObjetos.Where(x => x.TipoReferencia == ObjetoReferenciado.TipoReferenciaEnum.Objeto && !ObjetosHtml.First(obj => obj.IdObjeto == x.ObjetoFilho.IdObjeto).ItemSalvo).ToList();
+			var listaItensNaoSalvos = ListaArvoreObjetos.Where(x => x.TipoReferencia == ObjetoReferenciado.TipoReferenciaEnum.ObjetoHtml && !ObjetosHtml.First(obj => obj.IdObjeto == x.ObjetoFilho.IdObjeto).ItemSalvo).ToList();
 
 			foreach (var obj in listaItensNaoSalvos)
 				ListaArvoreObjetos.Remove(obj);

@@ -1,4 +1,4 @@
-using FrameworkMVC.Classes.Permissao;
+using static FrameworkMVC.Classes.Permissao;
 
 namespace FrameworkMVC.Classes
 {

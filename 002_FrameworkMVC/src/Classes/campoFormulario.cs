@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Serialization;
 using FrameworkMVC.Classes.ObjetoHtml;
-using FrameworkMVC.Classes.RenderPaginaMod;
 using FrameworkMVC.HtmlHelpers;
 using FrameworkMVC.Models;
 using FrameworkMVC.Models.Rib;

@@ -48,7 +48,7 @@ namespace FrameworkMVC.Code
         /// The tag argument becomes the result key, and the result's own tag is null. StackFrame(1)
         /// records the caller of this method.
         /// </summary>
-        public static void LancarSeNulo(object valor, string mensagem, object target, string tag)
+        public static void LancarSeNulo(object valor, string mensagem, object target = null, string tag = "")
         {
             if (valor == null)
             {
@@ -63,6 +63,14 @@ namespace FrameworkMVC.Code
 
                 throw excecao;
             }
+        }
+
+        /// <summary>
+        /// Same check for a typed value; the recorded stack frame is this method's.
+        /// </summary>
+        public static void LancarSeNulo<T>(T valor, string mensagem, object target = null, string tag = "")
+        {
+            LancarSeNulo((object)valor, mensagem, target, tag);
         }
 
         public object GetDetailsAsJson()

@@ -35,6 +35,25 @@ namespace FrameworkMVC.Code
 				}
 			}
 		}
+		private static string _connectionStringApplication;
+		/// <summary>
+		/// Connection string of the framework database the session factory above was built with,
+		/// kept the same way (per user session, or application-wide outside one).
+		/// </summary>
+		private static string _connectionStringUser
+		{
+			get
+			{
+				return HttpContext.Current != null && HttpContext.Current.Session != null ? HttpContext.Current.Session["NHibernate_ConnectionString"] as string : _connectionStringApplication;
+			}
+			set
+			{
+				if (HttpContext.Current != null && HttpContext.Current.Session != null)
+					HttpContext.Current.Session["NHibernate_ConnectionString"] = value;
+				else
+					_connectionStringApplication = value;
+			}
+		}
 		private static ISessionFactory _sessionFactoryDestino;
 		private static Configuration _config;
 
@@ -133,10 +152,19 @@ namespace FrameworkMVC.Code
 			return _sessionFactoryUser != null ? _sessionFactoryUser : _sessionFactoryApplication;
 		}
 
+		/// <summary>
+		/// String de conexão (já descriptografada) do banco do framework configurado por último.
+		/// </summary>
+		public static string GetConnectionString()
+		{
+			return _connectionStringUser ?? _connectionStringApplication;
+		}
+
 		private static ISessionFactory CreateSessionFactory(Configuration config)
 		{
 			try
 			{
+				_connectionStringUser = DescriptografarConnectionString(config.GetProperty("connection.connection_string"));
 				return _sessionFactoryUser = Fluently.Configure(config)
 					.Mappings(m => m.FluentMappings.AddFromAssemblyOf<FrameworkMVC.Classes.Formulario>())
 					.ExposeConfiguration(c => c.SetProperty("connection.connection_string", DescriptografarConnectionString(c.GetProperty("connection.connection_string"))))

@@ -1,7 +1,6 @@
 using DevExpress.Web;
 using DevExpress.Web.Mvc;
 using DevExpress.XtraReports.UI;
-using FrameworkMVC.Extensions;
 using FrameworkMVC.Models;
 using FrameworkMVC.Repositorio;
 using FrameworkMVC.UtilsEspecificos.SAT;

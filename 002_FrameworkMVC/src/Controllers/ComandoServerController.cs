@@ -7,8 +7,6 @@ using System.Web;
 using System.Web.Mvc;
 using System.Text;
 using System.Data;
-using FrameworkMVC.Classes.Enums;
-using FrameworkMVC.Classes.Params;
 using FrameworkMVC.Models;
 using FrameworkMVC.Code;
 using System.Collections;

@@ -20,6 +20,7 @@ using FrameworkMVC.Code;
 using FrameworkMVC.Classes;
 using FrameworkMVC.Models;
 using FrameworkMVC.Classes.ComandoServer;
+using AppFrameworkMVC;
 using System.Web.Script.Serialization;
 
 namespace FrameworkMVC.Controllers
@@ -409,7 +410,7 @@ namespace FrameworkMVC.Controllers
                 XmlSerializer serializer = new XmlSerializer(typeof(ConfiguracaoConexao), "");
                 string patch = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Configs\\ConfigConexao.xml");
 
-                if (File.Exists(patch))
+                if (System.IO.File.Exists(patch))
                 {
                     reader = XmlReader.Create(patch);
 

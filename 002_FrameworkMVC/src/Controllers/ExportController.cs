@@ -7,7 +7,6 @@ using FrameworkMVC.Classes;
 using FrameworkMVC.Classes.Consulta;
 using FrameworkMVC.Classes.ObjetoHtml;
 using FrameworkMVC.Code;
-using FrameworkMVC.Controllers.Services;
 using FrameworkMVC.Models;
 using FrameworkMVC.Repositorio;
 using FrameworkMVC.Services;

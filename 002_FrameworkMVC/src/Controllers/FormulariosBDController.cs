@@ -1,8 +1,6 @@
 using FrameworkMVC.Classes;
 using FrameworkMVC.Classes.Consulta;
-using FrameworkMVC.Classes.ExtrasView;
 using FrameworkMVC.Code;
-using FrameworkMVC.Funcoes;
 using FrameworkMVC.Models;
 using FrameworkMVC.Repositorio;
 using FrameworkMVC.Services;

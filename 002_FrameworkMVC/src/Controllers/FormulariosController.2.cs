@@ -7,7 +7,6 @@ using System.Web.Routing;
 using FrameworkMVC.Classes;
 using FrameworkMVC.Classes.ObjetoHtml;
 using FrameworkMVC.Code;
-using FrameworkMVC.Code.Helpers;
 using FrameworkMVC.Models;
 using FrameworkMVC.Repositorio;
 using FrameworkMVC.Services;

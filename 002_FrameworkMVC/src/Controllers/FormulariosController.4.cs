@@ -385,8 +385,8 @@ namespace FrameworkMVC.Controllers
             try
             {
                 // The log handler is attached before any write so that every log event of this
-                // save reaches executor_OnSalvarLog.
-                executor.OnSalvarLog += executor_OnSalvarLog;
+                // save reaches ExecutorOnSalvarLog.
+                executor.OnSalvarLog += ExecutorOnSalvarLog;
                 // Any operation other than Insert, including an unset one, follows the update
                 // path.
                 bool fInsert = formulario.TipoOperacao.ToString() == "Insert";

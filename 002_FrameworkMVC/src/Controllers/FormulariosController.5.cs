@@ -320,7 +320,7 @@ namespace FrameworkMVC.Controllers
         public ConfirmResult DeleteFormulario(Executor executor, FormularioValues formularioValues, int? idLog )
         {
             var confirm = new ConfirmResult();
-            executor.OnSalvarLog += executor_OnSalvarLog;
+            executor.OnSalvarLog += ExecutorOnSalvarLog;
             try
             {
                 confirm.Sucesso = executor.Delete(idLog);
@@ -403,7 +403,7 @@ namespace FrameworkMVC.Controllers
 
             try
             {
-                executor.OnSalvarLog += executor_OnSalvarLog;
+                executor.OnSalvarLog += ExecutorOnSalvarLog;
                 confirm.Sucesso = operacaoInsert ? executor.Insert(idLog) : executor.Update(idLog);
 
                 if (confirm.Sucesso)

@@ -15,7 +15,7 @@ using FrameworkMVC.ServiceLog.Modelo;
 
 namespace FrameworkMVC.Controllers
 {
-    public class FormulariosController : BaseController
+    public partial class FormulariosController : BaseController
 	{
 
 	    [HttpPost]
@@ -63,7 +63,7 @@ namespace FrameworkMVC.Controllers
 
 	                if (status == "insert")
 	                {
-	                    if (!ExecutarTrigger(delStatus, TriggerFormulario.EAcao.Insert, TriggerFormulario.ETipoAcao.Before, formularioValues, out var error)) return error;
+	                    if (!ExecutarTrigger(delStatus, TriggerFormulario.EAcao.Insert, TriggerFormulario.ETipoAcao.Before, formularioValues, out JsonResult error)) return error;
 	                    if (!ExecutarTrigger(delStatus, TriggerFormulario.EAcao.InsertUpdate, TriggerFormulario.ETipoAcao.Before, formularioValues, out error)) return error;
 
 	                    executor.ComandoSql(formulario.ComandoInsert, dictionaryValores);
@@ -74,7 +74,7 @@ namespace FrameworkMVC.Controllers
 	                else if (status == "update")
 	                {
 
-	                    if (!ExecutarTrigger(delStatus, TriggerFormulario.EAcao.Update, TriggerFormulario.ETipoAcao.Before, formularioValues, out var error)) return error;
+	                    if (!ExecutarTrigger(delStatus, TriggerFormulario.EAcao.Update, TriggerFormulario.ETipoAcao.Before, formularioValues, out JsonResult error)) return error;
 	                    if (!ExecutarTrigger(delStatus, TriggerFormulario.EAcao.InsertUpdate, TriggerFormulario.ETipoAcao.Before, formularioValues, out error)) return error;
 
 	                    executor.ComandoSql(formulario.ComandoUpdate, dictionaryValores);
@@ -85,7 +85,7 @@ namespace FrameworkMVC.Controllers
 	                else if (status == "delete")
 	                {
 
-	                    if (!ExecutarTrigger(delStatus, TriggerFormulario.EAcao.Delete, TriggerFormulario.ETipoAcao.Before, formularioValues, out var error)) return error;
+	                    if (!ExecutarTrigger(delStatus, TriggerFormulario.EAcao.Delete, TriggerFormulario.ETipoAcao.Before, formularioValues, out JsonResult error)) return error;
 
 	                    executor.OnSalvarLog += ExecutorOnSalvarLog ;
 
@@ -136,7 +136,7 @@ namespace FrameworkMVC.Controllers
 
 		    formularioDto.TipoOperacao = formulario.TipoOperacao;
 
-			if (!ExecutarTrigger(delStatus, TriggerFormulario.EAcao.Delete, TriggerFormulario.ETipoAcao.Before, formularioValues, out var error)) return error;
+			if (!ExecutarTrigger(delStatus, TriggerFormulario.EAcao.Delete, TriggerFormulario.ETipoAcao.Before, formularioValues, out JsonResult error)) return error;
 
 			var executor = new ExecutorFactory().NewExecutor(ref formularioValues);
 
@@ -264,7 +264,7 @@ namespace FrameworkMVC.Controllers
 			var triggers = ServiceCache.GetTriggersFormularioCshtml(formularioValues.Formulario.Id);
 
 			if (triggers != null)
-				triggers = triggers.Where(x => x.Acao == acao && x.Disparo == momentoAcao).ToList();
+				triggers = triggers.Where(x => x.Acao == acao && x.MomentoAcao == momentoAcao).ToList();
 			
 			var executor = new ExecutorFactory().NewExecutor(ref formularioValues);
 

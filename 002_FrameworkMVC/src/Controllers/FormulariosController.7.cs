@@ -137,7 +137,7 @@ namespace FrameworkMVC.Controllers {
 			// result raises the "not found" exception.
 			ConsultaSimples consultaSimples = ServiceCache.GetConsulta(campoFormulario.FormularioPesquisa.Id);
 			IxviniaWebException.LancarSeNulo(consultaSimples, String.Format("A consulta: <b>{0}</b> não foi encontrada", campoFormulario.FormularioPesquisa.Id), consultaSimples, "");
-			ExecutorConsulta executor = new ExecutorFactory().NewExecutorConsulta(consultaSimples);
+			ExecutorSqlConsultas executor = new ExecutorFactory().NewExecutorConsulta(consultaSimples);
 			String descricao = null;
 			if (campoFormularioDto != null) {
 				DataTable dt = executor.Select(Convert.ToString(campoFormularioDto.Valor));
@@ -213,7 +213,7 @@ namespace FrameworkMVC.Controllers {
 			}
 			ConsultaSimples consultaSimples = ServiceCache.GetConsulta(campoFormulario.FormularioPesquisa.Id);
 			IxviniaWebException.LancarSeNulo(consultaSimples, String.Format("A consulta: <b>{0}</b> não foi encontrada", campoFormulario.FormularioPesquisa.Id), consultaSimples, "");
-			ExecutorConsulta executor = new ExecutorFactory().NewExecutorConsulta(consultaSimples);
+			ExecutorSqlConsultas executor = new ExecutorFactory().NewExecutorConsulta(consultaSimples);
 			String descricao = null;
 			DataTable resultConsulta = executor.Select(Convert.ToString(param));
 			if (resultConsulta != null && resultConsulta.Rows.Count > 0) {

@@ -12,11 +12,10 @@ using FrameworkMVC.Classes.Relatorio;
 using FrameworkMVC.Classes.Relatorio.Services;
 using FrameworkMVC.Classes.Relatorio.ValueObjects;
 using FrameworkMVC.Code;
-using FrameworkMVC.DAL;
 
 
 
-using FrameworkMVC.Models.RelatorioModel;
+using static FrameworkMVC.Models.RelatorioModel;
 using FrameworkMVC.Repositorio;
 
 using Newtonsoft.Json;
@@ -26,10 +25,7 @@ using System.Web.UI.WebControls.WebParts;
 using DevExpress.XtraPivotGrid;
 using DevExpress.Data.PivotGrid;
 using System.Web.Http;
-using DevExpress.Data.WebClientUI;
-using DevExpress.Printing.ExportHelpers;
 using DevExpress.Web;
-using FrameworkMVC.Controllers.MyClasses;
 
 
 namespace FrameworkMVC.Controllers
@@ -183,6 +179,7 @@ namespace FrameworkMVC.Controllers
                 }
 
                 cubo.AddCampo(listaMapeadaGrid);
+                Session["grid" + idSession] = cubo;
 
                 ViewBag.camposRelatorio = JsonConvert.SerializeObject(listaMapeadaGrid);
                 ViewBag.estadoGrid = cubo.State;
@@ -216,11 +213,12 @@ namespace FrameworkMVC.Controllers
                 cubo.IdSequencia = 0;
                 cubo.IdLayout = idLayout;
                 cubo.IdRelatorio = relatorioDto.Id;
-                cubo.TipoRelatorio = dinamico ? ETipoRelatorioCubo.Dinamico : ETipoRelatorioCubo.Estatico;
+                cubo.TipoRelatorio = dinamico ? ETipoRelatorioCubo.Dinamico : ETipoRelatorioCubo.Sistema;
                 cubo.Titulo = "Padrão";
 
 
                 cubo.AddCampo(listaGrid);
+                Session["grid" + idSession] = cubo;
 
                 ViewBag.camposRelatorio = JsonConvert.SerializeObject(listaGrid);
                 ViewBag.estadoGrid = null;
@@ -353,7 +351,7 @@ namespace FrameworkMVC.Controllers
             cubo.IdRelatorio = idRelatorio;
             cubo.Titulo = titulo;
             cubo.Tabela = tabela;
-            cubo.TipoRelatorio = dinamico ? ETipoRelatorioCubo.Dinamico : ETipoRelatorioCubo.Estatico;
+            cubo.TipoRelatorio = dinamico ? ETipoRelatorioCubo.Dinamico : ETipoRelatorioCubo.Sistema;
             cubo.TipoVisualizacao = ETipoVisualizacaoRelatorio.Grid;
             cubo.State = estado;
 

@@ -8,17 +8,16 @@ using DevExpress.Web.Mvc.UI;
 using FrameworkMVC.Classes.Relatorio;
 using FrameworkMVC.Classes.Relatorio.ValueObjects;
 using FrameworkMVC.Code;
-using FrameworkMVC.Models.RelatorioModel;
+using static FrameworkMVC.Models.RelatorioModel;
 using FrameworkMVC.Repositorio;
 using FrameworkMVC.Classes.Relatorio.Services;
 using DevExpress.Data.PivotGrid;
 using DevExpress.XtraPivotGrid;
 using DevExpress.Utils;
 using Utils;
-using FrameworkMVC.Code.ActionFilter;
 
 namespace FrameworkMVC.Controllers {
-    public class PivotGridController : BaseController {
+    public partial class PivotGridController : BaseController {
 
         [HttpPost]
         public ActionResult GeraPivotGrid(RelatorioDto relatorioDto, string idLayout, bool dinamico) {
@@ -149,7 +148,7 @@ namespace FrameworkMVC.Controllers {
                 gridRelatorio.IdSequencia = 0;
                 gridRelatorio.IdLayout = idLayout;
                 gridRelatorio.IdRelatorio = relatorioDto.Id;
-                gridRelatorio.TipoRelatorio = dinamico ? ETipoRelatorioCubo.Dinamico : ETipoRelatorioCubo.Estatico;
+                gridRelatorio.TipoRelatorio = dinamico ? ETipoRelatorioCubo.Dinamico : ETipoRelatorioCubo.Sistema;
                 gridRelatorio.Titulo = "Padrão";
                 gridRelatorio.AddCampo(listaCampos);
 

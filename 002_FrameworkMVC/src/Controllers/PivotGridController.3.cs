@@ -1,5 +1,4 @@
 using DevExpress.Data;
-using DevExpress.Data.Browsing;
 using DevExpress.Data.PivotGrid;
 using DevExpress.XtraPivotGrid;
 using DevExpress.Web.Mvc;
@@ -15,7 +14,7 @@ using System.Web.Mvc;
 
 namespace FrameworkMVC.Controllers
 {
-    public class PivotGridController : BaseController
+    public partial class PivotGridController : BaseController
     {
         /// <summary>
         /// Switches the pivot grid to table index tabela of the DataSet stored under "ds" +
@@ -148,7 +147,7 @@ namespace FrameworkMVC.Controllers
                 grid.IdSequencia = 0;
                 grid.IdLayout = idLayout;
                 grid.IdRelatorio = idRelatorio;
-                grid.TipoRelatorio = dinamico ? ETipoRelatorioCubo.Dinamico : ETipoRelatorioCubo.Padrao;
+                grid.TipoRelatorio = dinamico ? ETipoRelatorioCubo.Dinamico : ETipoRelatorioCubo.Sistema;
                 grid.Titulo = "Padrão";
                 grid.AddCampo(lstCamposRelatorio);
 

@@ -3,8 +3,6 @@ using System.Data;
 using System.Web;
 using System.Web.Mvc;
 using FrameworkMVC.Classes.Relatorio;
-using FrameworkMVC.Classes.Utilidades;
-using FrameworkMVC.Models.Relatorio;
 using FrameworkMVC.Repositorio;
 
 namespace FrameworkMVC.Controllers

@@ -8,7 +8,6 @@ using DevExpress.Web.ASPxPivotGrid;
 using FrameworkMVC.Classes;
 using FrameworkMVC.Classes.Relatorio;
 using FrameworkMVC.Classes.Relatorio.ValueObjects;
-using FrameworkMVC.Fabrica;
 using FrameworkMVC.Models;
 using FrameworkMVC.Repositorio;
 
@@ -40,7 +39,7 @@ namespace FrameworkMVC.Controllers
             grid.IdRelatorio = idRelatorio;
             grid.Titulo = titulo;
             grid.Tabela = tabela;
-            grid.TipoRelatorio = (dinamico ? ETipoRelatorioCubo.Dinamico : ETipoRelatorioCubo.Estatico);
+            grid.TipoRelatorio = (dinamico ? ETipoRelatorioCubo.Dinamico : ETipoRelatorioCubo.Sistema);
             grid.TipoVisualizacao = ETipoVisualizacaoRelatorio.PivotGrid;
 
             List<CampoRelatorio> camposNaGrid = new List<CampoRelatorio>();

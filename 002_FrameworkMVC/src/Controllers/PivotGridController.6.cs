@@ -7,15 +7,11 @@ using DevExpress.Utils;
 using DevExpress.Web.ASPxPivotGrid;
 using DevExpress.XtraPivotGrid;
 using FrameworkMVC.Classes;
-using FrameworkMVC.Classes.Interface;
 using FrameworkMVC.Classes.Relatorio;
 using FrameworkMVC.Classes.Relatorio.ValueObjects;
-using FrameworkMVC.Classes.StringResources;
-using FrameworkMVC.DevEx.AccessoryClasses;
 using FrameworkMVC.Models;
 using FrameworkMVC.Repositorio;
 using System.Data;
-using FrameworkMVC.Negocio;
 
 namespace FrameworkMVC.Controllers
 {

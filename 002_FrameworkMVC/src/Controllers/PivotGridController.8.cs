@@ -7,12 +7,9 @@ using System.Data;
 using System.Data.SqlClient;
 using FrameworkMVC.Classes.Relatorio;
 using FrameworkMVC.Classes.Relatorio.ValueObjects;
-using FrameworkMVC.Classes.ExtensionMethods;
 using FrameworkMVC.Repositorio;
 using FrameworkMVC.Controllers;
-using FrameworkMVC.Util;
 using FrameworkMVC.Models;
-using FrameworkMVC.Security;
 
 namespace FrameworkMVC.Controllers
 {

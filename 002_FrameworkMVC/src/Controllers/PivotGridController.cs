@@ -1,17 +1,10 @@
 using DevExpress.Data.PivotGrid;
 using DevExpress.Web.Mvc;
 using DevExpress.Web.ASPxPivotGrid;
-using FrameworkMVC.DAO.Implementacao;
-using FrameworkMVC.Repositorio.Interfaces;
 using FrameworkMVC.Repositorio;
 using FrameworkMVC.Models;
-using FrameworkMVC.Models.Persistencia;
 using System.Web.Mvc;
-using FrameworkMVC.Helpers;
 using System.Data.Odbc;
-using DevExpress.Web.ASPxPivotGrid.Data;
-using DevExpress.PivotGrid.OLAP;
-using DevExpress.PivotGrid.OLAP.Common;
 
 namespace FrameworkMVC.Controllers
 {

@@ -5,7 +5,7 @@ using FrameworkMVC.Classes.Relatorio.Services;
 using FrameworkMVC.Classes.Relatorio.ValueObjects;
 using FrameworkMVC.Code;
 using FrameworkMVC.Models;
-using FrameworkMVC.Models.RelatorioModel;
+using static FrameworkMVC.Models.RelatorioModel;
 using FrameworkMVC.Repositorio;
 using Newtonsoft.Json;
 using System;

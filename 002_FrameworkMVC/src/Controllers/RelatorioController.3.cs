@@ -1,7 +1,7 @@
 using FrameworkMVC.Classes.Relatorio;
 using FrameworkMVC.Classes.Relatorio.ValueObjects;
 using FrameworkMVC.Code;
-using FrameworkMVC.Models.RelatorioModel;
+using static FrameworkMVC.Models.RelatorioModel;
 using FrameworkMVC.Services;
 using System;
 using System.Collections.Generic;
@@ -11,7 +11,6 @@ using System.Web;
 using System.Web.Mvc;
 using DevExpress.XtraReports.Extensions;
 using DevExpress.XtraReports.UI;
-using FrameworkMVC.Code.Repositorio;
 using FrameworkMVC.Repositorio;
 using FrameworkMVC.Classes.Relatorio.Services;
 using FrameworkMVC.Relatorios.Models;
@@ -27,7 +26,7 @@ namespace FrameworkMVC.Controllers
         {
             try
             {
-                base.EfetuaLogin(idUsuario, idEmpresa);
+                EfetuaLogin(idUsuario, idEmpresa);
 
                 List<string> parametros = new List<string>();
                 parametros.Add("ftPedido=" + idPedido);
@@ -56,7 +55,7 @@ namespace FrameworkMVC.Controllers
         [AllowAnonymous]
         public ActionResult ImprimeRelatorio(int idUsuario, int idEmpresa, int idPedido, string idRelatorio, string idLayout, bool imprimirPedidoDireto, int imprimeMargemPedido)
         {
-            base.EfetuaLogin(idUsuario, idEmpresa);
+            EfetuaLogin(idUsuario, idEmpresa);
 
             List<string> parametros = new List<string>();
             parametros.Add("ftPedido=" + idPedido);
@@ -241,9 +240,9 @@ namespace FrameworkMVC.Controllers
 
                 String caminhoRelatorioPDF = Path.Combine(diretorioTemporario, "PDPf" + numberExibicao + ".pdf");
 
-                if (File.Exists(caminhoRelatorioPDF))
+                if (System.IO.File.Exists(caminhoRelatorioPDF))
                 {
-                    File.Delete(caminhoRelatorioPDF);
+                    System.IO.File.Delete(caminhoRelatorioPDF);
                 }
 
                 report.ExportToPdf(caminhoRelatorioPDF);

@@ -5,7 +5,7 @@ using FrameworkMVC.Classes.Relatorio.Services;
 using FrameworkMVC.Classes.Relatorio.ValueObjects;
 using FrameworkMVC.Code;
 using FrameworkMVC.Models;
-using FrameworkMVC.Models.RelatorioModel;
+using static FrameworkMVC.Models.RelatorioModel;
 using FrameworkMVC.Relatorios.Models;
 using FrameworkMVC.Repositorio;
 using FrameworkMVC.Services;
@@ -274,7 +274,7 @@ namespace FrameworkMVC.Controllers
                 Session["parametros_" + idRelatorio + "_" + idLayout] = null;
 
                 var service = new ServiceRelatorio(idRelatorio, idLayout, dinamico);
-                var fileData = service.GerarMatricial(parametros);
+                dynamic fileData = service.GerarMatricial(parametros);
 
                 HttpContext.Application[Session.SessionID] = fileData.arquivoTexto;
                 

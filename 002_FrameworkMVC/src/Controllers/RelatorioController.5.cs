@@ -2,27 +2,17 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Web.Mvc;
-using FrameworkMVC.Utilidades.Filtros.Code;
-using FrameworkMVC.Models.Filtros;
-using FrameworkMVC.Utilidades.Filtros;
-using FrameworkMVC.Classes.Relatorio.FiltroRelatorio;
 using FrameworkMVC.Classes.Relatorio;
 using FrameworkMVC.Repositorio;
-using FrameworkMVC.Models.RelatorioModel;
+using static FrameworkMVC.Models.RelatorioModel;
 using FrameworkMVC.Code;
 using FrameworkMVC.Models;
 using Newtonsoft.Json;
-using FrameworkMVC.Enums;
 using FrameworkMVC.Classes.Relatorio.ValueObjects;
-using FrameworkMVC.Utils_e_extensions.Hibernate;
-using Code;
-using Code.UploadFiles;
 using FrameworkMVC.Services;
 using System.Net.Http;
 using System.Net.Http.Headers;
-using FrameworkMVC.DevExpress.DataProcessing;
 using FrameworkMVC.Controllers;
-using FrameworkMVC.Services.Email;
 using NHibernate;
 
 

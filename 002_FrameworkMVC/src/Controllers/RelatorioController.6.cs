@@ -11,8 +11,6 @@ using FrameworkMVC.Classes.Relatorio.ValueObjects;
 using FrameworkMVC.Code;
 using FrameworkMVC.Models;
 using FrameworkMVC.Repositorio;
-using FrameworkMVC.Repositorio.Utils;
-using FrameworkMVC.Servicos;
 using NHibernate.Linq;
 
 namespace FrameworkMVC.Controllers

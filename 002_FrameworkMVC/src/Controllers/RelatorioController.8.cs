@@ -10,7 +10,7 @@ using System.Xml.Linq;
 using DevExpress.Web.Mvc;
 using FrameworkMVC.Classes.Relatorio;
 using FrameworkMVC.Models;
-using FrameworkMVC.Models.RelatorioModel;
+using static FrameworkMVC.Models.RelatorioModel;
 using FrameworkMVC.Repositorio;
 
 namespace FrameworkMVC.Controllers

@@ -1,6 +1,5 @@
 using System.Web;
 using Griffin.MvcContrib;
-using FrameworkMVC.Utils;
 using System.Web.Security;
 
 namespace FrameworkMVC.Controllers

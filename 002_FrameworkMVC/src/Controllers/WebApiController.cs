@@ -1,5 +1,3 @@
-using DevExpress.Data.Filtering;
-using DevExpress.Data.Linq.Helpers;
 using FrameworkMVC.Classes;
 using FrameworkMVC.Relatorios;
 using Newtonsoft.Json;

@@ -30,7 +30,13 @@ namespace FrameworkMVC.HtmlHelpers
         /// rendering.
         /// </summary>
         public abstract String ToHtml(CampoFormulario campo);
-        public abstract string ToHtml(ParametroConsulta parametro);
+        /// <summary>
+        /// Fields with no parameter form of their own render the parameter as a text box.
+        /// </summary>
+        public virtual string ToHtml(ParametroConsulta parametro)
+        {
+            return new TextBoxField(Valor).ToHtml(parametro);
+        }
        
         #endregion Métodos
     }

@@ -1,6 +1,6 @@
 using FrameworkMVC.Classes;
-using FrameworkMVC.Classes.CampoFormulario;
-using FrameworkMVC.Classes.Formulario;
+using static FrameworkMVC.Classes.CampoFormulario;
+using static FrameworkMVC.Classes.Formulario;
 using FrameworkMVC.Classes.ObjetoHtml;
 using FrameworkMVC.Classes.Relatorio.ValueObjects;
 using FrameworkMVC.Code;
@@ -576,7 +576,7 @@ namespace FrameworkMVC.Models {
         /// </summary>
         /// <param name="campo">Campo do formulário de origem para os dados</param>
         /// <returns>Dto do campo do formulário</returns>
-        public static CampoFormularioDto GetDto(CampoFormulario.CampoFormulario campo) {
+        public static CampoFormularioDto GetDto(CampoFormulario campo) {
             // Builds the view DTO from a domain field. Value-related members such as Valor and
             // ListaValores are not filled here.
             var dto = new CampoFormularioDto {

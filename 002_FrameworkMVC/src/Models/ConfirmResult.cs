@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Web;
 using FrameworkMVC.Models;
-using Generic;
 
 namespace FrameworkMVC.Models
 {

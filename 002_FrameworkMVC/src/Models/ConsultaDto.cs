@@ -1,7 +1,5 @@
 using FrameworkMVC.Classes;
-using FrameworkMVC.Classes.Framework;
 using FrameworkMVC.Classes.ObjetoHtml;
-using FrameworkMVC.Dynamic;
 using FrameworkMVC.Services;
 using System;
 using System.Collections.Generic;

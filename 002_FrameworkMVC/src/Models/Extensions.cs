@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Classe = FrameworkMVC.Classes;
 using FrameworkMVC.Classes;
-using FrameworkMVC.Classes.Seguranca;
-using Strings = FrameworkMVC.Code.Strings;
 using Microsoft.Practices.EnterpriseLibrary.Validation;
 using FrameworkMVC.Classes.ObjetoHtml;
 using FrameworkMVC.Code;

@@ -1,4 +1,3 @@
-using FrameworkMVC.Utils;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,4 +1,3 @@
-using Generic;
 
 namespace FrameworkMVC.Models
 {

@@ -1,4 +1,4 @@
-using FrameworkMVC.Classes.Formulario;
+using static FrameworkMVC.Classes.Formulario;
 
 namespace FrameworkMVC.Models
 {

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using FrameworkMVC.Models;
-using FrameworkMVC.Service;
-using FrameworkMVC.Util;
 
 namespace FrameworkMVC.Repositorio
 {
@@ -112,7 +110,7 @@ namespace FrameworkMVC.Repositorio
         /// <param name="comandoSql">Comando SQL que será execultado pelo Sql Server.</param>
         /// <param name="parametros">Parâmetros que serão utiulizados na formatação do comando Sql.</param>
         /// <returns>Retorna um DataTable com os dados obtidos na execucao do comando sql.</returns>
-        public DataTable Executar(string comandoSql, Dictionary<string, object> parametros)
+        public DataTable Executar(string comandoSql, Dictionary<string, object> parametros = null)
         {
             try
             {

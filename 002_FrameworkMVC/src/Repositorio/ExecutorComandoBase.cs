@@ -4,7 +4,7 @@ using System.Data.SqlClient;
 using System.Linq;
 using System.Text;
 using FrameworkMVC.Classes;
-using FrameworkMVC.Classes.CampoFormulario;
+using static FrameworkMVC.Classes.CampoFormulario;
 using FrameworkMVC.Classes.ComandoServer;
 
 namespace FrameworkMVC.Repositorio

@@ -399,7 +399,7 @@ namespace FrameworkMVC.Repositorio
         /// </summary>
         /// <param name="filtros"></param>
         /// <returns></returns>
-        public DataTable SelectAll(List<Models.FiltrosFormulario> filtros, int? limit, bool pesquisaUnificada)
+        public DataTable SelectAll(List<Models.FiltrosFormulario> filtros, int? limit, bool pesquisaUnificada = false)
         {
             SqlCommand command = ObterComandoComParametros(filtros, limit, pesquisaUnificada);
             SqlDataAdapter adapter = _provider.GetDataAdapter();

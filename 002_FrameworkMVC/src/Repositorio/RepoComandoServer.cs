@@ -1,8 +1,9 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using FrameworkMVC.Classes.ComandoServer;
-using FrameworkMVC.Classes.ReferenciaTabela;
 using NHibernate;
+using NHibernate.Criterion;
 
 namespace FrameworkMVC.Repositorio
 {
@@ -20,6 +21,22 @@ namespace FrameworkMVC.Repositorio
             // Runs the SQL as given, with no parameters.
             ISQLQuery consulta = _session.CreateSQLQuery(sql);
             return consulta.List();
+        }
+
+        /// <summary>
+        /// Retorna null quando não existe o comando no grupo informado.
+        /// </summary>
+        public ComandoServer GetComando(string grupoComando, string nomeComando)
+        {
+            ICriteria criteria = _session.CreateCriteria(typeof(ComandoServer)).SetCacheable(false);
+            criteria.Add(Restrictions.Eq("GrupoComando", grupoComando));
+            criteria.Add(Restrictions.Eq("NomeComando", nomeComando));
+            return criteria.UniqueResult<ComandoServer>();
+        }
+
+        public IList<ComandoServer> GetTodosComandos()
+        {
+            return _session.CreateCriteria(typeof(ComandoServer)).SetCacheable(false).List<ComandoServer>();
         }
 
         public void SalvarComandoServer(ComandoServer comandoServer)

@@ -4,7 +4,6 @@ using System.Data;
 using System.Linq;
 using System.Web;
 using FrameworkMVC.Code;
-using FrameworkMVC.Code.Attributes;
 using FrameworkMVC.Classes;
 using Utils;
 

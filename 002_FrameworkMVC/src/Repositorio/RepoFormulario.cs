@@ -1,8 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using FrameworkMVC.Classes;
-using FrameworkMVC.Classes.ObjetoHtml.Campos;
-using FrameworkMVC.Util;
 using NHibernate;
 using NHibernate.Criterion;
 using Validacao = FrameworkMVC.Classes.ObjetoHtml.Validacao;
@@ -84,6 +82,29 @@ namespace FrameworkMVC.Repositorio
 
         }
 
+
+        /// <summary>
+        /// Triggers of the form, in Ordem order.
+        /// </summary>
+        public IList<TriggerFormulario> GetTriggers(string idFormulario)
+        {
+            ICriteria criteria = _session.CreateCriteria(typeof(TriggerFormulario)).SetCacheable(false);
+            criteria.CreateAlias("Formulario", "f");
+            criteria.Add(Restrictions.Eq("f.Id", idFormulario));
+            criteria.AddOrder(Order.Asc("Ordem"));
+            return criteria.List<TriggerFormulario>();
+        }
+
+        /// <summary>
+        /// Search field with that id, or null; the first one when several forms use the same id.
+        /// </summary>
+        public CampoFormularioPesquisa GetCampoPesquisa(string idCampo)
+        {
+            ICriteria criteria = _session.CreateCriteria(typeof(CampoFormularioPesquisa)).SetCacheable(false);
+            criteria.Add(Restrictions.Eq("Id", idCampo));
+            criteria.SetMaxResults(1);
+            return criteria.UniqueResult<CampoFormularioPesquisa>();
+        }
 
         public Formulario GetFormulario(int id)
         {

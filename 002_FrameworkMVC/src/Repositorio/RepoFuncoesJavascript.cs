@@ -1,4 +1,5 @@
 using System.Collections;
+using FrameworkMVC.Classes.ObjetoHtml;
 using NHibernate;
 
 namespace FrameworkMVC.Repositorio
@@ -23,6 +24,22 @@ namespace FrameworkMVC.Repositorio
 
 			return query.List();
 
+		}
+
+		/// <summary>
+		/// Returns null when no function has that id.
+		/// </summary>
+		public FuncaoJavascript GetFuncao(string id)
+		{
+			return _session.Get<FuncaoJavascript>(id);
+		}
+
+		/// <summary>
+		/// Returns null when no event has that id.
+		/// </summary>
+		public EventoObjeto GetEvento(int idEvento)
+		{
+			return _session.Get<EventoObjeto>(idEvento);
 		}
 
 	}

@@ -314,7 +314,7 @@ namespace FrameworkMVC.Repositorio {
             if (dinamico)
                 parametros.Add("TipoRelatorio", (int)ETipoRelatorioCubo.Dinamico);
             else
-                parametros.Add("TipoRelatorio", (int)ETipoRelatorioCubo.Completo);
+                parametros.Add("TipoRelatorio", (int)ETipoRelatorioCubo.Sistema);
             parametros.Add("TipoVisualizacao", (int)tipoVisualizacao);
             DataTable dtGrid = comando.Executar(strSQL.ToString(), parametros);
             Dictionary<int, string> lista = new Dictionary<int, string>();

@@ -28,6 +28,14 @@ namespace FrameworkMVC.Repositorio
             return retorno;
         }
 
+        /// <summary>
+        /// Returns null when no element type has that id.
+        /// </summary>
+        public TipoObjetoHtml GetTipoObjetoHtml(string id)
+        {
+            return _session.Get<TipoObjetoHtml>(id);
+        }
+
         public IList<TipoObjetoHtml> ObterobjetosDisponiveisFormulario()
         {
             ICriteria crit = _session.CreateCriteria(typeof(TipoObjetoHtml)).SetCacheable(false);

@@ -116,7 +116,7 @@ namespace FrameworkMVC.Services
              }
         }
 
-        public static Classes.Formulario GetFormulario(string idFormulario, bool formularioCshtml)
+        public static Classes.Formulario GetFormulario(string idFormulario, bool formularioCshtml = false)
         {
             Classes.Formulario formulario = null;
 

@@ -108,8 +108,8 @@ namespace FrameworkMVC.Services
                     lpp8 = Convert.ToChar(Convert.ToInt32("1B", 16)).ToString(CultureInfo.InvariantCulture) + "30";
                     break;
                 case EModeloImpressora.HpLaserJet:
-                    lpp6 = Convert.ToChar(Convert.ToInt32("1B", 16)).ToString(CultureInfo.InvariantCulture) + Convert.ToChar(Convert.ToInt32("110", 16)).ToString(CultureInfo.InvariantCulture) + Convert.ToChar(Convert.ToInt32("1B", 16)).ToString(CultureInfo.InvariantCulture) + Convert.ToChar(Convert.ToInt32("l6D", 16)).ToString(CultureInfo.InvariantCulture);
-                    lpp8 = Convert.ToChar(Convert.ToInt32("1B", 16)).ToString(CultureInfo.InvariantCulture) + Convert.ToChar(Convert.ToInt32("110", 16)).ToString(CultureInfo.InvariantCulture) + Convert.ToChar(Convert.ToInt32("1B", 16)).ToString(CultureInfo.InvariantCulture) + Convert.ToChar(Convert.ToInt32("l8D", 16)).ToString(CultureInfo.InvariantCulture);
+                    lpp6 = Convert.ToChar(Convert.ToInt32("1B", 16)).ToString(CultureInfo.InvariantCulture) + "&l6D";
+                    lpp8 = Convert.ToChar(Convert.ToInt32("1B", 16)).ToString(CultureInfo.InvariantCulture) + "&l8D";
                     break;
                 case EModeloImpressora.ModoGrafico:
                     break;

@@ -12,7 +12,7 @@ using FrameworkMVC.Code;
 using FrameworkMVC.Classes.Relatorio;
 using FrameworkMVC.Classes.Relatorio.Services;
 using FrameworkMVC.Classes.Relatorio.ValueObjects;
-using FrameworkMVC.Models.RelatorioModel;
+using static FrameworkMVC.Models.RelatorioModel;
 using FrameworkMVC.Relatorios.Models;
 using FrameworkMVC.Repositorio;
 
@@ -505,8 +505,8 @@ namespace FrameworkMVC.Services
                 sr.Close();
                 return new
                 {
-                    SbTexto = sb,
-                    TxtTexto = txtSb
+                    arquivoTexto = sb,
+                    arquivoTextoTela = txtSb
                 };
             }
             catch (Exception ex)

@@ -185,7 +185,7 @@ namespace BrilaNex.Interface
             ObRequisicao req = new ObRequisicao();
             req.XmlRequisicao = xmlRetornoNFCE;
 
-            req.Operacao = Convert.ToInt32(Operacoes.CodOp.CONFIGURAR_INTERFACE_DE_REDE).ToString();
+            req.Operacao = Convert.ToInt32(Operacoes.CodOp.CONFIGURA_REDE).ToString();
 
             RequisicaoFactory rf = RequisicaoFactory.getInstancia(gestor);
            

@@ -1,7 +1,6 @@
 using System;
 using System.Text;
 using CentralSAT.Suporte;
-using CentralSAT.SATENV;
 using CentralSAT.SAT.Comunicadores.PadraoSAT;
 using System.Windows.Forms;
 using System.Runtime.InteropServices;
@@ -322,9 +321,8 @@ namespace CentralSAT.SAT.Comunicadores
                 byte[] bt = new byte[size];
                 Marshal.Copy(ptr, bt, 0, size);
                 string TxResp = System.Text.Encoding.UTF8.GetString(bt);
-                // Cuts at the first zero and keeps that zero as the last character. With "ABC\0"
-                // followed by padding, the result is "ABC\0".
-                TxResp = TxResp.Substring(0, (TxResp.IndexOf('\0') + 1));
+                // Cuts at the first zero: "ABC\0" followed by padding gives "ABC".
+                TxResp = TxResp.Substring(0, TxResp.IndexOf('\0'));
                 return TxResp;
             }
             catch (Exception ex)

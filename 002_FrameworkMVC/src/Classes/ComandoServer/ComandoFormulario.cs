@@ -25,7 +25,7 @@ namespace FrameworkMVC.Classes.ComandoServer
         {
             ListaParametros = new List<ParametroBase>();
             TipoComando = TipoComandoEnum.Select;
-            TipoPesquisa = Framework.Models.BaseFormulario.Formulario.ETipoPesquisa.BancoExterno;
+            TipoPesquisa = Formulario.ETipoPesquisa.BancoExterno;
             OrdemSqlInicial = "";
             Sql = new StringBuilder();
         }

@@ -1,7 +1,7 @@
 using System;
 using System.Web;
 using System.Xml.Serialization;
-using static FrameworkMVC.Classes.Consulta.CampoFormulario;
+using static FrameworkMVC.Classes.CampoFormulario;
 
 namespace FrameworkMVC.Classes.Consulta
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Griffin.MvcContrib.Providers.Membership.Models;
 using System.Xml.Serialization;
 
 namespace FrameworkMVC.Classes.Consulta

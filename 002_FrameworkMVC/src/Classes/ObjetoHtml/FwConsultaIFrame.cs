@@ -2,7 +2,6 @@ namespace FrameworkMVC.Classes.ObjetoHtml
 {
 	using System.Web;
 
-	using FrameworkMVC.Util;
 
 	public class FwFormularioIFrame : ObjetoHtml
     {

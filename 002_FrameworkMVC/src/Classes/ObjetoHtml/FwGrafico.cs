@@ -5,7 +5,6 @@ namespace FrameworkMVC.Classes.ObjetoHtml
     using System.Web;
     using System.Collections.Generic;
 
-    using FrameworkMVC.Util;
 
     /// <summary>
     /// Chart component: holds a series list, X and Y axis settings, a chart type and filter fields,

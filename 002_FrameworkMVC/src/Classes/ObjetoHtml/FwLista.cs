@@ -5,7 +5,6 @@ namespace FrameworkMVC.Classes.ObjetoHtml
     using System.Web;
     using System.Collections.Generic;
 
-    using FrameworkMVC.Util;
 
     /// <summary>
     /// Grid component: owns its columns, row actions, filter fields and paging settings, rendered

@@ -4,7 +4,6 @@ namespace FrameworkMVC.Classes.ObjetoHtml
 	using System.Web;
 	using System.Security.Principal;
 
-	using FrameworkMVC.Util;
 
 	public class FwGroupBox : ObjetoHtml, IObjetoContainer
     {

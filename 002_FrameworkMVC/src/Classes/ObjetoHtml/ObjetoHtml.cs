@@ -1,5 +1,3 @@
-using FrameworkMVC.Classes.ObjetoHtml.Grid;
-using FrameworkMVC.Dto;
 using FrameworkMVC.Models;
 using FrameworkMVC.Models.Rib;
 using System;

@@ -4,7 +4,6 @@ using System.Data.SqlClient;
 using System.Data.OleDb;
 using System.Linq;
 using DevExpress.XtraReports.UI;
-using DevExpress.Web.Data;
 using FrameworkMVC.Classes.Relatorio.ValueObjects;
 using System.Data;
 
@@ -15,16 +14,13 @@ using System.IO;
 using System.Xml.Linq;
 using System.Xml.Serialization;
 using System.Xml.Schema;
-using Griffin.MvcContrib.ActionResults;
 
 using System.ServiceModel;
-using System.ServiceModel.Web;
 using System.ServiceModel.Channels;
 using Griffin.MvcContrib;
 using System.Web;
 using FrameworkMVC.Relatorios.Models;
 
-using FrameworkMVC.Test;
 namespace FrameworkMVC.Classes.Relatorio
 {
     /// <summary>

@@ -1,3 +1,5 @@
+using CentralSAT;
+
 namespace FrameworkMVC.UtilsEspecificos.NFe
 {
 

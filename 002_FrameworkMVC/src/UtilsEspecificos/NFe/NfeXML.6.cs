@@ -1,3 +1,4 @@
+using CentralSAT;
 using FrameworkMVC.Classes;
 using System;
 using System.Dynamic;

@@ -1,5 +1,5 @@
+using CentralSAT;
 using FrameworkMVC.Classes;
-using NFe.Classes.Informacoes.SituacaoTributaria;
 using System;
 using System.Collections.Generic;
 using System.Dynamic;
@@ -61,7 +61,7 @@ namespace FrameworkMVC.UtilsEspecificos.NFe
             }
             // Converted to XElement first, then re-read into _xmlDoc so the returned node belongs
             // to that document and can be appended to it.
-            XElement elementoTransp = ((XElement)DynamicHelper.ConvertToXml(typeof(DynamicHelper), transp, "transp"));
+            XElement elementoTransp = ((XElement)DynamicHelper.ConvertToXml(transp, "transp"));
             XmlElement elemRetorno = _xmlDoc.ReadNode(elementoTransp.CreateReader()) as XmlElement;
 
             if (dadosTransp != null)
@@ -92,13 +92,13 @@ namespace FrameworkMVC.UtilsEspecificos.NFe
                             {
                                 dynamic lacre = new ExpandoObject();
                                 lacre.nLacre = Uteis.FormataValor(numLacre, 60);
-                                XElement elemLacre = ((XElement)DynamicHelper.ConvertToXml(typeof(DynamicHelper), lacre, "lacres"));
+                                XElement elemLacre = ((XElement)DynamicHelper.ConvertToXml(lacre, "lacres"));
                                 XmlElement elemLacre1 = _xmlDoc.ReadNode(elemLacre.CreateReader()) as XmlElement;
                                 elemLacres.Add(elemLacre1);
                             }
                         }
 
-                        XElement elementoEmb = ((XElement)DynamicHelper.ConvertToXml(typeof(DynamicHelper), emb, "vol"));
+                        XElement elementoEmb = ((XElement)DynamicHelper.ConvertToXml(emb, "vol"));
                         XmlElement elemRetorno2 = _xmlDoc.ReadNode(elementoEmb.CreateReader()) as XmlElement;
                         // A vol is attached only if both elements parsed; seals are appended
                         // before the vol is added to transp, so they end up inside vol.

@@ -1,5 +1,6 @@
 #region using
 
+using CentralSAT;
 using System;
 using System.Collections.Generic;
 using System.Dynamic;

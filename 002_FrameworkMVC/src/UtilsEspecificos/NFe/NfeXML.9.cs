@@ -1,3 +1,4 @@
+using CentralSAT;
 using System.Runtime.CompilerServices;
 namespace FrameworkMVC.UtilsEspecificos.NFe {
     using System;

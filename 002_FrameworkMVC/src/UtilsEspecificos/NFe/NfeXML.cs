@@ -6,7 +6,6 @@ using System.Linq;
 
 using System.Xml;
 
-using FrameworkMVC.UtilsEspecificos.NFe.Validacao;
 
 #endregion Declaração using's
 

@@ -1,16 +1,9 @@
-using Velsavex.Solrozo.Dominio;
-using Velsavex.Solrozo.Dominio.ChaveamentoArquivo.Comandos;
-using Velsavex.Solrozo.Fiscal;
-using Velsavex.Solrozo.Fiscal.Distribuicao;
-using Velsavex.Solrozo.Fiscal.Sat;
-using Velsavex.Solrozo.Fiscal.Validacao;
-using Velsavex.Solrozo.Utilidades;
+using CentralSAT;
 using System.Reflection.Emit;
 using System.Security.Cryptography;
 using System.Xml;
 using System.Xml.Linq;
 using System.Xml.XPath;
-using FrameworkMVC.Utils;
 using FrameworkMVC.Models;
 using System.Security.Cryptography.X509Certificates;
 using FrameworkMVC.Controllers;

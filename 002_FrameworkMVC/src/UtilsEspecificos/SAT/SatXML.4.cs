@@ -1,3 +1,4 @@
+using CentralSAT;
 using System;
 using System.Collections.Generic;
 using System.Dynamic;

@@ -18,6 +18,7 @@ namespace BrilaNex.DataBase.CupomFiscal.Ixvinia2003
         private DataTable dtEmitente;
         private DataTable dtDestinatario;
         private DataTable dtEntrega;
+        private dynamic rowDestino;
 
         #region Construtor
         public IdeEmitDestXmlDAO(ObGestor gestor) : base(gestor)
@@ -326,8 +327,8 @@ namespace BrilaNex.DataBase.CupomFiscal.Ixvinia2003
                 // SQL Server limits rows with "top" and measures text with LEN. Other databases
                 // use "first" and CHAR_LENGTH. Both forms return at most one order and skip orders
                 // with no delivery street.
-                string tbTop = Parametros.TipoBanco == TipoBanco.SqlServer ? "top" : "first";
-                string tbLen = Parametros.TipoBanco == TipoBanco.SqlServer ? "LEN" : "CHAR_LENGTH";
+                string tbTop = Parametros.TipoBanco == (int)DataBaseEnum.TipoBancoDados.MSSQL ? "top" : "first";
+                string tbLen = Parametros.TipoBanco == (int)DataBaseEnum.TipoBancoDados.MSSQL ? "LEN" : "CHAR_LENGTH";
 
                 StringBuilder str = new StringBuilder();
                 str.Clear();
@@ -367,10 +368,10 @@ namespace BrilaNex.DataBase.CupomFiscal.Ixvinia2003
                         satModel.InfoEntrega.Logradouro = rowDestino.Logradouro;
 
                     if (satModel.InfoEntrega.Bairro.Trim().Length == 0)
-                        satModel.InfoEntrega.Bairro = rowDestino.Bairro;
+                        satModel.InfoEntrega.Bairro = rowDestino.EntBairroEntrega;
 
                     if (satModel.InfoEntrega.NomeMunicipio.Trim().Length == 0)
-                        satModel.InfoEntrega.NomeMunicipio = rowDestino.Municipio;
+                        satModel.InfoEntrega.NomeMunicipio = rowDestino.NomeCidade;
 
                     if (satModel.InfoEntrega.UF.Trim().Length == 0)
                         satModel.InfoEntrega.UF = rowDestino.UF;

@@ -94,7 +94,7 @@ namespace BrilaNex.DataBase.CupomFiscal.Ixvinia2003
             try
             {
                 // SQL Server uses "exec"; any other configured database gets "execute procedure".
-                string scmExec = (Parametros.TipoBanco == ETipoBanco.SqlServer ? "exec" : "execute procedure"); 
+                string scmExec = (Parametros.TipoBanco == (int)DataBaseEnum.TipoBancoDados.MSSQL ? "exec" : "execute procedure"); 
 
                 gestor.log.write("NUMERO SERIE: " + obr.nserieSAT);
                 // Arguments are joined into the SQL text; only the two quoted strings pass through

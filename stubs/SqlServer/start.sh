@@ -1,0 +1,24 @@
+#!/bin/bash
+# Starts PostgreSQL and the SQL Server stand-in (TDS on 127.0.0.1); safe to run again when both are up.
+set -e
+DIR="$(cd "$(dirname "$0")" && pwd)"
+setting() { grep -E "^$1=" "$DIR/SqlServer.settings" | head -1 | cut -d= -f2-; }
+PORT="$(setting port)"; LISTEN="$(setting listen)"; PGUSER_="$(setting pg_user)"; PGPASS="$(setting pg_password)"
+
+command -v pg_ctlcluster >/dev/null || { apt-get update -qq && DEBIAN_FRONTEND=noninteractive apt-get install -y -qq postgresql >/dev/null; }
+PGVER="$(ls /etc/postgresql | sort -n | tail -1)"
+pg_ctlcluster "$PGVER" main status >/dev/null 2>&1 || pg_ctlcluster "$PGVER" main start
+for i in $(seq 30); do pg_isready -q -h 127.0.0.1 && break; sleep 1; done
+# the stand-in's role (superuser: it creates each database on first use and the helper objects in it)
+su postgres -c "psql -qtAc \"SELECT 1 FROM pg_roles WHERE rolname = '$PGUSER_'\"" | grep -q 1 \
+  || su postgres -c "psql -qc \"CREATE ROLE $PGUSER_ LOGIN SUPERUSER PASSWORD '$PGPASS'\""
+
+if (exec 3<>"/dev/tcp/$LISTEN/$PORT") 2>/dev/null; then echo "SQL Server stand-in already listening on $LISTEN:$PORT"; exit 0; fi
+DLL="$DIR/bin/Release/net10.0/SqlServer.dll"
+dotnet build -c Release -v q -nologo "$DIR/SqlServer.csproj" >/dev/null
+nohup dotnet "$DLL" > "${SQLSERVER_LOG:-/tmp/sqlserver-standin.log}" 2>&1 &
+for i in $(seq 60); do
+  if (exec 3<>"/dev/tcp/$LISTEN/$PORT") 2>/dev/null; then echo "SQL Server stand-in listening on $LISTEN:$PORT (pid $!)"; exit 0; fi
+  sleep 0.5
+done
+echo "SQL Server stand-in did not start; see ${SQLSERVER_LOG:-/tmp/sqlserver-standin.log}" >&2; exit 1
