@@ -13,19 +13,22 @@ DO $$ BEGIN
 END $$;
 CREATE OR REPLACE FUNCTION getdate() RETURNS timestamp(3) LANGUAGE sql VOLATILE AS 'SELECT clock_timestamp()::timestamp(3)';
 CREATE OR REPLACE FUNCTION scope_identity() RETURNS numeric LANGUAGE plpgsql VOLATILE AS $$ BEGIN RETURN lastval(); EXCEPTION WHEN others THEN RETURN NULL; END $$;
-CREATE OR REPLACE FUNCTION newid() RETURNS uuid LANGUAGE sql VOLATILE AS 'SELECT gen_random_uuid()';
-CREATE OR REPLACE FUNCTION space(integer) RETURNS text LANGUAGE sql IMMUTABLE AS $$SELECT repeat(' ', $1)$$;
 CREATE OR REPLACE FUNCTION replicate(text, integer) RETURNS text LANGUAGE sql IMMUTABLE AS 'SELECT repeat($1, $2)';
+-- functions the framework's query keywords (#Replicate#, #Round#, #PatIndex#, #IsNumeric#) name
 CREATE OR REPLACE FUNCTION round(double precision, integer) RETURNS numeric LANGUAGE sql IMMUTABLE AS 'SELECT round($1::numeric, $2)';
-CREATE OR REPLACE FUNCTION charindex(text, text, integer DEFAULT 1) RETURNS integer LANGUAGE sql IMMUTABLE
-  AS 'SELECT CASE WHEN strpos(substr($2, $3), $1) = 0 THEN 0 ELSE strpos(substr($2, $3), $1) + $3 - 1 END';
-CREATE OR REPLACE FUNCTION year(timestamp) RETURNS integer LANGUAGE sql IMMUTABLE AS 'SELECT extract(year FROM $1)::integer';
-CREATE OR REPLACE FUNCTION month(timestamp) RETURNS integer LANGUAGE sql IMMUTABLE AS 'SELECT extract(month FROM $1)::integer';
-CREATE OR REPLACE FUNCTION day(timestamp) RETURNS integer LANGUAGE sql IMMUTABLE AS 'SELECT extract(day FROM $1)::integer';
-CREATE OR REPLACE FUNCTION object_id(name text, kind text DEFAULT NULL) RETURNS integer LANGUAGE sql STABLE AS $$
+CREATE OR REPLACE FUNCTION patindex(text, text) RETURNS integer LANGUAGE sql IMMUTABLE AS $$
+  SELECT CASE WHEN left($1, 1) <> '%' THEN (CASE WHEN $2 LIKE $1 THEN 1 ELSE 0 END)
+    ELSE COALESCE((SELECT min(i) FROM generate_series(1, length($2)) i WHERE substr($2, i) LIKE substr($1, 2)), 0) END $$;
+CREATE OR REPLACE FUNCTION isnumeric(text) RETURNS integer LANGUAGE sql IMMUTABLE
+  AS $$SELECT CASE WHEN $1 ~ '^\s*[-+]?(\d+\.?\d*|\.\d+)([eE][-+]?\d+)?\s*$' THEN 1 ELSE 0 END$$;
+CREATE OR REPLACE FUNCTION isnumeric(anyelement) RETURNS integer LANGUAGE sql IMMUTABLE AS 'SELECT CASE WHEN $1 IS NULL THEN 0 ELSE 1 END';
+DROP FUNCTION IF EXISTS object_id(text, text);
+CREATE FUNCTION object_id(text, text DEFAULT NULL) RETURNS integer LANGUAGE sql STABLE AS $$
   SELECT COALESCE(
-    (SELECT c.oid::integer FROM pg_class c WHERE c.oid = to_regclass(quote_ident(lower(regexp_replace(replace(replace(name, '[', ''), ']', ''), '^.*\.', ''))))),
-    (SELECT -abs(hashtext(lower(p.name::text))) FROM tsql.procedures p WHERE p.name = regexp_replace(replace(replace(name, '[', ''), ']', ''), '^.*\.', '')))
+    (SELECT c.oid::integer FROM pg_class c WHERE c.oid = to_regclass(quote_ident(lower(o.n)))),
+    (SELECT -abs(hashtext(lower(p.name::text))) FROM tsql.procedures p WHERE p.name = o.n::citext),
+    (SELECT min(f.oid)::integer FROM pg_proc f JOIN pg_namespace s ON s.oid = f.pronamespace WHERE s.nspname = 'public' AND f.proname = lower(o.n)))
+  FROM (SELECT regexp_replace(replace(replace($1, '[', ''), ']', ''), '^.*\.', '') AS n) o
 $$;
 -- catalog look-ups (INFORMATION_SCHEMA, sysobjects, sys.*): names compare without case, schema public is dbo
 DROP VIEW IF EXISTS tsql.sys_types, tsql.sys_assemblies, tsql.sys_assembly_types, tsql.columns, tsql.tables, tsql.sys_objects, tsql.sys_tables, tsql.sys_indexes, tsql.sysobjects;
@@ -54,3 +57,6 @@ CREATE VIEW tsql.sys_assemblies AS SELECT NULL::text AS name, 0 AS assembly_id W
 CREATE VIEW tsql.sys_assembly_types AS SELECT NULL::text AS assembly_class, false AS is_nullable, false AS is_fixed_length, 0 AS max_length, 0 AS assembly_id WHERE false;
 CREATE VIEW tsql.sys_types AS SELECT NULL::text AS name, false AS is_nullable, 0 AS max_length, false AS is_table_type WHERE false;
 CREATE OR REPLACE FUNCTION assemblyproperty(text, text) RETURNS text LANGUAGE sql IMMUTABLE AS 'SELECT NULL::text';
+-- INFORMATION_SCHEMA columns come back in upper case, as on SQL Server
+INSERT INTO tsql.names SELECT lower(n), n FROM unnest(ARRAY['TABLE_CATALOG', 'TABLE_SCHEMA', 'TABLE_NAME', 'COLUMN_NAME', 'ORDINAL_POSITION', 'COLUMN_DEFAULT',
+  'IS_NULLABLE', 'DATA_TYPE', 'CHARACTER_MAXIMUM_LENGTH', 'NUMERIC_PRECISION', 'NUMERIC_SCALE', 'TABLE_TYPE']) n ON CONFLICT DO NOTHING;

@@ -138,7 +138,8 @@ sealed partial class Session
                 for (int i = 0; i < r.FieldCount; i++)
                 {
                     res.Names.Add(r.GetName(i));
-                    res.Types.Add(r.GetFieldType(i));
+                    var ft = r.GetFieldType(i);
+                    res.Types.Add(ft == typeof(DateOnly) ? typeof(DateTime) : ft == typeof(TimeOnly) ? typeof(TimeSpan) : ft);
                     res.PgTypes.Add(r.GetDataTypeName(i));
                 }
                 while (r.Read())
@@ -147,7 +148,10 @@ sealed partial class Session
                     for (int i = 0; i < row.Length; i++)
                     {
                         if (r.IsDBNull(i)) continue;
-                        try { row[i] = r.GetValue(i); }
+                        try
+                        {
+                            row[i] = r.GetValue(i) switch { DateOnly d => d.ToDateTime(TimeOnly.MinValue), TimeOnly t => t.ToTimeSpan(), var v => v };
+                        }
                         catch (Exception e) when (e is OverflowException or InvalidCastException)
                         {
                             row[i] = res.Types[i] == typeof(decimal) ? (decimal)Math.Round(r.GetDouble(i), 12) : r.GetFieldValue<string>(i);

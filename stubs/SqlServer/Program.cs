@@ -13,11 +13,6 @@ static class Program
 
     static void Main(string[] args)
     {
-        if (args.Length > 0 && args[0] == "--rewrite")
-        {
-            foreach (var st in new Parser(Lexer.Lex(Console.In.ReadToEnd())).All()) Console.WriteLine(st.Kind + ": " + (st.T == null ? "" : Rewriter.Rewrite(st.T).Sql));
-            return;
-        }
         System.Text.Encoding.RegisterProvider(System.Text.CodePagesEncodingProvider.Instance);
         foreach (var line in File.ReadAllLines(Path.Combine(AppContext.BaseDirectory, "SqlServer.settings")).Concat(args))
         {

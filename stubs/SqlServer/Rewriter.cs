@@ -112,7 +112,7 @@ static class Lexer
     static string Quote(string name) => "\"" + name.ToLowerInvariant().Replace("\"", "\"\"") + "\"";
 }
 
-sealed class Rewritten { public string Sql; public Dictionary<string, string> Spelling = new(); public HashSet<string> Functions = new() { "case" }; public List<string> DdlNames = new(); }
+sealed class Rewritten { public string Sql; public Dictionary<string, string> Spelling = new(); public HashSet<string> Functions = new() { "case" }; public List<string> DdlNames = new(), Aliases = new(); }
 
 static class Rewriter
 {
@@ -223,7 +223,7 @@ static class Rewriter
             if (x.K == K.Word && i + 1 < t.Count && t[i + 1].IsOp("(")) { res.Functions.Add(x.T.ToLowerInvariant()); continue; }
             if (!x.IsName) continue;
             var low = x.T.ToLowerInvariant();
-            if (i > 0 && t[i - 1].Is("AS")) res.Spelling[low] = x.T;
+            if (i > 0 && t[i - 1].Is("AS")) { res.Spelling[low] = x.T; res.Aliases.Add(x.T); }
             else res.Spelling.TryAdd(low, x.T);
         }
         res.Sql = Lexer.Emit(t);
@@ -375,9 +375,10 @@ static class Rewriter
                     break;
                 case "len": t[i] = new Tok(K.Word, "length"); break;
                 case "datalength": t[i] = new Tok(K.Word, "octet_length"); break;
+                case "char": case "nchar": t[i] = new Tok(K.Word, "chr"); break;
                 case "count":
                     if (close + 1 < t.Count && t[close + 1].Is("OVER")) break;
-                    t.Insert(close + 1, new Tok(K.Raw, "AS integer)"));
+                    t.InsertRange(close + 1, AsType("integer"));
                     t.InsertRange(i, new[] { new Tok(K.Word, "CAST"), new Tok(K.Op, "(") });
                     i += 2;
                     break;
@@ -404,13 +405,15 @@ static class Rewriter
                         {
                             repl.Add(new Tok(K.Word, "to_char")); repl.Add(new Tok(K.Op, "("));
                             repl.AddRange(expr);
-                            repl.Add(new Tok(K.Raw, ", '" + fmt.Replace("'", "''") + "')"));
+                            repl.Add(new Tok(K.Op, ","));
+                            repl.Add(new Tok(K.Str, fmt));
+                            repl.Add(new Tok(K.Op, ")"));
                         }
                         else
                         {
                             repl.Add(new Tok(K.Word, "CAST")); repl.Add(new Tok(K.Op, "("));
                             repl.AddRange(expr);
-                            repl.Add(new Tok(K.Raw, "AS " + type + ")"));
+                            repl.AddRange(AsType(type));
                         }
                         t.RemoveRange(i, close - i + 1);
                         t.InsertRange(i, repl);
@@ -451,6 +454,8 @@ static class Rewriter
     {
         if (t.Count > 1 && t[0].Is("INSERT") && !t[1].Is("INTO")) t.Insert(1, new Tok(K.Word, "INTO"));
         if (t.Count > 1 && t[0].Is("DELETE") && !t[1].Is("FROM")) t.Insert(1, new Tok(K.Word, "FROM"));
+        // SQL Server drops a table that a view reads (the view fails later); PostgreSQL needs CASCADE for that
+        if (t.Count > 2 && t[0].Is("DROP") && t[1].Is("TABLE", "VIEW")) t.Add(new Tok(K.Word, "CASCADE"));
         for (int i = 0; i < t.Count; i++)
         {
             if (t[i].Is("LIKE")) t[i] = new Tok(K.Word, "ILIKE");
@@ -461,6 +466,9 @@ static class Rewriter
                 t[i] = new Tok(K.Quoted, t[i].T);
         }
     }
+
+    // "AS type )", closing a CAST whose type is already PostgreSQL's.
+    public static Tok[] AsType(string type) => new[] { new Tok(K.Word, "AS"), new Tok(K.Raw, type), new Tok(K.Op, ")") };
 
     public static Tok Literal(object v)
     {

@@ -144,6 +144,7 @@ sealed class Runner
     {
         src = sql;
         vars = v;
+        if (Program.Trace) Console.WriteLine($"[{s.Database}] T-SQL: {sql}");
         try { foreach (var st in new Parser(Lexer.Lex(sql)).All()) Run(st); }
         catch (ReturnSignal r) { return r.Value; }
         return 0;
@@ -194,7 +195,7 @@ sealed class Runner
         var cast = new List<Tok> { new(K.Word, "CAST"), new(K.Op, "("), new(K.Op, "(") };
         cast.AddRange(expr);
         cast.Add(new Tok(K.Op, ")"));
-        cast.Add(new Tok(K.Raw, "AS " + type + ")"));
+        cast.AddRange(Rewriter.AsType(type));
         return Scalar(Select(cast));
     }
 
@@ -266,6 +267,7 @@ sealed class Runner
                 {
                     int k = f2 == "OR" ? 3 : 1;
                     if (t[k].Is("PROC", "PROCEDURE")) { CreateProc(t, k + 1); return; }
+                    if (t[k].Is("FUNCTION")) { CreateFunction(t, k + 1); return; }
                     if (f == "ALTER" && t[k].Is("VIEW")) t = new[] { new Tok(K.Word, "CREATE"), new Tok(K.Word, "OR"), new Tok(K.Word, "REPLACE") }.Concat(t.Skip(1)).ToList();
                     else if (f2 == "OR") t = new[] { new Tok(K.Word, "CREATE"), new Tok(K.Word, "OR"), new Tok(K.Word, "REPLACE") }.Concat(t.Skip(3)).ToList();
                     if (f == "ALTER" && f2 == "TABLE" && t.Skip(2).Any(x => x.Is("CHECK", "NOCHECK")) && t.Skip(2).Any(x => x.Is("CONSTRAINT")) && !t.Any(x => x.Is("ADD"))) return;
@@ -291,9 +293,12 @@ sealed class Runner
 
     void Execute(List<Tok> t)
     {
-        var rw = Rewriter.Rewrite(Subst(t));
+        t = Subst(t);
+        if (t[0].Is("INSERT", "UPDATE") && t.Any(x => x.K == K.Str && x.T == "")) EmptyToZero(t);
+        var rw = Rewriter.Rewrite(t);
         var res = s.Query(rw.Sql);
         if (rw.DdlNames.Count > 0) s.RememberNames(rw.DdlNames);
+        if (t[0].Is("CREATE") && t.Take(4).Any(x => x.Is("VIEW"))) s.RememberNames(rw.Aliases);
         if (res.Names.Count > 0)
         {
             var cols = res.Names.Select((n, i) => Col.ForResult(ColumnName(n, rw), res.Types[i], res.PgTypes[i], res.Rows, i)).ToList();
@@ -307,6 +312,33 @@ sealed class Runner
         bool count = cmd != 0 && !s.NoCount && res.Affected >= 0;
         s.RowCount = Math.Max(0, res.Affected);
         w.Done(DoneToken, count ? 0x10 : 0, cmd, count ? res.Affected : 0);
+    }
+
+    // SQL Server stores '' in an integer column as 0; PostgreSQL refuses it, so INSERT ... VALUES and UPDATE ... SET give 0 there.
+    void EmptyToZero(List<Tok> t)
+    {
+        int k = t[1].Is("INTO") ? 2 : 1;
+        while (k + 2 < t.Count && t[k + 1].IsOp(".")) k += 2;
+        var r = s.Query("SELECT attname::text FROM pg_attribute WHERE attrelid = to_regclass(@t) AND atttypid IN ('int2'::regtype, 'int4'::regtype, 'int8'::regtype)",
+            c => c.Parameters.AddWithValue("t", "\"" + t[k].T.ToLowerInvariant().Replace("\"", "\"\"") + "\""));
+        var ints = new HashSet<string>(r.Rows.Select(x => (string)x[0]));
+        void Zero(int i) { if (t[i].K == K.Str && t[i].T == "") t[i] = new Tok(K.Num, "0"); }
+        if (t[0].Is("UPDATE"))
+        {
+            for (int i = k + 3; i < t.Count; i++)
+                if (t[i].IsOp("=") && t[i - 1].IsName && ints.Contains(t[i - 1].T.ToLowerInvariant()) && i + 1 < t.Count) Zero(i + 1);
+            return;
+        }
+        if (k + 1 >= t.Count || !t[k + 1].IsOp("(")) return;
+        var cols = Rewriter.Args(t, k + 1, Rewriter.Close(t, k + 1)).Select(a => t[a.from].T.ToLowerInvariant()).ToList();
+        for (int i = Rewriter.Close(t, k + 1) + 1; i < t.Count; i++)
+            if (t[i].IsOp("(") && (t[i - 1].Is("VALUES") || t[i - 1].IsOp(",")))
+            {
+                var vals = Rewriter.Args(t, i, Rewriter.Close(t, i));
+                for (int j = 0; j < vals.Count && j < cols.Count; j++)
+                    if (ints.Contains(cols[j]) && vals[j].to - vals[j].from == 1) Zero(vals[j].from);
+                i = Rewriter.Close(t, i);
+            }
     }
 
     // PostgreSQL gives names in lower case: give them back as the query (or the table's DDL) spelled them; unnamed expressions have none.
@@ -453,6 +485,38 @@ sealed class Runner
         int status = new Runner(s, w, true).RunText((string)r.Rows[0][1], frame);
         foreach (var (pname, arg) in outs) arg.Value = frame.Get(pname);
         return status;
+    }
+
+    // A function whose body is one RETURN (an inline table function or a scalar expression) becomes a PostgreSQL SQL function.
+    void CreateFunction(List<Tok> t, int k)
+    {
+        while (k + 2 < t.Count && t[k + 1].IsOp(".")) k += 2;
+        var name = "\"" + t[k].T.ToLowerInvariant().Replace("\"", "\"\"") + "\"";
+        int close = Rewriter.Close(t, k + 1), i = close + 1;
+        var pars = new List<(string name, string type)>();
+        foreach (var (from, _) in Rewriter.Args(t, k + 1, close))
+            pars.Add((t[from].T, Rewriter.MapType(t, t[from + 1].Is("AS") ? from + 2 : from + 1, out _)));
+        bool table = t[i + 1].Is("TABLE");
+        var type = table ? null : Rewriter.MapType(t, i + 1, out _);
+        var body = t.Skip(t.FindIndex(i, x => x.Is("AS")) + 1).ToList();
+        if (body.Count > 1 && body[0].Is("BEGIN") && body[^1].Is("END")) body = body.GetRange(1, body.Count - 2);
+        if (body.Count < 2 || !body[0].Is("RETURN")) throw new SqlError(102, "The stand-in only takes functions whose body is a single RETURN.");
+        body.RemoveAt(0);
+        if (body[0].IsOp("(") && Rewriter.Close(body, 0) == body.Count - 1) body = body.GetRange(1, body.Count - 2);
+        string With(Func<int, string> arg) => Rewriter.Rewrite(body.Select(x =>
+        {
+            int n = x.K == K.Var ? pars.FindIndex(p => p.name.Equals(x.T, StringComparison.OrdinalIgnoreCase)) : -1;
+            return n < 0 ? x : new Tok(K.Raw, arg(n));
+        }).ToList()).Sql;
+        var sql = With(n => "$" + (n + 1));
+        if (table)
+        {
+            var r = s.Query($"SELECT * FROM ({With(n => $"CAST(NULL AS {pars[n].type})")}) q LIMIT 0");
+            type = "TABLE (" + string.Join(", ", r.Names.Select((c, j) => $"\"{c}\" {r.PgTypes[j]}")) + ")";
+        }
+        else sql = "SELECT " + sql;
+        s.Query($"DROP FUNCTION IF EXISTS {name}; CREATE FUNCTION {name}({string.Join(", ", pars.Select(p => p.type))}) RETURNS {type} LANGUAGE sql STABLE AS $tsql$ {sql} $tsql$");
+        w.Done(DoneToken, 0, 0, 0);
     }
 
     void CreateProc(List<Tok> t, int k)

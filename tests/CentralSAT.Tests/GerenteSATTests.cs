@@ -1,10 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using CentralSAT.Objetos;
 using CentralSAT.SAT;
 using CentralSAT.Suporte;
+using BrilaNex.SatFrame;
 using Xunit;
 
 namespace CentralSAT.Tests
@@ -12,16 +14,27 @@ namespace CentralSAT.Tests
     // GerenteSAT.TrataOperacao through the SAT device stand-in (stubs/SatDevice, mapped by CentralSAT.dll.config).
     public class GerenteSATTests
     {
-        private const string Venda =
-            "<?xml version=\"1.0\" encoding=\"UTF-8\"?><CFe><infCFe versaoDadosEnt=\"0.06\">" +
-            "<ide><CNPJ>12345678000195</CNPJ><signAC>SGR-SAT SISTEMA DE GESTAO E RETAGUARDA DO SAT</signAC><numeroCaixa>001</numeroCaixa></ide>" +
-            "<emit><CNPJ>14200166000166</CNPJ><IE>111111111111</IE><indRatISSQN>N</indRatISSQN></emit><dest />" +
-            "<det nItem=\"1\"><prod><cProd>001</cProd><xProd>CANETA</xProd><NCM>96081000</NCM><CFOP>5102</CFOP><uCom>UN</uCom>" +
-            "<qCom>2.5000</qCom><vUnCom>3.33</vUnCom><indRegra>A</indRegra><vDesc>0.50</vDesc></prod>" +
-            "<imposto><vItem12741>1.20</vItem12741><ICMS><ICMS00><Orig>0</Orig><CST>00</CST><pICMS>18.00</pICMS></ICMS00></ICMS>" +
-            "<PIS><PISAliq><CST>01</CST><vBC>7.83</vBC><pPIS>0.0165</pPIS></PISAliq></PIS>" +
-            "<COFINS><COFINSAliq><CST>01</CST><vBC>7.83</vBC><pCOFINS>0.0760</pCOFINS></COFINSAliq></COFINS></imposto></det>" +
-            "<total /><pgto><MP><cMP>01</cMP><vMP>10.00</vMP></MP></pgto></infCFe></CFe>";
+        // The sale CF-e as BrilaNex's SatXML builds it (Versao007, as CupomFiscalFactory sets it).
+        private static SatModel NovaVenda()
+        {
+            return new SatModel(EnumVersaoSat.Versao007)
+            {
+                IdentificacaoEValoresSat = new IdentificacaoValoresSat { CnpjEmpresaDesenvolvedora = "12345678000195", AssinaturaAplicativoComercial = "SGR-SAT SISTEMA DE GESTAO E RETAGUARDA DO SAT", NumeroCaixa = "001" },
+                InfoEmitente = new InfoEmitente { NumCpfCnpj = "14200166000166", NumInscricaoEstadual = "111111111111", RateioDescontoIssqn = "N", CodigoRegimeTributario = "3" },
+                InfoDestinatario = new InfoDestinatario { NumCpfCnpj = "" },
+                ItensSat = new List<InfoItem> { new InfoItem { CodProduto = "001", Descricao = "CANETA", Ncm = "96081000", Cfop = "5102", UnidadeVenda = "UN",
+                    QuantAtendida = 2.5m, ValorLiquido = 3.33m, RegraCalculo = "A", ValorDesconto = 0.50m, ValorAproximadoTributos = 1.20m, CstICMS = "00", AliqICMS = 18m,
+                    CstPIS = "01", ValorBasePis = 7.83m, AliqPIS = 0.0165m, CstCOFINS = "01", ValorBaseCOFINS = 7.83m, AliqCOFINS = 0.0760m } },
+                PagamentosSat = new List<PagamentosSat> { new PagamentosSat { CodMeioPagto = "01", Valor = 10m } }
+            };
+        }
+
+        private static string Xml(SatModel venda)
+        {
+            SatXML satXML = new SatXML(venda);
+            satXML.ProcessarXmlSat();
+            return satXML.GetXML();
+        }
 
         private static ObGestor NovoGestor(string operacao, string xml, string numeroAtivacao = "12345678", int sistema = 2)
         {
@@ -64,7 +77,7 @@ namespace CentralSAT.Tests
         [Fact]
         public void EnviaECancelaCupom()
         {
-            ObRequisicao venda = Executa(NovoGestor("1", Venda, sistema: 1));
+            ObRequisicao venda = Executa(NovoGestor("1", Xml(NovaVenda()), sistema: 1));
             Assert.Equal("06000", venda.CodigoRetorno);
             Cortes cortes = new Cortes(venda.XmlResposta);
             string chave = cortes.ExtraiDado2("<infCFe Id=\"", "\"");
@@ -79,6 +92,17 @@ namespace CentralSAT.Tests
             Assert.Equal("07000", cancelamento.CodigoRetorno);
             Assert.Equal(venda.NumeroCupom + 1, cancelamento.NumeroCupom);
             Assert.Contains("chCanc=\"" + chave + "\"", cancelamento.XmlResposta);
+        }
+
+        [Fact]
+        public void VendaSemPagamentoERecusadaPeloXSD()
+        {
+            // No payment makes SatXML write an empty <pgto>; the schema refuses it before the device is called.
+            SatModel venda = NovaVenda();
+            venda.PagamentosSat.Clear();
+            VerificadorXML verificador = new VerificadorXML();
+            Assert.True(verificador.VerificarXMLEnvio(Xml(venda)));
+            Assert.StartsWith("Falha nos dados do cupom: ", verificador.MsgFalhaValidacao);
         }
 
         [Fact]

@@ -73,12 +73,11 @@ namespace CentralSAT.DataBase
         }
 
         /// <summary>
-        /// Passes status 0, which is the same value the pending query selects, so this write leaves
-        /// the row still matching that query.
+        /// Status 1 takes the row out of the pending query while it runs.
         /// </summary>
         public bool defineStatusExecucao(ObGestor gestor, ObRequisicao obr)
         {
-            return AlteraStatusCupom(0, gestor, obr);
+            return AlteraStatusCupom(1, gestor, obr);
         }
 
         public bool defineStatusExcluidoGestao(ObGestor gestor, ObRequisicao obr)

@@ -30,7 +30,7 @@ namespace CentralSAT.Objetos
 
         public ObRequisicao obRequisicao;
         public FactoryComSAT fcomSAT;
-        public bool ExecutaVerificacaoconf = false;
+        public static bool ExecutaVerificacaoconf = true;
 
         public string strConfiguracaoGeral;
         public string strConfiguracaoEmitente;
@@ -101,7 +101,7 @@ namespace CentralSAT.Objetos
                 }
 
                 // The flag is cleared before the check, so the tables are checked at most once per
-                // true setting, even if the check fails.
+                // process, even if the check fails.
                 if (ExecutaVerificacaoconf && !Parametros.FalhaConexaoWebApi)
                 {
                     ExecutaVerificacaoconf = false;
@@ -204,9 +204,6 @@ namespace CentralSAT.Objetos
                         ConfiguracaoEmitente.Telefone = obEmitenteSistema.Telefone;
                         String JSON = Funcoes.EncodeJSON(ConfiguracaoEmitente);
                         ConfiguracaoFactory.atualizaConfiguracaoEmitente(Funcoes.EncodeJSON(ConfiguracaoEmitente), this);
-                        // Parametros.ConfiguracaoSAT is replaced here by the issuer object. Until
-                        // now it held the decoded general settings.
-                        Parametros.ConfiguracaoSAT = ConfiguracaoEmitente;
                     }
                 }
             }
