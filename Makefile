@@ -11,4 +11,13 @@ test: build
 	bash stubs/SqlServer/start.sh
 	xvfb-run -a dotnet test Sistema.slnx --no-build
 
-.PHONY: build test
+# the ERP schema and seed (003_BrilaNex/Banco/Ixvinia2003.sql) in a new database Ixvinia2003 on the SQL Server stand-in
+db:
+	bash stubs/SqlServer/start.sh script=003_BrilaNex/Banco/Ixvinia2003.sql database=Ixvinia2003
+
+# BrilaNex on the stand-ins (first time: make db)
+start: build
+	bash stubs/SqlServer/start.sh
+	cd 003_BrilaNex/bin/Debug/net48 && ./BrilaNex BrilaNex.exe
+
+.PHONY: build test db start

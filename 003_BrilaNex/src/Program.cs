@@ -4,6 +4,7 @@ using System;
 using System.Windows.Forms;
 using System.Threading;
 using System.Diagnostics;
+using System.Runtime.InteropServices;
 using CentralSAT.Relatorio;
 using CentralSAT.Objetos;
 using CentralSAT.SAT;
@@ -16,12 +17,19 @@ namespace BrilaNex
         private static Thread ThreadSAT;
         private static Thread ThreadInterSAT;
 
+        // Under Mono, Windows Forms draws through Xlib; the worker threads open message boxes and the
+        // alert window too, so Xlib must be made thread-safe before its first use.
+        [DllImport("libX11")]
+        private static extern int XInitThreads();
+
         /// <summary>
         /// Ponto de entrada principal para o aplicativo.
         /// </summary>
         [STAThread]
         static void Main()
         {
+            if (Environment.OSVersion.Platform == PlatformID.Unix)
+                XInitThreads();
             if (ExisteProcesso())
             {
                 MessageBox.Show("Esse programa já está em execução.", "Informação Central SAT", MessageBoxButtons.OK, MessageBoxIcon.Warning);

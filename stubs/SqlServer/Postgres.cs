@@ -92,6 +92,15 @@ sealed partial class Session
         }
     }
 
+    // DROP DATABASE: the pooled connections to it are closed first, and its next use prepares it again.
+    public void DropDatabase(string db, bool ifExists)
+    {
+        db = db.ToLowerInvariant();
+        lock (Lock) { Ready.Remove(db); Names.Remove(db); }
+        NpgsqlConnection.ClearPool(new NpgsqlConnection(ConnString(db)));
+        Query($"DROP DATABASE {(ifExists ? "IF EXISTS " : "")}\"{db.Replace("\"", "\"\"")}\" WITH (FORCE)");
+    }
+
     public void SetDateFormat(string lang)
     {
         var l = (lang ?? "").ToLowerInvariant();

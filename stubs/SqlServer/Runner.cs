@@ -274,6 +274,7 @@ sealed class Runner
                     break;
                 }
             case "DROP":
+                if (f2 == "DATABASE") { s.DropDatabase(t[^1].T, t.Count > 3 && t[2].Is("IF")); w.Done(DoneToken, 0, 0, 0); return; }
                 if (f2 is "PROC" or "PROCEDURE")
                 {
                     bool ifExists = t.Count > 3 && t[2].Is("IF");

@@ -1,5 +1,6 @@
 #!/bin/bash
 # Starts PostgreSQL and the SQL Server stand-in (TDS on 127.0.0.1); safe to run again when both are up.
+# With arguments script=FILE database=NAME it then loads that T-SQL script into a new database NAME.
 set -e
 DIR="$(cd "$(dirname "$0")" && pwd)"
 setting() { grep -E "^$1=" "$DIR/SqlServer.settings" | head -1 | cut -d= -f2-; }
@@ -13,12 +14,15 @@ for i in $(seq 30); do pg_isready -q -h 127.0.0.1 && break; sleep 1; done
 su postgres -c "psql -qtAc \"SELECT 1 FROM pg_roles WHERE rolname = '$PGUSER_'\"" | grep -q 1 \
   || su postgres -c "psql -qc \"CREATE ROLE $PGUSER_ LOGIN SUPERUSER PASSWORD '$PGPASS'\""
 
-if (exec 3<>"/dev/tcp/$LISTEN/$PORT") 2>/dev/null; then echo "SQL Server stand-in already listening on $LISTEN:$PORT"; exit 0; fi
 DLL="$DIR/bin/Release/net10.0/SqlServer.dll"
-dotnet build -c Release -v q -nologo "$DIR/SqlServer.csproj" >/dev/null
-nohup dotnet "$DLL" > "${SQLSERVER_LOG:-/tmp/sqlserver-standin.log}" 2>&1 &
-for i in $(seq 60); do
-  if (exec 3<>"/dev/tcp/$LISTEN/$PORT") 2>/dev/null; then echo "SQL Server stand-in listening on $LISTEN:$PORT (pid $!)"; exit 0; fi
-  sleep 0.5
-done
-echo "SQL Server stand-in did not start; see ${SQLSERVER_LOG:-/tmp/sqlserver-standin.log}" >&2; exit 1
+listening() { (exec 3<>"/dev/tcp/$LISTEN/$PORT") 2>/dev/null; }
+if listening; then echo "SQL Server stand-in already listening on $LISTEN:$PORT"
+else
+  dotnet build -c Release -v q -nologo "$DIR/SqlServer.csproj" >/dev/null
+  nohup dotnet "$DLL" > "${SQLSERVER_LOG:-/tmp/sqlserver-standin.log}" 2>&1 &
+  for i in $(seq 60); do listening && break; sleep 0.5; done
+  listening || { echo "SQL Server stand-in did not start; see ${SQLSERVER_LOG:-/tmp/sqlserver-standin.log}" >&2; exit 1; }
+  echo "SQL Server stand-in listening on $LISTEN:$PORT (pid $!)"
+fi
+# arguments (script=FILE database=NAME) load a T-SQL script through it
+if [ $# -gt 0 ]; then dotnet "$DLL" "$@"; fi

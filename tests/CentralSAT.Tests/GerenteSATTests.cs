@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
-using System.Windows.Forms;
 using CentralSAT.Objetos;
 using CentralSAT.SAT;
 using CentralSAT.Suporte;
@@ -48,22 +46,10 @@ namespace CentralSAT.Tests
             return gestor;
         }
 
-        // The operations show a MessageBox on failure (code 10001, XSD, device codes); on an X display it is
-        // closed here so that a failure ends the test instead of waiting for a click.
+        // The operations show a MessageBox on failure (code 10001, XSD, device codes).
         private static bool Trata(ObGestor gestor)
         {
-            using (new System.Threading.Timer(_ => FechaDialogos(), null, 200, 200))
-                return new GerenteSAT(gestor).TrataOperacao();
-        }
-
-        private static void FechaDialogos()
-        {
-            try
-            {
-                foreach (Form f in Application.OpenForms.Cast<Form>().ToArray())
-                    f.BeginInvoke(new Action(f.Close));
-            }
-            catch (Exception) { }
+            return Dialogos.Fechando(() => new GerenteSAT(gestor).TrataOperacao());
         }
 
         private static ObRequisicao Executa(ObGestor gestor)

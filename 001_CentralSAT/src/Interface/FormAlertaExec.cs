@@ -51,7 +51,9 @@ namespace CentralSAT.Interface
         /// </summary>
         public void setMensagemAlerta(string msg, int etapa)
         {
-            txtMensagens.AppendText(msg + Environment.NewLine);
+            // Text is set rather than appended: AppendText scrolls the box, and under Mono a scroll
+            // from this pool thread can wait forever for an X event the UI thread has taken.
+            txtMensagens.Text += msg + Environment.NewLine;
             if (etapa >= 0)
                 pbEtapa.Value = Math.Min(etapa, pbEtapa.Maximum);
         }

@@ -34,7 +34,6 @@ namespace CentralSAT.Relatorio
             try
             {
                 XtraReport report = XtraReport.FromFile(Parametros.ModeloImpressao, true);
-                report.SaveLayoutToXml(@"C:\Servicos\CentralSATConf\Modelos\NovoModelo.xml");
                 GerenteDT gDT = new GerenteDT(gestor);
                 gDT.iniciar();
                 report.ShowPrintStatusDialog = false;

@@ -46,7 +46,7 @@ namespace CentralSAT.SAT
                     case 3:
                         gestor.SetMensagemAlert("OPERACAO: VERIFICA STATUS", 5);
                         gestor.log.write("OPERACAO: VERIFICA STATUS");
-                        retorno = new OpVerificaStatus(gestor).Executar();
+                        retorno = new OpVerificaStatus(gestor) { somenteTeste = false }.Executar();
                         break;
                     case 4:
                         gestor.SetMensagemAlert("OPERACAO: CONFIGURA REDE", 5);

@@ -124,9 +124,8 @@ namespace BrilaNex.Interface
 
             ObConfiguracaoRedeSAT ob = new ObConfiguracaoRedeSAT();
 
-            // SelectedText is the highlighted part of the edit text, not the chosen item, and for
-            // a drop-down list it does not come from the selected entry.
-            string tipoInterface = cbInterface.SelectedText;
+            // The SAT names the chosen entry "DHCP" or "IPFIX" (fixed IP).
+            string tipoInterface = cbInterface.SelectedIndex == 1 ? "IPFIX" : "DHCP";
             ob.tipoLan = tipoInterface;
 
             if (cbInterface.SelectedIndex == 1)

@@ -421,11 +421,12 @@ namespace BrilaNex.Interface
         }
 
         /// <summary>
-        /// Character 13 is Enter, the only way to start a search typed by the user.
+        /// Enter is the only way to start a search typed by the user. It is read on KeyDown, which
+        /// every runtime raises for a masked box; Mono's raises no KeyPress.
         /// </summary>
-        private void mtxtNumeroCupom_KeyPress(object sender, KeyPressEventArgs e)
+        private void mtxtNumeroCupom_KeyPress(object sender, KeyEventArgs e)
         {
-            if (e.KeyChar == (char)13)
+            if (e.KeyCode == Keys.Enter)
             {
                 buscaCupom();
             }
@@ -597,7 +598,7 @@ namespace BrilaNex.Interface
             this.mtxtNumeroCupom.PromptChar = ' ';
             this.mtxtNumeroCupom.Size = new System.Drawing.Size(100, 24);
             this.mtxtNumeroCupom.TabIndex = 5;
-            this.mtxtNumeroCupom.KeyPress += new System.Windows.Forms.KeyPressEventHandler(this.mtxtNumeroCupom_KeyPress);
+            this.mtxtNumeroCupom.KeyDown += new System.Windows.Forms.KeyEventHandler(this.mtxtNumeroCupom_KeyPress);
             // lbAviso
             this.lbAviso.AutoSize = true;
             this.lbAviso.Font = new System.Drawing.Font("Microsoft Sans Serif", 11.25F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ((byte)(0)));

@@ -86,12 +86,14 @@ namespace DevExpress.XtraReports.UI
         {
             using (var form = new Form { Text = "Visualização de impressão - " + report.Name, StartPosition = FormStartPosition.CenterScreen, Size = new Size(800, 600) })
             {
-                var texto = new TextBox { Multiline = true, ReadOnly = true, ScrollBars = ScrollBars.Both, WordWrap = false, Dock = DockStyle.Fill, Font = new Font(FontFamily.GenericMonospace, 9f), Text = report.Documento.Replace("\r\n", "\n").Replace("\n", "\r\n") };
+                // A label in a scrolling panel: a text box scrolls to its caret while its handle is
+                // made, which under Mono waits on X events that the main thread's loop takes.
+                var painel = new Panel { Dock = DockStyle.Fill, AutoScroll = true, BackColor = Color.White };
+                painel.Controls.Add(new Label { AutoSize = true, Font = new Font(FontFamily.GenericMonospace, 9f), Text = report.Documento });
                 var imprimir = new Button { Text = "Imprimir", Dock = DockStyle.Top };
                 imprimir.Click += delegate { Print(); form.Close(); };
-                form.Controls.Add(texto);
+                form.Controls.Add(painel);
                 form.Controls.Add(imprimir);
-                form.Shown += delegate { texto.Select(0, 0); };
                 form.ShowDialog();
             }
         }

@@ -59,12 +59,9 @@ namespace CentralSAT.SAT.Operacoes
             #endregion
 
 
-            gestor.obRequisicao.NumeroSessao = Funcoes.RandomNumber();
-
-            // The newly drawn number is passed both as this call's session and as the session
-            // being queried, so the query targets the number just generated rather than an earlier
-            // one.
-            if (gestor.fcomSAT.getConsultarNumeroSessao(gestor.obRequisicao.NumeroSessao, gestor.obRequisicao.NumeroSessao))
+            // The session queried is the one the request row carries; each attempt goes out on a
+            // newly drawn session of its own.
+            if (gestor.fcomSAT.getConsultarNumeroSessao(Funcoes.RandomNumber(), gestor.obRequisicao.NumeroSessao))
             {
                 #region [ VERIFICA RETORNO ]
                 switch (Convert.ToInt32(gestor.fcomSAT.retornoSAT.CodigoRetornoOperacao))

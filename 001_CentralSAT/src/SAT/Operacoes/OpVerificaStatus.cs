@@ -32,6 +32,10 @@ namespace CentralSAT.SAT.Operacoes
                         gestor.log.write("CONSULTANDO STATUS OPERACIONAL");
                         if (verificaStatusOperacional(0))
                         {
+                            // A request row records the operational status answer as its result.
+                            CentralSAT.Objetos.ProximaEtapa.defineRetorno(CentralSAT.Objetos.ProximaEtapa.SUCESSO_EMISSAO_CUPOM, this.gestor);
+                            gestor.obRequisicao.CodigoRetorno = gestor.fcomSAT.retornoSAT.CodigoRetornoOperacao;
+                            gestor.obRequisicao.MensagemRetorno = gestor.fcomSAT.retornoSAT.MensagemRetornoOperacao;
                             return true;
                         }
                     }

@@ -279,7 +279,7 @@ namespace BrilaNex.DataBase.CupomFiscal.Ixvinia2003
                     if (obnf != null && obnf.ObservacaoEntidade != null && obnf.ObservacaoEntidade.Length > 0)
                     {
                         gestor.log.write("GERANDO ENTIDADE da Observacao: " + obnf.ObservacaoEntidade);
-                        satModel.InfoDestinatario.RazaoSocial = obnf.ObservacaoEntidade.Replace("Cliente:", "");
+                        satModel.InfoDestinatario.RazaoSocial = obnf.ObservacaoEntidade.Replace("Cliente:", "").Trim();
                         satModel.InfoDestinatario.RazaoSocial = satModel.InfoDestinatario.RazaoSocial.Replace("ç", "c").Replace("Ç", "C");
                     }
 
