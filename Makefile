@@ -18,6 +18,6 @@ db:
 # BrilaNex on the stand-ins (first time: make db)
 start: build
 	bash stubs/SqlServer/start.sh
-	cd 003_BrilaNex/bin/Debug/net48 && ./BrilaNex BrilaNex.exe
+	cd 003_BrilaNex/bin/Debug/net48 && FONTCONFIG_FILE=$$PWD/fonts.conf ./BrilaNex BrilaNex.exe
 
 .PHONY: build test db start

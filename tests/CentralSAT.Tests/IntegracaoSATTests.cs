@@ -18,9 +18,14 @@ namespace CentralSAT.Tests
     public class IntegracaoSATTests
     {
         private const string Banco = "BrilaNexTestes";
-        private readonly string spool = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "spool");
+        internal static readonly string spool = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "spool");
 
         public IntegracaoSATTests()
+        {
+            Recarrega();
+        }
+
+        internal static void Recarrega()
         {
             // As the program starts: from its folder, with its Parametros.ini (here on a database of the tests).
             Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
@@ -38,7 +43,7 @@ namespace CentralSAT.Tests
             if (Directory.Exists(spool)) Directory.Delete(spool, true);
         }
 
-        private static DataTable Consulta(string sql, params object[] valores)
+        internal static DataTable Consulta(string sql, params object[] valores)
         {
             using (var cn = new SqlConnection("Data Source=" + Parametros.EnderecoBanco + ";Initial Catalog=" + Banco + ";User ID=sa;Password=sa"))
             using (var cmd = new SqlCommand(sql, cn))
@@ -51,7 +56,7 @@ namespace CentralSAT.Tests
         }
 
         // B3 as the program's first pass does it; then the user turns off the print preview and the alert window.
-        private static void Inicia()
+        internal static void Inicia()
         {
             var gestor = new ObGestor();
             Assert.True(gestor.inicializar());
@@ -62,7 +67,7 @@ namespace CentralSAT.Tests
         }
 
         // One pass of the integration on its own thread while the device worker passes, as ThreadInterSAT and ThreadSAT do.
-        private static void Processa()
+        internal static void Processa()
         {
             Assert.True(Dialogos.Fechando(() =>
             {
