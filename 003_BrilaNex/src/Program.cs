@@ -160,7 +160,8 @@ namespace BrilaNex
         {
             try
             {
-                return Funcoes.GetValueInt(Parametros.ConfiguracaoSAT.TempoEspera) > 0 ? Funcoes.GetValueInt(Parametros.ConfiguracaoSAT.TempoEspera) : 1000;
+                int tempo = Funcoes.GetValueInt(Parametros.ConfiguracaoSAT.TempoEspera);
+                return tempo > 0 ? tempo : 1000;
             }
             catch (Exception)
             {

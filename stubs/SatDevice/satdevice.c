@@ -195,6 +195,19 @@ static void assinatura(emissao *e)
     free(b.p);
 }
 
+/* the buyer's CNPJ or CPF (from dest, if any), the access key and the QR signature */
+static void identifica(emissao *e, const char *cnpj, const char *dest, const char *fim)
+{
+    e->doc[0] = 0;
+    if (dest) {
+        texto(dest, depois(dest, fim, "dest"), "CNPJ", e->doc, sizeof e->doc);
+        if (!e->doc[0])
+            texto(dest, depois(dest, fim, "dest"), "CPF", e->doc, sizeof e->doc);
+    }
+    chave(e, cnpj);
+    assinatura(e);
+}
+
 static void ide(buf *o, const emissao *e, int comAmbiente)
 {
     bprintf(o, "<cUF>%d</cUF><cNF>%s</cNF><mod>59</mod><nserieSAT>%s</nserieSAT><nCFe>%06d</nCFe><dEmi>%s</dEmi><hEmi>%s</hEmi><cDV>%c</cDV>",
@@ -234,14 +247,7 @@ static int venda(const char *x, buf *o, emissao *e)
     if (pago < e->vCFe)
         return 10;
     texto(emit, fim, "CNPJ", cnpj, sizeof cnpj);
-    e->doc[0] = 0;
-    if (dest) {
-        texto(dest, depois(dest, fim, "dest"), "CNPJ", e->doc, sizeof e->doc);
-        if (!e->doc[0])
-            texto(dest, depois(dest, fim, "dest"), "CPF", e->doc, sizeof e->doc);
-    }
-    chave(e, cnpj);
-    assinatura(e);
+    identifica(e, cnpj, dest, fim);
 
     q = abre(p, fim, "infCFe");
     ate(o, &p, q);
@@ -303,14 +309,7 @@ static void cancelamento(const char *x, const char *ch, buf *o, emissao *e)
     texto(v, vf, "dEmi", dEmi, sizeof dEmi);
     texto(v, vf, "hEmi", hEmi, sizeof hEmi);
     e->vCFe = num(abre(v, vf, "total"), vf, "vCFe", 2);
-    e->doc[0] = 0;
-    if (dest) {
-        texto(dest, depois(dest, vf, "dest"), "CNPJ", e->doc, sizeof e->doc);
-        if (!e->doc[0])
-            texto(dest, depois(dest, vf, "dest"), "CPF", e->doc, sizeof e->doc);
-    }
-    chave(e, cnpj);
-    assinatura(e);
+    identifica(e, cnpj, dest, vf);
 
     q = abre(p, fim, "infCFe");
     ate(o, &p, q);

@@ -18,13 +18,27 @@ namespace BrilaNex.Interface
             FormBorderStyle = FormBorderStyle.FixedSingle;
             MaximizeBox = false;
 
+            MostraPrincipal();
+        }
+
+        /// <summary>
+        /// Puts a screen in the window and sizes the window to it.
+        /// </summary>
+        public void MostraTela(UserControl tela)
+        {
+            Controls.Clear();
+            Controls.Add(tela);
+            tela.BackColor = Parametros.isWebApi() ? SystemColors.ActiveCaption : SystemColors.GradientActiveCaption;
+            tela.Show();
+            MaximumSize = new Size(tela.Width + 15, tela.Height + 30);
+            Size = new Size(tela.Width + 15, tela.Height + 30);
+        }
+
+        public void MostraPrincipal()
+        {
             UCPrincipal uc = new UCPrincipal();
-            Controls.Add(uc);
-            uc.BackColor = Parametros.isWebApi() ? SystemColors.ActiveCaption : SystemColors.GradientActiveCaption;
+            MostraTela(uc);
             uc.lbTituloLog.Text = "Log de Execução: " + (Parametros.isWebApi() ? "Ixvinia Web" : (Parametros.TipoBanco == 0 ? "Ixvinia 2003" : "Ixvinia 2003 Fb"));
-            uc.Show();
-            MaximumSize = new Size(uc.Width + 15, uc.Height + 30);
-            Size = new Size(uc.Width + 15, uc.Height + 30);
         }
     }
 }

@@ -1,4 +1,3 @@
-using CentralSAT.Suporte;
 using System;
 using System.Drawing;
 using System.Windows.Forms;
@@ -24,25 +23,12 @@ namespace BrilaNex.Interface
 
         private void btnVoltar_Click(object sender, EventArgs e)
         {
-            UCPrincipal uc = new UCPrincipal();
-            MostraTela(uc);
-            uc.lbTituloLog.Text = "Log de Execução: " + (Parametros.isWebApi() ? "Ixvinia Web" : (Parametros.TipoBanco == 0 ? "Ixvinia 2003" : "Ixvinia 2003 Fb"));
+            ((FormBrilaNex)this.Parent).MostraPrincipal();
         }
 
         private void btnImpressoraUsuario_Click(object sender, EventArgs e)
         {
-            MostraTela(new UCImpressoraUsuario());
-        }
-
-        private void MostraTela(UserControl tela)
-        {
-            FormBrilaNex form = (FormBrilaNex)this.Parent;
-            form.Controls.Clear();
-            form.Controls.Add(tela);
-            tela.BackColor = Parametros.isWebApi() ? SystemColors.ActiveCaption : SystemColors.GradientActiveCaption;
-            tela.Show();
-            form.MaximumSize = new Size(tela.Width + 15, tela.Height + 30);
-            form.Size = new Size(tela.Width + 15, tela.Height + 30);
+            ((FormBrilaNex)this.Parent).MostraTela(new UCImpressoraUsuario());
         }
 
         private void InitializeComponent()

@@ -100,13 +100,7 @@ namespace BrilaNex.Interface
         private void MostraTela(UserControl tela)
         {
             timerLog.Enabled = false;
-            FormBrilaNex form = (FormBrilaNex)this.Parent;
-            form.Controls.Clear();
-            form.Controls.Add(tela);
-            tela.BackColor = Parametros.isWebApi() ? SystemColors.ActiveCaption : SystemColors.GradientActiveCaption;
-            tela.Show();
-            form.MaximumSize = new Size(tela.Width + 15, tela.Height + 30);
-            form.Size = new Size(tela.Width + 15, tela.Height + 30);
+            ((FormBrilaNex)this.Parent).MostraTela(tela);
         }
 
         private void InitializeComponent()
