@@ -9,6 +9,7 @@ build:
 
 test: build
 	bash stubs/SqlServer/start.sh
+	bash stubs/NFeService/start.sh
 	xvfb-run -a dotnet test Sistema.slnx --no-build
 
 # the ERP schema and seed (003_BrilaNex/Banco/Ixvinia2003.sql) in a new database Ixvinia2003 on the SQL Server stand-in
@@ -20,4 +21,9 @@ start: build
 	bash stubs/SqlServer/start.sh
 	cd 003_BrilaNex/bin/Debug/net48 && FONTCONFIG_FILE=$$PWD/fonts.conf ./BrilaNex BrilaNex.exe
 
-.PHONY: build test db start
+# the ServiceNFe example (examples/ExemploNFe) against the NFe service stand-in
+nfe: build
+	bash stubs/NFeService/start.sh
+	cd examples/ExemploNFe/bin/Debug/net48 && mono ExemploNFe.exe
+
+.PHONY: build test db start nfe
