@@ -163,7 +163,7 @@ namespace FrameworkMVC.Controllers
 
             var testePSat = new SatXML(aux);
             testePSat.ProcessarXmlSat();
-            testePSat.Salvar(@"c:\testeSat.Xml");
+            testePSat.Salvar(System.IO.Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, System.Configuration.ConfigurationManager.AppSettings["ArquivoXmlSat"] ?? @"c:\testeSat.Xml"));
 
         }
     }
