@@ -9,6 +9,10 @@ build:
 
 test: build
 	bash stubs/SqlServer/start.sh
+	bash 002_FrameworkMVC/web.sh stop
+	cd 002_FrameworkMVC && npm install --no-audit --no-fund
+	$(MAKE) webdb
+	bash 002_FrameworkMVC/web.sh
 	xvfb-run -a dotnet test Sistema.slnx --no-build
 
 # the ERP schema and seed (003_BrilaNex/Banco/Ixvinia2003.sql) in a new database Ixvinia2003 on the SQL Server stand-in
@@ -20,4 +24,16 @@ start: build
 	bash stubs/SqlServer/start.sh
 	cd 003_BrilaNex/bin/Debug/net48 && FONTCONFIG_FILE=$$PWD/fonts.conf ./BrilaNex BrilaNex.exe
 
-.PHONY: build test db start
+# FrameworkMVC site: builds it, installs its front-end libraries (npm), starts PostgreSQL, the SQL Server stand-in and the
+# site (fastcgi-mono-server4 behind nginx, ports in 002_FrameworkMVC/web.settings); safe to run again. First time: make webdb
+web:
+	dotnet build 002_FrameworkMVC/FrameworkMVC.csproj
+	cd 002_FrameworkMVC && npm install --no-audit --no-fund
+	bash stubs/SqlServer/start.sh
+	bash 002_FrameworkMVC/web.sh
+
+# the framework database (002_FrameworkMVC/Banco/FrameworkMVC.sql) in a new database FrameworkMVC on the SQL Server stand-in
+webdb:
+	bash stubs/SqlServer/start.sh script=002_FrameworkMVC/Banco/FrameworkMVC.sql database=FrameworkMVC
+
+.PHONY: build test db start web webdb

@@ -3,7 +3,7 @@ using System.Web.Mvc;
 
 namespace FrameworkMVC
 {
-    public class CustomViewEngine : WebFormViewEngine
+    public class CustomViewEngine : RazorViewEngine
     {
         public CustomViewEngine()
         {

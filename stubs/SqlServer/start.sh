@@ -25,4 +25,5 @@ else
   echo "SQL Server stand-in listening on $LISTEN:$PORT (pid $!)"
 fi
 # arguments (script=FILE database=NAME) load a T-SQL script through it
-if [ $# -gt 0 ]; then dotnet "$DLL" "$@"; fi
+# (a stand-in started from another checkout leaves this one's DLL unbuilt)
+if [ $# -gt 0 ]; then [ -f "$DLL" ] || dotnet build -c Release -v q -nologo "$DIR/SqlServer.csproj" >/dev/null; dotnet "$DLL" "$@"; fi

@@ -66,7 +66,7 @@ namespace FrameworkMVC.Code
 			// With no resolver, the XML load does not fetch external DTDs or entities.
 			doc.XmlResolver = null;
 
-			var arquivoHibernate = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Configs\\hibernate.cfg.xml");
+			var arquivoHibernate = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Configs/hibernate.cfg.xml");
 			doc.Load(arquivoHibernate);//Caminho projeto: "Framework/MVC/Global/Configs"
 
 			var reader = new XmlNodeReader(doc);
@@ -99,7 +99,7 @@ namespace FrameworkMVC.Code
 			XmlDocument doc = new XmlDocument();
 			doc.XmlResolver = null;
 
-			var arquivoHibernate = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Configs\\hibernate.cfg.xml");
+			var arquivoHibernate = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Configs/hibernate.cfg.xml");
 			doc.Load(arquivoHibernate);//Caminho projeto: "Framework/MVC/Global/Configs"
 
 			var reader = new XmlNodeReader(doc);
@@ -121,7 +121,7 @@ namespace FrameworkMVC.Code
 			XmlDocument doc = new XmlDocument();
 			doc.XmlResolver = null;
 
-			var arquivoHibernate = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Configs\\hibernate.cfg.xml");
+			var arquivoHibernate = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Configs/hibernate.cfg.xml");
 			doc.Load(arquivoHibernate);//Caminho projeto: "Framework/MVC/Global/Configs"
 			var reader = new XmlNodeReader(doc);
 

@@ -10,9 +10,6 @@ namespace FrameworkMVC.Code
     {
         public override void OnException(ExceptionContext filterContext)
         {
-            if (filterContext.Result == null)
-                return;
-
             if (filterContext.Exception is IxviniaWebValidationException && filterContext.HttpContext.Request.IsAjaxRequest())
             {
                 filterContext.HttpContext.Response.Clear();

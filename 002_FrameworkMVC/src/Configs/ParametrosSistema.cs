@@ -67,8 +67,8 @@ namespace FrameworkMVC.Configs
             GravarLogUsuario = false;
             MasterPagePadrao = "~/Views/Shared/FormularioDinamico.cshtml";
             MasterPageDetailPadrao = "~/Views/Shared/Base.cshtml";
-            MasterPageConsultaPadrao = "~/Views/shared/ConsultaSimples.cshtml";
-            PaginaLogin = "~/Views/shared/Login.cshtml";
+            MasterPageConsultaPadrao = "~/Views/Shared/ConsultaSimples.cshtml";
+            PaginaLogin = "~/Views/Shared/Login.cshtml";
             MultiplasConexoes = false;
         }
     }

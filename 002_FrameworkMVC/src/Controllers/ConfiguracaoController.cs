@@ -408,7 +408,7 @@ namespace FrameworkMVC.Controllers
             try
             {
                 XmlSerializer serializer = new XmlSerializer(typeof(ConfiguracaoConexao), "");
-                string patch = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Configs\\ConfigConexao.xml");
+                string patch = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Configs/ConfigConexao.xml");
 
                 if (System.IO.File.Exists(patch))
                 {

@@ -1,0 +1,4 @@
+// tema das grids jqWidgets do framework
+function getTheme() {
+    return 'fresh';
+}
