@@ -15,6 +15,11 @@ if [ "$1" = stop ]; then
   for i in $(seq 20); do listening "$NGINX_PORT" || listening "$FASTCGI_PORT" || break; sleep 0.5; done
   exit 0
 fi
+# a build after the start (bin/ changed) restarts the ASP.NET host, which then stops: start it again
+if [ -f "$RUN/fastcgi.pid" ] && [ "$SITE/bin/FrameworkMVC.dll" -nt "$RUN/fastcgi.pid" ]; then
+  kill "$(cat "$RUN/fastcgi.pid")" 2>/dev/null || true
+  for i in $(seq 20); do listening "$FASTCGI_PORT" || break; sleep 0.5; done
+fi
 if ! listening "$FASTCGI_PORT"; then
   cd "$SITE"
   MONO_IOMAP=all LANG=pt_BR.UTF-8 nohup fastcgi-mono-server4 /applications=/:"$SITE"/ /socket=tcp:"$LISTEN":"$FASTCGI_PORT" \

@@ -134,3 +134,288 @@ INSERT INTO fwConexaoBanco (IdConexao, Nome, Servidor, BancoDados, Usuario, Senh
 GO
 INSERT INTO tbConfiguracaoGeral (ServerIxvinia) VALUES ('127.0.0.1')
 GO
+
+-- form metadata: types of HTML object (the system ones are the standard buttons and the grid), forms defined in the
+-- database, their fields, keys, objects, commands (with parameters), master-detail links and triggers
+CREATE TABLE fwTipoObjetoHtml (
+  IdTipoObjetoHtml varchar(50) NOT NULL PRIMARY KEY,
+  Descricao varchar(100) NOT NULL,
+  Html varchar(max) NOT NULL,
+  TagHtml varchar(50) COLLATE Latin1_General_CI_AS NOT NULL,
+  FlagObjetoSistema bit NOT NULL DEFAULT 0,
+  FlagSuportaCampos bit NOT NULL DEFAULT 0)
+GO
+CREATE TABLE fwFormulario (
+  IdFormulario varchar(100) NOT NULL PRIMARY KEY,
+  Titulo varchar(200) NOT NULL,
+  Helper varchar(200) NULL,
+  TipoFormulario varchar(20) NOT NULL DEFAULT 'Cadastro',
+  TipoPesquisa varchar(20) NOT NULL DEFAULT 'BancoExterno',
+  RenderizacaoDados varchar(20) NOT NULL DEFAULT 'Grid',
+  ComandoSelect varchar(max) NULL,
+  ComandoInsert varchar(max) NULL,
+  ComandoUpdate varchar(max) NULL,
+  ComandoDelete varchar(max) NULL,
+  OrdemSelect varchar(200) NULL,
+  ExibirTitulo bit NOT NULL DEFAULT 1,
+  ExibirTituloLista bit NOT NULL DEFAULT 0,
+  FlagUtilizaTransacao bit NOT NULL DEFAULT 1,
+  FlagCarregaGridAutomaticamente bit NOT NULL DEFAULT 1,
+  FlagCarregaDetailAutomaticamente bit NOT NULL DEFAULT 1)
+GO
+CREATE TABLE fwCampoFormulario (
+  IdCampoFormulario int NOT NULL PRIMARY KEY,
+  IdFormulario varchar(100) NOT NULL REFERENCES fwFormulario (IdFormulario),
+  IdCampo varchar(100) NOT NULL,
+  TipoOrigem varchar(20) NOT NULL DEFAULT 'Campo',
+  CampoTabela varchar(100) NOT NULL,
+  CampoTabelaOriginal varchar(100) NULL,
+  Label varchar(100) NULL,
+  PosicaoLabel varchar(20) NOT NULL DEFAULT 'Acima',
+  Tamanho int NOT NULL DEFAULT 0,
+  PosicaoLinha int NOT NULL DEFAULT 0,
+  PosicaoColuna int NOT NULL DEFAULT 0,
+  TamanhoColuna int NOT NULL DEFAULT 0,
+  ValorInicial varchar(100) NULL,
+  ApenasLeitura bit NOT NULL DEFAULT 0,
+  ExibeGrid bit NOT NULL DEFAULT 0,
+  Visivel bit NOT NULL DEFAULT 1,
+  Requerido bit NOT NULL DEFAULT 0,
+  Mascara varchar(100) NULL,
+  MascaraGrid varchar(100) NULL,
+  Alias varchar(50) NULL,
+  CasasDecimais int NOT NULL DEFAULT 0,
+  GridPosicao int NOT NULL DEFAULT 0,
+  GridTamanho int NOT NULL DEFAULT 0,
+  FlagFiltro bit NOT NULL DEFAULT 0,
+  FlagSelecionadoPesquisaUnificada bit NOT NULL DEFAULT 0,
+  FlagMultiValue bit NOT NULL DEFAULT 0,
+  FlagParametro bit NOT NULL DEFAULT 0,
+  Link varchar(200) NULL,
+  ImagemLink varchar(200) NULL,
+  LocalRender varchar(30) NOT NULL DEFAULT 'CadastroConteudo',
+  Estilo varchar(200) NULL,
+  MascaraEspecifica varchar(30) NULL,
+  Tipo varchar(20) NOT NULL DEFAULT 'String',
+  CampoHtml varchar(30) NOT NULL DEFAULT 'TextBoxField',
+  FlagChave varchar(20) NOT NULL DEFAULT 'Nenhum',
+  IdFormularioPesquisa varchar(100) NULL,
+  SelectPesquisa varchar(max) NULL,
+  TipoPesquisaCampo varchar(20) NULL,
+  CampoDescricaoPesquisa varchar(100) NULL,
+  ParametrosPesquisa varchar(max) NULL,
+  ValoresPesquisa varchar(max) NULL)
+GO
+CREATE TABLE fwCampoChave (
+  IdCampoChave int NOT NULL PRIMARY KEY,
+  IdFormulario varchar(100) NOT NULL REFERENCES fwFormulario (IdFormulario),
+  IdCampoFormulario int NOT NULL REFERENCES fwCampoFormulario (IdCampoFormulario),
+  TipoChaveBanco varchar(30) NOT NULL DEFAULT 'Simples',
+  SelectSequencia varchar(max) NULL,
+  UpdateSequencia varchar(max) NULL,
+  InsertSequencia varchar(max) NULL)
+GO
+CREATE TABLE fwObjetoHtml (
+  IdObjetoHtml int NOT NULL PRIMARY KEY,
+  IdFormulario varchar(100) NOT NULL REFERENCES fwFormulario (IdFormulario),
+  IdObjeto varchar(100) NOT NULL,
+  IdHtml varchar(100) NOT NULL,
+  Label varchar(100) NULL,
+  Visivel bit NOT NULL DEFAULT 1,
+  ApenasLeitura bit NOT NULL DEFAULT 0,
+  PosicaoLinha int NOT NULL DEFAULT 0,
+  PosicaoColuna int NOT NULL DEFAULT 0,
+  TamanhoColuna int NOT NULL DEFAULT 0,
+  TamanhoLinha int NOT NULL DEFAULT 0,
+  ClasseCss varchar(100) NULL,
+  IdTipoObjetoHtml varchar(50) NOT NULL REFERENCES fwTipoObjetoHtml (IdTipoObjetoHtml),
+  IdFormularioRef varchar(100) NULL,
+  IdConsultaRef varchar(100) NULL,
+  ParametrosRef varchar(200) NULL,
+  Estilo varchar(200) NULL,
+  LocalRender varchar(30) NOT NULL DEFAULT 'CadastroConteudo',
+  FlagFormularioCshtml bit NOT NULL DEFAULT 0)
+GO
+CREATE TABLE fwEventoObjeto (
+  IdEvento int NOT NULL PRIMARY KEY,
+  IdFormulario varchar(100) NOT NULL REFERENCES fwFormulario (IdFormulario),
+  TipoEvento varchar(30) NOT NULL DEFAULT 'ObjetoHtml',
+  NomeEvento varchar(50) NOT NULL,
+  IdCampoFormulario int NULL REFERENCES fwCampoFormulario (IdCampoFormulario),
+  IdObjetoHtml int NULL REFERENCES fwObjetoHtml (IdObjetoHtml),
+  MetodoSistema varchar(max) NULL,
+  MetodoCliente varchar(max) NULL)
+GO
+CREATE TABLE fwComandoFormulario (
+  IdComandoFormulario int NOT NULL PRIMARY KEY,
+  IdFormulario varchar(100) NOT NULL REFERENCES fwFormulario (IdFormulario),
+  NomeComando varchar(100) NOT NULL,
+  ComandoSql varchar(max) NOT NULL,
+  DescricaoHelp varchar(200) NULL,
+  TipoComando varchar(20) NOT NULL DEFAULT 'Select',
+  TipoPesquisa varchar(20) NOT NULL DEFAULT 'BancoExterno',
+  FlagUtilizaTransacao bit NOT NULL DEFAULT 0,
+  OrdemSqlInicial varchar(200) NULL)
+GO
+CREATE TABLE fwComandoParametro (
+  IdComandoParametro int NOT NULL PRIMARY KEY,
+  IdComandoFormulario int NULL REFERENCES fwComandoFormulario (IdComandoFormulario),
+  NomeParametro varchar(100) NOT NULL,
+  TipoCampoBanco varchar(20) NOT NULL DEFAULT 'String')
+GO
+CREATE TABLE fwFormularioMasterDetail (
+  IdFormularioPai varchar(100) NOT NULL REFERENCES fwFormulario (IdFormulario),
+  IdFormularioDetail varchar(100) NOT NULL REFERENCES fwFormulario (IdFormulario),
+  ParametroPai varchar(100) NOT NULL,
+  ParametroDetail varchar(100) NOT NULL)
+GO
+CREATE TABLE fwTriggerFormulario (
+  IdTrigger varchar(100) NOT NULL PRIMARY KEY,
+  IdFormulario varchar(100) NOT NULL REFERENCES fwFormulario (IdFormulario),
+  Acao varchar(20) NOT NULL,
+  MomentoAcao varchar(20) NOT NULL,
+  ComandoSql varchar(max) NOT NULL,
+  Ordem int NOT NULL DEFAULT 0,
+  TipoMensagem varchar(20) NOT NULL DEFAULT 'Erro',
+  MensagemFormatada varchar(500) NULL,
+  FlagAtiva bit NOT NULL DEFAULT 1)
+GO
+
+-- the system objects every form gets (ServiceFormulario.ObterFormularioParaRenderizar) and the objects forms place
+INSERT INTO fwTipoObjetoHtml (IdTipoObjetoHtml, Descricao, Html, TagHtml, FlagObjetoSistema) VALUES ('BtnNovo', 'Botão Novo', '<button type=''button'' id=''@id'' class=''fwBotao @class''>@label</button>', 'BtnNovo', 1)
+INSERT INTO fwTipoObjetoHtml (IdTipoObjetoHtml, Descricao, Html, TagHtml, FlagObjetoSistema) VALUES ('BtnCancelar', 'Botão Cancelar', '<button type=''button'' id=''@id'' class=''fwBotao @class''>@label</button>', 'BtnCancelar', 1)
+INSERT INTO fwTipoObjetoHtml (IdTipoObjetoHtml, Descricao, Html, TagHtml, FlagObjetoSistema) VALUES ('BtnGravar', 'Botão Gravar', '<button type=''button'' id=''@id'' class=''fwBotao @class''>@label</button>', 'BtnGravar', 1)
+INSERT INTO fwTipoObjetoHtml (IdTipoObjetoHtml, Descricao, Html, TagHtml, FlagObjetoSistema) VALUES ('BtnGravarDuplicar', 'Botão Gravar e Duplicar', '<button type=''button'' id=''@id'' class=''fwBotao @class''>@label</button>', 'BtnGravarDuplicar', 1)
+INSERT INTO fwTipoObjetoHtml (IdTipoObjetoHtml, Descricao, Html, TagHtml, FlagObjetoSistema) VALUES ('BtnGravarNovo', 'Botão Gravar e Novo', '<button type=''button'' id=''@id'' class=''fwBotao @class''>@label</button>', 'BtnGravarNovo', 1)
+INSERT INTO fwTipoObjetoHtml (IdTipoObjetoHtml, Descricao, Html, TagHtml, FlagObjetoSistema) VALUES ('BtnExcluir', 'Botão Excluir', '<button type=''button'' id=''@id'' class=''fwBotao @class''>@label</button>', 'BtnExcluir', 1)
+INSERT INTO fwTipoObjetoHtml (IdTipoObjetoHtml, Descricao, Html, TagHtml, FlagObjetoSistema) VALUES ('BtnSelecionar', 'Botão Selecionar', '<button type=''button'' id=''@id'' class=''fwBotao @class''>@label</button>', 'BtnSelecionar', 1)
+INSERT INTO fwTipoObjetoHtml (IdTipoObjetoHtml, Descricao, Html, TagHtml, FlagObjetoSistema) VALUES ('jqxgrid', 'Grid do formulário', '<div id=''@id'' class=''fwGrid @class''></div>', 'jqxgrid', 1)
+INSERT INTO fwTipoObjetoHtml (IdTipoObjetoHtml, Descricao, Html, TagHtml, FlagObjetoSistema) VALUES ('button', 'Botão', '<button type=''button'' id=''@id'' class=''fwBotao @class''>@label</button>', 'button', 0)
+INSERT INTO fwTipoObjetoHtml (IdTipoObjetoHtml, Descricao, Html, TagHtml, FlagObjetoSistema, FlagSuportaCampos) VALUES ('formDetail', 'Formulário detalhe', '<div id=''@id'' class=''formDetail @class''>@camposEnvolvidos</div>', 'formDetail', 0, 1)
+GO
+
+-- the client's tables behind the seed forms (connection 0 is this database)
+CREATE TABLE tbCliente (
+  IdCliente int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+  Nome varchar(100) NOT NULL,
+  DataCadastro datetime NOT NULL,
+  Limite decimal(12,2) NULL,
+  Arquivo varbinary(max) NULL,
+  Arquivo_Nome varchar(200) NULL)
+GO
+CREATE TABLE tbPedido (
+  IdPedido int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+  IdCliente int NOT NULL REFERENCES tbCliente (IdCliente),
+  DataPedido datetime NOT NULL,
+  Observacao varchar(200) NULL)
+GO
+CREATE TABLE tbPedidoItem (
+  IdItem int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+  IdPedido int NOT NULL REFERENCES tbPedido (IdPedido),
+  Produto varchar(100) NOT NULL,
+  Quantidade decimal(12,2) NOT NULL,
+  Valor decimal(12,2) NOT NULL)
+GO
+CREATE TABLE tbCategoria (
+  IdCategoria int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+  Descricao varchar(100) NOT NULL)
+GO
+-- the form defined in a Razor view (Views/Formularios/Contato.cshtml)
+CREATE TABLE tbContato (
+  IdContato int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+  Nome varchar(100) NOT NULL,
+  Email varchar(100) NULL,
+  Telefone varchar(30) NULL)
+GO
+
+-- form Cliente: key by identity, required text and date, a decimal and a stored file; a trigger that refuses a credit
+-- limit above 100.000,00 and one that reports the record saved; two form commands and a button that runs one
+INSERT INTO fwFormulario (IdFormulario, Titulo, TipoFormulario, ComandoSelect, ComandoInsert, ComandoUpdate, ComandoDelete, OrdemSelect) VALUES ('Cliente', 'Clientes', 'Cadastro',
+  'SELECT IdCliente, Nome, DataCadastro, Limite, Arquivo, Arquivo_Nome FROM tbCliente /*%WHERE%*/',
+  'INSERT INTO tbCliente (Nome, DataCadastro, Limite, Arquivo, Arquivo_Nome) VALUES (@Nome, @DataCadastro, @Limite, @Arquivo, @Arquivo_Nome)',
+  'UPDATE tbCliente SET Nome = @Nome, DataCadastro = @DataCadastro, Limite = @Limite, Arquivo = ISNULL(@Arquivo, Arquivo), Arquivo_Nome = ISNULL(@Arquivo_Nome, Arquivo_Nome) WHERE IdCliente = @IdCliente',
+  'DELETE FROM tbCliente WHERE IdCliente = @IdCliente', 'IdCliente')
+INSERT INTO fwCampoFormulario (IdCampoFormulario, IdFormulario, IdCampo, CampoTabela, Label, Tipo, CampoHtml, PosicaoLinha, PosicaoColuna, TamanhoColuna, Tamanho, Requerido, ApenasLeitura, Visivel, ExibeGrid, GridPosicao, GridTamanho, ValorInicial, CasasDecimais)
+  VALUES (1, 'Cliente', 'IdCliente', 'IdCliente', 'Código', 'Inteiro', 'TextBoxField', 1, 1, 20, 10, 0, 1, 1, 1, 1, 10, NULL, 0)
+INSERT INTO fwCampoFormulario (IdCampoFormulario, IdFormulario, IdCampo, CampoTabela, Label, Tipo, CampoHtml, PosicaoLinha, PosicaoColuna, TamanhoColuna, Tamanho, Requerido, ApenasLeitura, Visivel, ExibeGrid, GridPosicao, GridTamanho, ValorInicial, CasasDecimais)
+  VALUES (2, 'Cliente', 'Nome', 'Nome', 'Nome', 'String', 'TextBoxField', 1, 2, 80, 100, 1, 0, 1, 1, 2, 40, NULL, 0)
+INSERT INTO fwCampoFormulario (IdCampoFormulario, IdFormulario, IdCampo, CampoTabela, Label, Tipo, CampoHtml, PosicaoLinha, PosicaoColuna, TamanhoColuna, Tamanho, Requerido, ApenasLeitura, Visivel, ExibeGrid, GridPosicao, GridTamanho, ValorInicial, CasasDecimais)
+  VALUES (3, 'Cliente', 'DataCadastro', 'DataCadastro', 'Data de cadastro', 'Date', 'TextBoxField', 2, 1, 30, 10, 1, 0, 1, 1, 3, 15, 'DataServer', 0)
+INSERT INTO fwCampoFormulario (IdCampoFormulario, IdFormulario, IdCampo, CampoTabela, Label, Tipo, CampoHtml, PosicaoLinha, PosicaoColuna, TamanhoColuna, Tamanho, Requerido, ApenasLeitura, Visivel, ExibeGrid, GridPosicao, GridTamanho, ValorInicial, CasasDecimais)
+  VALUES (4, 'Cliente', 'Limite', 'Limite', 'Limite de crédito', 'Decimal', 'TextBoxField', 2, 2, 30, 14, 0, 0, 1, 1, 4, 15, NULL, 2)
+INSERT INTO fwCampoFormulario (IdCampoFormulario, IdFormulario, IdCampo, CampoTabela, Label, Tipo, CampoHtml, PosicaoLinha, PosicaoColuna, TamanhoColuna, Tamanho, Requerido, ApenasLeitura, Visivel, ExibeGrid, GridPosicao, GridTamanho, ValorInicial, CasasDecimais)
+  VALUES (5, 'Cliente', 'Arquivo', 'Arquivo', 'Arquivo', 'Binario', 'FileField', 3, 1, 60, 0, 0, 0, 1, 0, 0, 0, NULL, 0)
+INSERT INTO fwCampoFormulario (IdCampoFormulario, IdFormulario, IdCampo, CampoTabela, Label, Tipo, CampoHtml, PosicaoLinha, PosicaoColuna, TamanhoColuna, Tamanho, Requerido, ApenasLeitura, Visivel, ExibeGrid, GridPosicao, GridTamanho, ValorInicial, CasasDecimais)
+  VALUES (6, 'Cliente', 'Arquivo_Nome', 'Arquivo_Nome', 'Nome do arquivo', 'String', 'TextBoxField', 3, 2, 40, 200, 0, 1, 1, 1, 5, 20, NULL, 0)
+INSERT INTO fwCampoChave (IdCampoChave, IdFormulario, IdCampoFormulario, TipoChaveBanco) VALUES (1, 'Cliente', 1, 'AutoIncremento')
+INSERT INTO fwObjetoHtml (IdObjetoHtml, IdFormulario, IdObjeto, IdHtml, Label, PosicaoLinha, PosicaoColuna, IdTipoObjetoHtml, LocalRender)
+  VALUES (1, 'Cliente', 'BtnAcimaLimite', 'BtnAcimaLimite', 'Clientes com limite acima de 1.000', 0, 1, 'button', 'PesquisaRodape')
+INSERT INTO fwEventoObjeto (IdEvento, IdFormulario, TipoEvento, NomeEvento, IdObjetoHtml, MetodoCliente) VALUES (1, 'Cliente', 'ObjetoHtml', 'click', 1,
+  'metodosServer.ExecutarComando(''Cliente'', ''ClientesAcimaLimite'', [''LimiteMinimo=1000''], function (dados) { utils.ShowMessage($.map(dados, function (c) { return c.Nome; }).join(''<br/>'') || ''Nenhum cliente'', ''Clientes com limite acima de 1.000''); });')
+INSERT INTO fwComandoFormulario (IdComandoFormulario, IdFormulario, NomeComando, ComandoSql, TipoComando, OrdemSqlInicial)
+  VALUES (1, 'Cliente', 'ClientesAcimaLimite', 'SELECT IdCliente, Nome, Limite FROM tbCliente WHERE Limite >= @LimiteMinimo', 'Select', 'Nome')
+INSERT INTO fwComandoParametro (IdComandoParametro, IdComandoFormulario, NomeParametro, TipoCampoBanco) VALUES (1, 1, 'LimiteMinimo', 'Decimal')
+INSERT INTO fwComandoFormulario (IdComandoFormulario, IdFormulario, NomeComando, ComandoSql, TipoComando, FlagUtilizaTransacao, OrdemSqlInicial)
+  VALUES (2, 'Cliente', 'DefinirLimite', 'UPDATE tbCliente SET Limite = @Limite WHERE IdCliente = @IdCliente', 'ExecucaoSql', 1, NULL)
+INSERT INTO fwComandoParametro (IdComandoParametro, IdComandoFormulario, NomeParametro, TipoCampoBanco) VALUES (2, 2, 'IdCliente', 'Inteiro')
+INSERT INTO fwComandoParametro (IdComandoParametro, IdComandoFormulario, NomeParametro, TipoCampoBanco) VALUES (3, 2, 'Limite', 'Decimal')
+INSERT INTO fwTriggerFormulario (IdTrigger, IdFormulario, Acao, MomentoAcao, ComandoSql, Ordem, TipoMensagem, MensagemFormatada)
+  VALUES ('tgCliente1', 'Cliente', 'InsertUpdate', 'Before', 'SELECT @Nome WHERE @Limite > 100000', 0, 'Erro', 'O limite de crédito do cliente {0} não pode passar de 100.000,00')
+INSERT INTO fwTriggerFormulario (IdTrigger, IdFormulario, Acao, MomentoAcao, ComandoSql, Ordem, TipoMensagem, MensagemFormatada)
+  VALUES ('tgCliente2', 'Cliente', 'Insert', 'After', 'SELECT Nome, IdCliente FROM tbCliente WHERE IdCliente = @IdCliente', 1, 'Aviso', 'Cliente {0} incluído com o código {1}')
+GO
+
+-- master-detail: Pedido (master) and PedidoItem (detail kept in the page until the master is saved: Offline)
+INSERT INTO fwFormulario (IdFormulario, Titulo, TipoFormulario, ComandoSelect, ComandoInsert, ComandoUpdate, ComandoDelete, OrdemSelect) VALUES ('Pedido', 'Pedidos', 'Cadastro',
+  'SELECT IdPedido, IdCliente, DataPedido, Observacao FROM tbPedido /*%WHERE%*/',
+  'INSERT INTO tbPedido (IdCliente, DataPedido, Observacao) VALUES (@IdCliente, @DataPedido, @Observacao)',
+  'UPDATE tbPedido SET IdCliente = @IdCliente, DataPedido = @DataPedido, Observacao = @Observacao WHERE IdPedido = @IdPedido',
+  'DELETE FROM tbPedido WHERE IdPedido = @IdPedido', 'IdPedido')
+INSERT INTO fwCampoFormulario (IdCampoFormulario, IdFormulario, IdCampo, CampoTabela, Label, Tipo, PosicaoLinha, PosicaoColuna, TamanhoColuna, Requerido, ApenasLeitura, ExibeGrid, GridPosicao, ValorInicial)
+  VALUES (11, 'Pedido', 'IdPedido', 'IdPedido', 'Pedido', 'Inteiro', 1, 1, 20, 0, 1, 1, 1, NULL)
+INSERT INTO fwCampoFormulario (IdCampoFormulario, IdFormulario, IdCampo, CampoTabela, Label, Tipo, PosicaoLinha, PosicaoColuna, TamanhoColuna, Requerido, ApenasLeitura, ExibeGrid, GridPosicao, ValorInicial)
+  VALUES (12, 'Pedido', 'IdCliente', 'IdCliente', 'Código do cliente', 'Inteiro', 1, 2, 20, 1, 0, 1, 2, NULL)
+INSERT INTO fwCampoFormulario (IdCampoFormulario, IdFormulario, IdCampo, CampoTabela, Label, Tipo, PosicaoLinha, PosicaoColuna, TamanhoColuna, Requerido, ApenasLeitura, ExibeGrid, GridPosicao, ValorInicial)
+  VALUES (13, 'Pedido', 'DataPedido', 'DataPedido', 'Data', 'Date', 1, 3, 30, 1, 0, 1, 3, 'DataServer')
+INSERT INTO fwCampoFormulario (IdCampoFormulario, IdFormulario, IdCampo, CampoTabela, Label, Tipo, PosicaoLinha, PosicaoColuna, TamanhoColuna, Requerido, ApenasLeitura, ExibeGrid, GridPosicao, ValorInicial)
+  VALUES (14, 'Pedido', 'Observacao', 'Observacao', 'Observação', 'String', 2, 1, 100, 0, 0, 1, 4, NULL)
+INSERT INTO fwCampoChave (IdCampoChave, IdFormulario, IdCampoFormulario, TipoChaveBanco) VALUES (11, 'Pedido', 11, 'AutoIncremento')
+INSERT INTO fwObjetoHtml (IdObjetoHtml, IdFormulario, IdObjeto, IdHtml, Label, PosicaoLinha, PosicaoColuna, TamanhoColuna, IdTipoObjetoHtml, IdFormularioRef, LocalRender)
+  VALUES (11, 'Pedido', 'ItensPedido', 'ItensPedido', 'Itens', 3, 1, 100, 'formDetail', 'PedidoItem', 'CadastroConteudo')
+INSERT INTO fwFormulario (IdFormulario, Titulo, TipoFormulario, ComandoSelect, ComandoInsert, ComandoUpdate, ComandoDelete, OrdemSelect) VALUES ('PedidoItem', 'Itens do pedido', 'Offline',
+  'SELECT IdItem, IdPedido, Produto, Quantidade, Valor FROM tbPedidoItem /*%WHERE%*/',
+  'INSERT INTO tbPedidoItem (IdPedido, Produto, Quantidade, Valor) VALUES (@IdPedido, @Produto, @Quantidade, @Valor)',
+  'UPDATE tbPedidoItem SET Produto = @Produto, Quantidade = @Quantidade, Valor = @Valor WHERE IdItem = @IdItem',
+  'DELETE FROM tbPedidoItem WHERE IdItem = @IdItem', 'IdItem')
+INSERT INTO fwCampoFormulario (IdCampoFormulario, IdFormulario, IdCampo, CampoTabela, Label, Tipo, PosicaoLinha, PosicaoColuna, TamanhoColuna, Requerido, Visivel, ExibeGrid, GridPosicao, FlagParametro, FlagFiltro, CasasDecimais)
+  VALUES (21, 'PedidoItem', 'IdItem', 'IdItem', 'Item', 'Inteiro', 1, 1, 10, 0, 0, 1, 1, 0, 0, 0)
+INSERT INTO fwCampoFormulario (IdCampoFormulario, IdFormulario, IdCampo, CampoTabela, Label, Tipo, PosicaoLinha, PosicaoColuna, TamanhoColuna, Requerido, Visivel, ExibeGrid, GridPosicao, FlagParametro, FlagFiltro, CasasDecimais)
+  VALUES (22, 'PedidoItem', 'IdPedido', 'IdPedido', 'Pedido', 'Inteiro', 1, 2, 10, 0, 0, 0, 0, 1, 1, 0)
+INSERT INTO fwCampoFormulario (IdCampoFormulario, IdFormulario, IdCampo, CampoTabela, Label, Tipo, PosicaoLinha, PosicaoColuna, TamanhoColuna, Requerido, Visivel, ExibeGrid, GridPosicao, FlagParametro, FlagFiltro, CasasDecimais)
+  VALUES (23, 'PedidoItem', 'Produto', 'Produto', 'Produto', 'String', 1, 3, 50, 1, 1, 1, 2, 0, 0, 0)
+INSERT INTO fwCampoFormulario (IdCampoFormulario, IdFormulario, IdCampo, CampoTabela, Label, Tipo, PosicaoLinha, PosicaoColuna, TamanhoColuna, Requerido, Visivel, ExibeGrid, GridPosicao, FlagParametro, FlagFiltro, CasasDecimais)
+  VALUES (24, 'PedidoItem', 'Quantidade', 'Quantidade', 'Quantidade', 'Decimal', 1, 4, 20, 1, 1, 1, 3, 0, 0, 2)
+INSERT INTO fwCampoFormulario (IdCampoFormulario, IdFormulario, IdCampo, CampoTabela, Label, Tipo, PosicaoLinha, PosicaoColuna, TamanhoColuna, Requerido, Visivel, ExibeGrid, GridPosicao, FlagParametro, FlagFiltro, CasasDecimais)
+  VALUES (25, 'PedidoItem', 'Valor', 'Valor', 'Valor', 'Decimal', 1, 5, 20, 1, 1, 1, 4, 0, 0, 2)
+INSERT INTO fwCampoChave (IdCampoChave, IdFormulario, IdCampoFormulario, TipoChaveBanco) VALUES (21, 'PedidoItem', 21, 'AutoIncremento')
+INSERT INTO fwFormularioMasterDetail (IdFormularioPai, IdFormularioDetail, ParametroPai, ParametroDetail) VALUES ('Pedido', 'PedidoItem', 'IdPedido', 'IdPedido')
+GO
+
+-- inline form: the grid itself is edited
+INSERT INTO fwFormulario (IdFormulario, Titulo, TipoFormulario, ComandoSelect, ComandoInsert, ComandoUpdate, ComandoDelete, OrdemSelect) VALUES ('Categoria', 'Categorias', 'Inline',
+  'SELECT IdCategoria, Descricao FROM tbCategoria /*%WHERE%*/',
+  'INSERT INTO tbCategoria (Descricao) VALUES (@Descricao)',
+  'UPDATE tbCategoria SET Descricao = @Descricao WHERE IdCategoria = @IdCategoria',
+  'DELETE FROM tbCategoria WHERE IdCategoria = @IdCategoria', 'IdCategoria')
+INSERT INTO fwCampoFormulario (IdCampoFormulario, IdFormulario, IdCampo, CampoTabela, Label, Tipo, PosicaoLinha, PosicaoColuna, TamanhoColuna, Requerido, ApenasLeitura, ExibeGrid, GridPosicao, GridTamanho)
+  VALUES (31, 'Categoria', 'IdCategoria', 'IdCategoria', 'Código', 'Inteiro', 1, 1, 20, 0, 1, 1, 1, 20)
+INSERT INTO fwCampoFormulario (IdCampoFormulario, IdFormulario, IdCampo, CampoTabela, Label, Tipo, PosicaoLinha, PosicaoColuna, TamanhoColuna, Requerido, ApenasLeitura, ExibeGrid, GridPosicao, GridTamanho)
+  VALUES (32, 'Categoria', 'Descricao', 'Descricao', 'Descrição', 'String', 1, 2, 80, 1, 0, 1, 2, 80)
+INSERT INTO fwCampoChave (IdCampoChave, IdFormulario, IdCampoFormulario, TipoChaveBanco) VALUES (31, 'Categoria', 31, 'AutoIncremento')
+GO
+
+-- menu entries of the forms (fwMenu; Config.xml lists the same)
+INSERT INTO fwMenu (IdMenu, Nome, Link, Ordem, IdMenuPai) VALUES ('CadCategoria', 'Categorias', 'FormularioBD/Categoria', 4, 'CAD')
+INSERT INTO fwPerfilGrupoMenu (IdPerfilGrupo, IdMenu) VALUES (1, 'CadCategoria')
+INSERT INTO fwPerfilGrupoMenu (IdPerfilGrupo, IdMenu) VALUES (2, 'CadCategoria')
+GO

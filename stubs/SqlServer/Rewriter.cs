@@ -310,11 +310,16 @@ static class Rewriter
             int open = t.FindIndex(x => x.IsOp("("));
             if (open < 0) return;
             int close = Close(t, open);
-            foreach (var (from, _) in Args(t, open, close).AsEnumerable().Reverse())
+            foreach (var (from, to) in Args(t, open, close).AsEnumerable().Reverse())
                 if (t[from].IsName && !t[from].Is("CONSTRAINT", "PRIMARY", "UNIQUE", "FOREIGN", "CHECK", "INDEX") && from + 1 < t.Count && !t[from + 1].Is("AS"))
                 {
                     res.DdlNames.Add(t[from].T);
+                    // a case-insensitive collation (..._CI_...) makes the column citext: SQL Server compares it without case
+                    int col = t.FindIndex(from, to - from, x => x.Is("COLLATE"));
+                    bool ci = col > 0 && col + 1 < to && t[col + 1].Up.Contains("_CI");
+                    if (ci) t.RemoveRange(col, 2);
                     ReplaceType(t, from + 1);
+                    if (ci) t[from + 1] = new Tok(K.Raw, "citext");
                 }
         }
         // ALTER TABLE t ADD col type [, col type] / ALTER COLUMN col type [NOT NULL]

@@ -72,6 +72,21 @@ namespace SqlServer.Tests
         }
 
         [Fact]
+        public void CaseInsensitiveCollationComparesWithoutCase()
+        {
+            fx.Executa("IF OBJECT_ID('dbo.TipoObjeto') IS NULL CREATE TABLE TipoObjeto (Id int NOT NULL PRIMARY KEY, Tag varchar(50) COLLATE Latin1_General_CI_AS NOT NULL)");
+            fx.Executa("DELETE FROM TipoObjeto");
+            fx.Executa("INSERT INTO TipoObjeto (Id, Tag) VALUES (1, 'BtnNovo')");
+            using (var cn = new SqlConnection(fx.ConnectionString))
+            {
+                cn.Open();
+                var cmd = new SqlCommand("SELECT Tag FROM TipoObjeto WHERE Tag IN (@a, 'BtnGravar')", cn);
+                cmd.Parameters.AddWithValue("@a", "btnNovo");
+                Assert.Equal("BtnNovo", cmd.ExecuteScalar());
+            }
+        }
+
+        [Fact]
         public void RolledBackTransactionLeavesNoRow()
         {
             using (var cn = new SqlConnection(fx.ConnectionString))

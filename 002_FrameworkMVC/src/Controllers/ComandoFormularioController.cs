@@ -133,7 +133,7 @@ namespace FrameworkMVC.Controllers
                     
                     sqlParametros.Add(string.Format("BOF=" + (isFirst ? "1" : "0") ));
                     isFirst = false;
-                    sqlParametros.Add(string.Format("EOF={0}", count < obj.Length ? 0 : 1));
+                    sqlParametros.Add(string.Format("EOF={0}", count < ((System.Collections.ICollection)obj).Count ? 0 : 1));
                     count++;
 
                     executor.ExecuteNonQuery(sqlParametros.ToArray());

@@ -108,9 +108,9 @@ namespace FrameworkMVC.Controllers
             }
 
             var formulario = ServiceCache.GetFormulario(id);
-            formulario.FormaPesquisa = Formulario.EFormaPesquisa.Comum;
             IxviniaWebException.LancarSeNulo(formulario,
                 string.Format("O formulário: <b>{0}</b> não foi encontrado", id), formulario);
+            formulario.FormaPesquisa = Formulario.EFormaPesquisa.Comum;
 
             var serviceFormulario = new ServiceFormulario();
             var dictionary = new Dictionary<string, string>();

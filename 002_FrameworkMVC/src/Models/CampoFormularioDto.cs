@@ -590,7 +590,7 @@ namespace FrameworkMVC.Models {
                 PosicaoLinha = campo.PosicaoLinha,
                 PosicaoColuna = campo.PosicaoColuna,
                 TamanhoColuna = campo.TamanhoColuna,
-                ValorInicial = campo.ValorInicial,
+                ValorInicial = ServiceFormulario.SetValorInicial(campo.ValorInicial),
                 ApenasLeitura = campo.ApenasLeitura,
                 ExibeGrid = campo.ExibeGrid,
                 Visivel = campo.Visivel,
