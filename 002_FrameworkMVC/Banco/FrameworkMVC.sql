@@ -414,8 +414,25 @@ INSERT INTO fwCampoFormulario (IdCampoFormulario, IdFormulario, IdCampo, CampoTa
 INSERT INTO fwCampoChave (IdCampoChave, IdFormulario, IdCampoFormulario, TipoChaveBanco) VALUES (31, 'Categoria', 31, 'AutoIncremento')
 GO
 
+-- search form (TipoFormulario Pesquisa): the grid only, with Selecionar
+INSERT INTO fwFormulario (IdFormulario, Titulo, TipoFormulario, ComandoSelect, OrdemSelect) VALUES ('ClientePesquisa', 'Pesquisa de clientes', 'Pesquisa',
+  'SELECT IdCliente, Nome, Limite FROM tbCliente /*%WHERE%*/', 'Nome')
+INSERT INTO fwCampoFormulario (IdCampoFormulario, IdFormulario, IdCampo, CampoTabela, Label, Tipo, PosicaoLinha, PosicaoColuna, ExibeGrid, GridPosicao, GridTamanho, CasasDecimais)
+  VALUES (41, 'ClientePesquisa', 'IdCliente', 'IdCliente', 'Código', 'Inteiro', 1, 1, 1, 1, 20, 0)
+INSERT INTO fwCampoFormulario (IdCampoFormulario, IdFormulario, IdCampo, CampoTabela, Label, Tipo, PosicaoLinha, PosicaoColuna, ExibeGrid, GridPosicao, GridTamanho, CasasDecimais)
+  VALUES (42, 'ClientePesquisa', 'Nome', 'Nome', 'Nome', 'String', 1, 2, 1, 2, 60, 0)
+INSERT INTO fwCampoFormulario (IdCampoFormulario, IdFormulario, IdCampo, CampoTabela, Label, Tipo, PosicaoLinha, PosicaoColuna, ExibeGrid, GridPosicao, GridTamanho, CasasDecimais)
+  VALUES (43, 'ClientePesquisa', 'Limite', 'Limite', 'Limite', 'Decimal', 1, 3, 1, 3, 20, 2)
+INSERT INTO fwCampoChave (IdCampoChave, IdFormulario, IdCampoFormulario, TipoChaveBanco) VALUES (41, 'ClientePesquisa', 41, 'Simples')
+INSERT INTO fwObjetoHtml (IdObjetoHtml, IdFormulario, IdObjeto, IdHtml, Label, PosicaoLinha, PosicaoColuna, IdTipoObjetoHtml, LocalRender)
+  VALUES (41, 'ClientePesquisa', 'BtnSelecionar', 'BtnSelecionar', 'Selecionar', 0, 2, 'BtnSelecionar', 'PesquisaRodape')
+GO
+
 -- menu entries of the forms (fwMenu; Config.xml lists the same)
 INSERT INTO fwMenu (IdMenu, Nome, Link, Ordem, IdMenuPai) VALUES ('CadCategoria', 'Categorias', 'FormularioBD/Categoria', 4, 'CAD')
 INSERT INTO fwPerfilGrupoMenu (IdPerfilGrupo, IdMenu) VALUES (1, 'CadCategoria')
 INSERT INTO fwPerfilGrupoMenu (IdPerfilGrupo, IdMenu) VALUES (2, 'CadCategoria')
+INSERT INTO fwMenu (IdMenu, Nome, Link, Ordem, IdMenuPai) VALUES ('PesqCliente', 'Pesquisa de clientes', 'FormularioBD/ClientePesquisa', 5, 'CAD')
+INSERT INTO fwPerfilGrupoMenu (IdPerfilGrupo, IdMenu) VALUES (1, 'PesqCliente')
+INSERT INTO fwPerfilGrupoMenu (IdPerfilGrupo, IdMenu) VALUES (2, 'PesqCliente')
 GO
