@@ -9,15 +9,21 @@ build:
 
 test: build
 	bash stubs/SqlServer/start.sh
+	bash 003_BrilaNex/Banco/firebird.sh
 	xvfb-run -a dotnet test Sistema.slnx --no-build
 
 # the ERP schema and seed (003_BrilaNex/Banco/Ixvinia2003.sql) in a new database Ixvinia2003 on the SQL Server stand-in
 db:
 	bash stubs/SqlServer/start.sh script=003_BrilaNex/Banco/Ixvinia2003.sql database=Ixvinia2003
 
+# the Firebird schema and seed (003_BrilaNex/Banco/Ixvinia2003Fb.sql) in a new database file /var/lib/firebird/3.0/data/Ixvinia2003.fdb
+fbdb:
+	bash 003_BrilaNex/Banco/firebird.sh Ixvinia2003
+
 # BrilaNex on the stand-ins (first time: make db)
 start: build
 	bash stubs/SqlServer/start.sh
+	bash 003_BrilaNex/Banco/firebird.sh
 	cd 003_BrilaNex/bin/Debug/net48 && FONTCONFIG_FILE=$$PWD/fonts.conf ./BrilaNex BrilaNex.exe
 
-.PHONY: build test db start
+.PHONY: build test db fbdb start
