@@ -319,15 +319,14 @@ namespace CentralSAT.DataBase.Ixvinia2003
                     // is called " Identificador".
                     colIdName = " Identificador";
                 }
-                // sql is changed in place before the try ends. A failed attempt passes the changed
-                // text to the retry, so a second attempt carries two RETURNING clauses.
-                sql += " returning " + colIdName;
+                // The RETURNING clause goes on a copy, so a retry starts again from the given text.
+                string sqlRetorno = sql + " returning " + colIdName;
                 if (cn.State != ConnectionState.Open)
                 {
                     cn.Open();
                 }
 
-                FbCommand command = new FbCommand(sql, cn);
+                FbCommand command = new FbCommand(sqlRetorno, cn);
 
                 if (parametros != null)
                 {

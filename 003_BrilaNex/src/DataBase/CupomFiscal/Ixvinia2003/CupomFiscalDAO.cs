@@ -138,9 +138,10 @@ namespace BrilaNex.DataBase.CupomFiscal.Ixvinia2003
             var retorno = false;
             try
             {
-                // SQL Server uses "top 1" and other engines use "first 1". The "with (index(...))"
-                // hint further down is still SQL Server syntax.
+                // SQL Server uses "top 1" and other engines use "first 1"; only SQL Server gets the
+                // "with (index(...))" hint.
                 string top = (Parametros.TipoBanco == (int)DataBaseEnum.TipoBancoDados.MSSQL ? "top" : "first");
+                string indice = (Parametros.TipoBanco == (int)DataBaseEnum.TipoBancoDados.MSSQL ? "with (index(notasfiscais8))" : "");
 
                 // Sets "2" as the control type for every query in this class that reads
                 // TipoControle.
@@ -154,7 +155,7 @@ namespace BrilaNex.DataBase.CupomFiscal.Ixvinia2003
                     "(COALESCE(NF.ValorFrete, 0) + COALESCE(NF.ValorSeguro, 0) + COALESCE(NF.ValorDespesas, 0)), " +
                     "COALESCE(eq.TipoEquipamento, -1) TipoEquipamento , COALESCE(sat.Identificador,0) as satIdentificador, " +
                     "COALESCE(sat.DataHoraResposta, CURRENT_TIMESTAMP) as satDataEmissao, COALESCE(sat.Status, -1) satStatus " +
-                    "FROM NotasFiscais as NF with (index(notasfiscais8))  " +
+                    "FROM NotasFiscais as NF " + indice + "  " +
                     "LEFT JOIN EquipamentoECF as eq ON eq.NumSerieECF = NF.NumEquipamentoCF " +
                     "LEFT JOIN SATTransacoes as sat ON sat.CodControle=NF.CodControle " +
                     "AND sat.IdEmpresa=NF.Empresa AND sat.Operacao=1 AND (sat.Status=2 OR sat.status=0) " +
@@ -299,11 +300,12 @@ namespace BrilaNex.DataBase.CupomFiscal.Ixvinia2003
             try
             {
                 string top = (Parametros.TipoBanco == (int)DataBaseEnum.TipoBancoDados.MSSQL ? "top" : "first");
+                string indice = (Parametros.TipoBanco == (int)DataBaseEnum.TipoBancoDados.MSSQL ? "with (index(notasfiscais8))" : "");
 
                 obNotaFiscal.TipoControle = "2";
 
                 string queryConsulta = "SELECT " + top + " 1 NF.Empresa, NF.CodControle, NF.NumCupom, NF.CodEntidade " +
-                    "FROM NotasFiscais as NF  with (index(notasfiscais8)) " +
+                    "FROM NotasFiscais as NF  " + indice + " " +
                     " Where NF.Empresa = " + idEmpresa +
                     " and NF.TipoControle = " + obNotaFiscal.TipoControle + " and NF.STATUSIMPCUPOM = 5 ORDER BY NF.DataMovimento Desc";
 

@@ -61,7 +61,7 @@ namespace BrilaNex.DataBase.CupomFiscal.Ixvinia2003
                 cmd.AppendLine("  MovImp.ValorBasePisCofins as ValorBasePisCofins,");
                 cmd.AppendLine("  MovImp.NumCstPISCOFINS, ");
                 cmd.AppendLine("  (MovImp.AliqPIS/100.00) as AliqPis, MovImp.ValorPIS, ");
-                cmd.AppendLine("  (MovImp.AliqCOFINS/100.00) as AliqCOFINS, MovImp.ValorCOFINS, COALESCE(Pro.NumFabricante, '') as NumFabricante, MovImp.ValorIPI as ValorIPI, ISNULL(Cla.CEST, '') CEST ");
+                cmd.AppendLine("  (MovImp.AliqCOFINS/100.00) as AliqCOFINS, MovImp.ValorCOFINS, COALESCE(Pro.NumFabricante, '') as NumFabricante, MovImp.ValorIPI as ValorIPI, " + (Parametros.TipoBanco != (int)DataBaseEnum.TipoBancoDados.FIREBIRD ? "ISNULL" : "COALESCE") + "(Cla.CEST, '') CEST ");
                 cmd.AppendLine("From MovEstoque Mov");
                 cmd.AppendLine("  left join MovEstoqueImposto MovImp on MovImp.Empresa = Mov.Empresa");
                 cmd.AppendLine("                                    and MovImp.NumLancamento = Mov.NumLancamento");

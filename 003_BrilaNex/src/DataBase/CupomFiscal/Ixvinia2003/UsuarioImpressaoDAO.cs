@@ -60,7 +60,8 @@ namespace BrilaNex.DataBase.CupomFiscal.Ixvinia2003
             try
             {
                 string query = "";
-                query = "SELECT TOP 1 1 FROM SatImpressao WHERE CodUsuario=@CodUsuario AND Empresa=@Empresa";
+                string top = (Parametros.TipoBanco == (int)DataBaseEnum.TipoBancoDados.MSSQL ? "TOP" : "FIRST");
+                query = "SELECT " + top + " 1 1 FROM SatImpressao WHERE CodUsuario=@CodUsuario AND Empresa=@Empresa";
                 System.Collections.Generic.Dictionary<string, object> parametros = new System.Collections.Generic.Dictionary<string, object>();
                 parametros.Add("CodUsuario", obsi.CodUsuario);
                 parametros.Add("Empresa", obsi.IdEmpresa);
