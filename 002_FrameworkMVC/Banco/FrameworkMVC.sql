@@ -419,3 +419,164 @@ INSERT INTO fwMenu (IdMenu, Nome, Link, Ordem, IdMenuPai) VALUES ('CadCategoria'
 INSERT INTO fwPerfilGrupoMenu (IdPerfilGrupo, IdMenu) VALUES (1, 'CadCategoria')
 INSERT INTO fwPerfilGrupoMenu (IdPerfilGrupo, IdMenu) VALUES (2, 'CadCategoria')
 GO
+
+-- ===== reports, pivot grid, report grid and client printing (#14: W8-W11, W17) =====
+-- reports (fwRelatorio) and dynamic reports (fwRelatorioDinamico): parameters, commands, rules and links as XML; their
+-- layouts; which groups may run a layout; the saved pivot/grid layouts (cubes) of a report's tables
+CREATE TABLE fwRelatorio (
+  IdRelatorio varchar(100) NOT NULL PRIMARY KEY,
+  Titulo varchar(200) NULL,
+  XmlParametros varchar(max) NULL,
+  XmlRegras varchar(max) NULL,
+  XmlComandos varchar(max) NULL,
+  XmlRelacionamentos varchar(max) NULL,
+  XsdComandos varchar(max) NULL)
+GO
+CREATE TABLE fwRelatorioLayout (
+  IdRelatorio varchar(100) NOT NULL REFERENCES fwRelatorio (IdRelatorio),
+  IdLayout varchar(100) NOT NULL,
+  Titulo varchar(200) NULL,
+  TipoRelatorio varchar(30) NOT NULL DEFAULT 'Grafico',
+  TipoSaidaRelatorio varchar(20) NULL,
+  Xml varchar(max) NULL,
+  XmlCompilado varchar(max) NULL,
+  XmlFiltros varchar(max) NULL,
+  Help varchar(max) NULL,
+  QtdLinhas int NOT NULL DEFAULT 0,
+  QtdColunas int NOT NULL DEFAULT 0,
+  ModeloImpressoraPadrao varchar(30) NOT NULL DEFAULT 'ModoGrafico',
+  CppPadrao varchar(30) NOT NULL DEFAULT 'CppNaoDefinido',
+  LppPadrao varchar(30) NOT NULL DEFAULT 'LppNaoDefinido',
+  PRIMARY KEY (IdRelatorio, IdLayout))
+GO
+CREATE TABLE fwRelatorioDinamico (
+  IdRelatorio varchar(100) NOT NULL PRIMARY KEY,
+  Titulo varchar(200) NULL,
+  XmlParametros varchar(max) NULL,
+  XmlRegras varchar(max) NULL,
+  XmlComandos varchar(max) NULL,
+  XmlRelacionamentos varchar(max) NULL,
+  XsdComandos varchar(max) NULL)
+GO
+CREATE TABLE fwRelatorioDinamicoLayout (
+  IdRelatorio varchar(100) NOT NULL REFERENCES fwRelatorioDinamico (IdRelatorio),
+  IdLayout varchar(100) NOT NULL,
+  Titulo varchar(200) NULL,
+  TipoRelatorio varchar(30) NOT NULL DEFAULT 'Grafico',
+  TipoSaidaRelatorio varchar(20) NULL,
+  Xml varchar(max) NULL,
+  XmlCompilado varchar(max) NULL,
+  XmlFiltros varchar(max) NULL,
+  Help varchar(max) NULL,
+  QtdLinhas int NOT NULL DEFAULT 0,
+  QtdColunas int NOT NULL DEFAULT 0,
+  ModeloImpressoraPadrao varchar(30) NOT NULL DEFAULT 'ModoGrafico',
+  CppPadrao varchar(30) NOT NULL DEFAULT 'CppNaoDefinido',
+  LppPadrao varchar(30) NOT NULL DEFAULT 'LppNaoDefinido',
+  PRIMARY KEY (IdRelatorio, IdLayout))
+GO
+-- grants: RepoRelatorio.InsereDireitoUsuarioLogadoLayout also looks the grant up by IdUsuario
+CREATE TABLE fwPerfilGrupoRelatorio (IdPerfilGrupo int NOT NULL, IdRelatorio varchar(100) NOT NULL, IdLayout varchar(100) NOT NULL, IdUsuario int NULL)
+GO
+CREATE TABLE fwPerfilGrupoRelatorioDinamico (IdPerfilGrupo int NOT NULL, IdRelatorio varchar(100) NOT NULL, IdLayout varchar(100) NOT NULL, IdUsuario int NULL)
+GO
+-- TipoRelatorio: 0 report, 1 dynamic report (ETipoRelatorioCubo); TipoVisualizacao: 0 grid, 1 pivot grid
+CREATE TABLE fwRelatorioLayoutGrid (
+  IdSequencia int NOT NULL PRIMARY KEY,
+  TipoRelatorio int NOT NULL DEFAULT 0,
+  TipoVisualizacao int NOT NULL DEFAULT 0,
+  Titulo varchar(200) NULL,
+  IdRelatorio varchar(100) NOT NULL,
+  IdLayout varchar(100) NOT NULL,
+  Tabela varchar(100) NULL,
+  XmlConfiguracao varchar(max) NULL,
+  XmlCampos varchar(max) NULL)
+GO
+
+-- clients and orders the reports show
+INSERT INTO tbCliente (Nome, DataCadastro, Limite) VALUES ('Ana Souza', '2024-01-05', 1500.00)
+INSERT INTO tbCliente (Nome, DataCadastro, Limite) VALUES ('Bruno Lima', '2024-02-10', 800.00)
+INSERT INTO tbCliente (Nome, DataCadastro, Limite) VALUES ('Carla Dias', '2024-03-15', 2500.00)
+GO
+INSERT INTO tbPedido (IdCliente, DataPedido, Observacao) SELECT IdCliente, '2024-04-01', 'Primeiro pedido' FROM tbCliente WHERE Nome = 'Ana Souza'
+INSERT INTO tbPedido (IdCliente, DataPedido, Observacao) SELECT IdCliente, '2024-04-02', 'Entrega urgente' FROM tbCliente WHERE Nome = 'Carla Dias'
+GO
+
+-- report ClientesCadastro: a date parameter (DataInicial, used by the rule FiltroData) and a text one (Nome, optional:
+-- its line starts with # and is left out when no value is chosen); commands Clientes and Pedidos linked by IdCliente
+INSERT INTO fwRelatorio (IdRelatorio, Titulo, XmlParametros, XmlRegras, XmlComandos, XmlRelacionamentos) VALUES ('ClientesCadastro', 'Clientes por data de cadastro',
+  '<ListaParametros>
+  <ParametroRelatorio><TipoCampo>Date</TipoCampo><IdParametro>DataInicial</IdParametro><CampoReferente>DataCadastro</CampoReferente><Label>Cadastrados a partir de</Label><TipoParametro>Comum</TipoParametro><FlagValorUnico>true</FlagValorUnico><Ordem>1</Ordem><FormaRenderizacaoTela>Abaixo</FormaRenderizacaoTela></ParametroRelatorio>
+  <ParametroRelatorio><TipoCampo>String</TipoCampo><IdParametro>Nome</IdParametro><CampoReferente>Nome</CampoReferente><Label>Nome</Label><TipoParametro>Comum</TipoParametro><FlagValorUnico>false</FlagValorUnico><Ordem>2</Ordem><FormaRenderizacaoTela>Abaixo</FormaRenderizacaoTela></ParametroRelatorio>
+</ListaParametros>',
+  '<ListaRegras>
+  <RegraRelatorio><IdRegra>FiltroData</IdRegra><Descricao>$SE DataInicial != "Null" : AND DataCadastro &gt;= [DataInicial] $
+$FIMSE</Descricao></RegraRelatorio>
+</ListaRegras>',
+  '<ListaComandos>
+  <ComandoRelatorio><Id>Clientes</Id><Comando>SELECT IdCliente, Nome, DataCadastro, Limite FROM tbCliente
+WHERE 1 = 1
+%FiltroData%
+# AND {Nome}
+ORDER BY Nome</Comando><Ordem>1</Ordem><FlagExecucao>true</FlagExecucao></ComandoRelatorio>
+  <ComandoRelatorio><Id>Pedidos</Id><Comando>SELECT IdPedido, IdCliente, DataPedido, Observacao FROM tbPedido ORDER BY IdPedido</Comando><Ordem>2</Ordem><FlagExecucao>true</FlagExecucao></ComandoRelatorio>
+</ListaComandos>',
+  '<ListaRelacionamentos>
+  <LigacaoRelatorio><ComandoPai>Clientes</ComandoPai><ComandoFilho>Pedidos</ComandoFilho><ItemsLigacao><ItemLigacaoRelatorio><CampoPai>IdCliente</CampoPai><CampoFilho>IdCliente</CampoFilho></ItemLigacaoRelatorio></ItemsLigacao></LigacaoRelatorio>
+</ListaRelacionamentos>')
+GO
+-- layouts: a graphic one (title, the client columns, count and sum of the credit limit) and a dot-matrix one
+INSERT INTO fwRelatorioLayout (IdRelatorio, IdLayout, Titulo, TipoRelatorio, TipoSaidaRelatorio, Xml) VALUES ('ClientesCadastro', 'Padrao', 'Clientes (padrão)', 'Grafico', 'Pdf',
+  '<?xml version="1.0" encoding="utf-8"?>
+<XtraReportsLayoutSerializer Name="Padrao" DisplayName="Clientes por data de cadastro" ScriptReferencesString="FrameworkMVC.FuncoesRelatorio.dll">
+  <Bands>
+    <Item1 ControlType="TopMarginBand" Name="topMarginBand1"><Controls><Item1 ControlType="XRLabel" Name="lbTitulo" Text="Clientes por data de cadastro" /></Controls></Item1>
+    <Item2 ControlType="DetailBand" Name="detailBand1"><Controls>
+      <Item1 ControlType="XRLabel" Name="lbCodigo"><DataBindings><Item1 PropertyName="Text" DataMember="Clientes.IdCliente" /></DataBindings></Item1>
+      <Item2 ControlType="XRLabel" Name="lbNome"><DataBindings><Item1 PropertyName="Text" DataMember="Clientes.Nome" /></DataBindings></Item2>
+      <Item3 ControlType="XRLabel" Name="lbData"><DataBindings><Item1 PropertyName="Text" DataMember="Clientes.DataCadastro" FormatString="{0:dd/MM/yyyy}" /></DataBindings></Item3>
+      <Item4 ControlType="XRLabel" Name="lbLimite"><DataBindings><Item1 PropertyName="Text" DataMember="Clientes.Limite" FormatString="{0:n2}" /></DataBindings></Item4>
+    </Controls></Item2>
+    <Item3 ControlType="ReportFooterBand" Name="ReportFooter"><Controls>
+      <Item1 ControlType="XRLabel" Name="lbRodapeTotal" Text="Total:" />
+      <Item2 ControlType="XRLabel" Name="lbRodapeContador"><DataBindings><Item1 PropertyName="Text" DataMember="Clientes.IdCliente" /></DataBindings><Summary FormatString="{0:#.}" Running="Report" Func="Count" /></Item2>
+      <Item3 ControlType="XRLabel" Name="lbRodapeLimite"><DataBindings><Item1 PropertyName="Text" DataMember="Clientes.Limite" /></DataBindings><Summary FormatString="{0:n2}" Running="Report" Func="Sum" /></Item3>
+    </Controls></Item3>
+  </Bands>
+</XtraReportsLayoutSerializer>')
+INSERT INTO fwRelatorioLayout (IdRelatorio, IdLayout, Titulo, TipoRelatorio, TipoSaidaRelatorio, QtdLinhas, QtdColunas, ModeloImpressoraPadrao, CppPadrao, LppPadrao)
+  VALUES ('ClientesCadastro', 'Matricial', 'Clientes (matricial)', 'Matricial', 'Texto', 60, 80, 'Epson', 'Cpp12', 'Lpp6')
+GO
+-- dynamic report: one command, its layout made by Relatorio/SaveLayoutDinamico or seeded here without an XML layout
+INSERT INTO fwRelatorioDinamico (IdRelatorio, Titulo, XmlComandos) VALUES ('LimiteClientes', 'Limite de crédito dos clientes',
+  '<ListaComandos><ComandoRelatorio><Id>Limites</Id><Comando>SELECT Nome, Limite FROM tbCliente ORDER BY Limite DESC</Comando><Ordem>1</Ordem><FlagExecucao>true</FlagExecucao></ComandoRelatorio></ListaComandos>')
+INSERT INTO fwRelatorioDinamicoLayout (IdRelatorio, IdLayout, Titulo, TipoRelatorio, TipoSaidaRelatorio) VALUES ('LimiteClientes', 'Padrao', 'Limites (padrão)', 'Grafico', 'Pdf')
+GO
+-- only the administrators' group may run them
+INSERT INTO fwPerfilGrupoRelatorio (IdPerfilGrupo, IdRelatorio, IdLayout) VALUES (1, 'ClientesCadastro', 'Padrao')
+INSERT INTO fwPerfilGrupoRelatorio (IdPerfilGrupo, IdRelatorio, IdLayout) VALUES (1, 'ClientesCadastro', 'Matricial')
+INSERT INTO fwPerfilGrupoRelatorioDinamico (IdPerfilGrupo, IdRelatorio, IdLayout) VALUES (1, 'LimiteClientes', 'Padrao')
+GO
+-- a saved pivot layout of the Clientes table: names in rows, the credit limit summed in the data area
+INSERT INTO fwRelatorioLayoutGrid (IdSequencia, TipoRelatorio, TipoVisualizacao, Titulo, IdRelatorio, IdLayout, Tabela, XmlConfiguracao, XmlCampos) VALUES (1, 0, 1, 'Limite por cliente', 'ClientesCadastro', 'Padrao', 'Clientes',
+  '<ConfiguracaoPivotGrid><VisualizarTotalTree>Far</VisualizarTotalTree><GerarSeriesColunas>false</GerarSeriesColunas><ExibirTotalColunas>true</ExibirTotalColunas><ExibirTotalLinhas>true</ExibirTotalLinhas></ConfiguracaoPivotGrid>',
+  '<ListaCampos>
+  <CampoRelatorio><IdCampo>IdCliente0</IdCampo><Name>IdCliente</Name><Caption>IdCliente</Caption><Ordem>0</Ordem><Visible>false</Visible><PivotArea>FilterArea</PivotArea><PivotSummaryType>Sum</PivotSummaryType><PivotSummaryDisplayType>Default</PivotSummaryDisplayType><FormatType>None</FormatType><FormatString /></CampoRelatorio>
+  <CampoRelatorio><IdCampo>Nome1</IdCampo><Name>Nome</Name><Caption>Cliente</Caption><Ordem>0</Ordem><Visible>true</Visible><PivotArea>RowArea</PivotArea><PivotSummaryType>Count</PivotSummaryType><PivotSummaryDisplayType>Default</PivotSummaryDisplayType><FormatType>None</FormatType><FormatString /></CampoRelatorio>
+  <CampoRelatorio><IdCampo>DataCadastro2</IdCampo><Name>DataCadastro</Name><Caption>DataCadastro</Caption><Ordem>0</Ordem><Visible>false</Visible><PivotArea>FilterArea</PivotArea><PivotSummaryType>Count</PivotSummaryType><PivotSummaryDisplayType>Default</PivotSummaryDisplayType><FormatType>None</FormatType><FormatString /></CampoRelatorio>
+  <CampoRelatorio><IdCampo>Limite3</IdCampo><Name>Limite</Name><Caption>Limite</Caption><Ordem>0</Ordem><Visible>true</Visible><PivotArea>DataArea</PivotArea><PivotSummaryType>Sum</PivotSummaryType><PivotSummaryDisplayType>Default</PivotSummaryDisplayType><FormatType>Numeric</FormatType><FormatString>n2</FormatString></CampoRelatorio>
+</ListaCampos>')
+-- and a saved grid layout (jqxGrid state: the columns shown and the sort)
+INSERT INTO fwRelatorioLayoutGrid (IdSequencia, TipoRelatorio, TipoVisualizacao, Titulo, IdRelatorio, IdLayout, Tabela, XmlConfiguracao, XmlCampos) VALUES (2, 0, 0, 'Por limite', 'ClientesCadastro', 'Padrao', 'Clientes',
+  '{"sortcolumn":"Limite","sortdirection":{"ascending":false,"descending":true},"columns":{"DataCadastro":{"hidden":true}}}', NULL)
+GO
+-- the report menus (administrators only)
+INSERT INTO fwMenu (IdMenu, Nome, Link, Ordem, IdMenuPai) VALUES ('REL', 'Relatórios', NULL, 3, NULL)
+INSERT INTO fwMenu (IdMenu, Nome, Link, Ordem, IdMenuPai) VALUES ('RelRelatorios', 'Relatórios', 'Relatorio/Index', 1, 'REL')
+INSERT INTO fwMenu (IdMenu, Nome, Link, Ordem, IdMenuPai) VALUES ('RelDinamicos', 'Relatórios dinâmicos', 'Relatorio/Dinamico', 2, 'REL')
+INSERT INTO fwMenu (IdMenu, Nome, Link, Ordem, IdMenuPai) VALUES ('RelDefinicao', 'Definição de relatórios', 'Definicao/ClientesCadastro', 3, 'REL')
+INSERT INTO fwPerfilGrupoMenu (IdPerfilGrupo, IdMenu) VALUES (1, 'REL')
+INSERT INTO fwPerfilGrupoMenu (IdPerfilGrupo, IdMenu) VALUES (1, 'RelRelatorios')
+INSERT INTO fwPerfilGrupoMenu (IdPerfilGrupo, IdMenu) VALUES (1, 'RelDinamicos')
+INSERT INTO fwPerfilGrupoMenu (IdPerfilGrupo, IdMenu) VALUES (1, 'RelDefinicao')
+GO

@@ -24,7 +24,9 @@ namespace FrameworkMVC.Code
                 return null;
 
             string corpo;
-            using (var reader = new StreamReader(request.InputStream))
+            // the stream stays open and is read from the start: a child action of the same request reads it again
+            request.InputStream.Position = 0;
+            using (var reader = new StreamReader(request.InputStream, System.Text.Encoding.UTF8, true, 1024, true))
                 corpo = reader.ReadToEnd();
 
             if (string.IsNullOrEmpty(corpo))

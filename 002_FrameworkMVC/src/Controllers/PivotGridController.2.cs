@@ -150,6 +150,7 @@ namespace FrameworkMVC.Controllers {
                 gridRelatorio.IdRelatorio = relatorioDto.Id;
                 gridRelatorio.TipoRelatorio = dinamico ? ETipoRelatorioCubo.Dinamico : ETipoRelatorioCubo.Sistema;
                 gridRelatorio.Titulo = "Padrão";
+                gridRelatorio.TipoVisualizacao = ETipoVisualizacaoRelatorio.PivotGrid;
                 gridRelatorio.AddCampo(listaCampos);
 
                 mapTable.Add(0, "Padrão");

@@ -149,6 +149,7 @@ namespace FrameworkMVC.Controllers
                 grid.IdRelatorio = idRelatorio;
                 grid.TipoRelatorio = dinamico ? ETipoRelatorioCubo.Dinamico : ETipoRelatorioCubo.Sistema;
                 grid.Titulo = "Padrão";
+                grid.TipoVisualizacao = ETipoVisualizacaoRelatorio.PivotGrid;
                 grid.AddCampo(lstCamposRelatorio);
 
                 dicCubos.Add(0, "Padrão");

@@ -334,7 +334,7 @@ namespace FrameworkMVC.Repositorio {
         {
             StringBuilder strSQL = new StringBuilder();
             strSQL.Clear();
-            strSQL.Append("select IdSequencia, TipoRelatorio, Titulo, IdRelatorio, IdLayout, Tabela, XmlConfiguracao,XmlCampos from fwRelatorioLayoutGrid ");
+            strSQL.Append("select IdSequencia, TipoRelatorio, TipoVisualizacao, Titulo, IdRelatorio, IdLayout, Tabela, XmlConfiguracao,XmlCampos from fwRelatorioLayoutGrid ");
             strSQL.Append("where IdSequencia = @IdSequencia ");
             var comando = new ExecutorConsultaSimples(NHibernateHelper.GetConnectionString(), false);
             Dictionary<string, object> parametros = new Dictionary<string, object>();
@@ -344,6 +344,7 @@ namespace FrameworkMVC.Repositorio {
             if (dtGrid.Rows.Count > 0) {
                 grid.IdSequencia = Convert.ToInt32(dtGrid.Rows[0]["IdSequencia"]);
                 grid.TipoRelatorio = (ETipoRelatorioCubo)Convert.ToInt32(dtGrid.Rows[0]["TipoRelatorio"]);
+                grid.TipoVisualizacao = (ETipoVisualizacaoRelatorio)Convert.ToInt32(dtGrid.Rows[0]["TipoVisualizacao"]);
                 grid.Titulo = Convert.ToString(dtGrid.Rows[0]["Titulo"]);
                 grid.IdRelatorio = Convert.ToString(dtGrid.Rows[0]["IdRelatorio"]);
                 grid.IdLayout = Convert.ToString(dtGrid.Rows[0]["IdLayout"]);

@@ -18,7 +18,9 @@ namespace DevExpress.Web.Mvc
             string tipo;
             switch (formato)
             {
-                case "xls": case "xlsx": case "csv": report.ExportToCsv(saida); tipo = "text/csv"; formato = "csv"; break;
+                case "xls": report.ExportToXls(saida); tipo = "application/vnd.ms-excel"; break;
+                case "xlsx": report.ExportToXlsx(saida); tipo = "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet"; break;
+                case "csv": report.ExportToCsv(saida); tipo = "text/csv"; break;
                 case "rtf": report.ExportToRtf(saida); tipo = "application/rtf"; break;
                 case "mht": report.ExportToMht(saida); tipo = "message/rfc822"; break;
                 case "html": report.ExportToHtml(saida); tipo = "text/html"; break;
@@ -42,8 +44,7 @@ namespace DevExpress.Web.Mvc.UI
 
         public MvcHtmlString ReportViewer(XtraReport report)
         {
-            return MvcHtmlString.Create("<div class=\"reportviewer\">" +
-                string.Concat(Tabela.DeDados(report.DataSource).Select(t => Tabela.HtmlTabela(t, null))) + "</div>");
+            return MvcHtmlString.Create("<div class=\"reportviewer\">" + report.Relatorio.Html() + "</div>");
         }
     }
 

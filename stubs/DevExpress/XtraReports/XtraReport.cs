@@ -1,4 +1,5 @@
-// Stand-in for DevExpress.XtraReports.UI.XtraReport: keeps the layout XML and renders the bound data as plain text, HTML or CSV.
+// Stand-in for DevExpress.XtraReports.UI.XtraReport: keeps the layout XML; prints the bound data as plain text and exports it
+// as its layout lays it out (Renderizacao.cs): HTML, text, PDF, CSV, XLS/XLSX (NPOI).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -88,27 +89,33 @@ namespace DevExpress.XtraReports.UI
             }
         }
 
-        string Html()
+        // The exports: the bound data laid out as the layout says (header, rows, totals).
+        internal DocumentoRelatorio Relatorio
         {
-            return Tabela.HtmlPagina(Name, string.Concat(Tabela.DeDados(DataSource).Select(t => Tabela.HtmlTabela(t, null))));
+            get { return DocumentoRelatorio.Montar(layout, Name, DataSource); }
         }
 
-        public void ExportToPdf(Stream stream) { Comum.Documento.Pdf(stream, Documento); }
+        string Html()
+        {
+            return Tabela.HtmlPagina(Relatorio.Titulo, Relatorio.Html());
+        }
+
+        public void ExportToPdf(Stream stream) { Comum.Documento.Pdf(stream, Relatorio.Texto()); }
 
         public void ExportToPdf(string path)
         {
             using (var arquivo = File.Create(path)) ExportToPdf(arquivo);
         }
 
-        public void ExportToText(Stream stream) { Comum.Documento.Gravar(stream, Documento); }
-        public void ExportToCsv(Stream stream) { Comum.Documento.Gravar(stream, Tabela.Csv(Tabela.DeDados(DataSource))); }
-        public void ExportToXls(Stream stream) { ExportToCsv(stream); }
-        public void ExportToXlsx(Stream stream) { ExportToCsv(stream); }
-        public void ExportToXlsx(Stream stream, XlsxExportOptions options) { ExportToCsv(stream); }
+        public void ExportToText(Stream stream) { Comum.Documento.Gravar(stream, Relatorio.Texto()); }
+        public void ExportToCsv(Stream stream) { Comum.Documento.Gravar(stream, Relatorio.Csv()); }
+        public void ExportToXls(Stream stream) { Relatorio.Planilha(stream, false); }
+        public void ExportToXlsx(Stream stream) { Relatorio.Planilha(stream, true); }
+        public void ExportToXlsx(Stream stream, XlsxExportOptions options) { Relatorio.Planilha(stream, true); }
         public void ExportToHtml(Stream stream) { Comum.Documento.Gravar(stream, Html()); }
         public void ExportToMht(Stream stream) { Comum.Documento.Mht(stream, Html()); }
-        public void ExportToRtf(Stream stream) { Comum.Documento.Rtf(stream, Documento); }
-        public void ExportToImage(Stream stream) { Comum.Documento.Png(stream, Documento); }
+        public void ExportToRtf(Stream stream) { Comum.Documento.Rtf(stream, Relatorio.Texto()); }
+        public void ExportToImage(Stream stream) { Comum.Documento.Png(stream, Relatorio.Texto()); }
     }
 
     public class XRSubreport
