@@ -568,7 +568,7 @@ INSERT INTO fwRelatorioLayoutGrid (IdSequencia, TipoRelatorio, TipoVisualizacao,
 </ListaCampos>')
 -- and a saved grid layout (jqxGrid state: the columns shown and the sort)
 INSERT INTO fwRelatorioLayoutGrid (IdSequencia, TipoRelatorio, TipoVisualizacao, Titulo, IdRelatorio, IdLayout, Tabela, XmlConfiguracao, XmlCampos) VALUES (2, 0, 0, 'Por limite', 'ClientesCadastro', 'Padrao', 'Clientes',
-  '{"sortcolumn":"Limite","sortdirection":{"ascending":false,"descending":true},"columns":{"DataCadastro":{"hidden":true}}}', NULL)
+  '{"width":"100%","height":400,"pagenum":0,"pagesize":20,"pagesizeoptions":["5","10","20"],"sortcolumn":"Limite","sortdirection":{"ascending":false,"descending":true},"selectedrowindexes":[],"selectedrowindex":-1,"filters":{"filterscount":0},"groups":[],"columns":{"IdCliente":{"width":80,"hidden":false,"pinned":false,"groupable":true,"resizable":true,"draggable":true,"text":"IdCliente","align":"left","cellsalign":"left","index":0},"Nome":{"width":200,"hidden":false,"pinned":false,"groupable":true,"resizable":true,"draggable":true,"text":"Nome","align":"left","cellsalign":"left","index":1},"DataCadastro":{"width":120,"hidden":true,"pinned":false,"groupable":true,"resizable":true,"draggable":true,"text":"DataCadastro","align":"left","cellsalign":"left","index":2},"Limite":{"width":120,"hidden":false,"pinned":false,"groupable":true,"resizable":true,"draggable":true,"text":"Limite","align":"left","cellsalign":"left","index":3}}}', NULL)
 GO
 -- the report menus (administrators only)
 INSERT INTO fwMenu (IdMenu, Nome, Link, Ordem, IdMenuPai) VALUES ('REL', 'Relatórios', NULL, 3, NULL)

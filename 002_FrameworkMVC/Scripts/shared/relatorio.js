@@ -131,7 +131,7 @@ var relatorio = {
     }
 };
 
-// cubo (PivotGrid/GeraPivotGrid): troca de tabela e de cubo, campos por área, totais, exportação e cubos salvos
+// cubo (PivotGrid/GeraPivotGrid): troca de tabela e de cubo, totais, exportação e cubos salvos
 var pivot = {
     Dados: function (extra) {
         var p = $('#fwPivot');
@@ -143,21 +143,6 @@ var pivot = {
     AlterarTabela: function (tabela) { pivot.Recarregar('AlterarTabela', { tabela: tabela }); },
     AlterarCubo: function (idCubo) { pivot.Recarregar('AlterarCubo', { idCubo: idCubo }); },
     Totais: function (tipo) { pivot.Recarregar('AlteraVisualizacaoTotal', { idCubo: $('#fwPivotCubo').val(), tipoVisualizacao: tipo }); },
-
-    // as áreas e os resumos escolhidos na tabela de campos (SaveCamposRelatorio)
-    AplicarCampos: function () {
-        var campos = $.map($('#fwPivotCampos tr[data-campo]'), function (tr) {
-            tr = $(tr);
-            var area = tr.find('.fwArea').val();
-            return {
-                IdCampo: tr.data('id'), Name: tr.data('campo'), Caption: tr.data('caption'), Ordem: tr.index(),
-                Visible: area !== 'Oculto', PivotArea: area === 'Oculto' ? 'FilterArea' : area,
-                PivotSummaryType: tr.find('.fwResumo').val(), PivotSummaryDisplayType: 'Default', FormatType: 'None', FormatString: ''
-            };
-        });
-        utils.Ajax('PivotGrid/SaveCamposRelatorio', pivot.Dados({ idCubo: $('#fwPivotCubo').val(), camposRelatorio: JSON.stringify(campos) }),
-            function (html) { $('#fwPivot').replaceWith(html); });
-    },
 
     SalvarCubo: function (novo) {
         var titulo = $('#fwPivotTitulo').val();

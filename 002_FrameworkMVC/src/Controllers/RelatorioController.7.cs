@@ -63,7 +63,7 @@ namespace FrameworkMVC.Controllers
             novoLayout.Titulo = tituloNovoLayout;
             novoLayout.Xml = layoutOriginal.Xml;
             novoLayout.XmlFiltros = layoutOriginal.XmlFiltros;
-            novoLayout.XmlCompilado = layoutOriginal.XmlCompilado.Replace(idLayout, idNovoLayout);
+            novoLayout.XmlCompilado = layoutOriginal.XmlCompilado?.Replace(idLayout, idNovoLayout);
             novoLayout.QtdLinhas = layoutOriginal.QtdLinhas;
             novoLayout.QtdColunas = layoutOriginal.QtdColunas;
 

@@ -40,7 +40,7 @@ namespace FrameworkMVC.Controllers
                     HttpPostedFileBase postedFile = Request.Files[0];
                     StreamReader testFile = new StreamReader(postedFile.InputStream);
                     string lines = testFile.ReadToEnd();
-                    string documentoXML = HttpUtility.UrlDecode(lines);
+                    string documentoXML = System.Net.WebUtility.UrlDecode(lines);
 
                     var settings = new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null };
                     XElement xmlDePara;
