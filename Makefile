@@ -5,6 +5,8 @@ export LANG = pt_BR.UTF-8
 
 build:
 	$(MAKE) -C stubs/SatDevice
+	$(MAKE) -C stubs/IxviNiaSenhas
+	$(MAKE) -C stubs/ReportBuilder
 	dotnet build Sistema.slnx
 
 test: build
@@ -27,6 +29,8 @@ start: build
 # FrameworkMVC site: builds it, installs its front-end libraries (npm), starts PostgreSQL, the SQL Server stand-in and the
 # site (fastcgi-mono-server4 behind nginx, ports in 002_FrameworkMVC/web.settings); safe to run again. First time: make webdb
 web:
+	$(MAKE) -C stubs/IxviNiaSenhas
+	$(MAKE) -C stubs/ReportBuilder
 	dotnet build 002_FrameworkMVC/FrameworkMVC.csproj
 	cd 002_FrameworkMVC && npm install --no-audit --no-fund
 	bash stubs/SqlServer/start.sh

@@ -22,7 +22,8 @@ if [ -f "$RUN/fastcgi.pid" ] && [ "$SITE/bin/FrameworkMVC.dll" -nt "$RUN/fastcgi
 fi
 if ! listening "$FASTCGI_PORT"; then
   cd "$SITE"
-  MONO_IOMAP=all LANG=pt_BR.UTF-8 nohup fastcgi-mono-server4 /applications=/:"$SITE"/ /socket=tcp:"$LISTEN":"$FASTCGI_PORT" \
+  # LD_LIBRARY_PATH: the native stand-ins the code loads by DllImport are in bin/ (assemblies run from a shadow copy)
+  LD_LIBRARY_PATH="$SITE/bin${LD_LIBRARY_PATH:+:$LD_LIBRARY_PATH}" MONO_IOMAP=all LANG=pt_BR.UTF-8 nohup fastcgi-mono-server4 /applications=/:"$SITE"/ /socket=tcp:"$LISTEN":"$FASTCGI_PORT" \
     > "$RUN/fastcgi.log" 2>&1 &
   echo $! > "$RUN/fastcgi.pid"
   for i in $(seq 60); do listening "$FASTCGI_PORT" && break; sleep 0.5; done

@@ -1,5 +1,7 @@
-// Stand-in for Neodynamic.SDK.Web (WebClientPrint): a client print job is sent to the browser as a file holding the printer and the raw commands or file.
+// Stand-in for Neodynamic.SDK.Web (WebClientPrint): a client print job (the printer, then the raw commands or file) is written
+// to the folder of the setting PastaImpressaoCliente, as the client's print service would receive it, and sent to the browser.
 using System;
+using System.Configuration;
 using System.Globalization;
 using System.IO;
 using System.Text;
@@ -73,10 +75,28 @@ namespace Neodynamic.SDK.Web
             return conteudo;
         }
 
-        // Writes the job as the whole response; whatever the action writes afterwards is not sent.
+        static int contador;
+
+        // The job file in the folder PastaImpressaoCliente (appSettings; relative to the site; default "impressao"),
+        // named after the printer.
+        internal string Gravar(byte[] conteudo)
+        {
+            string pasta = ConfigurationManager.AppSettings["PastaImpressaoCliente"];
+            pasta = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, string.IsNullOrEmpty(pasta) ? "impressao" : pasta);
+            Directory.CreateDirectory(pasta);
+            string impressora = ClientPrinter == null || ClientPrinter.Nome == "" ? "padrao" : ClientPrinter.Nome;
+            foreach (char c in Path.GetInvalidFileNameChars()) impressora = impressora.Replace(c, '_');
+            string arquivo = Path.Combine(pasta, impressora + "_" + DateTime.Now.ToString("yyyyMMdd_HHmmss_fff") + "_" +
+                System.Threading.Interlocked.Increment(ref contador) + ".wcpj");
+            File.WriteAllBytes(arquivo, conteudo);
+            return arquivo;
+        }
+
+        // Writes the job to the print folder and as the whole response; whatever the action writes afterwards is not sent.
         public void SendToClient(HttpResponse response)
         {
             var conteudo = Conteudo();
+            Gravar(conteudo);
             response.Clear();
             response.ContentType = "application/octet-stream";
             response.AddHeader("Content-Disposition", "attachment; filename=\"" + Guid.NewGuid().ToString("N") + ".wcpj\"");
