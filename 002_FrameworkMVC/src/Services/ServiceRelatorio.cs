@@ -181,6 +181,7 @@ namespace FrameworkMVC.Services
                 }
                 report.Name = _idLayout;
                 report.ScriptReferencesString = "FrameworkMVC.FuncoesRelatorio.dll";
+                report.DataSource = ds;
             }
             var psReport = new MemoryStream();
             report.ExportToPdf(psReport);
