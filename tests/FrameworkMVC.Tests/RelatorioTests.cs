@@ -73,6 +73,7 @@ namespace FrameworkMVC.Tests
                 Assert.DoesNotContain("Ana Souza", html);
                 Assert.Contains(alfa, Texto(PostJson(b, "Relatorio/GeraRelatorio", Dados("01/01/2031", alfa))));
                 Assert.DoesNotContain(beta, Texto(PostJson(b, "Relatorio/GeraRelatorio", Dados("01/01/2031", alfa))));
+                html = Texto(PostJson(b, "Relatorio/GeraRelatorio", Dados("01/01/2031", beta)));
                 var texto = Texto(b.Get("Relatorio/ExportReportViewer/" + Sessao(html) + "?format=txt"));
                 Assert.Matches(beta + @"\s+01/07/2031\s+1\.234,50", texto);
                 Assert.Contains("Total: 1", texto);
