@@ -9,6 +9,7 @@ function TFormulario(id, controle) {
     this.filtros = [];
     this.registros = [];
     this.linhaEdicao = -1;
+    this.permissoes = { Insert: true, Update: true, Delete: true };
     TFormulario.instancias.push(this);
 }
 TFormulario.instancias = [];
@@ -107,7 +108,8 @@ TFormulario.prototype = {
     MostrarCadastro: function () {
         if (!this.Offline()) $('#' + this.id + '_pesquisa').hide();
         $('#' + this.id + '_cadastro').show();
-        this.Botao('BtnExcluir').toggle(this.tipoOperacao === 'Update');
+        this.Botao('BtnExcluir').toggle(this.tipoOperacao === 'Update' && this.permissoes.Delete);
+        this.Botao('BtnGravar').add(this.Botao('BtnGravarNovo')).toggle(this.permissoes[this.tipoOperacao] !== false);
     },
 
     Colunas: function () {

@@ -32,6 +32,19 @@ namespace FrameworkMVC.Controllers
             return Json(retorno, JsonRequestBehavior.AllowGet);
         }
 
+        /// <summary>
+        /// Concede (1) ou retira (0) do grupo os menus e os layouts de relatório ("IdRelatorio___IdLayout") informados.
+        /// </summary>
+        public JsonResult GravarPermissaoGrupo(int idPerfilGrupo, Dictionary<string, int> menus, Dictionary<string, int> relatorios)
+        {
+            if (menus != null)
+                Classes.AcessoPrograma.SetPermissaoGrupo(idPerfilGrupo, menus);
+            if (relatorios != null)
+                Classes.AcessoPrograma.SetPermissaoGrupoRelatorio(idPerfilGrupo, relatorios);
+
+            return Json(new ConfirmResult { Sucesso = true, Mensagem = "Permissões salvas com sucesso" }, JsonRequestBehavior.AllowGet);
+        }
+
         public void XmlSat()
         {
             SatModel aux = new SatModel(EnumVersaoSat.Versao006)

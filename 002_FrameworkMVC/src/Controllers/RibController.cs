@@ -387,7 +387,7 @@ namespace FrameworkMVC.Controllers
         {
             RepoFuncoesJavascript repo = GetRepoFactory.NewRepoFuncoesJavascript();
             EventoObjeto resultado = repo.GetEvento(eventoId);
-            return Json(resultado, JsonRequestBehavior.AllowGet);
+            return Json(resultado != null ? EventoObjetoDto.GetDto(resultado) : null, JsonRequestBehavior.AllowGet);
         }
 
         public JsonResult GetEventos(string tagHtml)
