@@ -1,3 +1,6 @@
+using System;
+using System.Data.SqlClient;
+using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Text;
@@ -89,6 +92,104 @@ namespace FrameworkMVC.Tests
                 {
                     PostJson(admin, "RibManutencao/SaveLayoutFormulario", new { formularioId = "Categoria", campos = CamposCategoria("Descrição"), validacoes = new object[0] });
                 }
+            }
+        }
+        static void Master(string sql)
+        {
+            var cs = new SqlConnectionStringBuilder(Site.ConnectionString) { InitialCatalog = "master" };
+            using (var master = new SqlConnection(cs.ConnectionString))
+            {
+                master.Open();
+                new SqlCommand(sql, master).ExecuteNonQuery();
+            }
+        }
+
+        // a fresh framework database beside the site's (a new name each run: the site keeps connections to the last one):
+        // the schema and seed of Banco/FrameworkMVC.sql without the objects the export carries (form Cliente, the searches,
+        // menu Cadastros, the server commands)
+        static string BancoNovo()
+        {
+            var cs = new SqlConnectionStringBuilder(Site.ConnectionString);
+            var banco = cs.InitialCatalog + "_Importacao_" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            Master("CREATE DATABASE [" + banco + "]");
+            cs.InitialCatalog = banco;
+            var lotes = Regex.Split(File.ReadAllText(Path.Combine(Site.Pasta, "Banco", "FrameworkMVC.sql")), @"^\s*GO\s*$", RegexOptions.Multiline | RegexOptions.IgnoreCase).ToList();
+            lotes.Add(@"DELETE FROM fwTriggerFormulario WHERE IdFormulario = 'Cliente'
+                DELETE FROM fwEventoObjeto WHERE IdFormulario = 'Cliente'
+                DELETE FROM fwObjetoHtml WHERE IdFormulario = 'Cliente'
+                DELETE FROM fwCampoChave WHERE IdFormulario = 'Cliente'
+                DELETE FROM fwComandoParametro WHERE IdComandoFormulario IN (SELECT IdComandoFormulario FROM fwComandoFormulario WHERE IdFormulario = 'Cliente') OR IdComandoServer IS NOT NULL
+                DELETE FROM fwComandoFormulario WHERE IdFormulario = 'Cliente'
+                DELETE FROM fwCampoFormulario WHERE IdFormulario = 'Cliente'
+                DELETE FROM fwFormulario WHERE IdFormulario = 'Cliente'
+                DELETE FROM fwParametroConsulta DELETE FROM fwCampoConsultaChave DELETE FROM fwCampoConsulta DELETE FROM fwConsulta DELETE FROM fwComandoServer
+                DELETE FROM fwMenu WHERE IdMenuPai = 'CAD' DELETE FROM fwMenu WHERE IdMenu = 'CAD'");
+            using (var cn = new SqlConnection(cs.ConnectionString))
+            {
+                cn.Open();
+                foreach (var lote in lotes.Where(x => x.Trim() != ""))
+                    new SqlCommand(lote, cn).ExecuteNonQuery();
+            }
+            return cs.ConnectionString;
+        }
+
+        static object Escalar(string connectionString, string sql)
+        {
+            using (var cn = new SqlConnection(connectionString))
+            {
+                cn.Open();
+                return new SqlCommand(sql, cn).ExecuteScalar();
+            }
+        }
+
+        [Fact]
+        public void W12_ExportaEImportaNumBancoNovo()
+        {
+            string xml;
+            using (var admin = Login("admin", "admin123"))
+            {
+                var id = (string)PostJson(admin, "Export/Exportar", new { listaObjetosSelecionados = new[] { new { Id = "Cliente", Tipo = "Formulario" },
+                    new { Id = "ConsultaClientes", Tipo = "Consulta" }, new { Id = "CAD", Tipo = "Menu" }, new { Id = "Cliente-LimiteCliente", Tipo = "ComandoServer" } } });
+                xml = admin.Texto("Export/Download/" + id);
+            }
+            Assert.Contains("<ObjetoBase d2p1:type=\"Formulario\"", xml);
+            var banco = new SqlConnectionStringBuilder(BancoNovo());
+            Site.Executa("INSERT INTO fwConexaoBanco (IdConexao, Nome, Servidor, BancoDados, Usuario, Senha) VALUES (1, 'Importacao', @p0, @p1, @p2, @p3)",
+                banco.DataSource, banco.InitialCatalog, banco.UserID, banco.Password);
+            try
+            {
+                using (var b = new Navegador())
+                {
+                    b.Texto("");
+                    b.Texto("Configuracao/RealizarLogin?idUsuario=1&idEmpresa=1&idConexao=1");
+                    var arquivo = new MultipartFormDataContent();
+                    arquivo.Add(new StringContent(xml, Encoding.UTF8, "text/xml"), "arquivo", "exportacao.xml");
+                    var mensagens = Navegador.Json(b.Http.PostAsync("Export/Importar", arquivo).Result).Select(x => (string)x).ToList();
+                    Assert.All(mensagens, x => Assert.Contains("com sucesso", x));
+                    Assert.Equal(4, mensagens.Count);
+                    Assert.Contains("Cliente", Navegador.Json(b.Get("Export/GetFormularios", true)).Select(x => (string)x["Id"]));
+                }
+                Assert.Equal("IdCliente", Escalar(banco.ConnectionString, "SELECT c.IdCampo FROM fwCampoChave k JOIN fwCampoFormulario c ON c.IdCampoFormulario = k.IdCampoFormulario WHERE k.IdFormulario = 'Cliente'"));
+                Assert.Equal(2, Convert.ToInt32(Escalar(banco.ConnectionString, "SELECT COUNT(*) FROM fwTriggerFormulario WHERE IdFormulario = 'Cliente'")));
+                Assert.Equal(4, Convert.ToInt32(Escalar(banco.ConnectionString, "SELECT COUNT(*) FROM fwMenu WHERE IdMenuPai = 'CAD'")));
+                Assert.Equal("SELECT IdCliente, Nome FROM tbCliente /*%WHERE%*/", Escalar(banco.ConnectionString, "SELECT ComandoSelect FROM fwConsulta WHERE IdConsulta = 'ConsultaClientes'"));
+                Assert.Equal("IdCliente", Escalar(banco.ConnectionString, "SELECT p.NomeParametro FROM fwComandoServer s JOIN fwComandoParametro p ON p.IdComandoServer = s.IdComandoServer WHERE s.NomeComando = 'LimiteCliente'"));
+            }
+            finally
+            {
+                Site.Executa("DELETE FROM fwConexaoBanco WHERE IdConexao = 1");
+                Master("DROP DATABASE IF EXISTS [" + banco.InitialCatalog + "]");
+            }
+        }
+
+        [Fact]
+        public void W12_UsuarioComumNaoExporta()
+        {
+            using (var usuario = Login("usuario", "usuario123"))
+            {
+                var resposta = usuario.Get("Export/Exportacao");
+                Assert.EndsWith("/Formularios/Index", resposta.RequestMessage.RequestUri.AbsolutePath);
+                Assert.DoesNotContain("exportacao_Exportar", resposta.Content.ReadAsStringAsync().Result);
             }
         }
     }

@@ -16,6 +16,7 @@ namespace FrameworkMVC.Classes
 	public class Formulario : ObjetoBase, IFormulario, FrameworkMVC.Classes.ObjetoHtml.IObjetoContainer
 	{
 
+		[System.Xml.Serialization.XmlIgnore]
 		public virtual Eventos Eventos { get; set; }
 		public virtual string Id { get; set; }
 		public virtual TipoFormulario TipoFormulario { get; set; }
@@ -25,6 +26,7 @@ namespace FrameworkMVC.Classes
 		public virtual string ComandoDelete { get; set; }
 		public virtual string Titulo { get; set; }
 		public virtual string Helper { get; set; }
+		[System.Xml.Serialization.XmlIgnore]
 		public virtual Layout Layout { get; set; }
 
 		public virtual EFormaRenderizacaoDados RenderizacaoDados { get; set; }
@@ -232,6 +234,8 @@ namespace FrameworkMVC.Classes
 			foreach(CampoChave c in ListaCamposChave)
 			{
 				(c.CampoFormulario).Formulario = this;
+				// the XML holds a copy of the key's field: the key points at the form's own field of that Id
+				c.CampoFormulario = ListaCampos.FirstOrDefault(x => x.Id == c.CampoFormulario.Id) ?? c.CampoFormulario;
 			}
 			ObjetosHtml = _objetosHtml;
 			foreach(ObjetoHtml.ObjetoHtml c in ListaObjetosHtml)

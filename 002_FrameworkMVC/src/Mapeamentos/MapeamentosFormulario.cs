@@ -50,9 +50,9 @@ namespace FrameworkMVC.Mapeamentos
             Map(x => x.FlagCarregaGridAutomaticamente);
             Map(x => x.FlagCarregaDetailAutomaticamente);
             HasMany(Reveal.Member<Formulario, IEnumerable<CampoFormulario>>("ListaCampos")).KeyColumn("IdFormulario").Inverse().Cascade.AllDeleteOrphan().Not.LazyLoad().OrderBy("IdCampoFormulario");
-            HasMany(Reveal.Member<Formulario, IEnumerable<CampoChave>>("ListaCamposChave")).KeyColumn("IdFormulario").Cascade.AllDeleteOrphan().Not.LazyLoad();
+            HasMany(Reveal.Member<Formulario, IEnumerable<CampoChave>>("ListaCamposChave")).KeyColumn("IdFormulario").Not.KeyNullable().Cascade.AllDeleteOrphan().Not.LazyLoad();
             HasMany(Reveal.Member<Formulario, IEnumerable<ObjetoHtml>>("ListaObjetosHtml")).KeyColumn("IdFormulario").Inverse().Cascade.AllDeleteOrphan().Not.LazyLoad();
-            HasMany(Reveal.Member<Formulario, IEnumerable<ComandoFormulario>>("ListaComandosFormulario")).KeyColumn("IdFormulario").Cascade.AllDeleteOrphan().Not.LazyLoad();
+            HasMany(Reveal.Member<Formulario, IEnumerable<ComandoFormulario>>("ListaComandosFormulario")).KeyColumn("IdFormulario").Not.KeyNullable().Cascade.AllDeleteOrphan().Not.LazyLoad();
             HasMany(Reveal.Member<Formulario, IEnumerable<EventoObjeto>>("ListaEventosObjeto")).KeyColumn("IdFormulario").Inverse().Cascade.AllDeleteOrphan().Not.LazyLoad();
             HasMany(Reveal.Member<Formulario, IEnumerable<Formulario.FormularioMasterDetail>>("ListaFormulariosMasterDetail")).Table("fwFormularioMasterDetail").KeyColumn("IdFormularioPai").Not.LazyLoad()
                 .Component(c =>
