@@ -192,5 +192,54 @@ namespace FrameworkMVC.Tests
                 Assert.DoesNotContain("exportacao_Exportar", resposta.Content.ReadAsStringAsync().Result);
             }
         }
+        static JToken LoginAtualizacao(Navegador b, string apelido, string senha) =>
+            Navegador.Json(b.Post("Atualizacao/ValidaLoginAtualizacao", "GrupoComando=Atualizacao", "NomeComando=Login", "login_Apelido=" + apelido, "login_Senha=" + senha));
+
+        static string Atualizar(Navegador b) => string.Join("\n", Navegador.Json(b.Post("StatusAtualizacao/Atualizar")).Select(x => (string)x));
+
+        // the scripts of stubs/UpdateServer: framework 1.4.2 -> 1.4.3 (the application's), client database 1.4 -> 1.5
+        [Fact]
+        public void W21_AtualizacaoAplicaOsScriptsDoServidor()
+        {
+            Site.Executa("DROP TABLE IF EXISTS fwAtualizacaoAplicada");
+            Site.Executa("UPDATE fwVersao SET Patch = 2");
+            using (var b = new Navegador())
+            {
+                try
+                {
+                    Assert.Contains("id=\"fwAtualizar\"", b.Texto(""));
+                    Assert.Contains("login_Apelido", b.Texto("Atualizacao/LoginAtualizacaoSistema"));
+                    Assert.Equal("/Atualizacao/Atualizacao", (string)LoginAtualizacao(b, "admin", "admin123"));
+                    Assert.Contains("<b>v1.4.003.sql</b> - Executado com sucesso", Atualizar(b));
+                    Assert.Equal(100, (int)Navegador.Json(b.Get("Atualizacao/GetStatusAtualizacao", true)));
+                    Assert.Equal(1, Site.Executa("UPDATE fwAtualizacaoAplicada SET Script = Script WHERE Script = 'v1.4.003'"));
+                    Assert.Contains("login_Apelido", b.Texto(""));
+                    Assert.Contains("atualizacao_Banco\">cliente", b.Texto("Atualizacao/AtualizacaoCliente?idConexao=0"));
+                    Assert.Contains("<b>v1.5.sql</b> - Executado com sucesso", Atualizar(b));
+                    Assert.Equal(1, Site.Executa("UPDATE tbVersao SET SubVersao = 4 WHERE Versao = 1 AND SubVersao = 5"));
+                }
+                finally
+                {
+                    Site.Executa("UPDATE fwVersao SET Patch = 3");
+                    Site.Executa("UPDATE tbVersao SET SubVersao = 4");
+                    Site.Executa("DROP TABLE IF EXISTS fwAtualizacaoAplicada");
+                    Site.Executa("DROP TABLE IF EXISTS tbAtualizacaoAplicada");
+                    b.Texto("Atualizacao/LoginAtualizacaoSistema");
+                    b.Texto("");
+                }
+            }
+        }
+
+        [Fact]
+        public void W21_UsuarioComumNaoAtualiza()
+        {
+            using (var b = new Navegador())
+            {
+                var recusa = b.Post("Atualizacao/ValidaLoginAtualizacao", "GrupoComando=Atualizacao", "NomeComando=Login", "login_Apelido=usuario", "login_Senha=usuario123");
+                Assert.Equal(System.Net.HttpStatusCode.InternalServerError, recusa.StatusCode);
+                Assert.Equal("Usuário não está autorizado a realizar atualização", (string)Navegador.Json(recusa)["Mensagem"]);
+                Assert.Contains("login_Apelido", b.Texto("Atualizacao/Atualizacao"));
+            }
+        }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -22,6 +23,10 @@ namespace FrameworkMVC.Services
         private readonly List<string> _mensagensProcessamento;
 
         private readonly bool _atualizarBancoCliente;
+
+        // servidores de atualização (HTTP e FTP): Web.config, appSettings EnderecoAtualizacaoHttp e EnderecoAtualizacaoFtp
+        private static string EnderecoHttp => ConfigurationManager.AppSettings["EnderecoAtualizacaoHttp"] ?? "http://files.example/updates/";
+        private static string EnderecoFtp => ConfigurationManager.AppSettings["EnderecoAtualizacaoFtp"] ?? "ftp://ftp.example/updates/";
 
         public ServiceAtualizacao(bool atualizarBancoCliente)
         {
@@ -209,7 +214,7 @@ namespace FrameworkMVC.Services
 
                 ApagarArquivosDiretorio(diretorio);
 
-                var url = "http://files.example/updates/";
+                var url = EnderecoHttp;
 
                 var listaDiretorios = GetDirectoryListingRegexForUrl(url);
 
@@ -273,7 +278,7 @@ namespace FrameworkMVC.Services
             try
             {
                 // Request
-                var objRequest = (FtpWebRequest)WebRequest.Create(new Uri("ftp://ftp.example/updates/"));
+                var objRequest = (FtpWebRequest)WebRequest.Create(new Uri(EnderecoFtp));
                 objRequest.UseBinary = true;
                 objRequest.Credentials = new NetworkCredential("update@example.com", "<password>");
 
@@ -370,7 +375,7 @@ namespace FrameworkMVC.Services
             try
             {
                 // Request
-                var objRequest = (FtpWebRequest)WebRequest.Create(new Uri("ftp://ftp.example/updates/" + dir + "/"));
+                var objRequest = (FtpWebRequest)WebRequest.Create(new Uri(EnderecoFtp + dir + "/"));
                 objRequest.UseBinary = true;
                 objRequest.Credentials = new NetworkCredential("update@example.com", "<password>");
                 objRequest.Method = "NLST";
@@ -411,7 +416,7 @@ namespace FrameworkMVC.Services
         {
             try
             {
-                string uri = "ftp://ftp.example/updates/" + file;
+                string uri = EnderecoFtp + file;
 
                 var u = new Uri(uri);
 
@@ -422,7 +427,7 @@ namespace FrameworkMVC.Services
 
                 // Get the object used to communicate with the server.
                 FtpWebRequest request =
-                    (FtpWebRequest)WebRequest.Create(new Uri("ftp://ftp.example/updates/" + dir + "/" + file));
+                    (FtpWebRequest)WebRequest.Create(new Uri(EnderecoFtp + dir + "/" + file));
                 request.Credentials = new NetworkCredential("update@example.com", "<password>");
                 request.KeepAlive = false;
                 request.Method = WebRequestMethods.Ftp.DownloadFile;
