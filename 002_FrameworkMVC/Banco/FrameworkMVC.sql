@@ -456,33 +456,31 @@ GO
 IF NOT EXISTS (SELECT 1 FROM INFORMATION_SCHEMA.COLUMNS WHERE TABLE_NAME = 'fwComandoParametro' AND COLUMN_NAME = 'IdComandoServer')
   ALTER TABLE fwComandoParametro ADD IdComandoServer int NULL REFERENCES fwComandoServer (IdComandoServer)
 GO
-IF OBJECT_ID('fwConsulta') IS NULL
-  CREATE TABLE fwConsulta (
+IF OBJECT_ID('fwConsultaSimples') IS NULL
+  CREATE TABLE fwConsultaSimples (
     IdConsulta varchar(100) NOT NULL PRIMARY KEY,
     Titulo varchar(200) NOT NULL,
-    TipoFormulario varchar(20) NOT NULL DEFAULT 'Pesquisa',
+    TipoPesquisa varchar(20) NOT NULL DEFAULT 'BancoExterno',
     ComandoSelect varchar(max) NULL,
     ComandoSelectPorId varchar(max) NULL,
     OrdemSelect varchar(200) NULL,
-    FlagCarregaGridAutomaticamente bit NOT NULL DEFAULT 1,
-    TipoPesquisa varchar(20) NOT NULL DEFAULT 'BancoExterno',
     IdCampoDescricao varchar(100) NULL,
     IdFormulario varchar(100) NULL,
-    IdFormularioManutencao varchar(100) NULL)
+    IdFormularioManutencao varchar(100) NULL,
+    FlagCarregaGridAutomaticamente bit NOT NULL DEFAULT 1)
 GO
 IF OBJECT_ID('fwCampoConsulta') IS NULL
   CREATE TABLE fwCampoConsulta (
     IdCampoConsulta int NOT NULL PRIMARY KEY,
-    IdConsulta varchar(100) NOT NULL REFERENCES fwConsulta (IdConsulta),
+    IdConsulta varchar(100) NOT NULL REFERENCES fwConsultaSimples (IdConsulta),
     IdCampo varchar(100) NOT NULL,
-    CampoTabela varchar(100) NULL,
+    CampoTabela varchar(100) NOT NULL,
     CampoTabelaOriginal varchar(100) NULL,
     Label varchar(100) NULL,
     Tamanho int NOT NULL DEFAULT 0,
     PosicaoColuna int NOT NULL DEFAULT 0,
     Visivel bit NOT NULL DEFAULT 1,
     Mascara varchar(100) NULL,
-    Valor varchar(200) NULL,
     Tipo varchar(20) NOT NULL DEFAULT 'String',
     Alias varchar(50) NULL,
     CampoDescricaoPesquisa varchar(100) NULL,
@@ -492,27 +490,23 @@ GO
 IF OBJECT_ID('fwCampoConsultaChave') IS NULL
   CREATE TABLE fwCampoConsultaChave (
     IdCampoConsultaChave int NOT NULL PRIMARY KEY,
-    IdConsulta varchar(100) NOT NULL REFERENCES fwConsulta (IdConsulta),
+    IdConsulta varchar(100) NOT NULL REFERENCES fwConsultaSimples (IdConsulta),
     IdCampoConsulta int NOT NULL REFERENCES fwCampoConsulta (IdCampoConsulta),
-    TipoChaveBanco varchar(30) NOT NULL DEFAULT 'Simples')
+    TipoChaveBanco varchar(20) NOT NULL DEFAULT 'Simples')
 GO
 IF OBJECT_ID('fwParametroConsulta') IS NULL
   CREATE TABLE fwParametroConsulta (
     IdParametroConsulta int NOT NULL PRIMARY KEY,
-    IdConsulta varchar(100) NOT NULL REFERENCES fwConsulta (IdConsulta),
+    IdConsulta varchar(100) NOT NULL REFERENCES fwConsultaSimples (IdConsulta),
     IdParametro varchar(100) NOT NULL,
     NomeParametro varchar(100) NOT NULL,
     Label varchar(100) NULL,
     TipoParametro varchar(20) NOT NULL DEFAULT 'String',
     TipoComplexo varchar(20) NOT NULL DEFAULT 'Comum',
     EhBetween bit NOT NULL DEFAULT 0,
-    Valor1 varchar(200) NULL,
-    Valor2 varchar(200) NULL,
-    CampoHtml varchar(30) NOT NULL DEFAULT 'TextBoxField',
-    Estilo varchar(200) NULL,
     Condicoes varchar(200) NULL,
-    ValorCondicao varchar(50) NULL,
     TamanhoColuna int NOT NULL DEFAULT 0,
+    Estilo varchar(200) NULL,
     OpcoesTipoComplexo varchar(max) NULL,
     ComandoSelect varchar(max) NULL)
 GO
@@ -541,9 +535,9 @@ INSERT INTO fwFuncaoJavascript (IdFuncaoJavascript, Nome, ChamadaSistema, Chamad
   'utils.ShowMessage(mensagem, titulo);', NULL, 'utils.ShowMessage', NULL)
 GO
 -- W12: a simple search over the client table and a server command, exported and imported with the form, the menu
-IF NOT EXISTS (SELECT 1 FROM fwConsulta WHERE IdConsulta = 'ConsultaClientes')
+IF NOT EXISTS (SELECT 1 FROM fwConsultaSimples WHERE IdConsulta = 'ConsultaClientes')
 BEGIN
-  INSERT INTO fwConsulta (IdConsulta, Titulo, ComandoSelect, OrdemSelect, IdCampoDescricao)
+  INSERT INTO fwConsultaSimples (IdConsulta, Titulo, ComandoSelect, OrdemSelect, IdCampoDescricao)
     VALUES ('ConsultaClientes', 'Consulta de clientes', 'SELECT IdCliente, Nome FROM tbCliente /*%WHERE%*/', 'Nome', 'Nome')
   INSERT INTO fwCampoConsulta (IdCampoConsulta, IdConsulta, IdCampo, CampoTabela, Label, Tamanho, PosicaoColuna, Tipo)
     VALUES (9001, 'ConsultaClientes', 'IdCliente', 'IdCliente', 'Código', 10, 1, 'Inteiro')

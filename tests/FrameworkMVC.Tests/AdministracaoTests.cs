@@ -122,7 +122,7 @@ namespace FrameworkMVC.Tests
                 DELETE FROM fwComandoFormulario WHERE IdFormulario = 'Cliente'
                 DELETE FROM fwCampoFormulario WHERE IdFormulario = 'Cliente'
                 DELETE FROM fwFormulario WHERE IdFormulario = 'Cliente'
-                DELETE FROM fwParametroConsulta DELETE FROM fwCampoConsultaChave DELETE FROM fwCampoConsulta DELETE FROM fwConsulta DELETE FROM fwComandoServer
+                DELETE FROM fwParametroConsulta DELETE FROM fwCampoConsultaChave DELETE FROM fwCampoConsulta DELETE FROM fwConsultaSimples DELETE FROM fwComandoServer
                 DELETE FROM fwMenu WHERE IdMenuPai = 'CAD' DELETE FROM fwMenu WHERE IdMenu = 'CAD'");
             using (var cn = new SqlConnection(cs.ConnectionString))
             {
@@ -172,7 +172,7 @@ namespace FrameworkMVC.Tests
                 Assert.Equal("IdCliente", Escalar(banco.ConnectionString, "SELECT c.IdCampo FROM fwCampoChave k JOIN fwCampoFormulario c ON c.IdCampoFormulario = k.IdCampoFormulario WHERE k.IdFormulario = 'Cliente'"));
                 Assert.Equal(2, Convert.ToInt32(Escalar(banco.ConnectionString, "SELECT COUNT(*) FROM fwTriggerFormulario WHERE IdFormulario = 'Cliente'")));
                 Assert.Equal(4, Convert.ToInt32(Escalar(banco.ConnectionString, "SELECT COUNT(*) FROM fwMenu WHERE IdMenuPai = 'CAD'")));
-                Assert.Equal("SELECT IdCliente, Nome FROM tbCliente /*%WHERE%*/", Escalar(banco.ConnectionString, "SELECT ComandoSelect FROM fwConsulta WHERE IdConsulta = 'ConsultaClientes'"));
+                Assert.Equal("SELECT IdCliente, Nome FROM tbCliente /*%WHERE%*/", Escalar(banco.ConnectionString, "SELECT ComandoSelect FROM fwConsultaSimples WHERE IdConsulta = 'ConsultaClientes'"));
                 Assert.Equal("IdCliente", Escalar(banco.ConnectionString, "SELECT p.NomeParametro FROM fwComandoServer s JOIN fwComandoParametro p ON p.IdComandoServer = s.IdComandoServer WHERE s.NomeComando = 'LimiteCliente'"));
             }
             finally

@@ -1,54 +1,33 @@
 using FluentNHibernate.Mapping;
 using FrameworkMVC.Classes.ComandoServer;
 using FrameworkMVC.Classes.Consulta;
-using FrameworkMVC.Classes.ObjetoHtml;
 
 namespace FrameworkMVC.Mapeamentos
 {
     /// <summary>
-    /// Mapeamentos dos comandos server (fwComandoServer, parâmetros em fwComandoParametro), das consultas simples
-    /// (fwConsulta e tabelas filhas) e das funções javascript do editor de formulários (fwFuncaoJavascript).
-    /// Como nos formulários, as linhas filhas têm chave numérica própria e tudo é carregado junto.
+    /// Mapeamentos das consultas simples (fwConsultaSimples: campos da grid, chaves e parâmetros) e dos comandos
+    /// server (fwComandoServer, com os parâmetros em fwComandoParametro). Tudo é carregado junto com a consulta ou o
+    /// comando; os valores informados na tela (Valor1, Valor2, ValorCondicao, ValoresSelecionados) não são gravados.
     /// </summary>
-    public class ComandoServerMap : ClassMap<ComandoServer>
-    {
-        public ComandoServerMap()
-        {
-            Table("fwComandoServer");
-            Not.LazyLoad();
-            Id().Column("IdComandoServer").GeneratedBy.Increment();
-            Map(x => x.GrupoComando);
-            Map(x => x.NomeComando);
-            Map(x => x.ComandoSql).Length(4001);
-            Map(x => x.DescricaoHelp);
-            Map(x => x.TipoComando);
-            Map(x => x.TipoPesquisa);
-            Map(x => x.FlagUtilizaTransacao);
-            Map(x => x.OrdemSqlInicial);
-            HasMany(x => x.ListaParametros).KeyColumn("IdComandoServer").Cascade.AllDeleteOrphan().Not.LazyLoad();
-        }
-    }
-
     public class ConsultaSimplesMap : ClassMap<ConsultaSimples>
     {
         public ConsultaSimplesMap()
         {
-            Table("fwConsulta");
+            Table("fwConsultaSimples");
             Not.LazyLoad();
             Id(x => x.Id).Column("IdConsulta").GeneratedBy.Assigned();
             Map(x => x.Titulo);
-            Map(x => x.TipoFormulario);
+            Map(x => x.TipoPesquisa);
             Map(x => x.ComandoSelect).Length(4001);
             Map(x => x.ComandoSelectPorId).Length(4001);
             Map(x => x.OrdemSelect);
-            Map(x => x.FlagCarregaGridAutomaticamente);
-            Map(x => x.TipoPesquisa);
             Map(x => x.IdCampoDescricao);
             Map(x => x.IdFormulario);
             Map(x => x.IdFormularioManutencao);
+            Map(x => x.FlagCarregaGridAutomaticamente);
             HasMany(x => x.CamposGrid).KeyColumn("IdConsulta").Inverse().Cascade.AllDeleteOrphan().Not.LazyLoad().OrderBy("PosicaoColuna");
             HasMany(x => x.CamposChave).KeyColumn("IdConsulta").Not.KeyNullable().Cascade.AllDeleteOrphan().Not.LazyLoad();
-            HasMany(x => x.Parametros).KeyColumn("IdConsulta").Inverse().Cascade.AllDeleteOrphan().Not.LazyLoad();
+            HasMany(x => x.Parametros).KeyColumn("IdConsulta").Inverse().Cascade.AllDeleteOrphan().Not.LazyLoad().OrderBy("IdParametroConsulta");
         }
     }
 
@@ -68,7 +47,6 @@ namespace FrameworkMVC.Mapeamentos
             Map(x => x.PosicaoColuna);
             Map(x => x.Visivel);
             Map(x => x.Mascara);
-            Map(x => x.Valor);
             Map(x => x.Tipo);
             Map(x => x.Alias);
             Map(x => x.CampoDescricaoPesquisa);
@@ -103,30 +81,30 @@ namespace FrameworkMVC.Mapeamentos
             Map(x => x.TipoParametro);
             Map(x => x.TipoComplexo);
             Map(x => x.EhBetween);
-            Map(x => x.Valor1);
-            Map(x => x.Valor2);
-            Map(x => x.CampoHtml);
-            Map(x => x.Estilo);
             Map(x => x.Condicoes);
-            Map(x => x.ValorCondicao);
             Map(x => x.TamanhoColuna);
-            Map(x => x.OpcoesTipoComplexo);
+            Map(x => x.Estilo);
+            Map(x => x.OpcoesTipoComplexo).Length(4001);
             Map(x => x.ComandoSelect).Length(4001);
         }
     }
 
-    public class FuncaoJavascriptMap : ClassMap<FuncaoJavascript>
+    public class ComandoServerMap : ClassMap<ComandoServer>
     {
-        public FuncaoJavascriptMap()
+        public ComandoServerMap()
         {
-            Table("fwFuncaoJavascript");
+            Table("fwComandoServer");
             Not.LazyLoad();
-            Id(x => x.Id).Column("IdFuncaoJavascript").GeneratedBy.Assigned();
-            Map(x => x.Nome);
-            Map(x => x.ChamadaSistema);
-            Map(x => x.ChamadaCliente);
-            Map(x => x.FuncaoSistema).Length(4001);
-            Map(x => x.FuncaoCliente).Length(4001);
+            Id().Column("IdComandoServer").GeneratedBy.Increment();
+            Map(x => x.GrupoComando);
+            Map(x => x.NomeComando);
+            Map(x => x.ComandoSql).Length(4001);
+            Map(x => x.DescricaoHelp);
+            Map(x => x.TipoComando);
+            Map(x => x.TipoPesquisa);
+            Map(x => x.FlagUtilizaTransacao);
+            Map(x => x.OrdemSqlInicial);
+            HasMany(x => x.ListaParametros).KeyColumn("IdComandoServer").Cascade.AllDeleteOrphan().Not.LazyLoad();
         }
     }
 }
