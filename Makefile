@@ -12,8 +12,8 @@ test: build
 	bash 002_FrameworkMVC/web.sh stop
 	cd 002_FrameworkMVC && npm install --no-audit --no-fund
 	$(MAKE) webdb
-	bash 002_FrameworkMVC/web.sh
 	bash stubs/UpdateServer/start.sh
+	bash 002_FrameworkMVC/web.sh
 	xvfb-run -a dotnet test Sistema.slnx --no-build
 
 # the ERP schema and seed (003_BrilaNex/Banco/Ixvinia2003.sql) in a new database Ixvinia2003 on the SQL Server stand-in
@@ -31,8 +31,8 @@ web:
 	dotnet build 002_FrameworkMVC/FrameworkMVC.csproj
 	cd 002_FrameworkMVC && npm install --no-audit --no-fund
 	bash stubs/SqlServer/start.sh
-	bash 002_FrameworkMVC/web.sh
 	bash stubs/UpdateServer/start.sh
+	bash 002_FrameworkMVC/web.sh
 
 # the framework database (002_FrameworkMVC/Banco/FrameworkMVC.sql) in a new database FrameworkMVC on the SQL Server stand-in
 webdb:
