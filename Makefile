@@ -16,6 +16,7 @@ test: build
 	bash 002_FrameworkMVC/web.sh stop
 	cd 002_FrameworkMVC && npm install --no-audit --no-fund
 	$(MAKE) webdb
+	bash stubs/UpdateServer/start.sh
 	bash 002_FrameworkMVC/web.sh
 	xvfb-run -a dotnet test Sistema.slnx --no-build
 
@@ -46,6 +47,7 @@ web:
 	dotnet build 002_FrameworkMVC/FrameworkMVC.csproj
 	cd 002_FrameworkMVC && npm install --no-audit --no-fund
 	bash stubs/SqlServer/start.sh
+	bash stubs/UpdateServer/start.sh
 	bash 002_FrameworkMVC/web.sh
 
 # the framework database (002_FrameworkMVC/Banco/FrameworkMVC.sql) in a new database FrameworkMVC on the SQL Server stand-in
