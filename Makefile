@@ -9,15 +9,21 @@ build:
 
 test: build
 	bash stubs/SqlServer/start.sh
+	bash stubs/FiscalApi/start.sh
 	xvfb-run -a dotnet test Sistema.slnx --no-build
 
 # the ERP schema and seed (003_BrilaNex/Banco/Ixvinia2003.sql) in a new database Ixvinia2003 on the SQL Server stand-in
 db:
 	bash stubs/SqlServer/start.sh script=003_BrilaNex/Banco/Ixvinia2003.sql database=Ixvinia2003
 
-# BrilaNex on the stand-ins (first time: make db)
+# the web ERP schema and seed (003_BrilaNex/Banco/IxviniaWeb.sql) in a new database IxviniaWeb, for web mode (TipoSistema=2)
+dbweb:
+	bash stubs/SqlServer/start.sh script=003_BrilaNex/Banco/IxviniaWeb.sql database=IxviniaWeb
+
+# BrilaNex on the stand-ins (first time: make db, or make dbweb for web mode)
 start: build
 	bash stubs/SqlServer/start.sh
+	bash stubs/FiscalApi/start.sh
 	cd 003_BrilaNex/bin/Debug/net48 && FONTCONFIG_FILE=$$PWD/fonts.conf ./BrilaNex BrilaNex.exe
 
-.PHONY: build test db start
+.PHONY: build test db dbweb start

@@ -101,7 +101,8 @@ namespace CentralSAT.Objetos
                 }
 
                 // The flag is cleared before the check, so the tables are checked at most once per
-                // process, even if the check fails.
+                // process, even if the check fails; the threads that start with it wait for the check.
+                lock (typeof(ObGestor))
                 if (ExecutaVerificacaoconf && !Parametros.FalhaConexaoWebApi)
                 {
                     ExecutaVerificacaoconf = false;

@@ -277,21 +277,20 @@ namespace BrilaNex.DataBase.CupomFiscal.IxviniaWeb
                 if (EnderecoEntrega != null && !String.IsNullOrEmpty(EnderecoEntrega.Logradouro))
                 {
                     satModel.InfoEntrega = new InfoEntrega();
-                    // Each field is filled only if blank, so this relies on new InfoEntrega()
-                    // initializing these strings as non-null; a null field throws here.
-                    if (satModel.InfoEntrega.Logradouro.Trim().Length == 0)
+                    // Each field is filled only if blank; new InfoEntrega() leaves them null.
+                    if (String.IsNullOrWhiteSpace(satModel.InfoEntrega.Logradouro))
                     {
                         satModel.InfoEntrega.Logradouro = EnderecoEntrega.Logradouro;
                     }
-                    if (satModel.InfoEntrega.Bairro.Trim().Length == 0)
+                    if (String.IsNullOrWhiteSpace(satModel.InfoEntrega.Bairro))
                     {
                         satModel.InfoEntrega.Bairro = EnderecoEntrega.Bairro;
                     }
-                    if (satModel.InfoEntrega.NomeMunicipio.Trim().Length == 0)
+                    if (String.IsNullOrWhiteSpace(satModel.InfoEntrega.NomeMunicipio))
                     {
                         satModel.InfoEntrega.NomeMunicipio = EnderecoEntrega.Municipio;
                     }
-                    if (satModel.InfoEntrega.UF.Trim().Length == 0)
+                    if (String.IsNullOrWhiteSpace(satModel.InfoEntrega.UF))
                     {
                         satModel.InfoEntrega.UF = EnderecoEntrega.UF;
                     }
