@@ -217,8 +217,9 @@ namespace CentralSAT.Objetos
 
         public void finalizar()
         {
-            // In web API mode gerDB was never created, so only the database connection is closed.
-            if (!IsWebApi)
+            // gerDB exists only in database mode, and not when inicializar found the connection-failure
+            // flag set, so only a database connection that was opened is closed.
+            if (gerDB != null)
             {
                 this.gerDB.fecharConexao();
             }
@@ -286,11 +287,15 @@ namespace CentralSAT.Objetos
         }
 
         /// <summary>
-        /// Same as ExecuteQuery but with no parameters. This overload runs even when the web API
-        /// connection has failed.
+        /// Same as ExecuteQuery but with no parameters.
         /// </summary>
         public DataTable ExecuteQuery1(String query)
         {
+            if (Parametros.FalhaConexaoWebApi)
+            {
+                return new DataTable();
+            }
+
             if (IsWebApi)
             {
                 QuerySelectSatBO Dados = new QuerySelectSatBO();
@@ -314,11 +319,11 @@ namespace CentralSAT.Objetos
 
         public DataTable ExecuteQuery(String query, Dictionary<String, Object> parametros)
         {
-            // With a failed web API connection no query is sent to either back end, so callers
-            // must handle a null table.
+            // With a failed web API connection no query is sent to either back end; callers get a
+            // table without rows.
             if (Parametros.FalhaConexaoWebApi)
             {
-                return null;
+                return new DataTable();
             }
 
             if (IsWebApi)
