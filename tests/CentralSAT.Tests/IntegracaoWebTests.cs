@@ -1,0 +1,103 @@
+using System;
+using System.Data;
+using System.Data.SqlClient;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using CentralSAT.Objetos;
+using CentralSAT.Suporte;
+using Xunit;
+
+namespace CentralSAT.Tests
+{
+    // B15: BrilaNex's two loops in web mode (TipoSistema 2): every query goes through the Fiscal API stand-in
+    // (stubs/FiscalApi) to the schema and seed of 003_BrilaNex/Banco/IxviniaWeb.sql, loaded afresh for each test into the
+    // database that the stand-in gives the token BRILANEX-WEB-TESTES.
+    public class IntegracaoWebTests : IDisposable
+    {
+        private const string Banco = "BrilaNexWebTestes";
+
+        public IntegracaoWebTests()
+        {
+            Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
+            new Parametros();
+            ObGestor.ExecutaVerificacaoconf = true;
+            Parametros.FalhaConexaoWebApi = false;
+            var raiz = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+            while (!File.Exists(Path.Combine(raiz.FullName, "Sistema.slnx"))) raiz = raiz.Parent;
+            foreach (string comando in new[] { "stubs/FiscalApi/start.sh", "stubs/SqlServer/start.sh script=003_BrilaNex/Banco/IxviniaWeb.sql database=" + Banco })
+            {
+                var carga = Process.Start(new ProcessStartInfo("bash", comando) { WorkingDirectory = raiz.FullName, UseShellExecute = false, RedirectStandardOutput = true });
+                carga.StandardOutput.ReadToEnd();
+                carga.WaitForExit();
+                Assert.Equal(0, carga.ExitCode);
+            }
+            Parametros.TipoSistema = 2;
+            Parametros.TokenAcessoSAT = "BRILANEX-WEB-TESTES";
+        }
+
+        public void Dispose()
+        {
+            new Parametros();
+            Parametros.FalhaConexaoWebApi = false;
+        }
+
+        private static DataTable Consulta(string sql, params object[] valores)
+        {
+            using (var cn = new SqlConnection("Data Source=" + Parametros.EnderecoBanco + ";Initial Catalog=" + Banco + ";User ID=sa;Password=sa;Pooling=false"))
+            using (var cmd = new SqlCommand(sql, cn))
+            {
+                for (int i = 0; i < valores.Length; i++) cmd.Parameters.AddWithValue("@p" + i, valores[i]);
+                var dt = new DataTable();
+                new SqlDataAdapter(cmd).Fill(dt);
+                return dt;
+            }
+        }
+
+        [Fact]
+        public void B15_VendaECancelamentoPeloIxviniaWeb()
+        {
+            var gestor = new ObGestor();
+            Assert.True(gestor.inicializar());
+            gestor.finalizar();
+            Consulta("UPDATE SatConfiguracoes SET Configuracao = REPLACE(REPLACE(Configuracao, '\"VerificaImpressao\":true', '\"VerificaImpressao\":false'), '\"AlertaExecucao\":true', '\"AlertaExecucao\":false')");
+
+            IntegracaoSATTests.Processa();
+            var sat = Consulta("SELECT Operacao, Status, CodigoRetorno, NumeroCupom, XmlRequisicao FROM SatTransacoes").Rows.Cast<DataRow>().Single();
+            Assert.Equal(new object[] { 1, 2, "06000" }, sat.ItemArray.Take(3));
+            // the customer's delivery address (tbEnderecoEntidade type 2) goes into the coupon
+            Assert.Contains("<entrega><xLgr>RUA AUGUSTA, 1500</xLgr><nro>1</nro><xCpl>FUNDOS</xCpl><xBairro>CONSOLAÇÃO</xBairro><xMun>SÃO PAULO</xMun><UF>SP</UF></entrega>", (string)sat["XmlRequisicao"]);
+            Assert.Contains("<MP><cMP>01</cMP><vMP>10.80</vMP></MP><MP><cMP>03</cMP><vMP>20.00</vMP></MP>", (string)sat["XmlRequisicao"]);
+            var cupom = Consulta("SELECT StatusImpCupom, NumCupom, Especie, ChaveAcesso FROM fiCupomFiscal WHERE IdNotaFiscal = 1001").Rows[0];
+            Assert.Equal(new object[] { 1, sat["NumeroCupom"], "SAT" }, cupom.ItemArray.Take(3));
+            Assert.Matches("^35[0-9]{4}1420016600016659900004019[0-9]{13}$", (string)cupom["ChaveAcesso"]);
+            Assert.Equal(new object[] { 4, "59", cupom["ChaveAcesso"] }, Consulta("SELECT NFeStatusNota, Modelo, NFeChaveAcesso FROM fiNotaFiscal WHERE IdNotaFiscal = 1001").Rows[0].ItemArray);
+
+            Consulta("UPDATE fiCupomFiscal SET StatusImpCupom = 3 WHERE IdNotaFiscal = 1001");
+            IntegracaoSATTests.Processa();
+            Assert.Equal(new object[] { 2, 2, "07000" }, Consulta("SELECT Operacao, Status, CodigoRetorno FROM SatTransacoes WHERE Operacao = 2").Rows[0].ItemArray);
+            Assert.Equal(4, Consulta("SELECT StatusImpCupom FROM fiCupomFiscal WHERE IdNotaFiscal = 1001").Rows[0][0]);
+            Assert.Equal(6, Consulta("SELECT NFeStatusNota FROM fiNotaFiscal WHERE IdNotaFiscal = 1001").Rows[0][0]);
+        }
+
+        [Fact]
+        public void B15_TokenRecusadoPeloIxviniaWeb()
+        {
+            Parametros.TokenAcessoSAT = "TOKEN-ERRADO";
+            var gestor = new ObGestor();
+            // the program's message (answered OK), then the settings window
+            Assert.False(Dialogos.Fechando(() => gestor.inicializar(), DialogResult.OK));
+            Assert.True(Parametros.FalhaConexaoWebApi);
+            Assert.Contains("Você não possui autorização para acessar o IXVINIA Web", Parametros.MensagemFalhaConexaoWebApi);
+            Assert.Contains("Token: TOKEN-ERRADO", Parametros.MensagemFalhaConexaoWebApi);
+            gestor.finalizar();
+            // until the program restarts nothing more is asked of the API: a screen opened then gets no rows
+            var tela = new ObGestor();
+            Assert.False(tela.inicializar());
+            Assert.Equal(0, tela.ExecuteQuery1("SELECT Identificador FROM SatTransacoes").Rows.Count);
+            tela.finalizar();
+            Assert.Equal(0, Consulta("SELECT COUNT(*) FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_NAME LIKE 'Sat%'").Rows[0][0]);
+        }
+    }
+}
