@@ -1,7 +1,41 @@
 -- Ixvinia Web (SQL Server): the web ERP tables BrilaNex reads and writes in web mode (TipoSistema=2) through the Fiscal API,
--- the payment function GetFormasPagamentoNotaFiscal and seed data for company 1 (tbEntidade 'M000001'), one customer with a
--- delivery address and one invoice of two items paid two ways, waiting for its coupon.
--- The SAT tables (SatTransacoes, SatImpressao, SatConfiguracoes) are created by the program (ObGestor.verificaTabelasconf).
+-- the payment function GetFormasPagamentoNotaFiscal, the SAT tables (as ObGestor.verificaTabelasconf creates them; the
+-- program adds their default rows) and seed data for company 1 (tbEntidade 'M000001'), one customer with a delivery
+-- address and one invoice of two items paid two ways, waiting for its coupon.
+CREATE TABLE SatConfiguracoes (
+    IdConfiguracao int IDENTITY(1,1) NOT NULL,
+    IdEmpresa int NOT NULL,
+    Nome varchar(200) NULL,
+    Configuracao varchar(max) NULL
+)
+GO
+CREATE TABLE SatImpressao (
+    CodUsuario numeric(5, 0) NOT NULL,
+    Empresa numeric(2, 0) NOT NULL,
+    Impressora varchar(100) NOT NULL,
+    PRIMARY KEY (CodUsuario, Empresa)
+)
+GO
+CREATE TABLE SatTransacoes (
+    Identificador int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    XmlRequisicao varchar(max) NULL,
+    XmlResposta varchar(max) NULL,
+    Operacao int NOT NULL,
+    Status int NOT NULL,
+    NumeroSessao int NULL,
+    NumeroCupom int NULL,
+    CodControle int NULL,
+    IdEmpresa int NULL,
+    CodigoRetorno varchar(10) NULL,
+    MensagemRetorno varchar(500) NULL,
+    CodigoRetornoSEFAZ varchar(10) NULL,
+    MensagemRetornoSEFAZ varchar(500) NULL,
+    CodigoProximaEtapa varchar(10) NULL,
+    MensagemProximaEtapa varchar(500) NULL,
+    DataHoraCadastro datetime NULL,
+    DataHoraResposta datetime NULL
+)
+GO
 CREATE TABLE tbEstado (
     IdEstado char(2) NOT NULL PRIMARY KEY,
     Nome varchar(40) NULL

@@ -97,7 +97,7 @@ namespace CentralSAT.Tests
             Assert.False(tela.inicializar());
             Assert.Equal(0, tela.ExecuteQuery1("SELECT Identificador FROM SatTransacoes").Rows.Count);
             tela.finalizar();
-            Assert.Equal(0, Consulta("SELECT COUNT(*) FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_NAME LIKE 'Sat%'").Rows[0][0]);
+            Assert.Equal(0, Consulta("SELECT COUNT(*) FROM SatConfiguracoes").Rows[0][0]);
         }
     }
 }

@@ -101,8 +101,7 @@ namespace CentralSAT.Objetos
                 }
 
                 // The flag is cleared before the check, so the tables are checked at most once per
-                // process, even if the check fails; the threads that start with it wait for the check.
-                lock (typeof(ObGestor))
+                // process, even if the check fails.
                 if (ExecutaVerificacaoconf && !Parametros.FalhaConexaoWebApi)
                 {
                     ExecutaVerificacaoconf = false;
