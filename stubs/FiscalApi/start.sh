@@ -12,7 +12,8 @@ listening() { (exec 3<>"/dev/tcp/$LISTEN/$PORT") 2>/dev/null; }
 if listening; then echo "Fiscal API stand-in already listening on $LISTEN:$PORT"
 else
   dotnet build -c Release -v q -nologo "$DIR/FiscalApi.csproj" >/dev/null
-  nohup dotnet "$DLL" "$@" > "${FISCALAPI_LOG:-/tmp/fiscalapi-standin.log}" 2>&1 &
+  # the descriptors above 2 (a caller's flock on the tests' lock, for one) stay with the caller
+  nohup dotnet "$DLL" "$@" > "${FISCALAPI_LOG:-/tmp/fiscalapi-standin.log}" 2>&1 3>&- 4>&- 5>&- 6>&- 7>&- 8>&- 9>&- &
   for i in $(seq 60); do listening && break; sleep 0.5; done
   listening || { echo "Fiscal API stand-in did not start; see ${FISCALAPI_LOG:-/tmp/fiscalapi-standin.log}" >&2; exit 1; }
   echo "Fiscal API stand-in listening on $LISTEN:$PORT (pid $!)"

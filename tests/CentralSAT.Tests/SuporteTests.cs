@@ -109,8 +109,7 @@ namespace CentralSAT.Tests
             {
                 File.Delete(Parametros.Arquivo);
                 Parametros.Arquivo = anterior;
-                Parametros.TipoSistema = 1;
-                Parametros.TipoBanco = 0;
+                new Parametros();
             }
         }
     }
