@@ -12,6 +12,7 @@ build:
 test: build
 	bash stubs/SqlServer/start.sh
 	bash 003_BrilaNex/Banco/firebird.sh
+	bash stubs/FiscalApi/start.sh
 	bash stubs/NFeService/start.sh
 	bash 002_FrameworkMVC/web.sh stop
 	cd 002_FrameworkMVC && npm install --no-audit --no-fund
@@ -24,14 +25,19 @@ test: build
 db:
 	bash stubs/SqlServer/start.sh script=003_BrilaNex/Banco/Ixvinia2003.sql database=Ixvinia2003
 
+# the web ERP schema and seed (003_BrilaNex/Banco/IxviniaWeb.sql) in a new database IxviniaWeb, for web mode (TipoSistema=2)
+dbweb:
+	bash stubs/SqlServer/start.sh script=003_BrilaNex/Banco/IxviniaWeb.sql database=IxviniaWeb
+
 # the Firebird schema and seed (003_BrilaNex/Banco/Ixvinia2003Fb.sql) in a new database file /var/lib/firebird/3.0/data/Ixvinia2003.fdb
 fbdb:
 	bash 003_BrilaNex/Banco/firebird.sh Ixvinia2003
 
-# BrilaNex on the stand-ins (first time: make db)
+# BrilaNex on the stand-ins (first time: make db, or make dbweb for web mode)
 start: build
 	bash stubs/SqlServer/start.sh
 	bash 003_BrilaNex/Banco/firebird.sh
+	bash stubs/FiscalApi/start.sh
 	cd 003_BrilaNex/bin/Debug/net48 && FONTCONFIG_FILE=$$PWD/fonts.conf ./BrilaNex BrilaNex.exe
 
 # the ServiceNFe example (examples/ExemploNFe) against the NFe service stand-in
@@ -54,4 +60,4 @@ web:
 webdb:
 	bash stubs/SqlServer/start.sh script=002_FrameworkMVC/Banco/FrameworkMVC.sql database=FrameworkMVC
 
-.PHONY: build test db fbdb start nfe web webdb
+.PHONY: build test db dbweb fbdb start nfe web webdb

@@ -19,7 +19,8 @@ listening() { (exec 3<>"/dev/tcp/$LISTEN/$PORT") 2>/dev/null; }
 if listening; then echo "SQL Server stand-in already listening on $LISTEN:$PORT"
 else
   dotnet build -c Release -v q -nologo "$DIR/SqlServer.csproj" >/dev/null
-  nohup dotnet "$DLL" > "${SQLSERVER_LOG:-/tmp/sqlserver-standin.log}" 2>&1 &
+  # the descriptors above 2 (a caller's flock on the tests' lock, for one) stay with the caller
+  nohup dotnet "$DLL" > "${SQLSERVER_LOG:-/tmp/sqlserver-standin.log}" 2>&1 3>&- 4>&- 5>&- 6>&- 7>&- 8>&- 9>&- &
   for i in $(seq 60); do listening && break; sleep 0.5; done
   listening || { echo "SQL Server stand-in did not start; see ${SQLSERVER_LOG:-/tmp/sqlserver-standin.log}" >&2; exit 1; }
   echo "SQL Server stand-in listening on $LISTEN:$PORT (pid $!)"
