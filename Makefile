@@ -13,6 +13,8 @@ test: build
 	cd 002_FrameworkMVC && npm install --no-audit --no-fund
 	$(MAKE) webdb
 	bash 002_FrameworkMVC/web.sh
+	bash stubs/Cep/start.sh
+	bash stubs/Smtp/start.sh
 	xvfb-run -a dotnet test Sistema.slnx --no-build
 
 # the ERP schema and seed (003_BrilaNex/Banco/Ixvinia2003.sql) in a new database Ixvinia2003 on the SQL Server stand-in
@@ -31,6 +33,8 @@ web:
 	cd 002_FrameworkMVC && npm install --no-audit --no-fund
 	bash stubs/SqlServer/start.sh
 	bash 002_FrameworkMVC/web.sh
+	bash stubs/Cep/start.sh
+	bash stubs/Smtp/start.sh
 
 # the framework database (002_FrameworkMVC/Banco/FrameworkMVC.sql) in a new database FrameworkMVC on the SQL Server stand-in
 webdb:

@@ -419,3 +419,113 @@ INSERT INTO fwMenu (IdMenu, Nome, Link, Ordem, IdMenuPai) VALUES ('CadCategoria'
 INSERT INTO fwPerfilGrupoMenu (IdPerfilGrupo, IdMenu) VALUES (1, 'CadCategoria')
 INSERT INTO fwPerfilGrupoMenu (IdPerfilGrupo, IdMenu) VALUES (2, 'CadCategoria')
 GO
+
+-- searches (W7), server commands (W14) and e-mail (W16)
+-- simple searches (ConsultaSimples): grid fields, keys and parameters; Clientes over tbCliente with the parameter
+-- LimiteMinimo, ClientesCadastro tied to the form Cliente (opens the form)
+CREATE TABLE fwConsultaSimples (
+  IdConsulta varchar(100) NOT NULL PRIMARY KEY,
+  Titulo varchar(200) NOT NULL,
+  TipoPesquisa varchar(20) NOT NULL DEFAULT 'BancoExterno',
+  ComandoSelect varchar(max) NULL,
+  ComandoSelectPorId varchar(max) NULL,
+  OrdemSelect varchar(200) NULL,
+  IdCampoDescricao varchar(100) NULL,
+  IdFormulario varchar(100) NULL,
+  IdFormularioManutencao varchar(100) NULL,
+  FlagCarregaGridAutomaticamente bit NOT NULL DEFAULT 1)
+GO
+CREATE TABLE fwCampoConsulta (
+  IdCampoConsulta int NOT NULL PRIMARY KEY,
+  IdConsulta varchar(100) NOT NULL REFERENCES fwConsultaSimples (IdConsulta),
+  IdCampo varchar(100) NOT NULL,
+  CampoTabela varchar(100) NOT NULL,
+  CampoTabelaOriginal varchar(100) NULL,
+  Label varchar(100) NULL,
+  Tamanho int NOT NULL DEFAULT 0,
+  PosicaoColuna int NOT NULL DEFAULT 0,
+  Visivel bit NOT NULL DEFAULT 1,
+  Mascara varchar(100) NULL,
+  Tipo varchar(20) NOT NULL DEFAULT 'String',
+  Alias varchar(50) NULL,
+  CampoDescricaoPesquisa varchar(100) NULL,
+  FlagFiltro bit NOT NULL DEFAULT 1,
+  FlagSelecionadoPesquisaUnificada bit NOT NULL DEFAULT 0)
+GO
+CREATE TABLE fwCampoConsultaChave (
+  IdCampoConsultaChave int NOT NULL PRIMARY KEY,
+  IdConsulta varchar(100) NOT NULL REFERENCES fwConsultaSimples (IdConsulta),
+  IdCampoConsulta int NOT NULL REFERENCES fwCampoConsulta (IdCampoConsulta),
+  TipoChaveBanco varchar(20) NOT NULL DEFAULT 'Simples')
+GO
+CREATE TABLE fwParametroConsulta (
+  IdParametroConsulta int NOT NULL PRIMARY KEY,
+  IdConsulta varchar(100) NOT NULL REFERENCES fwConsultaSimples (IdConsulta),
+  IdParametro varchar(100) NOT NULL,
+  NomeParametro varchar(100) NOT NULL,
+  Label varchar(100) NULL,
+  TipoParametro varchar(20) NOT NULL DEFAULT 'String',
+  TipoComplexo varchar(20) NOT NULL DEFAULT 'Comum',
+  EhBetween bit NOT NULL DEFAULT 0,
+  Condicoes varchar(200) NULL,
+  TamanhoColuna int NOT NULL DEFAULT 0,
+  Estilo varchar(200) NULL,
+  OpcoesTipoComplexo varchar(max) NULL,
+  ComandoSelect varchar(max) NULL)
+GO
+INSERT INTO fwConsultaSimples (IdConsulta, Titulo, ComandoSelect, ComandoSelectPorId, OrdemSelect, IdCampoDescricao) VALUES ('Clientes', 'Consulta de clientes',
+  'SELECT IdCliente, Nome, DataCadastro, Limite FROM tbCliente WHERE ISNULL(Limite, 0) >= @LimiteMinimo /*%ANDWHERE%*/',
+  'SELECT IdCliente, Nome FROM tbCliente /*%WHERE%*/', 'Nome', 'Nome')
+INSERT INTO fwCampoConsulta (IdCampoConsulta, IdConsulta, IdCampo, CampoTabela, Label, Tamanho, PosicaoColuna, Tipo) VALUES (1, 'Clientes', 'IdCliente', 'IdCliente', 'Código', 10, 1, 'Inteiro')
+INSERT INTO fwCampoConsulta (IdCampoConsulta, IdConsulta, IdCampo, CampoTabela, Label, Tamanho, PosicaoColuna, Tipo) VALUES (2, 'Clientes', 'Nome', 'Nome', 'Nome', 40, 2, 'String')
+INSERT INTO fwCampoConsulta (IdCampoConsulta, IdConsulta, IdCampo, CampoTabela, Label, Tamanho, PosicaoColuna, Tipo) VALUES (3, 'Clientes', 'DataCadastro', 'DataCadastro', 'Data de cadastro', 15, 3, 'Date')
+INSERT INTO fwCampoConsulta (IdCampoConsulta, IdConsulta, IdCampo, CampoTabela, Label, Tamanho, PosicaoColuna, Tipo) VALUES (4, 'Clientes', 'Limite', 'Limite', 'Limite de crédito', 15, 4, 'Decimal')
+INSERT INTO fwCampoConsultaChave (IdCampoConsultaChave, IdConsulta, IdCampoConsulta, TipoChaveBanco) VALUES (1, 'Clientes', 1, 'AutoIncremento')
+INSERT INTO fwParametroConsulta (IdParametroConsulta, IdConsulta, IdParametro, NomeParametro, Label, TipoParametro, TamanhoColuna) VALUES (1, 'Clientes', 'LimiteMinimo', 'LimiteMinimo', 'Limite mínimo', 'Decimal', 30)
+INSERT INTO fwConsultaSimples (IdConsulta, Titulo, ComandoSelect, IdFormulario) VALUES ('ClientesCadastro', 'Cadastro de clientes', 'SELECT IdCliente, Nome FROM tbCliente /*%WHERE%*/', 'Cliente')
+GO
+-- the client of an order is looked up by code (PesquisaSimples: the field's SelectPesquisa)
+UPDATE fwCampoFormulario SET TipoOrigem = 'Pesquisa', CampoHtml = 'PesquisaSimplesField', IdFormularioPesquisa = 'Clientes', TipoPesquisaCampo = 'BancoExterno',
+  SelectPesquisa = 'SELECT IdCliente, Nome FROM tbCliente', CampoDescricaoPesquisa = 'Nome' WHERE IdCampoFormulario = 12
+GO
+INSERT INTO fwMenu (IdMenu, Nome, Link, Ordem, IdMenuPai) VALUES ('CON', 'Consultas', NULL, 3, NULL)
+INSERT INTO fwMenu (IdMenu, Nome, Link, Ordem, IdMenuPai) VALUES ('ConClientes', 'Clientes', 'Consulta/Clientes', 1, 'CON')
+INSERT INTO fwPerfilGrupoMenu (IdPerfilGrupo, IdMenu) VALUES (1, 'CON')
+INSERT INTO fwPerfilGrupoMenu (IdPerfilGrupo, IdMenu) VALUES (1, 'ConClientes')
+INSERT INTO fwPerfilGrupoMenu (IdPerfilGrupo, IdMenu) VALUES (2, 'CON')
+INSERT INTO fwPerfilGrupoMenu (IdPerfilGrupo, IdMenu) VALUES (2, 'ConClientes')
+GO
+
+-- server commands (ComandoServer, by group and name) and their parameters
+CREATE TABLE fwComandoServer (
+  IdComandoServer int NOT NULL PRIMARY KEY,
+  GrupoComando varchar(100) NOT NULL,
+  NomeComando varchar(100) NOT NULL,
+  ComandoSql varchar(max) NOT NULL,
+  DescricaoHelp varchar(200) NULL,
+  TipoComando varchar(20) NOT NULL DEFAULT 'Select',
+  TipoPesquisa varchar(20) NOT NULL DEFAULT 'BancoExterno',
+  FlagUtilizaTransacao bit NOT NULL DEFAULT 0,
+  OrdemSqlInicial varchar(200) NULL,
+  UNIQUE (GrupoComando, NomeComando))
+GO
+ALTER TABLE fwComandoParametro ADD IdComandoServer int NULL REFERENCES fwComandoServer (IdComandoServer)
+GO
+INSERT INTO fwComandoServer (IdComandoServer, GrupoComando, NomeComando, ComandoSql, TipoComando) VALUES (1, 'Clientes', 'ListarClientes', 'SELECT IdCliente, Nome, Limite FROM tbCliente WHERE Nome LIKE @Nome ORDER BY Nome', 'Select')
+INSERT INTO fwComandoServer (IdComandoServer, GrupoComando, NomeComando, ComandoSql, TipoComando) VALUES (2, 'Clientes', 'ExisteCliente', 'SELECT IdCliente FROM tbCliente WHERE Nome = @Nome', 'Select')
+INSERT INTO fwComandoServer (IdComandoServer, GrupoComando, NomeComando, ComandoSql, TipoComando, FlagUtilizaTransacao) VALUES (3, 'Clientes', 'DefinirLimite', 'UPDATE tbCliente SET Limite = @Limite WHERE IdCliente = @IdCliente', 'ExecucaoSql', 1)
+INSERT INTO fwComandoServer (IdComandoServer, GrupoComando, NomeComando, ComandoSql, TipoComando, FlagUtilizaTransacao) VALUES (4, 'Categorias', 'IncluirCategoria', 'INSERT INTO tbCategoria (Descricao) VALUES (@Descricao)', 'ExecucaoSql', 1)
+INSERT INTO fwComandoServer (IdComandoServer, GrupoComando, NomeComando, ComandoSql, TipoComando, FlagUtilizaTransacao) VALUES (5, 'Categorias', 'ExcluirCategoria', 'DELETE FROM tbCategoria WHERE Descricao LIKE @Descricao', 'ExecucaoSql', 1)
+INSERT INTO fwComandoServer (IdComandoServer, GrupoComando, NomeComando, ComandoSql, TipoComando, TipoPesquisa) VALUES (6, 'Email', 'ServidorUsuario',
+  'SELECT ServidorEmail AS host, AutentUsuario AS usuario, AutentSenha AS senha, PortaEmail AS porta, FlagCriptografiaSSL AS utilizarSSL FROM fwUsuario WHERE Apelido = @Apelido', 'Select', 'BancoFramework')
+INSERT INTO fwComandoParametro (IdComandoParametro, IdComandoServer, NomeParametro, TipoCampoBanco) VALUES (101, 1, 'Nome', 'String')
+INSERT INTO fwComandoParametro (IdComandoParametro, IdComandoServer, NomeParametro, TipoCampoBanco) VALUES (102, 2, 'Nome', 'String')
+INSERT INTO fwComandoParametro (IdComandoParametro, IdComandoServer, NomeParametro, TipoCampoBanco) VALUES (103, 3, 'IdCliente', 'Inteiro')
+INSERT INTO fwComandoParametro (IdComandoParametro, IdComandoServer, NomeParametro, TipoCampoBanco) VALUES (104, 3, 'Limite', 'Decimal')
+INSERT INTO fwComandoParametro (IdComandoParametro, IdComandoServer, NomeParametro, TipoCampoBanco) VALUES (105, 4, 'Descricao', 'String')
+INSERT INTO fwComandoParametro (IdComandoParametro, IdComandoServer, NomeParametro, TipoCampoBanco) VALUES (106, 5, 'Descricao', 'String')
+INSERT INTO fwComandoParametro (IdComandoParametro, IdComandoServer, NomeParametro, TipoCampoBanco) VALUES (107, 6, 'Apelido', 'String')
+GO
+-- the administrator's mail server (read by the command Email/ServidorUsuario): the SMTP stand-in on this machine
+UPDATE fwUsuario SET Email = 'admin@empresa.example', ServidorEmail = '127.0.0.1', AutentUsuario = 'admin', AutentSenha = 'admin', PortaEmail = 2525 WHERE IdUsuario = 1
+GO

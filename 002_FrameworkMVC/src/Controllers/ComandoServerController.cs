@@ -182,7 +182,7 @@ namespace FrameworkMVC.Controllers
                 List<string> parametros = new List<string>();
 
                 var  primeiro = true;
-                var cont = obj.Length;
+                var cont = ((System.Collections.ICollection)obj).Count;
                 var i = 1;
                 foreach (dynamic itemkeyDict in obj)
                 {
@@ -264,10 +264,10 @@ namespace FrameworkMVC.Controllers
 
 
                 SmtpClient smtp = new SmtpClient();
-                smtp.Host = "smtp.gmail.com";
+                smtp.Host = System.Configuration.ConfigurationManager.AppSettings["HostSmtp"] ?? "smtp.gmail.com";
                 smtp.Credentials = new NetworkCredential("notificacoes@mail.example", "<SMTP_PASSWORD>");
-                smtp.Port = 587;
-                smtp.EnableSsl = true;
+                smtp.Port = Convert.ToInt32(System.Configuration.ConfigurationManager.AppSettings["PortaSmtp"] ?? "587");
+                smtp.EnableSsl = Convert.ToBoolean(System.Configuration.ConfigurationManager.AppSettings["UtilizaSsl"] ?? "true");
                 smtp.Send(msg);
 
                 result.Sucesso = true;

@@ -19,7 +19,7 @@ namespace FrameworkMVC.Controllers
         {
             HttpClient client = new HttpClient
             {
-                BaseAddress = new Uri("http://server.example:88/producao/webapi/")
+                BaseAddress = new Uri(System.Configuration.ConfigurationManager.AppSettings["EnderecoWebApiCep"] ?? "http://server.example:88/producao/webapi/")
             };
             client.DefaultRequestHeaders.Accept.Add(new System.Net.Http.Headers.MediaTypeWithQualityHeaderValue("application/json"));
             // .Result blocks the request thread until the service replies.
