@@ -477,9 +477,9 @@ INSERT INTO fwConsultaSimples (IdConsulta, Titulo, ComandoSelect, ComandoSelectP
   'SELECT IdCliente, Nome, DataCadastro, Limite FROM tbCliente WHERE ISNULL(Limite, 0) >= @LimiteMinimo /*%ANDWHERE%*/',
   'SELECT IdCliente, Nome FROM tbCliente /*%WHERE%*/', 'Nome', 'Nome')
 INSERT INTO fwCampoConsulta (IdCampoConsulta, IdConsulta, IdCampo, CampoTabela, Label, Tamanho, PosicaoColuna, Tipo) VALUES (1, 'Clientes', 'IdCliente', 'IdCliente', 'Código', 10, 1, 'Inteiro')
-INSERT INTO fwCampoConsulta (IdCampoConsulta, IdConsulta, IdCampo, CampoTabela, Label, Tamanho, PosicaoColuna, Tipo) VALUES (2, 'Clientes', 'Nome', 'Nome', 'Nome', 40, 2, 'String')
-INSERT INTO fwCampoConsulta (IdCampoConsulta, IdConsulta, IdCampo, CampoTabela, Label, Tamanho, PosicaoColuna, Tipo) VALUES (3, 'Clientes', 'DataCadastro', 'DataCadastro', 'Data de cadastro', 15, 3, 'Date')
-INSERT INTO fwCampoConsulta (IdCampoConsulta, IdConsulta, IdCampo, CampoTabela, Label, Tamanho, PosicaoColuna, Tipo) VALUES (4, 'Clientes', 'Limite', 'Limite', 'Limite de crédito', 15, 4, 'Decimal')
+INSERT INTO fwCampoConsulta (IdCampoConsulta, IdConsulta, IdCampo, CampoTabela, Label, Tamanho, PosicaoColuna, Tipo) VALUES (2, 'Clientes', 'Nome', 'Nome', 'Nome', 50, 2, 'String')
+INSERT INTO fwCampoConsulta (IdCampoConsulta, IdConsulta, IdCampo, CampoTabela, Label, Tamanho, PosicaoColuna, Tipo) VALUES (3, 'Clientes', 'DataCadastro', 'DataCadastro', 'Data de cadastro', 20, 3, 'Date')
+INSERT INTO fwCampoConsulta (IdCampoConsulta, IdConsulta, IdCampo, CampoTabela, Label, Tamanho, PosicaoColuna, Tipo) VALUES (4, 'Clientes', 'Limite', 'Limite', 'Limite de crédito', 20, 4, 'Decimal')
 INSERT INTO fwCampoConsultaChave (IdCampoConsultaChave, IdConsulta, IdCampoConsulta, TipoChaveBanco) VALUES (1, 'Clientes', 1, 'AutoIncremento')
 INSERT INTO fwParametroConsulta (IdParametroConsulta, IdConsulta, IdParametro, NomeParametro, Label, TipoParametro, TamanhoColuna) VALUES (1, 'Clientes', 'LimiteMinimo', 'LimiteMinimo', 'Limite mínimo', 'Decimal', 30)
 INSERT INTO fwConsultaSimples (IdConsulta, Titulo, ComandoSelect, IdFormulario) VALUES ('ClientesCadastro', 'Cadastro de clientes', 'SELECT IdCliente, Nome FROM tbCliente /*%WHERE%*/', 'Cliente')

@@ -17,7 +17,7 @@ TFormulario.prototype = {
     Offline: function () { return this.formulario.TipoFormulario === 4; },
     Inline: function () { return this.formulario.TipoFormulario === 3; },
     Campos: function () { return this.formulario.ListaCampos || []; },
-    Elemento: function (campo) { return $('#' + this.id + '_' + campo.CampoTabela); },
+    Elemento: function (campo) { return $('#' + (/^Pesquisa(Simples)?Field$/.test(campo.CampoHtml) ? 'idIdParam' : '') + this.id + '_' + campo.CampoTabela); },
     Botao: function (nome) { return $('#' + this.id + '_' + nome); },
     Url: function (acao) { return this.controle + '/' + acao; },
 
@@ -34,6 +34,8 @@ TFormulario.prototype = {
         if (el.is(':checkbox')) el.prop('checked', valor === true || valor === 'true' || valor === 1);
         else if (campo.CampoHtml === 'FileField') { el.val(''); el.data('valor', valor || ''); }
         else el.val(valor === null || valor === undefined ? '' : (campo.Tipo === 2 ? mascaras.Decimal(valor, campo.CasasDecimais || 2) : valor));
+        // campo de pesquisa: a descrição do código (utilsConsulta)
+        if (/^Pesquisa(Simples)?Field$/.test(campo.CampoHtml)) el.trigger('change');
     },
 
     // os campos com os valores da tela: ListaCampos de um FormularioDto / FormularioTransacaoDto
