@@ -19,6 +19,8 @@ test: build
 	$(MAKE) webdb
 	bash stubs/UpdateServer/start.sh
 	bash 002_FrameworkMVC/web.sh
+	bash stubs/Cep/start.sh
+	bash stubs/Smtp/start.sh
 	xvfb-run -a dotnet test Sistema.slnx --no-build
 
 # the ERP schema and seed (003_BrilaNex/Banco/Ixvinia2003.sql) in a new database Ixvinia2003 on the SQL Server stand-in
@@ -55,6 +57,8 @@ web:
 	bash stubs/SqlServer/start.sh
 	bash stubs/UpdateServer/start.sh
 	bash 002_FrameworkMVC/web.sh
+	bash stubs/Cep/start.sh
+	bash stubs/Smtp/start.sh
 
 # the framework database (002_FrameworkMVC/Banco/FrameworkMVC.sql) in a new database FrameworkMVC on the SQL Server stand-in
 webdb:
