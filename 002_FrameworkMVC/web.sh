@@ -24,14 +24,14 @@ if ! listening "$FASTCGI_PORT"; then
   cd "$SITE"
   # LD_LIBRARY_PATH: the native stand-ins the code loads by DllImport are in bin/ (assemblies run from a shadow copy)
   LD_LIBRARY_PATH="$SITE/bin${LD_LIBRARY_PATH:+:$LD_LIBRARY_PATH}" MONO_IOMAP=all LANG=pt_BR.UTF-8 nohup fastcgi-mono-server4 /applications=/:"$SITE"/ /socket=tcp:"$LISTEN":"$FASTCGI_PORT" \
-    > "$RUN/fastcgi.log" 2>&1 &
+    > "$RUN/fastcgi.log" 2>&1 3>&- 4>&- 5>&- 6>&- 7>&- 8>&- 9>&- &
   echo $! > "$RUN/fastcgi.pid"
   for i in $(seq 60); do listening "$FASTCGI_PORT" && break; sleep 0.5; done
 fi
 if ! listening "$NGINX_PORT"; then
   sed -e "s|@LISTEN@|$LISTEN|g" -e "s|@NGINX_PORT@|$NGINX_PORT|g" -e "s|@FASTCGI_PORT@|$FASTCGI_PORT|g" \
       -e "s|@SITE@|$SITE|g" -e "s|@RUN@|$RUN|g" "$SITE/nginx.conf" > "$RUN/nginx.conf"
-  nginx -c "$RUN/nginx.conf"
+  nginx -c "$RUN/nginx.conf" 3>&- 4>&- 5>&- 6>&- 7>&- 8>&- 9>&-
   for i in $(seq 20); do listening "$NGINX_PORT" && break; sleep 0.5; done
 fi
 listening "$NGINX_PORT" || { echo "the site did not start; see $RUN" >&2; exit 1; }

@@ -12,7 +12,7 @@ if [ "$1" = stop ]; then
 fi
 if ! listening; then
   sed -e "s|@LISTEN@|$LISTEN|g" -e "s|@PORT@|$PORT|g" -e "s|@DIR@|$DIR|g" -e "s|@RUN@|$RUN|g" "$DIR/nginx.conf" > "$RUN/nginx.conf"
-  nginx -c "$RUN/nginx.conf"
+  nginx -c "$RUN/nginx.conf" 3>&- 4>&- 5>&- 6>&- 7>&- 8>&- 9>&-
   for i in $(seq 20); do listening && break; sleep 0.5; done
 fi
 listening || { echo "the update server did not start; see $RUN" >&2; exit 1; }

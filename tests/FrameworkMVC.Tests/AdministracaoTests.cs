@@ -171,7 +171,7 @@ namespace FrameworkMVC.Tests
                 }
                 Assert.Equal("IdCliente", Escalar(banco.ConnectionString, "SELECT c.IdCampo FROM fwCampoChave k JOIN fwCampoFormulario c ON c.IdCampoFormulario = k.IdCampoFormulario WHERE k.IdFormulario = 'Cliente'"));
                 Assert.Equal(2, Convert.ToInt32(Escalar(banco.ConnectionString, "SELECT COUNT(*) FROM fwTriggerFormulario WHERE IdFormulario = 'Cliente'")));
-                Assert.Equal(4, Convert.ToInt32(Escalar(banco.ConnectionString, "SELECT COUNT(*) FROM fwMenu WHERE IdMenuPai = 'CAD'")));
+                Assert.Equal(Escalar(Site.ConnectionString, "SELECT COUNT(*) FROM fwMenu WHERE IdMenuPai = 'CAD'"), Escalar(banco.ConnectionString, "SELECT COUNT(*) FROM fwMenu WHERE IdMenuPai = 'CAD'"));
                 Assert.Equal("SELECT IdCliente, Nome FROM tbCliente /*%WHERE%*/", Escalar(banco.ConnectionString, "SELECT ComandoSelect FROM fwConsultaSimples WHERE IdConsulta = 'ConsultaClientes'"));
                 Assert.Equal("IdCliente", Escalar(banco.ConnectionString, "SELECT p.NomeParametro FROM fwComandoServer s JOIN fwComandoParametro p ON p.IdComandoServer = s.IdComandoServer WHERE s.NomeComando = 'LimiteCliente'"));
             }
