@@ -1,4 +1,6 @@
 /* Stand-in for the SAT fiscal device libraries SAT.dll (Tanca) and GERSAT.dll (Gertec). */
+#define _GNU_SOURCE
+#include <dlfcn.h>
 #include <stdarg.h>
 #include <stdio.h>
 #include <stdlib.h>
@@ -17,6 +19,11 @@ static char *ultimaVenda;                 /* CF-e of the last sale, kept for Can
 static int sessoes[64], codigos[64], nsessoes;
 static buf logsat;
 static __thread buf resp;
+static char arquivo[4096];                /* the state file: SATDEVICE_ESTADO, else satdevice.estado beside this library */
+
+/* what the device keeps across restarts, in the state file: these fields, then the last sale and the log */
+#define ESTADO X(ncfe) X(bloqueado) X(nsessoes) X(sessoes) X(codigos) X(ultimaChave) X(primeiraChave) X(dhUltima) \
+               X(tipoLan) X(lanIP) X(lanMask) X(lanGW) X(lanDNS1) X(lanDNS2)
 
 static void bput(buf *b, const char *s, size_t n)
 {
@@ -58,6 +65,44 @@ static void agora(char *data, char *hora)
     localtime_r(&t, &tm);
     strftime(data, 9, "%Y%m%d", &tm);
     strftime(hora, 7, "%H%M%S", &tm);
+}
+
+/* ---- the state file ---- */
+
+static void le(void)
+{
+    char tmp[4096];
+    size_t n;
+    FILE *f = fopen(arquivo, "rb");
+    if (!f) return;
+#define X(c) fread(&c, sizeof c, 1, f);
+    ESTADO
+#undef X
+    if (fread(&n, sizeof n, 1, f) == 1 && n) {
+        ultimaVenda = calloc(n + 1, 1);
+        fread(ultimaVenda, 1, n, f);
+    }
+    while ((n = fread(tmp, 1, sizeof tmp, f)) > 0)
+        bput(&logsat, tmp, n);
+    fclose(f);
+}
+
+/* written whole to a new file that then takes the old one's place */
+static void grava(void)
+{
+    char tmp[sizeof arquivo + 5];
+    size_t n = ultimaVenda ? strlen(ultimaVenda) : 0;
+    snprintf(tmp, sizeof tmp, "%s.novo", arquivo);
+    FILE *f = fopen(tmp, "wb");
+    if (!f) return;
+#define X(c) fwrite(&c, sizeof c, 1, f);
+    ESTADO
+#undef X
+    fwrite(&n, sizeof n, 1, f);
+    fwrite(ultimaVenda ? ultimaVenda : "", 1, n, f);
+    fwrite(logsat.p ? logsat.p : "", 1, logsat.n, f);
+    fclose(f);
+    rename(tmp, arquivo);
 }
 
 /* ---- reading the XML the program sends ---- */
@@ -333,13 +378,21 @@ static void cancelamento(const char *x, const char *ch, buf *o, emissao *e)
 
 /* ---- replies ---- */
 
-/* the activation code the device holds: SATDEVICE_CODIGO_ATIVACAO, else the program's default one */
+/* the activation code the device holds: SATDEVICE_CODIGO_ATIVACAO, else the program's default one; and its state */
 static void carrega(void)
 {
     if (codigo[0]) return;
-    const char *c = getenv("SATDEVICE_CODIGO_ATIVACAO");
+    const char *c = getenv("SATDEVICE_CODIGO_ATIVACAO"), *e = getenv("SATDEVICE_ESTADO"), *b;
+    Dl_info i;
     snprintf(codigo, sizeof codigo, "%s", c && *c ? c : "12345678");
     srand((unsigned)time(NULL));
+    if (e && *e)
+        snprintf(arquivo, sizeof arquivo, "%s", e);
+    else if (dladdr((void *)carrega, &i) && (b = strrchr(i.dli_fname, '/')) != NULL)
+        snprintf(arquivo, sizeof arquivo, "%.*s/satdevice.estado", (int)(b - i.dli_fname), i.dli_fname);
+    else
+        strcpy(arquivo, "satdevice.estado");
+    le();
 }
 
 static int confere(const char *cod) { carrega(); return cod && !strcmp(cod, codigo); }
@@ -349,6 +402,7 @@ static const char *responde(const char *funcao, int sessao, int cod, const char 
 {
     char tmp[1024], data[9], hora[7];
     va_list ap;
+    carrega();
     resp.n = 0;
     bprintf(&resp, "%d|%05d|", sessao, cod);
     va_start(ap, fmt);
@@ -359,6 +413,7 @@ static const char *responde(const char *funcao, int sessao, int cod, const char 
     codigos[nsessoes++ % 64] = cod;
     agora(data, hora);
     bprintf(&logsat, "%s %s sessao %d %s %05d\n", data, hora, sessao, funcao, cod);
+    grava();
     return resp.p;
 }
 

@@ -1,8 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Runtime.InteropServices;
 using CentralSAT.Objetos;
 using CentralSAT.SAT;
+using CentralSAT.SAT.Comunicadores;
+using CentralSAT.SAT.Operacoes;
 using CentralSAT.Suporte;
 using BrilaNex.SatFrame;
 using Xunit;
@@ -78,6 +81,40 @@ namespace CentralSAT.Tests
             Assert.Equal("07000", cancelamento.CodigoRetorno);
             Assert.Equal(venda.NumeroCupom + 1, cancelamento.NumeroCupom);
             Assert.Contains("chCanc=\"" + chave + "\"", cancelamento.XmlResposta);
+        }
+
+        // The device after the program restarts: the stand-in loaded afresh, from a copy beside it (the loaded one keeps
+        // its memory), reads the state file beside it.
+        private class SATReiniciado : ComunicadorGertecSAT
+        {
+            [DllImport("libsatreiniciado.so")] private static extern IntPtr ConsultarSAT(int sessao);
+            [DllImport("libsatreiniciado.so")] private static extern IntPtr ConsultarStatusOperacional(int sessao, string codigo);
+            [DllImport("libsatreiniciado.so")] private static extern IntPtr EnviarDadosVenda(int sessao, string codigo, string dados);
+            [DllImport("libsatreiniciado.so")] private static extern IntPtr ConsultarNumeroSessao(int sessao, string codigo, int consultada);
+            public SATReiniciado(LogFile log) : base(log) { }
+            public override IntPtr XConsultarSAT(int sessao) { return ConsultarSAT(sessao); }
+            public override IntPtr XConsultarStatusOperacional(int sessao, string codigo) { return ConsultarStatusOperacional(sessao, codigo); }
+            public override IntPtr XEnviarDadosVenda(int sessao, string codigo, string dados) { return EnviarDadosVenda(sessao, codigo, dados); }
+            public override IntPtr XConsultarNumeroSessao(int sessao, string codigo, int consultada) { return ConsultarNumeroSessao(sessao, codigo, consultada); }
+        }
+
+        [Fact]
+        public void NumeracaoESessoesSobrevivemAoReinicio()
+        {
+            ObRequisicao venda = Executa(NovoGestor("1", Xml(NovaVenda()), sistema: 1));
+            string pasta = AppDomain.CurrentDomain.BaseDirectory;
+            File.Copy(Path.Combine(pasta, "libsatdevice.so"), Path.Combine(pasta, "libsatreiniciado.so"), true);
+
+            ObGestor consulta = NovoGestor("7", null, sistema: 1);
+            consulta.obRequisicao.NumeroSessao = venda.NumeroSessao;
+            consulta.fcomSAT = new SATReiniciado(consulta.log);
+            Assert.True(Dialogos.Fechando(() => new OpConsultarNumeroSessao(consulta).Executar()));
+            Assert.Equal("11000", consulta.obRequisicao.CodigoRetorno);
+
+            ObGestor proxima = NovoGestor("1", Xml(NovaVenda()), sistema: 1);
+            proxima.fcomSAT = new SATReiniciado(proxima.log);
+            Assert.True(Dialogos.Fechando(() => new OpEnvioCupom(proxima).Executar()));
+            Assert.Equal(venda.NumeroCupom + 1, proxima.obRequisicao.NumeroCupom);
         }
 
         [Fact]
