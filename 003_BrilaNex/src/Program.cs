@@ -45,12 +45,14 @@ namespace BrilaNex
 
             ThreadSAT = new Thread(ExecutaSAT) { IsBackground = true, Name = "ThreadSAT" };
             ThreadInterSAT = new Thread(ExecutaInterSAT) { IsBackground = true, Name = "ThreadInterSAT" };
-            ThreadSAT.Start();
-            ThreadInterSAT.Start();
 
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
-            Application.Run(new FormBrilaNex());
+            // The threads start once the main window is up: the windows they open are shown by its
+            // thread (CentralSAT.TelaPrincipal).
+            FormBrilaNex principal = new FormBrilaNex();
+            principal.Shown += delegate { ThreadSAT.Start(); ThreadInterSAT.Start(); };
+            Application.Run(principal);
 
             // Runs only after the main window closes and the message loop ends.
             new RelatorioRep().teste();

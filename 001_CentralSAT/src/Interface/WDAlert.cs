@@ -33,8 +33,8 @@ namespace CentralSAT.Interface
         public void ComecaMensagem(Object stateInfo)
         {
             ligado = true;
-            FormAlertaExec fae = new FormAlertaExec();
-            fae.Show();
+            FormAlertaExec fae = TelaPrincipal.Mostra(() => new FormAlertaExec());
+            TelaPrincipal.Mostra(fae.Show);
             while (!mensagem.Contains("[FIM]"))
             {
                 string msg = mensagem;
@@ -47,20 +47,20 @@ namespace CentralSAT.Interface
                 if(msg.Contains("[tit]"))
                 {
                     msg = msg.Replace("[tit]","");
-                    fae.mudaTitulo(msg);
+                    TelaPrincipal.Mostra(() => fae.mudaTitulo(msg));
                 }
                 else
                 {
                     if (msg.Length > 0)
                     {
-                        fae.setMensagemAlerta(msg, etp);
+                        TelaPrincipal.Mostra(() => fae.setMensagemAlerta(msg, etp));
                     }
                 }
                 Thread.Sleep(50);
                 Application.DoEvents();
             }
-            fae.Hide();
-            fae.Close();
+            TelaPrincipal.Mostra(fae.Hide);
+            TelaPrincipal.Mostra(fae.Close);
             fae=null;
             ligado = false;
         }

@@ -82,20 +82,37 @@ namespace DevExpress.XtraReports.UI
             return System.Drawing.Printing.PrinterSettings.InstalledPrinters.Cast<object>().ToArray();
         }
 
+        // Called from another thread, the preview opens on the thread that owns the main window (the first open form):
+        // under Mono, windows that several threads run at once wait on each other's X events. It opens modeless there, as
+        // a dialog of another thread leaves the main window live on Windows, and this thread waits until it closes.
         public void ShowRibbonPreviewDialog()
         {
-            using (var form = new Form { Text = "Visualização de impressão - " + report.Name, StartPosition = FormStartPosition.CenterScreen, Size = new Size(800, 600) })
+            Form principal = Application.OpenForms.Count > 0 ? Application.OpenForms[0] : null;
+            if (principal != null && principal.InvokeRequired)
             {
-                // A label in a scrolling panel: a text box scrolls to its caret while its handle is
-                // made, which under Mono waits on X events that the main thread's loop takes.
-                var painel = new Panel { Dock = DockStyle.Fill, AutoScroll = true, BackColor = Color.White };
-                painel.Controls.Add(new Label { AutoSize = true, Font = new Font(FontFamily.GenericMonospace, 9f), Text = report.Documento });
-                var imprimir = new Button { Text = "Imprimir", Dock = DockStyle.Top };
-                imprimir.Click += delegate { Print(); form.Close(); };
-                form.Controls.Add(painel);
-                form.Controls.Add(imprimir);
-                form.ShowDialog();
+                using (var fechada = new ManualResetEvent(false))
+                {
+                    principal.Invoke(new Action(() => { var form = Previa(); form.FormClosed += delegate { fechada.Set(); }; form.Show(); }));
+                    fechada.WaitOne();
+                }
+                return;
             }
+            using (var form = Previa())
+                form.ShowDialog();
+        }
+
+        Form Previa()
+        {
+            var form = new Form { Text = "Visualização de impressão - " + report.Name, StartPosition = FormStartPosition.CenterScreen, Size = new Size(800, 600) };
+            // A label in a scrolling panel: a text box scrolls to its caret while its handle is
+            // made, which under Mono waits on X events that the main thread's loop takes.
+            var painel = new Panel { Dock = DockStyle.Fill, AutoScroll = true, BackColor = Color.White };
+            painel.Controls.Add(new Label { AutoSize = true, Font = new Font(FontFamily.GenericMonospace, 9f), Text = report.Documento });
+            var imprimir = new Button { Text = "Imprimir", Dock = DockStyle.Top };
+            imprimir.Click += delegate { Print(); form.Close(); };
+            form.Controls.Add(painel);
+            form.Controls.Add(imprimir);
+            return form;
         }
 
         public void Dispose() { }

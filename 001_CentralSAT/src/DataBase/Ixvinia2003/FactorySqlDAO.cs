@@ -87,8 +87,7 @@ namespace CentralSAT.DataBase.Ixvinia2003
                 this.AguardandoOk = true;
                 if (dr.Equals(DialogResult.Yes))
                 {
-                    FormConfiguracoes fc = new FormConfiguracoes();
-                    fc.ShowDialog();
+                    TelaPrincipal.Mostra(() => new FormConfiguracoes().ShowDialog());
 
                     return null;
                 }

@@ -59,8 +59,7 @@ namespace CentralSAT.DataBase.IxviniaWeb
                             "\r\n\r\nApós alterar o endereço no arquivo de parametros, reinicie o CentralSAT";
                         if (MessageBox.Show(Parametros.MensagemFalhaConexaoWebApi, "Atenção - Ixvinia WEB", MessageBoxButtons.OK, MessageBoxIcon.Error) == DialogResult.OK)
                         {
-                            FormConfiguracoes fpcon = new FormConfiguracoes();
-                            fpcon.ShowDialog();
+                            TelaPrincipal.Mostra(() => new FormConfiguracoes().ShowDialog());
                         }
                     }
                     else
@@ -75,8 +74,7 @@ namespace CentralSAT.DataBase.IxviniaWeb
                             "\r\n\r\nApós Cadastrar o Token correto no Ixvinia WEB, reinicie o CentralSAT";
                         if (MessageBox.Show(Parametros.MensagemFalhaConexaoWebApi, "Atenção - Ixvinia WEB", MessageBoxButtons.OK, MessageBoxIcon.Error) == DialogResult.OK)
                         {
-                            FormConfiguracoes fpcon = new FormConfiguracoes();
-                            fpcon.ShowDialog();
+                            TelaPrincipal.Mostra(() => new FormConfiguracoes().ShowDialog());
                         }
                     }
                     else
