@@ -12,20 +12,26 @@ namespace CentralSAT.Objetos
     {
         public static List<string> log;
 
+        // The worker threads add messages while the main window's timer reads them.
+        private static readonly object trava = new object();
+
         public static void AddMessage(string msg)
         {
-            if (log == null)
+            lock (trava)
             {
-                log = new List<string>();
-            }
-            msg = DateTime.Now.ToLongTimeString() + "> " + msg + "\r\n";
-            log.Add(msg);
+                if (log == null)
+                {
+                    log = new List<string>();
+                }
+                msg = DateTime.Now.ToLongTimeString() + "> " + msg + "\r\n";
+                log.Add(msg);
 
-            // When the list reaches 2000 entries the oldest 1999 are removed, so only the newest
-            // message remains after the trim.
-            if (log.Count >= 2000)
-            {
-                log.RemoveRange(0, 1999);
+                // When the list reaches 2000 entries the oldest 1999 are removed, so only the newest
+                // message remains after the trim.
+                if (log.Count >= 2000)
+                {
+                    log.RemoveRange(0, 1999);
+                }
             }
         }
 
@@ -35,7 +41,11 @@ namespace CentralSAT.Objetos
             {
                 // Concatenates a snapshot array, so the loop reads a fixed copy rather than the
                 // live list.
-                string[] _log = log.ToArray();
+                string[] _log;
+                lock (trava)
+                {
+                    _log = log.ToArray();
+                }
                 if (log != null)
                 {
                     string msg = "";
