@@ -861,3 +861,10 @@ INSERT INTO fwPerfilGrupoMenu (IdPerfilGrupo, IdMenu) VALUES (1, 'AdmExportacao'
 INSERT INTO fwPerfilGrupoMenu (IdPerfilGrupo, IdMenu) VALUES (1, 'AdmImportacao')
 INSERT INTO fwPerfilGrupoMenu (IdPerfilGrupo, IdMenu) VALUES (1, 'AdmAtualizacao')
 GO
+
+-- #14 W17, reports section continued (after the server command table): the label print of ZebraTest's page
+-- (metodosServer.ImprimirEtiqueta: SetComandosImpressao, then ComandoServer/ImpressaoEtiqueta), one ZPL label per client
+INSERT INTO fwComandoServer (IdComandoServer, GrupoComando, NomeComando, ComandoSql, DescricaoHelp, TipoComando)
+  VALUES (1401, 'Etiquetas', 'Clientes', 'SELECT CONCAT(''^XA^FO50,50^A0N,40,40^FD'', Nome, ''^FS^XZ'') AS Etiqueta FROM tbCliente WHERE Nome LIKE @Nome ORDER BY Nome', 'Etiquetas dos clientes', 'Select')
+INSERT INTO fwComandoParametro (IdComandoParametro, IdComandoServer, NomeParametro, TipoCampoBanco) VALUES (1401, 1401, 'Nome', 'String')
+GO

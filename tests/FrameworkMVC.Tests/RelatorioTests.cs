@@ -90,6 +90,23 @@ namespace FrameworkMVC.Tests
         }
 
         [Fact]
+        public void W8_RelatorioVaiPorEmailComOPdf()
+        {
+            string nome = NovoCliente("Email");
+            using (var b = Entra())
+            {
+                var html = Texto(PostJson(b, "Relatorio/GeraRelatorio", Dados("01/01/2031", nome)));
+                var envio = Navegador.Json(b.Post("Relatorio/EnviarRelatorioEmail", "tipoExportacao=Pdf", "assunto=Relatorio " + Sufixo, "corpoEmail=Segue o relatório.",
+                    "emailPara=cliente@cliente.example", "idSessao=" + Sessao(html)));
+                Assert.True((bool)envio["Sucesso"], (string)envio["Mensagem"]);
+                var anexo = Regex.Match(SearchTests.Mensagem("Relatorio " + Sufixo), @"filename=ClientesCadastro_Padrao\.pdf\s+([A-Za-z0-9+/=\s]+)").Groups[1].Value;
+                var pdf = Encoding.GetEncoding(1252).GetString(Convert.FromBase64String(anexo));
+                Assert.StartsWith("%PDF", pdf);
+                Assert.Contains(nome, pdf);
+            }
+        }
+
+        [Fact]
         public void W8_ParametrosVaziosDeixamAsCondicoesDeFora()
         {
             string alfa = NovoCliente("Vazio");
@@ -213,6 +230,13 @@ namespace FrameworkMVC.Tests
                 var jobPdf = Texto(b.Get("ComandoServer/ImpressaoRelatorioPDF?printerName=PDF" + Sufixo + "&sid=" + Sessao(pdf)));
                 Assert.Matches("^printer: PDF" + Sufixo + "\nfile: [0-9a-f]{32}\\.pdf\n\n%PDF", jobPdf);
                 Assert.Single(Directory.GetFiles(PastaImpressao(), "PDF" + Sufixo + "_*.wcpj"));
+
+                // labels: the lines of the server command Etiquetas/Clientes kept under the session, printed through the script's address
+                var sidEtiqueta = (string)Navegador.Json(b.Get("ComandoServer/SetComandosImpressao?grupoComando=Etiquetas&nomeComando=Clientes&parametros=" + Uri.EscapeDataString("Nome=" + nome), true));
+                Assert.Contains("/ComandoServer/ImpressaoEtiqueta'", Texto(b.Get("Relatorio/GetSriptImpressao")));
+                var etiqueta = Texto(b.Get("ComandoServer/ImpressaoEtiqueta?printerName=Etiqueta" + Sufixo + "&sid=" + sidEtiqueta));
+                Assert.Equal("printer: Etiqueta" + Sufixo + "\n\n^XA^FO50,50^A0N,40,40^FD" + nome + "^FS^XZ\n", etiqueta);
+                Assert.Equal(etiqueta, File.ReadAllText(Directory.GetFiles(PastaImpressao(), "Etiqueta" + Sufixo + "_*.wcpj").Single(), Encoding.GetEncoding(28591)));
 
                 Assert.Contains("EXAMPLE 1", Texto(b.Get("Relatorio/ZebraTest")));
                 Assert.Contains("A50,0,0,1,1,1,N,\"EXAMPLE 1\"", Texto(b.Get("Relatorio/ImpressaoRawPrinter?printerName=Zebra" + Sufixo + "&sessionKey=ImpressaoZebraSessao")));

@@ -122,7 +122,7 @@ namespace FrameworkMVC.Tests
         }
 
         // the mail server stand-in (stubs/Smtp) keeps each message as a file in its Maildir folder pasta/new
-        static string Mensagem(string assunto)
+        internal static string Mensagem(string assunto)
         {
             var ajustes = File.ReadAllLines(Path.Combine(Site.Pasta, "..", "stubs", "Smtp", "Smtp.settings")).Where(l => l.StartsWith("pasta="));
             var pasta = Path.Combine(ajustes.Single().Substring(6), "new");
