@@ -709,95 +709,11 @@ UPDATE fwUsuario SET Email = 'admin@empresa.example', ServidorEmail = '127.0.0.1
 GO
 
 -- #13 part B: rights (W18), form designer (W19), metadata export/import (W12) and system update (W21)
--- W18: report layouts and their grants per group (RepoMenu.SetPermissaoGrupoRelatorio, ObterListaRelatorioGrupo); the
--- reports issue defines the reports themselves, so these are created only where it has not, with one layout to grant
-IF OBJECT_ID('fwRelatorioLayout') IS NULL
-  CREATE TABLE fwRelatorioLayout (IdRelatorio varchar(100) NOT NULL, IdLayout varchar(100) NOT NULL, Titulo varchar(200) NOT NULL,
-    TipoRelatorio varchar(30) NULL, PRIMARY KEY (IdRelatorio, IdLayout))
-GO
-IF OBJECT_ID('fwPerfilGrupoRelatorio') IS NULL
-  CREATE TABLE fwPerfilGrupoRelatorio (IdPerfilGrupo int NOT NULL, IdRelatorio varchar(100) NOT NULL, IdLayout varchar(100) NOT NULL,
-    PRIMARY KEY (IdPerfilGrupo, IdRelatorio, IdLayout))
-GO
-IF NOT EXISTS (SELECT 1 FROM fwRelatorioLayout)
-  INSERT INTO fwRelatorioLayout (IdRelatorio, IdLayout, Titulo, TipoRelatorio) VALUES ('RelClientes', 'Padrao', 'Clientes', 'Grafico')
-GO
 -- the administration pages (Config.xml lists the same menus)
 INSERT INTO fwMenu (IdMenu, Nome, Link, Ordem, IdMenuPai) VALUES ('AdmPermissoes', 'Permissões', 'Formulario/Permissoes', 2, 'ADM')
 INSERT INTO fwPerfilGrupoMenu (IdPerfilGrupo, IdMenu) VALUES (1, 'AdmPermissoes')
 GO
--- server commands (ComandoServer; parameters in fwComandoParametro), simple searches (ConsultaSimples), the javascript
--- functions and the events per HTML tag the form designer offers (fwGetEventos); created only where another issue has not
-IF OBJECT_ID('fwComandoServer') IS NULL
-  CREATE TABLE fwComandoServer (
-    IdComandoServer int NOT NULL PRIMARY KEY,
-    GrupoComando varchar(100) NOT NULL,
-    NomeComando varchar(100) NOT NULL,
-    ComandoSql varchar(max) NOT NULL,
-    DescricaoHelp varchar(200) NULL,
-    TipoComando varchar(20) NOT NULL DEFAULT 'Select',
-    TipoPesquisa varchar(20) NOT NULL DEFAULT 'BancoExterno',
-    FlagUtilizaTransacao bit NOT NULL DEFAULT 0,
-    OrdemSqlInicial varchar(200) NULL,
-    UNIQUE (GrupoComando, NomeComando))
-GO
-IF NOT EXISTS (SELECT 1 FROM INFORMATION_SCHEMA.COLUMNS WHERE TABLE_NAME = 'fwComandoParametro' AND COLUMN_NAME = 'IdComandoServer')
-  ALTER TABLE fwComandoParametro ADD IdComandoServer int NULL REFERENCES fwComandoServer (IdComandoServer)
-GO
-IF OBJECT_ID('fwConsultaSimples') IS NULL
-  CREATE TABLE fwConsultaSimples (
-    IdConsulta varchar(100) NOT NULL PRIMARY KEY,
-    Titulo varchar(200) NOT NULL,
-    TipoPesquisa varchar(20) NOT NULL DEFAULT 'BancoExterno',
-    ComandoSelect varchar(max) NULL,
-    ComandoSelectPorId varchar(max) NULL,
-    OrdemSelect varchar(200) NULL,
-    IdCampoDescricao varchar(100) NULL,
-    IdFormulario varchar(100) NULL,
-    IdFormularioManutencao varchar(100) NULL,
-    FlagCarregaGridAutomaticamente bit NOT NULL DEFAULT 1)
-GO
-IF OBJECT_ID('fwCampoConsulta') IS NULL
-  CREATE TABLE fwCampoConsulta (
-    IdCampoConsulta int NOT NULL PRIMARY KEY,
-    IdConsulta varchar(100) NOT NULL REFERENCES fwConsultaSimples (IdConsulta),
-    IdCampo varchar(100) NOT NULL,
-    CampoTabela varchar(100) NOT NULL,
-    CampoTabelaOriginal varchar(100) NULL,
-    Label varchar(100) NULL,
-    Tamanho int NOT NULL DEFAULT 0,
-    PosicaoColuna int NOT NULL DEFAULT 0,
-    Visivel bit NOT NULL DEFAULT 1,
-    Mascara varchar(100) NULL,
-    Tipo varchar(20) NOT NULL DEFAULT 'String',
-    Alias varchar(50) NULL,
-    CampoDescricaoPesquisa varchar(100) NULL,
-    FlagFiltro bit NOT NULL DEFAULT 1,
-    FlagSelecionadoPesquisaUnificada bit NOT NULL DEFAULT 0)
-GO
-IF OBJECT_ID('fwCampoConsultaChave') IS NULL
-  CREATE TABLE fwCampoConsultaChave (
-    IdCampoConsultaChave int NOT NULL PRIMARY KEY,
-    IdConsulta varchar(100) NOT NULL REFERENCES fwConsultaSimples (IdConsulta),
-    IdCampoConsulta int NOT NULL REFERENCES fwCampoConsulta (IdCampoConsulta),
-    TipoChaveBanco varchar(20) NOT NULL DEFAULT 'Simples')
-GO
-IF OBJECT_ID('fwParametroConsulta') IS NULL
-  CREATE TABLE fwParametroConsulta (
-    IdParametroConsulta int NOT NULL PRIMARY KEY,
-    IdConsulta varchar(100) NOT NULL REFERENCES fwConsultaSimples (IdConsulta),
-    IdParametro varchar(100) NOT NULL,
-    NomeParametro varchar(100) NOT NULL,
-    Label varchar(100) NULL,
-    TipoParametro varchar(20) NOT NULL DEFAULT 'String',
-    TipoComplexo varchar(20) NOT NULL DEFAULT 'Comum',
-    EhBetween bit NOT NULL DEFAULT 0,
-    Condicoes varchar(200) NULL,
-    TamanhoColuna int NOT NULL DEFAULT 0,
-    Estilo varchar(200) NULL,
-    OpcoesTipoComplexo varchar(max) NULL,
-    ComandoSelect varchar(max) NULL)
-GO
+-- the javascript functions and the events per HTML tag the form designer offers (fwGetEventos)
 CREATE TABLE fwFuncaoJavascript (
   IdFuncaoJavascript varchar(100) NOT NULL PRIMARY KEY,
   Nome varchar(100) NOT NULL,
@@ -823,18 +739,15 @@ INSERT INTO fwFuncaoJavascript (IdFuncaoJavascript, Nome, ChamadaSistema, Chamad
   'utils.ShowMessage(mensagem, titulo);', NULL, 'utils.ShowMessage', NULL)
 GO
 -- W12: a simple search over the client table and a server command, exported and imported with the form, the menu
-IF NOT EXISTS (SELECT 1 FROM fwConsultaSimples WHERE IdConsulta = 'ConsultaClientes')
-BEGIN
-  INSERT INTO fwConsultaSimples (IdConsulta, Titulo, ComandoSelect, OrdemSelect, IdCampoDescricao)
-    VALUES ('ConsultaClientes', 'Consulta de clientes', 'SELECT IdCliente, Nome FROM tbCliente /*%WHERE%*/', 'Nome', 'Nome')
-  INSERT INTO fwCampoConsulta (IdCampoConsulta, IdConsulta, IdCampo, CampoTabela, Label, Tamanho, PosicaoColuna, Tipo)
-    VALUES (9001, 'ConsultaClientes', 'IdCliente', 'IdCliente', 'Código', 10, 1, 'Inteiro')
-  INSERT INTO fwCampoConsulta (IdCampoConsulta, IdConsulta, IdCampo, CampoTabela, Label, Tamanho, PosicaoColuna, Tipo)
-    VALUES (9002, 'ConsultaClientes', 'Nome', 'Nome', 'Nome', 60, 2, 'String')
-  INSERT INTO fwCampoConsultaChave (IdCampoConsultaChave, IdConsulta, IdCampoConsulta, TipoChaveBanco) VALUES (9001, 'ConsultaClientes', 9001, 'Simples')
-  INSERT INTO fwParametroConsulta (IdParametroConsulta, IdConsulta, IdParametro, NomeParametro, Label, TipoParametro)
-    VALUES (9001, 'ConsultaClientes', 'Nome', 'Nome', 'Nome', 'String')
-END
+INSERT INTO fwConsultaSimples (IdConsulta, Titulo, ComandoSelect, OrdemSelect, IdCampoDescricao)
+  VALUES ('ConsultaClientes', 'Consulta de clientes', 'SELECT IdCliente, Nome FROM tbCliente /*%WHERE%*/', 'Nome', 'Nome')
+INSERT INTO fwCampoConsulta (IdCampoConsulta, IdConsulta, IdCampo, CampoTabela, Label, Tamanho, PosicaoColuna, Tipo)
+  VALUES (9001, 'ConsultaClientes', 'IdCliente', 'IdCliente', 'Código', 10, 1, 'Inteiro')
+INSERT INTO fwCampoConsulta (IdCampoConsulta, IdConsulta, IdCampo, CampoTabela, Label, Tamanho, PosicaoColuna, Tipo)
+  VALUES (9002, 'ConsultaClientes', 'Nome', 'Nome', 'Nome', 60, 2, 'String')
+INSERT INTO fwCampoConsultaChave (IdCampoConsultaChave, IdConsulta, IdCampoConsulta, TipoChaveBanco) VALUES (9001, 'ConsultaClientes', 9001, 'Simples')
+INSERT INTO fwParametroConsulta (IdParametroConsulta, IdConsulta, IdParametro, NomeParametro, Label, TipoParametro)
+  VALUES (9001, 'ConsultaClientes', 'Nome', 'Nome', 'Nome', 'String')
 GO
 INSERT INTO fwComandoServer (IdComandoServer, GrupoComando, NomeComando, ComandoSql, DescricaoHelp, TipoComando, TipoPesquisa)
   VALUES (9001, 'Cliente', 'LimiteCliente', 'SELECT IdCliente, Nome, Limite FROM tbCliente WHERE IdCliente = @IdCliente', 'Limite de crédito de um cliente', 'Select', 'BancoExterno')

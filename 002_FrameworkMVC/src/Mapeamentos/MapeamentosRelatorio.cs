@@ -16,14 +16,19 @@ namespace FrameworkMVC.Mapeamentos
         {
             Table("fwRelatorio");
             Not.LazyLoad();
-            Id(x => x.Id).Column("IdRelatorio").GeneratedBy.Assigned();
-            Map(x => x.Titulo);
-            Map(x => x.XmlParametros).Length(4001);
-            Map(x => x.XmlRegras).Length(4001);
-            Map(x => x.XmlComandos).Length(4001);
-            Map(x => x.XmlRelacionamentos).Length(4001);
-            Map(x => x.XsdComandos).Length(4001);
+            MapearRelatorio(this);
             HasMany(Reveal.Member<Relatorio, IEnumerable<LayoutRelatorio>>("ListaLayoutsRelatorio")).KeyColumn("IdRelatorio").Inverse().Cascade.AllDeleteOrphan().Not.LazyLoad();
+        }
+
+        internal static void MapearRelatorio<T>(ClassMap<T> map) where T : RelatorioBase
+        {
+            map.Id(x => x.Id).Column("IdRelatorio").GeneratedBy.Assigned();
+            map.Map(x => x.Titulo);
+            map.Map(x => x.XmlParametros).Length(4001);
+            map.Map(x => x.XmlRegras).Length(4001);
+            map.Map(x => x.XmlComandos).Length(4001);
+            map.Map(x => x.XmlRelacionamentos).Length(4001);
+            map.Map(x => x.XsdComandos).Length(4001);
         }
     }
 
@@ -33,13 +38,7 @@ namespace FrameworkMVC.Mapeamentos
         {
             Table("fwRelatorioDinamico");
             Not.LazyLoad();
-            Id(x => x.Id).Column("IdRelatorio").GeneratedBy.Assigned();
-            Map(x => x.Titulo);
-            Map(x => x.XmlParametros).Length(4001);
-            Map(x => x.XmlRegras).Length(4001);
-            Map(x => x.XmlComandos).Length(4001);
-            Map(x => x.XmlRelacionamentos).Length(4001);
-            Map(x => x.XsdComandos).Length(4001);
+            RelatorioMap.MapearRelatorio(this);
             HasMany(Reveal.Member<RelatorioDinamico, IEnumerable<LayoutRelatorioDinamico>>("ListaLayoutsRelatorio")).KeyColumn("IdRelatorio").Inverse().Cascade.AllDeleteOrphan().Not.LazyLoad();
         }
     }
