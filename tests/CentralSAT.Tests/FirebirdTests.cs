@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -33,13 +32,7 @@ namespace CentralSAT.Tests
             Parametros.InicialBanco = Banco;
             Parametros.UsuarioBanco = "BRILANEX";
             Parametros.SenhaBanco = "brilanex";
-            var raiz = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-            while (!File.Exists(Path.Combine(raiz.FullName, "Sistema.slnx"))) raiz = raiz.Parent;
-            var carga = Process.Start(new ProcessStartInfo("bash", "003_BrilaNex/Banco/firebird.sh " + Path.GetFileNameWithoutExtension(Banco))
-                { WorkingDirectory = raiz.FullName, UseShellExecute = false, RedirectStandardOutput = true });
-            carga.StandardOutput.ReadToEnd();
-            carga.WaitForExit();
-            Assert.Equal(0, carga.ExitCode);
+            IntegracaoSATTests.Executa("003_BrilaNex/Banco/firebird.sh " + Path.GetFileNameWithoutExtension(Banco));
             if (Directory.Exists(IntegracaoSATTests.spool)) Directory.Delete(IntegracaoSATTests.spool, true);
         }
 

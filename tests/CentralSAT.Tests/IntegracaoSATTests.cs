@@ -33,19 +33,30 @@ namespace CentralSAT.Tests
             Parametros.InicialBanco = Banco;
             ObGestor.ExecutaVerificacaoconf = true;
             SqlConnection.ClearAllPools();
+            Executa("stubs/SqlServer/start.sh script=003_BrilaNex/Banco/Ixvinia2003.sql database=" + Banco);
+            if (Directory.Exists(spool)) Directory.Delete(spool, true);
+        }
+
+        // A script of the repository (bash, from its root), as the Makefile runs it.
+        internal static void Executa(string comando)
+        {
             var raiz = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
             while (!File.Exists(Path.Combine(raiz.FullName, "Sistema.slnx"))) raiz = raiz.Parent;
-            var carga = Process.Start(new ProcessStartInfo("bash", "stubs/SqlServer/start.sh script=003_BrilaNex/Banco/Ixvinia2003.sql database=" + Banco)
+            var carga = Process.Start(new ProcessStartInfo("bash", comando)
                 { WorkingDirectory = raiz.FullName, UseShellExecute = false, RedirectStandardOutput = true });
             carga.StandardOutput.ReadToEnd();
             carga.WaitForExit();
             Assert.Equal(0, carga.ExitCode);
-            if (Directory.Exists(spool)) Directory.Delete(spool, true);
         }
 
         internal static DataTable Consulta(string sql, params object[] valores)
         {
-            using (var cn = new SqlConnection("Data Source=" + Parametros.EnderecoBanco + ";Initial Catalog=" + Banco + ";User ID=sa;Password=sa"))
+            return ConsultaEm(Banco, sql, valores);
+        }
+
+        internal static DataTable ConsultaEm(string banco, string sql, object[] valores)
+        {
+            using (var cn = new SqlConnection("Data Source=" + Parametros.EnderecoBanco + ";Initial Catalog=" + banco + ";User ID=sa;Password=sa;Pooling=false"))
             using (var cmd = new SqlCommand(sql, cn))
             {
                 for (int i = 0; i < valores.Length; i++) cmd.Parameters.AddWithValue("@p" + i, valores[i]);

@@ -1,7 +1,5 @@
 using System;
 using System.Data;
-using System.Data.SqlClient;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -24,15 +22,8 @@ namespace CentralSAT.Tests
             new Parametros();
             ObGestor.ExecutaVerificacaoconf = true;
             Parametros.FalhaConexaoWebApi = false;
-            var raiz = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-            while (!File.Exists(Path.Combine(raiz.FullName, "Sistema.slnx"))) raiz = raiz.Parent;
-            foreach (string comando in new[] { "stubs/FiscalApi/start.sh", "stubs/SqlServer/start.sh script=003_BrilaNex/Banco/IxviniaWeb.sql database=" + Banco })
-            {
-                var carga = Process.Start(new ProcessStartInfo("bash", comando) { WorkingDirectory = raiz.FullName, UseShellExecute = false, RedirectStandardOutput = true });
-                carga.StandardOutput.ReadToEnd();
-                carga.WaitForExit();
-                Assert.Equal(0, carga.ExitCode);
-            }
+            IntegracaoSATTests.Executa("stubs/FiscalApi/start.sh");
+            IntegracaoSATTests.Executa("stubs/SqlServer/start.sh script=003_BrilaNex/Banco/IxviniaWeb.sql database=" + Banco);
             Parametros.TipoSistema = 2;
             Parametros.TokenAcessoSAT = "BRILANEX-WEB-TESTES";
         }
@@ -45,14 +36,7 @@ namespace CentralSAT.Tests
 
         private static DataTable Consulta(string sql, params object[] valores)
         {
-            using (var cn = new SqlConnection("Data Source=" + Parametros.EnderecoBanco + ";Initial Catalog=" + Banco + ";User ID=sa;Password=sa;Pooling=false"))
-            using (var cmd = new SqlCommand(sql, cn))
-            {
-                for (int i = 0; i < valores.Length; i++) cmd.Parameters.AddWithValue("@p" + i, valores[i]);
-                var dt = new DataTable();
-                new SqlDataAdapter(cmd).Fill(dt);
-                return dt;
-            }
+            return IntegracaoSATTests.ConsultaEm(Banco, sql, valores);
         }
 
         [Fact]

@@ -15,26 +15,14 @@ namespace FrameworkMVC.Tests
     [Collection("Site")]
     public class AdministracaoTests
     {
-        static Navegador Login(string apelido, string senha)
-        {
-            var b = new Navegador();
-            b.Login(apelido, senha);
-            return b;
-        }
-
-        static JToken PostJson(Navegador b, string caminho, object dados)
-        {
-            var pedido = new HttpRequestMessage(HttpMethod.Post, caminho) { Content = new StringContent(JsonConvert.SerializeObject(dados), Encoding.UTF8, "application/json") };
-            pedido.Headers.Add("X-Requested-With", "XMLHttpRequest");
-            return Navegador.Json(b.Http.SendAsync(pedido).Result);
-        }
+        static JToken PostJson(Navegador b, string caminho, object dados) => Navegador.Json(b.PostJson(caminho, dados));
 
         static object Itens(int valor, params string[] chaves) => chaves.Select(c => new { Key = c, Value = valor }).ToArray();
 
         [Fact]
         public void W18_DireitosDoGrupoEscondemAcoesMenusERelatorios()
         {
-            using (var admin = Login("admin", "admin123"))
+            using (var admin = Navegador.Entra("admin", "admin123"))
             {
                 var relatorio = Regex.Match(admin.Texto("Formulario/Permissoes?grupo=2"), "permissoes_Relatorios\">\\s*<li><label><input type=\"checkbox\" value=\"([^\"]+)\"").Groups[1].Value;
                 try
@@ -42,7 +30,7 @@ namespace FrameworkMVC.Tests
                     Assert.True((bool)PostJson(admin, "Acesso/GravarPermissaoValorBanco", new { programa = "Contato", idPerfilGrupo = 2, permissoes = new object[0],
                         permissoesCrud = new[] { new { IdFormulario = "Contato", ValorBanco = "010" } } })["Sucesso"]);
                     Assert.True((bool)PostJson(admin, "Acesso/GravarPermissaoGrupo", new { idPerfilGrupo = 2, menus = Itens(1, "ADM", "AdmCache"), relatorios = Itens(1, relatorio) })["Sucesso"]);
-                    using (var usuario = Login("usuario", "usuario123"))
+                    using (var usuario = Navegador.Entra("usuario", "usuario123"))
                     {
                         var contato = usuario.Texto("Formulario/Contato");
                         Assert.DoesNotContain("id='Contato_BtnNovo'", contato.Substring(0, contato.IndexOf("Contato.formulario =")));
@@ -56,7 +44,7 @@ namespace FrameworkMVC.Tests
                     Site.Executa("DELETE FROM fwPerfilGrupoPropriedadeFormulario WHERE IdPerfilGrupo = 2");
                     PostJson(admin, "Acesso/GravarPermissaoGrupo", new { idPerfilGrupo = 2, menus = Itens(0, "ADM", "AdmCache"), relatorios = Itens(0, relatorio) });
                 }
-                using (var usuario = Login("usuario", "usuario123"))
+                using (var usuario = Navegador.Entra("usuario", "usuario123"))
                 {
                     var contato = usuario.Texto("Formulario/Contato");
                     Assert.Contains("id='Contato_BtnNovo'", contato.Substring(0, contato.IndexOf("Contato.formulario =")));
@@ -75,7 +63,7 @@ namespace FrameworkMVC.Tests
         [Fact]
         public void W19_EditorGravaOLayoutEOFormularioMostra()
         {
-            using (var admin = Login("admin", "admin123"))
+            using (var admin = Navegador.Entra("admin", "admin123"))
             {
                 Assert.Contains("href=\"/Rib/Categoria\"", admin.Texto("RibManutencao/SelecaoFormulario"));
                 Assert.Contains("rib.Iniciar({\"Id\":\"Cliente\"", admin.Texto("Rib/Cliente"));
@@ -146,7 +134,7 @@ namespace FrameworkMVC.Tests
         public void W12_ExportaEImportaNumBancoNovo()
         {
             string xml;
-            using (var admin = Login("admin", "admin123"))
+            using (var admin = Navegador.Entra("admin", "admin123"))
             {
                 var id = (string)PostJson(admin, "Export/Exportar", new { listaObjetosSelecionados = new[] { new { Id = "Cliente", Tipo = "Formulario" },
                     new { Id = "ConsultaClientes", Tipo = "Consulta" }, new { Id = "CAD", Tipo = "Menu" }, new { Id = "Cliente-LimiteCliente", Tipo = "ComandoServer" } } });
@@ -185,7 +173,7 @@ namespace FrameworkMVC.Tests
         [Fact]
         public void W12_UsuarioComumNaoExporta()
         {
-            using (var usuario = Login("usuario", "usuario123"))
+            using (var usuario = Navegador.Entra("usuario", "usuario123"))
             {
                 var resposta = usuario.Get("Export/Exportacao");
                 Assert.EndsWith("/Formularios/Index", resposta.RequestMessage.RequestUri.AbsolutePath);

@@ -15,20 +15,6 @@ namespace FrameworkMVC.Tests
     {
         readonly string Sufixo = Guid.NewGuid().ToString("N").Substring(0, 8);
 
-        static Navegador Admin()
-        {
-            var b = new Navegador();
-            b.Login("admin", "admin123");
-            return b;
-        }
-
-        static HttpResponseMessage PostJson(Navegador b, string caminho, object dados)
-        {
-            var pedido = new HttpRequestMessage(HttpMethod.Post, caminho) { Content = new StringContent(JsonConvert.SerializeObject(dados), Encoding.UTF8, "application/json") };
-            pedido.Headers.Add("X-Requested-With", "XMLHttpRequest");
-            return b.Http.SendAsync(pedido).Result;
-        }
-
         // FormularioDto as the page's script posts it: Id, TipoOperacao and the fields (CampoTabela = Valor)
         static object Dto(string id, string operacao, params string[] campos) => new
         {
@@ -37,7 +23,7 @@ namespace FrameworkMVC.Tests
         };
 
         static JToken SalvaCliente(Navegador b, string operacao, params string[] campos) =>
-            Navegador.Json(PostJson(b, "FormulariosBD/SaveRegistroFormulario", new { formulario = Dto("Cliente", operacao, campos) }));
+            Navegador.Json(b.PostJson("FormulariosBD/SaveRegistroFormulario", new { formulario = Dto("Cliente", operacao, campos) }));
 
         static JToken Grid(Navegador b, string filtro, int pagesize, string ordem = "")
         {
@@ -49,7 +35,7 @@ namespace FrameworkMVC.Tests
         [Fact]
         public void W4_AbreFormulariosDoBancoEDaView()
         {
-            using (var b = Admin())
+            using (var b = Navegador.Entra())
             {
                 var cliente = b.Texto("FormularioBD/Cliente");
                 Assert.Contains("id='Cliente_Nome'", cliente);
@@ -63,7 +49,7 @@ namespace FrameworkMVC.Tests
         [Fact]
         public void W5_GridPaginaOrdenaFiltraNovoEExcel()
         {
-            using (var b = Admin())
+            using (var b = Navegador.Entra())
             {
                 SalvaCliente(b, "Insert", "Nome=Alfa " + Sufixo, "DataCadastro=10/01/2024", "Limite=10,00");
                 SalvaCliente(b, "Insert", "Nome=Beta " + Sufixo, "DataCadastro=11/01/2024", "Limite=20,00");
@@ -71,10 +57,10 @@ namespace FrameworkMVC.Tests
                 Assert.Equal(2, (int)pagina["Rows"]);
                 Assert.Equal("Beta " + Sufixo, (string)pagina["Data"].Single()["Nome"]);
                 var id = (string)pagina["Data"][0]["IdCliente"];
-                var registro = JArray.Parse((string)Navegador.Json(PostJson(b, "FormulariosBD/GetRegistroFormulario",
+                var registro = JArray.Parse((string)Navegador.Json(b.PostJson("FormulariosBD/GetRegistroFormulario",
                     new { formularioId = "Cliente", listaParametros = new[] { new { CampoTabela = "IdCliente", ValorCampo = id } } }))["Registros"]);
                 Assert.Equal("11/01/2024", (string)registro[0]["DataCadastro"]);
-                var novo = Navegador.Json(PostJson(b, "FormulariosBD/GetRegistroFormularioNovo", new { formularioId = "Cliente" }));
+                var novo = Navegador.Json(b.PostJson("FormulariosBD/GetRegistroFormularioNovo", new { formularioId = "Cliente" }));
                 Assert.Equal(DateTime.Now.ToString("dd/MM/yyyy"), (string)novo["Registros"]["ListaCampos"].First(c => (string)c["Id"] == "DataCadastro")["Valor"]);
                 Assert.Contains("Alfa " + Sufixo, b.Texto("Configuracao/ExportToExcel?formularioId=Cliente&listaParametros=%5B%5D&filtros=%5B%5D&pesquisaUnificada=false"));
             }
@@ -83,7 +69,7 @@ namespace FrameworkMVC.Tests
         [Fact]
         public void W6_InsereAlteraEExcluiComIdentidade()
         {
-            using (var b = Admin())
+            using (var b = Navegador.Entra())
             {
                 var inclusao = SalvaCliente(b, "Insert", "Nome=Gama " + Sufixo, "DataCadastro=12/01/2024", "Limite=1.500,75");
                 Assert.True((bool)inclusao["Sucesso"]);
@@ -91,7 +77,7 @@ namespace FrameworkMVC.Tests
                 Assert.Contains("Cliente Gama " + Sufixo + " incluído com o código " + id, (string)inclusao["TriggerResultado"][0]["Mensagens"][0]);
                 Assert.True((bool)SalvaCliente(b, "Update", "IdCliente=" + id, "Nome=Gama2 " + Sufixo, "DataCadastro=12/01/2024", "Limite=99,00")["Sucesso"]);
                 Assert.Equal(99m, (decimal)Grid(b, "Gama2 " + Sufixo, 10)["Data"][0]["Limite"]);
-                var exclusao = Navegador.Json(PostJson(b, "FormulariosBD/DeleteRegistroFormulario",
+                var exclusao = Navegador.Json(b.PostJson("FormulariosBD/DeleteRegistroFormulario",
                     new { formulario = Dto("Cliente", "Delete", "IdCliente=" + id), dadosDetailRemover = "[]" }));
                 Assert.True((bool)exclusao["Sucesso"]);
                 Assert.Equal(0, (int)Grid(b, "Gama2 " + Sufixo, 10)["Rows"]);
@@ -101,7 +87,7 @@ namespace FrameworkMVC.Tests
         [Fact]
         public void W6_TriggerRecusaLimiteAlto()
         {
-            using (var b = Admin())
+            using (var b = Navegador.Entra())
             {
                 var recusa = SalvaCliente(b, "Insert", "Nome=Delta " + Sufixo, "DataCadastro=12/01/2024", "Limite=200.000,00");
                 Assert.False((bool)recusa["Sucesso"]);
@@ -113,9 +99,9 @@ namespace FrameworkMVC.Tests
         [Fact]
         public void W6_CampoRequeridoVazioERecusado()
         {
-            using (var b = Admin())
+            using (var b = Navegador.Entra())
             {
-                var resposta = PostJson(b, "FormulariosBD/SaveRegistroFormulario", new { formulario = Dto("Cliente", "Insert", "Nome=Epsilon " + Sufixo, "DataCadastro=") });
+                var resposta = b.PostJson("FormulariosBD/SaveRegistroFormulario", new { formulario = Dto("Cliente", "Insert", "Nome=Epsilon " + Sufixo, "DataCadastro=") });
                 Assert.Equal(HttpStatusCode.InternalServerError, resposta.StatusCode);
                 Assert.Contains("datacadastro", ((string)Navegador.Json(resposta)["Mensagem"]).ToLowerInvariant());
                 Assert.Equal(0, (int)Grid(b, "Epsilon " + Sufixo, 10)["Rows"]);
@@ -125,7 +111,7 @@ namespace FrameworkMVC.Tests
         [Fact]
         public void W6_ArquivoGravadoEBaixado()
         {
-            using (var b = Admin())
+            using (var b = Navegador.Entra())
             {
                 SalvaCliente(b, "Insert", "Nome=Zeta " + Sufixo, "DataCadastro=12/01/2024");
                 var id = (string)Grid(b, "Zeta " + Sufixo, 10)["Data"][0]["IdCliente"];
@@ -144,20 +130,20 @@ namespace FrameworkMVC.Tests
         [Fact]
         public void W6_MestreDetalheEInline()
         {
-            using (var b = Admin())
+            using (var b = Navegador.Entra())
             {
                 SalvaCliente(b, "Insert", "Nome=Eta " + Sufixo, "DataCadastro=12/01/2024");
                 var cliente = (string)Grid(b, "Eta " + Sufixo, 10)["Data"][0]["IdCliente"];
                 var itens = "[{\"PedidoItem\":[{\"Produto\":\"Caneta\",\"Quantidade\":\"3\",\"Valor\":\"2,50\",\"operacaoCRUD\":\"Insert\"}," +
                             "{\"Produto\":\"Caderno\",\"Quantidade\":\"1\",\"Valor\":\"15,00\",\"operacaoCRUD\":\"Insert\"}]}]";
-                var mestre = Navegador.Json(PostJson(b, "FormulariosBD/SaveRegistroFormularioComDetails", new
+                var mestre = Navegador.Json(b.PostJson("FormulariosBD/SaveRegistroFormularioComDetails", new
                 {
                     formulario = Dto("Pedido", "Insert", "IdPedido=", "IdCliente=" + cliente, "DataPedido=13/01/2024", "Observacao=" + Sufixo),
                     dadosDetail = itens
                 }));
                 Assert.True((bool)mestre["Sucesso"]);
                 var idPedido = (string)mestre["FormularioTransacaoDto"]["ListaCampos"].First(c => (string)c["Id"] == "IdPedido")["Valor"];
-                var detalhe = (JArray)Navegador.Json(PostJson(b, "FormulariosBD/GetRegistrosFormulario", new
+                var detalhe = (JArray)Navegador.Json(b.PostJson("FormulariosBD/GetRegistrosFormulario", new
                 {
                     formularioId = "PedidoItem", listaParametros = new[] { new { CampoTabela = "IdPedido", ValorCampo = idPedido } }, filtros = new object[0], limit = -1
                 }));
@@ -166,7 +152,7 @@ namespace FrameworkMVC.Tests
                 var inline = b.Post("FormulariosBD/SaveFormularioInline", "idFormulario=Categoria",
                     "parametro=[{\"IdCategoria\":\"\",\"Descricao\":\"Cat " + Sufixo + "\",\"status\":\"insert\"}]");
                 Assert.True((bool)Navegador.Json(inline)["Sucesso"]);
-                var categorias = (JArray)Navegador.Json(PostJson(b, "FormulariosBD/GetRegistrosFormulario",
+                var categorias = (JArray)Navegador.Json(b.PostJson("FormulariosBD/GetRegistrosFormulario",
                     new { formularioId = "Categoria", listaParametros = new object[0], filtros = new object[0], limit = -1 }));
                 Assert.Contains(categorias, c => (string)c["Descricao"] == "Cat " + Sufixo);
             }
@@ -175,7 +161,7 @@ namespace FrameworkMVC.Tests
         [Fact]
         public void W13_ComandosDoFormulario()
         {
-            using (var b = Admin())
+            using (var b = Navegador.Entra())
             {
                 SalvaCliente(b, "Insert", "Nome=Teta " + Sufixo, "DataCadastro=12/01/2024", "Limite=50,00");
                 var id = (string)Grid(b, "Teta " + Sufixo, 10)["Data"][0]["IdCliente"];

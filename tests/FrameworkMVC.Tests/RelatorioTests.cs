@@ -17,20 +17,6 @@ namespace FrameworkMVC.Tests
     {
         readonly string Sufixo = Guid.NewGuid().ToString("N").Substring(0, 8);
 
-        static Navegador Entra(string apelido = "admin", string senha = "admin123")
-        {
-            var b = new Navegador();
-            b.Login(apelido, senha);
-            return b;
-        }
-
-        static HttpResponseMessage PostJson(Navegador b, string caminho, object dados)
-        {
-            var pedido = new HttpRequestMessage(HttpMethod.Post, caminho) { Content = new StringContent(JsonConvert.SerializeObject(dados), Encoding.UTF8, "application/json") };
-            pedido.Headers.Add("X-Requested-With", "XMLHttpRequest");
-            return b.Http.SendAsync(pedido).Result;
-        }
-
         static string Texto(HttpResponseMessage r) => r.Content.ReadAsStringAsync().Result;
 
         // the report ClientesCadastro as the parameter panel posts it: the date (valor único) and, when given, the name
@@ -63,29 +49,29 @@ namespace FrameworkMVC.Tests
         public void W8_RelatorioMostraAsLinhasDosParametrosEExporta()
         {
             string alfa = NovoCliente("Alfa"), beta = NovoCliente("Beta", "2031-07-01");
-            using (var b = Entra())
+            using (var b = Navegador.Entra())
             {
                 Assert.Contains("ClientesCadastro|Padrao", Texto(b.Get("Relatorio/GetRelatorios?dinamico=false", true)));
                 Assert.Contains("DataInicial_1", Texto(b.Post("Relatorio/GetParametrosRelatorio", "idRelatorio=ClientesCadastro", "idLayout=Padrao", "dinamico=false")));
-                var html = Texto(PostJson(b, "Relatorio/GeraRelatorio", Dados("01/06/2031", null)));
+                var html = Texto(b.PostJson("Relatorio/GeraRelatorio", Dados("01/06/2031", null)));
                 Assert.Contains(beta, html);
                 Assert.DoesNotContain(alfa, html);
                 Assert.DoesNotContain("Ana Souza", html);
-                Assert.Contains(alfa, Texto(PostJson(b, "Relatorio/GeraRelatorio", Dados("01/01/2031", alfa))));
-                Assert.DoesNotContain(beta, Texto(PostJson(b, "Relatorio/GeraRelatorio", Dados("01/01/2031", alfa))));
-                html = Texto(PostJson(b, "Relatorio/GeraRelatorio", Dados("01/01/2031", beta)));
+                Assert.Contains(alfa, Texto(b.PostJson("Relatorio/GeraRelatorio", Dados("01/01/2031", alfa))));
+                Assert.DoesNotContain(beta, Texto(b.PostJson("Relatorio/GeraRelatorio", Dados("01/01/2031", alfa))));
+                html = Texto(b.PostJson("Relatorio/GeraRelatorio", Dados("01/01/2031", beta)));
                 var texto = Texto(b.Get("Relatorio/ExportReportViewer/" + Sessao(html) + "?format=txt"));
                 Assert.Matches(beta + @"\s+01/07/2031\s+1\.234,50", texto);
                 Assert.Contains("Total: 1", texto);
                 var xls = b.Get("Relatorio/ExportReportViewer/" + Sessao(html) + "?format=xls").Content.ReadAsByteArrayAsync().Result;
                 Assert.Equal(new byte[] { 0xD0, 0xCF, 0x11, 0xE0 }, xls.Take(4).ToArray());
-                Assert.Contains("DataCadastro >= CAST('2031-06-01' AS DATETIME)", (string)Navegador.Json(PostJson(b, "Relatorio/VisualizaSql", Dados("01/06/2031", null))));
+                Assert.Contains("DataCadastro >= CAST('2031-06-01' AS DATETIME)", (string)Navegador.Json(b.PostJson("Relatorio/VisualizaSql", Dados("01/06/2031", null))));
                 b.Post("Relatorio/PreparaRelatorioExport", "idRelatorio=ClientesCadastro", "idLayout=Padrao", "parametros=DataInicial=01/06/2031");
                 var pdf = b.Get("Relatorio/GeraPdfRelatorioParametros?idRelatorio=ClientesCadastro&idLayout=Padrao&dinamico=false").Content.ReadAsByteArrayAsync().Result;
                 Assert.StartsWith("%PDF", Encoding.ASCII.GetString(pdf, 0, 4));
                 Assert.Contains(beta, Encoding.GetEncoding(1252).GetString(pdf));
             }
-            using (var b = Entra("usuario", "usuario123"))
+            using (var b = Navegador.Entra("usuario", "usuario123"))
                 Assert.DoesNotContain("L|", Texto(b.Get("Relatorio/GetRelatorios?dinamico=false", true)));
         }
 
@@ -93,9 +79,9 @@ namespace FrameworkMVC.Tests
         public void W8_RelatorioVaiPorEmailComOPdf()
         {
             string nome = NovoCliente("Email");
-            using (var b = Entra())
+            using (var b = Navegador.Entra())
             {
-                var html = Texto(PostJson(b, "Relatorio/GeraRelatorio", Dados("01/01/2031", nome)));
+                var html = Texto(b.PostJson("Relatorio/GeraRelatorio", Dados("01/01/2031", nome)));
                 var envio = Navegador.Json(b.Post("Relatorio/EnviarRelatorioEmail", "tipoExportacao=Pdf", "assunto=Relatorio " + Sufixo, "corpoEmail=Segue o relatório.",
                     "emailPara=cliente@cliente.example", "idSessao=" + Sessao(html)));
                 Assert.True((bool)envio["Sucesso"], (string)envio["Mensagem"]);
@@ -110,13 +96,13 @@ namespace FrameworkMVC.Tests
         public void W8_ParametrosVaziosDeixamAsCondicoesDeFora()
         {
             string alfa = NovoCliente("Vazio");
-            using (var b = Entra())
+            using (var b = Navegador.Entra())
             {
                 // the date left empty makes the rule false, and the name left empty drops its # line: every client
-                var sql = (string)Navegador.Json(PostJson(b, "Relatorio/VisualizaSql", Dados("", null)));
+                var sql = (string)Navegador.Json(b.PostJson("Relatorio/VisualizaSql", Dados("", null)));
                 Assert.DoesNotContain("DataCadastro >=", sql);
                 Assert.DoesNotContain("Nome =", sql);
-                var html = Texto(PostJson(b, "Relatorio/GeraRelatorio", Dados("", null)));
+                var html = Texto(b.PostJson("Relatorio/GeraRelatorio", Dados("", null)));
                 Assert.Contains(alfa, html);
                 Assert.Contains("Ana Souza", html);
             }
@@ -126,7 +112,7 @@ namespace FrameworkMVC.Tests
         public void W9_DefinicaoCriaCopiaExportaImportaEExclui()
         {
             string id = "Def" + Sufixo;
-            using (var b = Entra())
+            using (var b = Navegador.Entra())
             {
                 Assert.True((bool)Navegador.Json(b.Post("Relatorio/SaveRelatorio", "relatorioDto.Id=" + id, "relatorioDto.Titulo=Definição " + Sufixo, "dinamico=false"))["Sucesso"]);
                 var definicao = new
@@ -140,7 +126,7 @@ namespace FrameworkMVC.Tests
                     },
                     gravarXsd = true, dinamico = false
                 };
-                Assert.Contains("Definição de relatório", Texto(PostJson(b, "Relatorio/SaveDefinicaoRelatorio", definicao)));
+                Assert.Contains("Definição de relatório", Texto(b.PostJson("Relatorio/SaveDefinicaoRelatorio", definicao)));
                 Assert.True((bool)Navegador.Json(b.Post("Relatorio/SaveLayoutRelatorio", "layoutRelatorioDto.Id=Lista", "layoutRelatorioDto.IdRelatorio=" + id,
                     "layoutRelatorioDto.Titulo=Lista", "layoutRelatorioDto.TipoRelatorio=Grafico", "dinamico=false"))["Sucesso"]);
                 var pagina = Texto(b.Get("Definicao/" + id));
@@ -167,9 +153,9 @@ namespace FrameworkMVC.Tests
         public void W10_CuboPorTabelaTotaisSalvaExportaEExclui()
         {
             string nome = NovoCliente("Cubo");
-            using (var b = Entra())
+            using (var b = Navegador.Entra())
             {
-                var html = Texto(PostJson(b, "PivotGrid/GeraPivotGrid", Dados("01/01/2031", nome)));
+                var html = Texto(b.PostJson("PivotGrid/GeraPivotGrid", Dados("01/01/2031", nome)));
                 var s = Sessao(html);
                 Assert.Contains("Limite por cliente", html);
                 Assert.Matches("<td[^>]*>" + nome + "</td><td[^>]*>1.234,50</td>", html);
@@ -191,9 +177,9 @@ namespace FrameworkMVC.Tests
         public void W11_GradeTrocaTabelaESalvaLayout()
         {
             string nome = NovoCliente("Grade");
-            using (var b = Entra())
+            using (var b = Navegador.Entra())
             {
-                var html = Texto(PostJson(b, "Grid/GeraGrid", Dados("01/01/2031", nome)));
+                var html = Texto(b.PostJson("Grid/GeraGrid", Dados("01/01/2031", nome)));
                 var s = Sessao(html);
                 Assert.Contains(nome, html);
                 Assert.Contains("<option value=\"2\" selected>Por limite</option>", html);
@@ -213,7 +199,7 @@ namespace FrameworkMVC.Tests
         public void W17_TrabalhosDeImpressaoVaoParaAPasta()
         {
             string nome = NovoCliente("Matricial");
-            using (var b = Entra())
+            using (var b = Navegador.Entra())
             {
                 b.Post("Relatorio/PreparaRelatorioExport", "idRelatorio=ClientesCadastro", "idLayout=Matricial", "parametros=DataInicial=01/01/2031");
                 var sid = (string)Navegador.Json(b.Get("Relatorio/GeraRelatorioMatricialParametros?idRelatorio=ClientesCadastro&idLayout=Matricial&dinamico=false", true));
@@ -247,9 +233,9 @@ namespace FrameworkMVC.Tests
         [Fact]
         public void W20_WebApiDaOLayoutDaSessaoDoDesigner()
         {
-            using (var b = Entra())
+            using (var b = Navegador.Entra())
             {
-                var sessao = (string)Navegador.Json(PostJson(b, "Relatorio/EditarLayout", new { relatorioDto = new { Id = "ClientesCadastro" }, idLayout = "Padrao", dinamico = false }));
+                var sessao = (string)Navegador.Json(b.PostJson("Relatorio/EditarLayout", new { relatorioDto = new { Id = "ClientesCadastro" }, idLayout = "Padrao", dinamico = false }));
                 var layout = Navegador.Json(b.Get("api/WebApiRelatorio"));
                 Assert.Equal("Padrao", (string)layout["IdLayout"]);
                 Assert.Equal("Clientes", (string)layout["DataSet"][0]["Nome"]);

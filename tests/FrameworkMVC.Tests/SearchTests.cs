@@ -15,13 +15,6 @@ namespace FrameworkMVC.Tests
     {
         readonly string Sufixo = Guid.NewGuid().ToString("N").Substring(0, 8);
 
-        static Navegador Admin()
-        {
-            var b = new Navegador();
-            b.Login("admin", "admin123");
-            return b;
-        }
-
         static string Texto(HttpResponseMessage resposta) => resposta.Content.ReadAsStringAsync().Result;
 
         static int NovoCliente(string nome, decimal limite)
@@ -42,7 +35,7 @@ namespace FrameworkMVC.Tests
             NovoCliente("Alfa " + Sufixo, 500m);
             var beta = NovoCliente("Beta " + Sufixo, 2000m);
             NovoCliente("Gama " + Sufixo, 3000m);
-            using (var b = Admin())
+            using (var b = Navegador.Entra())
             {
                 var pagina = b.Texto("Consulta/Clientes");
                 Assert.Contains("id='LimiteMinimo'", pagina);
@@ -66,7 +59,7 @@ namespace FrameworkMVC.Tests
         public void W14_ComandosServerIncluemAlteramConsultamEExcluem()
         {
             var id = NovoCliente("Delta " + Sufixo, 10m);
-            using (var b = Admin())
+            using (var b = Navegador.Entra())
             {
                 var inclusao = b.Post("ComandoServer/ExecutarMetodoFormularioObjeto", "grupoComando=Categorias", "nomeComando=IncluirCategoria",
                     "parametro=[{\"Descricao\":\"Cat1 " + Sufixo + "\"},{\"Descricao\":\"Cat2 " + Sufixo + "\"}]");
@@ -85,7 +78,7 @@ namespace FrameworkMVC.Tests
         [Fact]
         public void W14_ComandoDesconhecidoOuSemParametroERecusado()
         {
-            using (var b = Admin())
+            using (var b = Navegador.Entra())
             {
                 var desconhecido = b.Post("ComandoServer/ExecutarSelect", "grupoComando=Clientes", "nomeComando=NaoExiste");
                 Assert.Equal(HttpStatusCode.InternalServerError, desconhecido.StatusCode);
@@ -99,7 +92,7 @@ namespace FrameworkMVC.Tests
         [Fact]
         public void W15_SessaoUtilitariosECep()
         {
-            using (var b = Admin())
+            using (var b = Navegador.Entra())
             {
                 b.Get("ComandoServer/SetVariavelSessao?nomeVariavel=a" + Sufixo + "&valor=1");
                 b.Get("ComandoServer/SetVariavelSessao?nomeVariavel=b" + Sufixo + "&valor=2");
@@ -132,7 +125,7 @@ namespace FrameworkMVC.Tests
         [Fact]
         public void W16_EmailsGuardadosPeloServidor()
         {
-            using (var b = Admin())
+            using (var b = Navegador.Entra())
             {
                 var envio = Navegador.Json(b.Post("ComandoServer/EnviarEmail", "emailDe=admin@empresa.example", "emailPara=cliente@cliente.example", "copiaOculta=",
                     "assunto=Pedido " + Sufixo, "htmlBody=<p>Total:< table><tr><td>10</td></tr>< /table></p>"));

@@ -5,7 +5,9 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
+using System.Text;
 using System.Text.RegularExpressions;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -77,6 +79,22 @@ namespace FrameworkMVC.Tests
             var json = JToken.Parse(resposta.Content.ReadAsStringAsync().Result);
             return json.Type == JTokenType.String && ((string)json).TrimStart().StartsWith("[") || json.Type == JTokenType.String && ((string)json).TrimStart().StartsWith("{")
                 ? JToken.Parse((string)json) : json;
+        }
+
+        // POST of an object as JSON, as the pages' scripts send forms, reports and settings
+        public HttpResponseMessage PostJson(string caminho, object dados)
+        {
+            var pedido = new HttpRequestMessage(HttpMethod.Post, caminho) { Content = new StringContent(JsonConvert.SerializeObject(dados), Encoding.UTF8, "application/json") };
+            pedido.Headers.Add("X-Requested-With", "XMLHttpRequest");
+            return Http.SendAsync(pedido).Result;
+        }
+
+        // a new browser, logged in
+        public static Navegador Entra(string apelido = "admin", string senha = "admin123")
+        {
+            var b = new Navegador();
+            b.Login(apelido, senha);
+            return b;
         }
 
         // opens the site (version check) and logs in through the login page's form
