@@ -24,7 +24,10 @@ namespace FrameworkMVC.Tests
         {
             using (var admin = Navegador.Entra("admin", "admin123"))
             {
-                var relatorio = Regex.Match(admin.Texto("Formulario/Permissoes?grupo=2"), "permissoes_Relatorios\">\\s*<li><label><input type=\"checkbox\" value=\"([^\"]+)\"").Groups[1].Value;
+                var pagina = admin.Texto("Formulario/Permissoes?grupo=2");
+                // form rights are offered only for the forms whose page reads them (Formulario/{id}), not the DB forms
+                Assert.Equal(new[] { "Contato", "Permissoes" }, Regex.Matches(pagina, "data-programa=\"([^\"]+)\"").Cast<Match>().Select(m => m.Groups[1].Value));
+                var relatorio = Regex.Match(pagina, "permissoes_Relatorios\">\\s*<li><label><input type=\"checkbox\" value=\"([^\"]+)\"").Groups[1].Value;
                 try
                 {
                     Assert.True((bool)PostJson(admin, "Acesso/GravarPermissaoValorBanco", new { programa = "Contato", idPerfilGrupo = 2, permissoes = new object[0],

@@ -162,14 +162,32 @@ namespace FrameworkMVC.Tests
                 string consulta = "&idSessionPivotGrid=" + s + "&idRelatorio=ClientesCadastro&idLayout=Padrao&dinamico=false";
                 var totais = Texto(b.Get("PivotGrid/AlteraVisualizacaoTotal?idCubo=1&tipoVisualizacao=0" + consulta, true));
                 Assert.True(totais.IndexOf("Total Geral") < totais.IndexOf(nome));
-                Assert.Contains("IdPedido", Texto(b.Get("PivotGrid/AlterarTabela?tabela=1" + consulta, true)));
+                var pedidos = Texto(b.Get("PivotGrid/AlterarTabela?tabela=1" + consulta, true));
+                Assert.Contains("IdPedido", pedidos);
+                // "Salvar como novo" sends the table the combo shows
+                var salvo = Navegador.Json(b.Post("PivotGrid/SaveCuboLayout", "idSessionPivotGrid=" + s, "idRelatorio=ClientesCadastro", "idLayout=Padrao",
+                    "idSequencia=0", "titulo=Cubo " + Sufixo, "tabela=" + Regex.Match(pedidos, "fwPivotTabela[\\s\\S]*?selected>([^<]*)<").Groups[1].Value, "dinamico=false"));
+                Assert.Contains("Cubo " + Sufixo, Texto(b.Get("PivotGrid/GetCubosTabela?tabela=Pedidos&idRelatorio=ClientesCadastro&idLayout=Padrao&dinamico=false", true)));
+                b.Post("PivotGrid/ExcluirCuboLayout", "idSequencia=" + (string)salvo["Id"]);
+                Assert.DoesNotContain("Cubo " + Sufixo, Texto(b.Get("PivotGrid/GetCubosTabela?tabela=Pedidos&idRelatorio=ClientesCadastro&idLayout=Padrao&dinamico=false", true)));
                 Assert.Contains(nome, Texto(b.Get("PivotGrid/AlterarCubo?idCubo=1" + consulta, true)));
                 Assert.Matches(@"Total Geral\s+1\.234,50", Texto(b.Get("PivotGrid/ExportTo?ExportType=Text&PrintRowHeaders=true&PrintColumnHeaders=true&PrintDataHeaders=true&idSessionPivotGrid=" + s)));
-                var salvo = Navegador.Json(b.Post("PivotGrid/SaveCuboLayout", "idSessionPivotGrid=" + s, "idRelatorio=ClientesCadastro", "idLayout=Padrao",
-                    "idSequencia=0", "titulo=Cubo " + Sufixo, "tabela=Clientes", "dinamico=false"));
-                Assert.Contains("Cubo " + Sufixo, Texto(b.Get("PivotGrid/GetCubosTabela?tabela=Clientes&idRelatorio=ClientesCadastro&idLayout=Padrao&dinamico=false", true)));
+            }
+        }
+
+        [Fact]
+        public void W10_CamposDoCuboMudamAGradeESaoSalvos()
+        {
+            using (var b = Navegador.Entra())
+            {
+                var s = Sessao(Texto(b.PostJson("PivotGrid/GeraPivotGrid", Dados("01/01/2020", null))));
+                string consulta = "idSessionPivotGrid=" + s + "&idRelatorio=ClientesCadastro&idLayout=Padrao&dinamico=false";
+                var campos = (JArray)Navegador.Json(b.Get("PivotGrid/GetCamposCubo?idSessionPivotGrid=" + s, true));
+                campos.First(c => (string)c["Name"] == "Limite")["Caption"] = "Limite " + Sufixo;
+                Assert.Contains("Limite " + Sufixo, Texto(b.Post("PivotGrid/SaveCamposRelatorio", consulta.Split('&').Concat(new[] { "idCubo=1", "camposRelatorio=" + campos.ToString(Formatting.None) }).ToArray())));
+                var salvo = Navegador.Json(b.Post("PivotGrid/SaveCuboLayout", consulta.Split('&').Concat(new[] { "idSequencia=0", "titulo=Campos " + Sufixo, "tabela=Clientes" }).ToArray()));
+                Assert.Contains("Limite " + Sufixo, Texto(b.Get("PivotGrid/AlterarCubo?idCubo=" + (string)salvo["Id"] + "&" + consulta, true)));
                 b.Post("PivotGrid/ExcluirCuboLayout", "idSequencia=" + (string)salvo["Id"]);
-                Assert.DoesNotContain("Cubo " + Sufixo, Texto(b.Get("PivotGrid/GetCubosTabela?tabela=Clientes&idRelatorio=ClientesCadastro&idLayout=Padrao&dinamico=false", true)));
             }
         }
 

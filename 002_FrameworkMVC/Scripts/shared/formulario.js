@@ -179,7 +179,8 @@ TFormulario.prototype = {
         this.tipoOperacao = 'Insert';
         this.linhaEdicao = -1;
         this.Post('GetRegistroFormularioNovo', { formularioId: this.id }, function (data) {
-            $.each(data.Registros.ListaCampos, function (i, c) { self.SetValor(c, c.Valor); });
+            if (data.Registros) $.each(data.Registros.ListaCampos, function (i, c) { self.SetValor(c, c.Valor); });
+            else self.PreencherCampos(data.DisableControlesRelatorios);
             $.each(TFormulario.Detalhes(self), function (i, d) { d.registros = []; d.Atualizar(); });
             self.MostrarCadastro();
         });

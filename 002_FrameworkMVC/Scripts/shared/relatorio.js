@@ -155,6 +155,35 @@ var pivot = {
         utils.Ajax('PivotGrid/ExcluirCuboLayout', { idSequencia: $('#fwPivotCubo').val() }, function () { pivot.AlterarTabela($('#fwPivotTabela').val()); });
     },
 
+    // campos do cubo (GetCamposCubo): título, resumo, exibição e formato de cada um, que SaveCamposRelatorio aplica (área, ordem
+    // e visibilidade ficam as da grade); "Salvar cubo" os grava
+    Campos: function () {
+        utils.Ajax('PivotGrid/GetCamposCubo', { idSessionPivotGrid: $('#fwPivot').data('sessao') }, function (campos) {
+            var painel = $('#fwPivotCampos').show(), tabela = painel.find('table');
+            tabela.find('tr:gt(0)').remove();
+            $.each(campos, function (i, c) {
+                var linha = $('<tr></tr>').data('campo', c).appendTo(tabela).append($('<td></td>').text(c.Name), '<td><input type="text" name="Caption" /></td>',
+                    pivot.Opcoes('PivotSummaryType', painel.data('resumo')), pivot.Opcoes('PivotSummaryDisplayType', painel.data('exibicao')),
+                    pivot.Opcoes('FormatType', painel.data('formato')), '<td><input type="text" name="FormatString" /></td>');
+                linha.find('[name]').each(function () { $(this).val(c[this.name] === null ? '' : String(c[this.name])); });
+            });
+        }, 'GET');
+    },
+    Opcoes: function (nome, nomes) {
+        var combo = $('<select name="' + nome + '"><option value=""></option></select>');
+        $.each(nomes.split(','), function (i, n) { $('<option></option>').val(i).text(n).appendTo(combo); });
+        return $('<td></td>').append(combo);
+    },
+    SalvarCampos: function () {
+        var campos = $('#fwPivotCampos tr:gt(0)').map(function () {
+            var c = $(this).data('campo');
+            $(this).find('[name]').each(function () { c[this.name] = this.tagName !== 'SELECT' ? this.value : this.value === '' ? null : +this.value; });
+            return c;
+        }).get();
+        utils.Ajax('PivotGrid/SaveCamposRelatorio', pivot.Dados({ idCubo: $('#fwPivotCubo').val(), camposRelatorio: JSON.stringify(campos) }),
+            function (html) { $('#fwPivot').replaceWith(html); });
+    },
+
     Exportar: function (tipo) {
         window.location = utils.UrlSistema() + 'PivotGrid/ExportTo?' + $.param({
             ExportType: tipo, PrintFilterHeaders: true, PrintColumnHeaders: true, PrintRowHeaders: true, PrintDataHeaders: true,
