@@ -58,7 +58,7 @@ namespace CentralSAT.DataBase.IxviniaWeb
                 {
                     // A row matches on either the receipt number or the identifier found anywhere
                     // in the stored response XML. Only the first row's printer is used.
-                    sql = "SELECT Impressora FROM SatImpressao si JOIN fiNotaFiscal nf ON si.CodUsuario = nf.IdUsuario AND si.Empresa = nf.IdEmpresa JOIN SatTransacoes st ON st.CodControle = nf.IdNotaFiscal AND st.IdEmpresa = nf.IdEmpresa WHERE (st.NumeroCupom = " + NumeroSql(NumeroCupom) + " OR st.XmlResposta LIKE '%" + Identificador + "%') AND Empresa = " + Parametros.IdEmpresa;
+                    sql = "SELECT Impressora FROM SatImpressao si JOIN fiNotaFiscal nf ON si.CodUsuario = nf.IdUsuario AND si.Empresa = nf.IdEmpresa JOIN SatTransacoes st ON st.CodControle = nf.IdNotaFiscal AND st.IdEmpresa = nf.IdEmpresa WHERE (st.NumeroCupom = " + NumeroSql(NumeroCupom) + (string.IsNullOrEmpty(Identificador) ? "" : " OR st.XmlResposta LIKE '%" + Identificador + "%'") + ") AND Empresa = " + Parametros.IdEmpresa;
 
                     dt = gestor.ExecuteQuery1(sql);
 
