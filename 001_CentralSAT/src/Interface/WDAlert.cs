@@ -37,10 +37,13 @@ namespace CentralSAT.Interface
             TelaPrincipal.Mostra(fae.Show);
             while (!mensagem.Contains("[FIM]"))
             {
-                string msg = mensagem;
-                // Each message is taken and then cleared, so a value written between the read and
-                // the clear is lost.
-                mensagem = "";
+                string msg = Interlocked.Exchange(ref mensagem, "");
+                // Each message is taken and cleared in one step, so a value written meanwhile is kept
+                // for the next pass.
+                if (msg.Contains("[FIM]"))
+                {
+                    break;
+                }
                 int etp = etapa;
                 etapa = 0;
                 // A message tagged "[tit]" replaces the window title instead of adding a line.
