@@ -26,8 +26,7 @@ namespace CentralSAT.Relatorio
 
         /// <summary>
         /// tipoImpressao is not read here. A failure while building shows a message saying the
-        /// receipt was issued without printing; errors raised on the print thread are not caught
-        /// here.
+        /// receipt was issued without printing; errors raised on the print thread are logged there.
         /// </summary>
         public void iniciaProcesso(ObGestor gestor, int tipoImpressao)
         {
@@ -57,9 +56,20 @@ namespace CentralSAT.Relatorio
                 }
                 // Runs as a background thread so printing does not block the caller and does not
                 // keep the process alive on exit.
-                new Thread(delegate () {
-                    ImprimeThread(report, impressora);
-                }) { IsBackground = true }.Start();
+                Thread threadImpressao = new Thread(delegate () {
+                    try
+                    {
+                        ImprimeThread(report, impressora);
+                    }
+                    catch (Exception exImp)
+                    {
+                        LogFile logErro = new LogFile(Parametros.EnderecoLog);
+                        logErro.write("FALHA NA IMPRESSAO: " + exImp.ToString());
+                        logErro.fechar();
+                    }
+                }) { IsBackground = true };
+                threadImpressao.SetApartmentState(ApartmentState.STA);
+                threadImpressao.Start();
             }
             catch (Exception ex)
             {
