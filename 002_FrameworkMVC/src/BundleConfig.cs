@@ -39,11 +39,10 @@ namespace FrameworkMVC
              "~/Scripts/jqwidgets/jqx-all.js",
 			  "~/Scripts/jqwidgets/gettheme.js" ) );
 
-			 // The pt-BR culture file is listed before globalize.js; keep this order unless the
-			 // load order is checked.
+			 // The pt-BR culture file is listed after globalize.js, which it depends on.
 			 bundles.Add ( new ScriptBundle ( "~/bundles/scripts/jqwidgets/globalization" ).Include (
-			 "~/Scripts/jqwidgets/globalization/globalize.culture.pt-BR.js" ,
-			 "~/Scripts/jqwidgets/globalization/globalize.js")) ;
+			 "~/Scripts/jqwidgets/globalization/globalize.js" ,
+			 "~/Scripts/jqwidgets/globalization/globalize.culture.pt-BR.js")) ;
 
 			var bundleUtils = new ScriptBundle ( "~/bundles/scripts/utils" ).Include ( "~/Scripts/shared/utils.js" );
 			// Clearing Transforms removes the minifier, so utils.js is served as it is in the
@@ -158,8 +157,8 @@ namespace FrameworkMVC
 			                                                                            "~/Scripts/sticky.full.js",
 																						"~/Scripts/jqwidgets/jqx-all.js" ,
 			  											"~/Scripts/jqwidgets/gettheme.js" ,
-			                                                                            "~/Scripts/jqwidgets/globalization/globalize.culture.pt-BR.js",
-			"~/Scripts/jqwidgets/globalization/globalize.js",
+			                                                                            "~/Scripts/jqwidgets/globalization/globalize.js",
+			"~/Scripts/jqwidgets/globalization/globalize.culture.pt-BR.js",
 																						"~/Scripts/shared/utils.js",
 																						"~/Scripts/shared/metodosServer.js",
 																						 "~/Scripts/shared/utilsFormulario.js",
