@@ -62,7 +62,7 @@ namespace FrameworkMVC.Classes {
 		}
 
 		public override int GetHashCode() {
-			return base.GetHashCode();
+			return System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(this.CampoFormulario);
 		}
 
 		#endregion
