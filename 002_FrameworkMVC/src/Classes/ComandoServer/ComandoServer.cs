@@ -14,10 +14,11 @@ namespace FrameworkMVC.Classes.ComandoServer
         }
 
         /// <summary>
-        /// This constructor leaves ListaParametros unset, unlike the parameterless one.
+        /// This constructor initialises ListaParametros, like the parameterless one.
         /// </summary>
         public ComandoServer(string grupoComando, string nomeComando)
         {
+            this.ListaParametros = new List<ComandoBase.ParametroBase>();
             this.GrupoComando = grupoComando;
             this.NomeComando = nomeComando;
         }
