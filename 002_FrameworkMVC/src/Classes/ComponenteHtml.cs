@@ -74,9 +74,9 @@ namespace FrameworkMVC.Classes
             {
                 int coluna = 1;
                 // Integer division: 100 / 3 gives 33, so three columns fill 99%; an empty row
-                // (Count 0) throws DivideByZeroException before the loop runs. Convert.ToInt32
+                // (Count 0) gets no share and its loop does nothing. Convert.ToInt32
                 // changes nothing here because the quotient is already an int.
-                int tamanhoPadraoColuna = Convert.ToInt32(100 / listaObjetos.Count);
+                int tamanhoPadraoColuna = listaObjetos.Count > 0 ? Convert.ToInt32(100 / listaObjetos.Count) : 0;
 
                 foreach (var campo in listaObjetos)
                 {
