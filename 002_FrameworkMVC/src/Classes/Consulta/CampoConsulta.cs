@@ -424,12 +424,12 @@ namespace FrameworkMVC.Classes.Consulta
             return false;
         }
         /// <summary>
-        /// Implementação do GetHashCode -> utilizando o padrão do .NET (usado para identificar uma determinada instancia quando montado o dicionário)
+        /// Implementação do GetHashCode -> utilizando a propriedade IdCampo, coerente com o Equals (usado para identificar uma determinada instancia quando montado o dicionário)
         /// </summary>
-        /// <returns>Retorna o resultado do GetHashCode da instancia atual (Ex: 9299254)</returns>
+        /// <returns>Retorna o resultado do GetHashCode da propriedade IdCampo (0 quando nula)</returns>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return IdCampo != null ? IdCampo.GetHashCode() : 0;
         }
         /// <summary>
         /// Insere na propriedade Tipo o valor padrão "TipoBanco.String"
