@@ -153,10 +153,10 @@ namespace FrameworkMVC.Classes.Consulta {
         /// <summary>
         /// Implementação do GetHashCode
         /// </summary>
-        /// <returns>Retorna o resultado do GetHashCode da instancia atual (Ex: 9299254)</returns>
+        /// <returns>Retorna o hash por referência do CampoConsulta associado, coerente com o Equals (Ex: 9299254)</returns>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(this.CampoConsulta);
         }
     }
 }
