@@ -280,7 +280,7 @@ namespace FrameworkMVC.Classes.Consulta
 
       public override int GetHashCode()
       {
-         return base.GetHashCode();
+         return IdParametro != null ? IdParametro.GetHashCode() : 0;
       }
    }
 }
