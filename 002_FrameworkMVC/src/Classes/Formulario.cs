@@ -168,7 +168,7 @@ namespace FrameworkMVC.Classes
 							ListaDependenciasExportacao.Remove(c);
 							if (!ListaDependenciasFormulario.Any(x => x == c.FormularioDependente.Id))
 								ListaDependenciasFormulario.Add(c.FormularioDependente.Id);
-							return;
+							break;
 						}
 						break;
 					case DependenciaFormulario.TipoObjetoEnum.Consulta:
