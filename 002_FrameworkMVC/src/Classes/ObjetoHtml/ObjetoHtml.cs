@@ -1059,6 +1059,7 @@ namespace FrameworkMVC.Classes.ObjetoHtml
                     // Here carregar takes the record array itself, with no JSON parsing.
                     sb.AppendLine(nomeObjeto + ".carregar = function(data, fcnAfterLoad){");
                     sb.AppendLine("    var registros = data;");
+                    sb.AppendLine(nomeObjeto + ".dadosJson = data;");
                     sb.AppendLine(nomeObjeto + ".registros = registros;");
                     sb.AppendLine("    $('#" + formularioId + "_" + htmlIdentifier + " tbody').empty();  ");
                     sb.AppendLine("        var tabColuna = []; ");
@@ -1111,12 +1112,17 @@ namespace FrameworkMVC.Classes.ObjetoHtml
                     sb.AppendLine(" };");
 
                     sb.AppendLine(" $('#" + htmlIdentifier + "_filtrar').click(function(){   ");
-                    sb.AppendLine("  var params = []; ");
-                    sb.AppendLine("  $.each(" + nomeObjeto + ".filtros, function(k,v){  ");
-                    sb.AppendLine("        if ($(\"#" + formularioId + "_\" + v.CampoTabela).val() != '') ");
-                    sb.AppendLine("            params.push(v.CampoTabela + \"=\" + $(\"#" + formularioId + "_\" + v.CampoTabela).val()); ");
+                    sb.AppendLine("  var todos = " + nomeObjeto + ".dadosJson || []; ");
+                    sb.AppendLine("  var filtrados = $.grep(todos, function(r){  ");
+                    sb.AppendLine("    var ok = true; ");
+                    sb.AppendLine("    $.each(" + nomeObjeto + ".filtros, function(k,v){  ");
+                    sb.AppendLine("        var valor = $(\"#" + formularioId + "_\" + v.CampoTabela).val(); ");
+                    sb.AppendLine("        if (valor != '' && String(r[v.CampoTabela]) != valor) ok = false; ");
+                    sb.AppendLine("    });  ");
+                    sb.AppendLine("    return ok; ");
                     sb.AppendLine("  });  ");
-                    sb.AppendLine(nomeObjeto + ".carregar(params);");
+                    sb.AppendLine(nomeObjeto + ".carregar(filtrados);");
+                    sb.AppendLine(nomeObjeto + ".dadosJson = todos;");
                     sb.AppendLine(" });  ");
                 }
 
@@ -1278,6 +1284,7 @@ namespace FrameworkMVC.Classes.ObjetoHtml
                     // In local mode carregar expects a JSON string and parses it, unlike the local
                     // list, which takes an array.
                     sb.AppendLine("    var registros = $.parseJSON(data);");
+                    sb.AppendLine(nomeObjeto + ".dadosJson = registros;");
                     sb.AppendLine(nomeObjeto + ".registros = registros;");
                     sb.AppendLine("  var chart = $('#" + formularioId + "_" + htmlIdentifier + "').jqxChart('getInstance');");
                     sb.AppendLine("  chart.source = registros;");
@@ -1298,12 +1305,17 @@ namespace FrameworkMVC.Classes.ObjetoHtml
                     sb.AppendLine(" };");
 
                     sb.AppendLine(" $('#" + htmlIdentifier + "_filtrar').click(function(){   ");
-                    sb.AppendLine("  var params = []; ");
-                    sb.AppendLine("  $.each(" + nomeObjeto + ".filtros, function(k,v){  ");
-                    sb.AppendLine("        if ($(\"#" + formularioId + "_\" + v.CampoTabela).val() != '') ");
-                    sb.AppendLine("            params.push(v.CampoTabela + \"=\" + $(\"#" + formularioId + "_\" + v.CampoTabela).val()); ");
+                    sb.AppendLine("  var todos = " + nomeObjeto + ".dadosJson || []; ");
+                    sb.AppendLine("  var filtrados = $.grep(todos, function(r){  ");
+                    sb.AppendLine("    var ok = true; ");
+                    sb.AppendLine("    $.each(" + nomeObjeto + ".filtros, function(k,v){  ");
+                    sb.AppendLine("        var valor = $(\"#" + formularioId + "_\" + v.CampoTabela).val(); ");
+                    sb.AppendLine("        if (valor != '' && String(r[v.CampoTabela]) != valor) ok = false; ");
+                    sb.AppendLine("    });  ");
+                    sb.AppendLine("    return ok; ");
                     sb.AppendLine("  });  ");
-                    sb.AppendLine(nomeObjeto + ".carregar(params);");
+                    sb.AppendLine(nomeObjeto + ".carregar(JSON.stringify(filtrados));");
+                    sb.AppendLine(nomeObjeto + ".dadosJson = todos;");
                     sb.AppendLine(" });  ");
                 }
 
