@@ -91,7 +91,7 @@ namespace FrameworkMVC.Classes.ObjetoHtml
 
       public override int GetHashCode()
       {
-         return base.GetHashCode();
+         return this.ObjetoHtmlPai == null ? 0 : this.ObjetoHtmlPai.GetHashCode();
       }
    }
 }
