@@ -294,10 +294,11 @@ namespace FrameworkMVC.Classes {
                                                                     .OrderBy(x => x.Visible)
                                                                     .ThenBy(x => x.PivotArea)
                                                                     .ThenBy(x => x.Ordem)) {
+                        int areaIndex = i++;
                         pivot.Fields.Add(@field => {
                             @field.FieldName = campo.Name;
                             @field.Area = campo.PivotArea;
-                            @field.AreaIndex = i;
+                            @field.AreaIndex = areaIndex;
                             @field.Visible = campo.Visible;
                             @field.Caption = campo.Caption;
                             @field.ID = Convert.ToString(campo.IdCampo);
