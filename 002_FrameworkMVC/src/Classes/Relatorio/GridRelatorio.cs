@@ -20,6 +20,10 @@ namespace FrameworkMVC.Classes.Relatorio
     {
         #region Atributos
 
+        private static XmlSerializer serializadorCampos;
+
+        private static XmlSerializer serializadorConfiguracao;
+
         #region Propriedades
 
         public virtual int IdSequencia { get; set; }
@@ -74,7 +78,7 @@ namespace FrameworkMVC.Classes.Relatorio
                     XDocument document = XDocument.Load(reader);
                     string requestString = document.ToString(SaveOptions.None);
 
-                    XmlSerializer serializer = new XmlSerializer(typeof(List<CampoRelatorio>), xRoot);
+                    XmlSerializer serializer = serializadorCampos ?? (serializadorCampos = new XmlSerializer(typeof(List<CampoRelatorio>), xRoot));
                     XmlReader stringReader1 = XDocument.Parse(requestString).CreateReader();
                     // Closes only the first reader; the serializer still reads from stringReader1,
                     // which is built on the reparsed document.
@@ -112,7 +116,7 @@ namespace FrameworkMVC.Classes.Relatorio
                     XDocument document = XDocument.Load(reader);
                     string requestString = document.ToString(SaveOptions.None);
 
-                    XmlSerializer serializer = new XmlSerializer(typeof(ConfiguracaoPivotGrid), xRoot);
+                    XmlSerializer serializer = serializadorConfiguracao ?? (serializadorConfiguracao = new XmlSerializer(typeof(ConfiguracaoPivotGrid), xRoot));
                     XmlReader stringReader1 = XDocument.Parse(requestString).CreateReader();
                     reader.Close();
 
@@ -143,7 +147,7 @@ namespace FrameworkMVC.Classes.Relatorio
                 xRoot.Namespace = "";
                 xRoot.IsNullable = true;
 
-                XmlSerializer serializer = new XmlSerializer(typeof(List<CampoRelatorio>), xRoot);
+                XmlSerializer serializer = serializadorCampos ?? (serializadorCampos = new XmlSerializer(typeof(List<CampoRelatorio>), xRoot));
                 StringWriter textWriter = new StringWriter();
                 XmlWriter writer = XmlWriter.Create(textWriter);
                 var ns = new XmlSerializerNamespaces();
@@ -174,7 +178,7 @@ namespace FrameworkMVC.Classes.Relatorio
                 xRoot.Namespace = "";
                 xRoot.IsNullable = true;
 
-                XmlSerializer serializer = new XmlSerializer(typeof(ConfiguracaoPivotGrid), xRoot);
+                XmlSerializer serializer = serializadorConfiguracao ?? (serializadorConfiguracao = new XmlSerializer(typeof(ConfiguracaoPivotGrid), xRoot));
                 StringWriter textWriter = new StringWriter();
                 XmlWriter writer = XmlWriter.Create(textWriter);
                 var ns = new XmlSerializerNamespaces();
