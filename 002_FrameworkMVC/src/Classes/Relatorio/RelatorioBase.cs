@@ -29,6 +29,20 @@ namespace FrameworkMVC.Classes.Relatorio
     /// </summary>
     public abstract class RelatorioBase
     {
+        private static readonly XmlSerializer SerializadorComandos = CriarSerializador(typeof(List<ComandoRelatorio>), "ListaComandos");
+        private static readonly XmlSerializer SerializadorParametros = CriarSerializador(typeof(List<ParametroRelatorio>), "ListaParametros");
+        private static readonly XmlSerializer SerializadorRegras = CriarSerializador(typeof(List<RegraRelatorio>), "ListaRegras");
+        private static readonly XmlSerializer SerializadorLigacoes = CriarSerializador(typeof(List<LigacaoRelatorio>), "ListaRelacionamentos");
+
+        private static XmlSerializer CriarSerializador(Type tipo, String raiz)
+        {
+            XmlRootAttribute xRoot = new XmlRootAttribute();
+            xRoot.ElementName = raiz;
+            xRoot.Namespace = "";
+            xRoot.IsNullable = true;
+            return new XmlSerializer(tipo, xRoot);
+        }
+
         private String _Id;
         public virtual String Id
         {
@@ -104,7 +118,7 @@ namespace FrameworkMVC.Classes.Relatorio
                     // before the serializer reads it.
                     XDocument document = XDocument.Load(xReader);
                     String xmlDocString = document.ToString(SaveOptions.None);
-                    XmlSerializer s = new XmlSerializer(typeof(List<ComandoRelatorio>), xRoot);
+                    XmlSerializer s = SerializadorComandos;
                     XmlReader reader = XDocument.Parse(xmlDocString).CreateReader();
                     xReader.Close();
                     listaComandosRelatorio = ((List<ComandoRelatorio>)s.Deserialize(reader));
@@ -131,7 +145,7 @@ namespace FrameworkMVC.Classes.Relatorio
                     XmlReader xReader = XmlReader.Create(new StringReader(XmlParametros));
                     XDocument document = XDocument.Load(xReader);
                     String xmlDocString = document.ToString(SaveOptions.None);
-                    XmlSerializer s = new XmlSerializer(typeof(List<ParametroRelatorio>), xRoot);
+                    XmlSerializer s = SerializadorParametros;
                     XmlReader reader = XDocument.Parse(xmlDocString).CreateReader();
                     xReader.Close();
                     listaParametrosRelatorio = (((List<ParametroRelatorio>)s.Deserialize(reader)));
@@ -162,7 +176,7 @@ namespace FrameworkMVC.Classes.Relatorio
                     XmlReader xReader = XmlReader.Create(new StringReader(XmlRegras));
                     XDocument document = XDocument.Load(xReader);
                     String xmlDocString = document.ToString(SaveOptions.None);
-                    XmlSerializer s = new XmlSerializer(typeof(List<RegraRelatorio>), xRoot);
+                    XmlSerializer s = SerializadorRegras;
                     XmlReader reader = XDocument.Parse(xmlDocString).CreateReader();
                     xReader.Close();
                     return ((List<RegraRelatorio>)s.Deserialize(reader));
@@ -195,7 +209,7 @@ namespace FrameworkMVC.Classes.Relatorio
                     XmlReader xReader = XmlReader.Create(new StringReader(XmlRelacionamentos));
                     XDocument document = XDocument.Load(xReader);
                     String xmlDocString = document.ToString(SaveOptions.None);
-                    XmlSerializer s = new XmlSerializer(typeof(List<LigacaoRelatorio>), xRoot);
+                    XmlSerializer s = SerializadorLigacoes;
                     XmlReader reader = XDocument.Parse(xmlDocString).CreateReader();
                     xReader.Close();
                     return ((List<LigacaoRelatorio>)s.Deserialize(reader));
@@ -235,7 +249,7 @@ namespace FrameworkMVC.Classes.Relatorio
                 xRoot.Namespace = "";
                 xRoot.IsNullable = true;
 
-                XmlSerializer xSer = new XmlSerializer(typeof(List<ParametroRelatorio>), xRoot);
+                XmlSerializer xSer = SerializadorParametros;
                 StringWriter sw = new StringWriter();
                 XmlWriter writer = XmlWriter.Create(sw);
                 // Mapping the empty prefix to the empty namespace keeps the serializer from adding
@@ -264,7 +278,7 @@ namespace FrameworkMVC.Classes.Relatorio
                 xRoot.Namespace = "";
                 xRoot.IsNullable = true;
 
-                XmlSerializer xSer = new XmlSerializer(typeof(List<ComandoRelatorio>), xRoot);
+                XmlSerializer xSer = SerializadorComandos;
                 StringWriter sw = new StringWriter();
                 XmlWriter writer = XmlWriter.Create(sw);
                 XmlSerializerNamespaces xEmptyNamespaces = new XmlSerializerNamespaces();
@@ -299,7 +313,7 @@ namespace FrameworkMVC.Classes.Relatorio
                 xRoot.Namespace = "";
                 xRoot.IsNullable = true;
 
-                XmlSerializer xSer = new XmlSerializer(typeof(List<RegraRelatorio>), xRoot);
+                XmlSerializer xSer = SerializadorRegras;
                 StringWriter sw = new StringWriter();
                 XmlWriter writer = XmlWriter.Create(sw);
                 XmlSerializerNamespaces xEmptyNamespaces = new XmlSerializerNamespaces();
@@ -329,7 +343,7 @@ namespace FrameworkMVC.Classes.Relatorio
                 xRoot.Namespace = "";
                 xRoot.IsNullable = true;
 
-                XmlSerializer xSer = new XmlSerializer(typeof(List<LigacaoRelatorio>), xRoot);
+                XmlSerializer xSer = SerializadorLigacoes;
                 StringWriter sw = new StringWriter();
                 XmlWriter writer = XmlWriter.Create(sw);
                 XmlSerializerNamespaces xEmptyNamespaces = new XmlSerializerNamespaces();
