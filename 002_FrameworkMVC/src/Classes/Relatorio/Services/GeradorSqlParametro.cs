@@ -69,9 +69,13 @@ namespace FrameworkMVC.Classes.Relatorio.Services
                 }
 
                 string sql;
-                if (valores.Valor1 == null)
+                if (string.IsNullOrEmpty(valor1))
                 {
                     sql = string.Format("{0} Is Null", _parametro.CampoReferente);
+                }
+                else if (valores.TipoComparacao == ParametroRelatorio.TipoComparacaoEnum.Between && string.IsNullOrEmpty(valor2))
+                {
+                    sql = string.Format("{0} >= {1}", _parametro.CampoReferente, valor1);
                 }
                 else if (valores.TipoComparacao == ParametroRelatorio.TipoComparacaoEnum.Between)
                 {
@@ -161,22 +165,22 @@ namespace FrameworkMVC.Classes.Relatorio.Services
 
                     if (valores.TipoComparacao == ParametroRelatorio.TipoComparacaoEnum.Between)
                     {
-                        if (valores.Valor1 != null && valores.Valor2 != null)
+                        if (val1.HasValue && val2.HasValue)
                         {
                             sql = string.Format("{0} {1} {2} and {3}", _parametro.CampoReferente,
                                                 ParametroRelatorio.GetSinalComparador(
                                                     ParametroRelatorio.TipoComparacaoEnum.Between), valor1String,
                                                 valor2String);
                         }
-                        else if (valores.Valor1 == null && valores.Valor2 == null)
+                        else if (!val1.HasValue && !val2.HasValue)
                         {
                             sql = string.Format("{0} Is Null", _parametro.CampoReferente);
                         }
-                        else if (valores.Valor1 != null && valores.Valor2 == null)
+                        else if (val1.HasValue && !val2.HasValue)
                         {
                             sql = string.Format("{0} >= {1} Or {0} Is Null", _parametro.CampoReferente, valor1String);
                         }
-                        else if (valores.Valor1 == null && valores.Valor2 != null)
+                        else if (!val1.HasValue && val2.HasValue)
                         {
                             sql = string.Format("{0} Is Null Or {0} <= {1}", _parametro.CampoReferente, valor2String);
                         }
