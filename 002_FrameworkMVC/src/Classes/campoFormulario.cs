@@ -597,7 +597,7 @@ namespace FrameworkMVC.Classes
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return Id != null ? Id.GetHashCode() : 0;
         }
 
         /// <summary>
