@@ -17,7 +17,8 @@ namespace FrameworkMVC.Code
                      ConfigurationApplication.ConexaoBancoAtual == null)
                 {
                     var userAgent = filterContext.HttpContext.Request.UserAgent;
-                    if (userAgent != null && userAgent.Contains("WCPP/"))
+                    if (userAgent != null && userAgent.Contains("WCPP/") &&
+                        filterContext.ActionDescriptor.ActionName.StartsWith("Impressao"))
                         return;
                     var attributes = filterContext.ActionDescriptor.GetCustomAttributes(false);
 
