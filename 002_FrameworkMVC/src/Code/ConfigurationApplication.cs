@@ -122,7 +122,7 @@ namespace FrameworkMVC.Code
             set
             {
                 IxviniaWebException.LancarSeNulo(value, "Falha na consulta de configuracoes");
-                HttpContext.Current.Session[_empresa] = value;
+                HttpContext.Current.Session["ClConfiguracaoGeral"] = JsonConvert.DeserializeObject<ConfiguracaoGeral>(value);
             }
         }
 
