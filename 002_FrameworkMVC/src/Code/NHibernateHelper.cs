@@ -55,6 +55,7 @@ namespace FrameworkMVC.Code
 			}
 		}
 		private static ISessionFactory _sessionFactoryDestino;
+		private static readonly object _sessionFactoryDestinoLock = new object();
 		private static Configuration _config;
 
 		/// <summary>
@@ -185,12 +186,15 @@ namespace FrameworkMVC.Code
 		/// </summary>
 		public static ISessionFactory GetSessionFactoryDestino(FrameworkMVC.Classes.ConexaoBanco conexaoBanco)
 		{
-			_sessionFactoryDestino = Fluently.Configure(_config)
-				.Mappings(m => m.FluentMappings.AddFromAssemblyOf<FrameworkMVC.Classes.Formulario>())
-				.ExposeConfiguration(c => c.SetProperty("connection.connection_string", conexaoBanco.ConnectionString()))
-				.CurrentSessionContext("Web")
-				.BuildSessionFactory();
-			return _sessionFactoryDestino;
+			lock (_sessionFactoryDestinoLock)
+			{
+				_sessionFactoryDestino = Fluently.Configure(_config)
+					.Mappings(m => m.FluentMappings.AddFromAssemblyOf<FrameworkMVC.Classes.Formulario>())
+					.ExposeConfiguration(c => c.SetProperty("connection.connection_string", conexaoBanco.ConnectionString()))
+					.CurrentSessionContext("Web")
+					.BuildSessionFactory();
+				return _sessionFactoryDestino;
+			}
 		}
 
 		public static string CriptografarConnectionString(string connectionstring)
