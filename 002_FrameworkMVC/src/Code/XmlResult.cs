@@ -12,6 +12,8 @@ namespace FrameworkMVC.Code
     public class XmlResult<T> : ActionResult
     {
         private T bbl;
+
+        private static readonly XmlSerializer serializerCache = new XmlSerializer(typeof(T), new XmlRootAttribute("ListaObjetos"));
         
         public T Data
         {
@@ -60,7 +62,7 @@ namespace FrameworkMVC.Code
             using (StringWriter sww = new ExtentedStringWriter(new StringBuilder(), Encoding.UTF8))
             {
                 // The root is always ListaObjetos, whatever T is.
-                var serializer = new XmlSerializer(typeof(T), new XmlRootAttribute("ListaObjetos"));
+                var serializer = serializerCache;
                 var ns = new XmlSerializerNamespaces();
                 // An empty prefix and namespace stop the serializer from adding xsi and xsd
                 // declarations to the root.
