@@ -103,6 +103,9 @@ namespace FrameworkMVC.Controllers
         //Redireciona Para atualizar Sistema Cliente
         public ActionResult AtualizacaoCliente(int idConexao)
         {
+            if (!ConfigurationApplication.Autenticado)
+                return RedirectToAction("LoginAtualizacaoSistema");
+
             RepoFactory repoFactory = new RepoFactory();
             ConexaoBanco conexaoBanco = repoFactory.NewRepoConexao().ObterPorId(idConexao);
             IxviniaWebException.LancarSeNulo(conexaoBanco, "Falha na atualização: Não foi possível obter a conexão Id:" + idConexao, null, "AtualizacaoController.AtualizacaoCliente");
@@ -116,6 +119,11 @@ namespace FrameworkMVC.Controllers
         //Define conexão para atualizar banco de dados e atualiza o banco, cliente realizado por ajax
         public ActionResult SetarConexaoParaAtualizacao(int idConexao)
         {
+            if (!ConfigurationApplication.Autenticado)
+            {
+                return Json(false, JsonRequestBehavior.AllowGet);
+            }
+
             RepoFactory repoFactory = new RepoFactory();
             ConexaoBanco conexaoBanco = repoFactory.NewRepoConexao().ObterPorId(idConexao);                        
             ConfigurationApplication.ConexaoBancoAtual = conexaoBanco;
