@@ -4,6 +4,7 @@ using System.Linq;
 using System.Web;
 using System.Web.Mvc;
 using System.Data;
+using System.Text.RegularExpressions;
 using System.Web.Script.Serialization;
 using FrameworkMVC.Repositorio;
 using FrameworkMVC.Classes.ComandoServer;
@@ -83,7 +84,9 @@ namespace FrameworkMVC.Controllers
                 totalRows = executor.ExecuteSelectTotalRows((String[])parametros); 
 
             DataTable dtResultado = new DataTable();
-            if (!string.IsNullOrEmpty(sortdatafield) && !string.IsNullOrEmpty(sortorder))
+            if (!string.IsNullOrEmpty(sortdatafield) && !string.IsNullOrEmpty(sortorder)
+                && Regex.IsMatch(sortdatafield, @"^\w+(\.\w+)?$")
+                && (sortorder.Equals("asc", StringComparison.OrdinalIgnoreCase) || sortorder.Equals("desc", StringComparison.OrdinalIgnoreCase)))
                 dtResultado = executor.ExecuteSelect((string[])parametros, Convert.ToInt32(limit), Convert.ToInt32(pagenum), Convert.ToInt32(pagesize), sortdatafield + " " + sortorder);
             else
             {
