@@ -91,6 +91,8 @@ namespace FrameworkMVC.Controllers
 
                     senhaDinamica = new RepoAcesso().GetSenhaDinamicaUsuario(usuarioIxvinia);
                 }
+                else
+                    usuarioIxvinia = "";
             }
 
             DataTable ds = new RepoAcesso().ValidarLogin(apelido, senha, usuarioIxvinia);
@@ -209,7 +211,7 @@ namespace FrameworkMVC.Controllers
         [AllowAnonymous]
         public ActionResult RealizarLoginFramework(string login_IdConexao)
         {
-            string conexao = login_IdConexao;
+            string conexao = ObterConexoes().ContainsValue(login_IdConexao) ? login_IdConexao : null;
 
             if (string.IsNullOrEmpty(conexao))
             {
