@@ -356,7 +356,8 @@ namespace FrameworkMVC.Controllers {
             if (campoFormulario != null) {
                 foreach (var parametro in consulta.Parametros) {
                     foreach (var parametroPesquisa in campoFormulario.CampoFormularioPesquisa.ParametrosPesquisa) {
-                        parametro.Valor1 = parametroPesquisa.Value;
+                        if (parametroPesquisa.Key == parametro.IdParametro)
+                            parametro.Valor1 = parametroPesquisa.Value;
                     }
                 }
             }
@@ -701,7 +702,7 @@ namespace FrameworkMVC.Controllers {
             return consulta;
         }
 
-        [AllowAnonymous]
+        [Authorize]
         [HttpPost]
         public JsonResult GetPesquisaCampo(CampoFormularioDto campoFormulario) {
             var campo = CampoFormularioDto.CampoFormularioPesquisaDto.ConvertDtoToDomain(campoFormulario);
