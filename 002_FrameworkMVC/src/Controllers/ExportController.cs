@@ -139,7 +139,7 @@ namespace FrameworkMVC.Controllers
         public ActionResult Importar()
         {
             List<string> listaMensagens = new List<string>();
-            if (Request.Files.Count > 0)
+            if (ConfigurationApplication.UsuarioAtual != null && ConfigurationApplication.UsuarioAtual.FlagAdministrador && Request.Files.Count > 0)
             {
                 var exportacaoFile = Request.Files[0];
                 if (exportacaoFile != null)
