@@ -486,11 +486,17 @@ namespace FrameworkMVC.Controllers
 
                     if (!ExecutarTrigger(confirm, TriggerFormulario.EAcao.Insert,
                                         TriggerFormulario.ETipoAcao.After, formularioValues, out resultTrigger))
+                    {
+                        executor.RollbackTransaction();
                         return resultTrigger;
+                    }
 
                     if (!ExecutarTrigger(confirm, TriggerFormulario.EAcao.InsertUpdate,
                                         TriggerFormulario.ETipoAcao.After, formularioValues, out resultTrigger))
+                    {
+                        executor.RollbackTransaction();
                         return resultTrigger;
+                    }
                 }
                 else
                 {
@@ -518,10 +524,16 @@ namespace FrameworkMVC.Controllers
 
                     if (!ExecutarTrigger(confirm, TriggerFormulario.EAcao.Update, TriggerFormulario.ETipoAcao.After,
                         formularioValues, out resultTrigger))
+                    {
+                        executor.RollbackTransaction();
                         return resultTrigger;
+                    }
                     if (!ExecutarTrigger(confirm, TriggerFormulario.EAcao.InsertUpdate,
                         TriggerFormulario.ETipoAcao.After, formularioValues, out resultTrigger))
+                    {
+                        executor.RollbackTransaction();
                         return resultTrigger;
+                    }
                 }
 
                 if (confirm.Sucesso)
@@ -607,7 +619,11 @@ namespace FrameworkMVC.Controllers
                 confirmAux = ExecutaTrigger(formularioValuesOrigem, formulario.TipoOperacao.ToString(), TriggerFormulario.ETipoAcao.Before);
 
                 if (confirmAux != null && !confirmAux.Sucesso)
+                {
+                    if (flagTransacao)
+                        executor.RollbackTransaction();
                     return Json(confirmAux, JsonRequestBehavior.AllowGet);
+                }
 
                 var confirmMaster = SalvarFormulario(executor, formularioValuesOrigem, formulario.TipoOperacao.ToString(), idLog);
                 confirm.Mensagem = confirm.Mensagem + " " + confirmMaster.Mensagem;
@@ -660,23 +676,31 @@ namespace FrameworkMVC.Controllers
                                     confirmAux = ExecutaTrigger(formularioValues, operacaoCrud, TriggerFormulario.ETipoAcao.Before);
 
                                     if (confirmAux != null && !confirmAux.Sucesso)
+                                    {
+                                        if (flagTransacao)
+                                            executor.RollbackTransaction();
                                         return Json(confirmAux, JsonRequestBehavior.AllowGet);
+                                    }
 
                                     if (operacaoCrud == "Delete")
                                         confirmOffline = DeleteFormulario(executor, formularioValues, idLog);
                                     else
                                         confirmOffline = SalvarFormulario(executor, formularioValues, operacaoCrud, idLog);
 
-                                    confirmAux = ExecutaTrigger(formularioValues, formulario.TipoOperacao.ToString(), TriggerFormulario.ETipoAcao.After);
+                                    confirmAux = ExecutaTrigger(formularioValues, operacaoCrud, TriggerFormulario.ETipoAcao.After);
 
                                     if (confirmAux != null && !confirmAux.Sucesso)
+                                    {
+                                        if (flagTransacao)
+                                            executor.RollbackTransaction();
                                         return Json(confirmAux, JsonRequestBehavior.AllowGet);
+                                    }
 
                                 }
 
                                 if (confirmOffline != null)
                                 {
-                                    confirm.Sucesso = confirmOffline.Sucesso;
+                                    confirm.Sucesso = confirm.Sucesso && confirmOffline.Sucesso;
                                     confirm.Mensagem = confirm.Mensagem + " " + confirmOffline.Mensagem;
                                 }
                             }
@@ -688,7 +712,11 @@ namespace FrameworkMVC.Controllers
                     confirmAux = ExecutaTrigger(formularioValuesOrigem, formulario.TipoOperacao.ToString(), TriggerFormulario.ETipoAcao.After);
 
                     if (confirmAux != null && !confirmAux.Sucesso)
+                    {
+                        if (flagTransacao)
+                            executor.RollbackTransaction();
                         return Json(confirmAux, JsonRequestBehavior.AllowGet);
+                    }
 
                     if (flagTransacao)
                         executor.CommitTransaction();
@@ -737,6 +765,7 @@ namespace FrameworkMVC.Controllers
         {
             var confirm = new ConfirmResult();
 
+            executor.OnSalvarLog -= executor_OnSalvarLog;
             executor.OnSalvarLog += executor_OnSalvarLog;
 
             try
@@ -836,6 +865,7 @@ namespace FrameworkMVC.Controllers
 
             try
             {
+                executor.OnSalvarLog -= executor_OnSalvarLog;
                 executor.OnSalvarLog += executor_OnSalvarLog;
                 confirm.Sucesso = isInsert ? executor.Insert(idLog) : executor.Update(idLog);
 
@@ -1005,54 +1035,85 @@ namespace FrameworkMVC.Controllers
                     {
                         if (!ExecutarTrigger(confirm, TriggerFormulario.EAcao.Insert,
                                             TriggerFormulario.ETipoAcao.Before, formularioValues, out retornoJsonTrigger))
+                        {
+                            executor.RollbackTransaction();
                             return retornoJsonTrigger;
+                        }
 
                         if (!ExecutarTrigger(confirm, TriggerFormulario.EAcao.InsertUpdate,
                                             TriggerFormulario.ETipoAcao.Before, formularioValues, out retornoJsonTrigger))
+                        {
+                            executor.RollbackTransaction();
                             return retornoJsonTrigger;
+                        }
 
                         executor.ComandoSql(formulario.ComandoInsert, dictionary);
 
                         if (!ExecutarTrigger(confirm, TriggerFormulario.EAcao.Insert,
                                             TriggerFormulario.ETipoAcao.After, formularioValues, out retornoJsonTrigger))
+                        {
+                            executor.RollbackTransaction();
                             return retornoJsonTrigger;
+                        }
 
                         if (!ExecutarTrigger(confirm, TriggerFormulario.EAcao.InsertUpdate,
                                             TriggerFormulario.ETipoAcao.After, formularioValues, out retornoJsonTrigger))
+                        {
+                            executor.RollbackTransaction();
                             return retornoJsonTrigger;
+                        }
                     }
                     else if (statusOperacao == "update")
                     {
                         if (!ExecutarTrigger(confirm, TriggerFormulario.EAcao.Update,
                                             TriggerFormulario.ETipoAcao.Before, formularioValues, out retornoJsonTrigger))
+                        {
+                            executor.RollbackTransaction();
                             return retornoJsonTrigger;
+                        }
 
                         if (!ExecutarTrigger(confirm, TriggerFormulario.EAcao.InsertUpdate,
                                             TriggerFormulario.ETipoAcao.Before, formularioValues, out retornoJsonTrigger))
+                        {
+                            executor.RollbackTransaction();
                             return retornoJsonTrigger;
+                        }
 
                         executor.ComandoSql(formulario.ComandoUpdate, dictionary);
 
                         if (!ExecutarTrigger(confirm, TriggerFormulario.EAcao.Update,
                                             TriggerFormulario.ETipoAcao.After, formularioValues, out retornoJsonTrigger))
+                        {
+                            executor.RollbackTransaction();
                             return retornoJsonTrigger;
+                        }
 
                         if (!ExecutarTrigger(confirm, TriggerFormulario.EAcao.InsertUpdate,
                                             TriggerFormulario.ETipoAcao.After, formularioValues, out retornoJsonTrigger))
+                        {
+                            executor.RollbackTransaction();
                             return retornoJsonTrigger;
+                        }
                     }
                     else if (statusOperacao == "delete")
                     {
                         if (!ExecutarTrigger(confirm, TriggerFormulario.EAcao.Delete,
                                             TriggerFormulario.ETipoAcao.Before, formularioValues, out retornoJsonTrigger))
+                        {
+                            executor.RollbackTransaction();
                             return retornoJsonTrigger;
+                        }
 
+                        executor.OnSalvarLog -= executor_OnSalvarLog;
                         executor.OnSalvarLog += executor_OnSalvarLog;
                         executor.ComandoSql(formulario.ComandoDelete, dictionary);
 
                         if (!ExecutarTrigger(confirm, TriggerFormulario.EAcao.Delete,
                                             TriggerFormulario.ETipoAcao.After, formularioValues, out retornoJsonTrigger))
+                        {
+                            executor.RollbackTransaction();
                             return retornoJsonTrigger;
+                        }
                     }
 
                     dictionary.Clear();
@@ -1193,7 +1254,10 @@ namespace FrameworkMVC.Controllers
 
                 if (!ExecutarTrigger(confirm, TriggerFormulario.EAcao.Delete,
                                 TriggerFormulario.ETipoAcao.After, formularioValues, out resultTrigger))
+                {
+                    executor.RollbackTransaction();
                     return resultTrigger;
+                }
 
                 confirm.Mensagem = confirm.Sucesso ? "Registro excluído com sucesso" : "Erro ao excluir o registro";
 
