@@ -46,6 +46,12 @@ namespace FrameworkMVC.Controllers
             if (string.IsNullOrEmpty(id))
                 return View("Index");
 
+            if (existeMenu && !existeMenuUsuario)
+            {
+                ViewBag.DireitosUsuario = false;
+                return View("Index");
+            }
+
             ViewBag.PermissaoInsert = true;
             ViewBag.PermissaoUpdate = true;
             ViewBag.PermissaoDelete = true;
