@@ -424,11 +424,17 @@ namespace FrameworkMVC.Controllers
 
                     // Executa a trigger após o Insert
                     if (!ExecutarTrigger(resultado, TriggerFormulario.EAcao.Insert, TriggerFormulario.ETipoAcao.After, formularioValues, out retornoErro))
+                    {
+                        executor.RollbackTransaction();
                         return retornoErro;
+                    }
 
                     // Executa a trigger após o InsertUpdate
                     if (!ExecutarTrigger(resultado, TriggerFormulario.EAcao.InsertUpdate, TriggerFormulario.ETipoAcao.After, formularioValues, out retornoErro))
+                    {
+                        executor.RollbackTransaction();
                         return retornoErro;
+                    }
                 }
                 else
                 {
@@ -453,11 +459,17 @@ namespace FrameworkMVC.Controllers
 
                     // Executa a trigger após o Update
                     if (!ExecutarTrigger(resultado, TriggerFormulario.EAcao.Update, TriggerFormulario.ETipoAcao.After, formularioValues, out retornoErro))
+                    {
+                        executor.RollbackTransaction();
                         return retornoErro;
+                    }
 
                     // Executa a trigger após o InsertUpdate
                     if (!ExecutarTrigger(resultado, TriggerFormulario.EAcao.InsertUpdate, TriggerFormulario.ETipoAcao.After, formularioValues, out retornoErro))
+                    {
+                        executor.RollbackTransaction();
                         return retornoErro;
+                    }
                 }
 
                 // On success the saved field values are echoed back so the screen can refresh with
