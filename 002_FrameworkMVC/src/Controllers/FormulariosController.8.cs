@@ -15,7 +15,7 @@ using DynamicJsonConverter;
 
 namespace FrameworkMVC.Controllers
 {
-    public class FormulariosController : BaseController
+    public partial class FormulariosController : BaseController
     {
 
         public GetFormDetail Parametros { get; set; }
