@@ -335,7 +335,7 @@ namespace FrameworkMVC.Controllers
         /// <summary>
         /// Salva o estado de relatorio atual
         /// </summary>
-        [System.Web.Http.HttpPost]
+        [System.Web.Mvc.HttpPost]
         public JsonResult SaveGridLayout(string idSessionGrid, string idRelatorio, 
             string idLayout, int idSequencia, string titulo, string tabela, bool dinamico, string estado)
         {
@@ -382,7 +382,7 @@ namespace FrameworkMVC.Controllers
         }
 
 
-        [System.Web.Http.HttpPost]
+        [System.Web.Mvc.HttpPost]
         public JsonResult ExcluirGridLayout(string idSessionGrid, string idRelatorio,
             string idLayout, int idSequencia, string tabela, bool dinamico)
         {
