@@ -150,12 +150,13 @@ namespace FrameworkMVC.Controllers
                     }
 
                     //gerar o where
-                    var whereSelectPesquisa = String.Format(" Where {0} = @valor", nomeColunaId);
+                    var whereSelectPesquisa = String.Format(" Where [{0}] = @valor", nomeColunaId.Replace("]", "]]"));
 
 
-                    // The Where is appended to the unmodified query, so a query that already has a
-                    // Where or Order By clause produces invalid SQL.
-                    var queryConstruida = campoPesquisa.SelectPesquisa + whereSelectPesquisa;
+                    // The Where is applied to the query wrapped as a derived table, so aliases and
+                    // existing Where or Order By clauses of the query are kept intact.
+                    var queryConstruida = String.Format("Select * From ({0}) As tbPesquisa{1}",
+                        query.Insert(startIndexOfSelect + 6, " Top 100 Percent "), whereSelectPesquisa);
 
                     //substituir variável @valor pelo valor informado
                     var parametros = new Dictionary<string, object>();
