@@ -84,6 +84,8 @@ namespace FrameworkMVC.Controllers {
                 ViewBag.Tabelas = listaCubosLayout;
             } else {
                 Session["dtPivotGrid" + ViewBag.IdSessionPivotGrid] = null;
+                ds.Tables.Add(new DataTable());
+                ViewBag.Tabelas = new Dictionary<int, String>();
             }
 
             ViewBag.DataSet = ds.Tables[0];
