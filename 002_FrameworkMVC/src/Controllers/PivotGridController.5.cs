@@ -17,7 +17,7 @@ namespace FrameworkMVC.Controllers
     {
         #region Actions
 
-        [System.Web.Http.HttpPost]
+        [System.Web.Mvc.HttpPost]
         public JsonResult SaveCuboLayout(string idSessionPivotGrid, string idRelatorio, string idLayout, int idSequencia, string titulo, string tabela, bool dinamico)
         {
             PivotGridHelper helper = new PivotGridHelper(idSessionPivotGrid, dinamico);
@@ -62,7 +62,7 @@ namespace FrameworkMVC.Controllers
             return Json(resultado, JsonRequestBehavior.AllowGet);
         }
 
-        [System.Web.Http.HttpPost]
+        [System.Web.Mvc.HttpPost]
         public void ExcluirCuboLayout(int idSequencia)
         {
             RepoRelatorio repo = GetRepoFactory.NewRepoRelatorio(false);
