@@ -81,10 +81,10 @@ namespace FrameworkMVC.Controllers
             else
             {
                 Session["dtPivotGrid" + ViewBag.IdSessionPivotGrid] = null;
+                return new EmptyResult();
             }
 
-            // With an empty DataSet, Tables[0] throws here even though the session entry was just
-            // cleared.
+            // Only reached when the DataSet holds at least one table.
             ViewBag.DataSet = ds.Tables[id];
             Session["dtPivotGrid" + idSessionPivotGrid] =
                 ((DataSet)Session["ds" + idSessionPivotGrid]).Tables[id];
