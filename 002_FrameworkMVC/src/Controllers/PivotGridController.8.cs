@@ -70,6 +70,7 @@ namespace FrameworkMVC.Controllers
             else
             {
                 Session["dtPivotGrid" + ViewBag.IdSessionPivotGrid] = null;
+                return new EmptyResult();
             }
 
             //Recupera o datatable certo para exibir
