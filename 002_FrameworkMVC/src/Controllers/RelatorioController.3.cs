@@ -21,7 +21,7 @@ namespace FrameworkMVC.Controllers
 {
     public partial class RelatorioController : BaseController
     {
-        [AllowAnonymous]
+        [Authorize]
         public ActionResult ImprimeRelatorioMatricial(int idUsuario, int idEmpresa, int idPedido, string idRelatorio, string idLayout, string impressoraMatricial, int imprimeMargemPedido)
         {
             try
@@ -52,7 +52,7 @@ namespace FrameworkMVC.Controllers
             }
         }
 
-        [AllowAnonymous]
+        [Authorize]
         public ActionResult ImprimeRelatorio(int idUsuario, int idEmpresa, int idPedido, string idRelatorio, string idLayout, bool imprimirPedidoDireto, int imprimeMargemPedido)
         {
             EfetuaLogin(idUsuario, idEmpresa);
