@@ -45,7 +45,7 @@ namespace FrameworkMVC.Controllers
             {
                 var repo = GetRepoFactory.NewRepoRelatorio(dinamico);
                 var relatorio = repo.GetRelatorio(idRelatorio);
-                IxviniaWebException.LancarSeNulo<Classes.Relatorio.RelatorioBase>(relatorio, string.Format("O relatório: <b>{0}</b> não foi encontrado", idRelatorio), relatorio, "");
+                IxviniaWebException.LancarSeNulo<Classes.Relatorio.RelatorioBase>(relatorio, string.Format("O relatório: <b>{0}</b> não foi encontrado", System.Web.HttpUtility.HtmlEncode(idRelatorio)), relatorio, "");
 
                 LayoutRelatorioBase layoutSelecionado;
                 // This is an exact type comparison, not an "is" check. Any other runtime type,
