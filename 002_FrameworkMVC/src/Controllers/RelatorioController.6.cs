@@ -26,8 +26,8 @@ namespace FrameworkMVC.Controllers
             RelatorioBase relatorio = repo.GetRelatorio(idRelatorio);
 
             // Throws when the id matches no report, so RemoveRelatorio never gets a null. The id
-            // is put into the HTML message as it stands.
-            IxviniaWebException.LancarSeNulo<RelatorioBase>(relatorio, string.Format("O relatório: <b>{0}</b> não foi encontrado", idRelatorio), relatorio);
+            // is HTML encoded before it is put into the message.
+            IxviniaWebException.LancarSeNulo<RelatorioBase>(relatorio, string.Format("O relatório: <b>{0}</b> não foi encontrado", HttpUtility.HtmlEncode(idRelatorio)), relatorio);
 
             repo.RemoveRelatorio(relatorio);
 
