@@ -335,7 +335,7 @@ namespace FrameworkMVC.Controllers
 
                 if (relatorioId != idRelatorio)
                 {
-                    if (relatorioId != "")
+                    if (relatorioId != "" && relatorio != null)
                     {
                         xmlWriter.WriteEndElement();
                     }
