@@ -47,9 +47,13 @@ namespace FrameworkMVC.Controllers
 
             var rl = repoRelatorio.GetRelatorio(str);
             var i = 1;
-            if (rl != null)
+            var baseStr = str;
+            while (rl != null)
             {
-                str = GeraIdRelatorio(str + Convert.ToString(i), repoRelatorio);
+                var sufixo = Convert.ToString(i);
+                str = baseStr.Substring(0, Math.Min(baseStr.Length, 45 - sufixo.Length)) + sufixo;
+                rl = repoRelatorio.GetRelatorio(str);
+                i++;
             }
             return str;
         }
