@@ -26,8 +26,8 @@ namespace FrameworkMVC.HtmlHelpers
             
             var strbuilder = new StringBuilder();
             strbuilder.Append("<div class='left' style='width: " + Convert.ToString(campo.TamanhoColuna == 0 ? 100 : campo.TamanhoColuna)
-                + "%; height: " + (campo.Tamanho == 0 ? "auto" : campo.Tamanho.ToString())
-                + "; background-color: transparentbackground-color: transparent;'>");
+                + "%; height: " + (campo.Tamanho == 0 ? "auto" : campo.Tamanho.ToString() + "px")
+                + "; background-color: transparent;'>");
 
             if (campo.Requerido)
                 strbuilder.Append("<span class='campo-requerido'>*</span>");
