@@ -220,9 +220,8 @@ namespace FrameworkMVC.HtmlHelpers
 
                 maisHtml.Append(string.Format("<div id='IdParam{0}' rel='{1}' class='{2}'>", parametro.IdParametro + "Final", parametro.ConsultaPesquisa.Id, classe));
                 maisHtml.Append("<div style='width:120px; float:left;'>");
-                // The final input is also prefilled from Valor1, the same value as the initial
-                // one.
-                maisHtml.Append(string.Format(" <input type='text' id='idIdParam{0}' name='idIdParam{0}' value='{1}' style='width: 50%;'/>", parametro.IdParametro + "Final", HttpUtility.HtmlEncode(parametro.Valor1)));
+                // The final input is prefilled from Valor2, the end value of the range.
+                maisHtml.Append(string.Format(" <input type='text' id='idIdParam{0}' name='idIdParam{0}' value='{1}' style='width: 50%;'/>", parametro.IdParametro + "Final", HttpUtility.HtmlEncode(parametro.Valor2)));
                 maisHtml.Append(string.Format(" <input type='button' class='btnBusca' id='btnIdParam{0}' style='width: 50%;'/>", parametro.IdParametro + "Final"));
                 maisHtml.Append("</div>");
                 maisHtml.Append("<div style='width:63%; float:left;margin-left: -30px;'>");
