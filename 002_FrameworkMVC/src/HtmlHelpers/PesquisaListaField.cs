@@ -17,7 +17,7 @@ namespace FrameworkMVC.HtmlHelpers
         {
             var resultado = new StringBuilder();
             string readOnly = campo.ApenasLeitura ? "disabled='disabled'" : "";
-            string classCss = campo.Requerido ? "pesquisa requerido_pesquisa" : "pesquisalista";
+            string classCss = campo.Requerido ? "pesquisalista requerido_pesquisa" : "pesquisalista";
             string tamanho = string.Empty;
             if (!String.IsNullOrEmpty(campo.Mascara) && campo.Mascara.ToLower().Contains("tamanho"))
             {
