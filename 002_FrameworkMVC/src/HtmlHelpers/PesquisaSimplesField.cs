@@ -96,7 +96,7 @@ namespace FrameworkMVC.HtmlHelpers
                 resultado.Append(string.Format("<input type='button' class='btnBusca' id='btnIdParam{0}' style='width: 50%;'/>", parametro.IdParametro + "Final"));
                 resultado.Append("</div>");
                 resultado.Append("<div style='width:63%; float:left;margin-left: -30px;'>");
-                resultado.Append(string.Format("<input type='text' id='dscIdParam{0}Final' name='dscIdParam{0}' disabled='disabled' style='width:100%;'/>", parametro.IdParametro + "Final"));
+                resultado.Append(string.Format("<input type='text' id='dscIdParam{0}' name='dscIdParam{0}' disabled='disabled' style='width:100%;'/>", parametro.IdParametro + "Final"));
                 resultado.Append("</div>");
                 resultado.Append("</div></div>");
                 resultado.Append("</div>");
