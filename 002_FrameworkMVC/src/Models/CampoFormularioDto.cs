@@ -650,7 +650,7 @@ namespace FrameworkMVC.Models {
             // Report parameters carry booleans as "1" or "0". Any text other than "true" in any
             // case becomes "0".
             if (Tipo == TipoBanco.Boolean)
-                parametroRelatorio.Valor = Valor.ToLower() == "true" ? "1" : "0";
+                parametroRelatorio.Valor = Valor != null && Valor.ToLower() == "true" ? "1" : "0";
             else
                 parametroRelatorio.Valor = Valor;
 
