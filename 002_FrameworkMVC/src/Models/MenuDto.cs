@@ -163,9 +163,7 @@ namespace FrameworkMVC.Models
                 // nesting valid.
                 if (x.Filhos.Count > 0)
                 {
-                    html.AppendLine("<ul>");
                     html.AppendLine(CriarSubMenu(x, httpContext));
-                    html.AppendLine("</ul>");
                 }
 
                 html.AppendLine("</li>");
@@ -230,9 +228,7 @@ namespace FrameworkMVC.Models
 
                     if (menu.Filhos.Count > 0)
                     {
-                        html.AppendLine("<ul>");
                         html.AppendLine(CriarSubMenu(menu, menus, httpContext));
-                        html.AppendLine("</ul>");
                     }
 
                     html.AppendLine("</li>");
@@ -256,9 +252,7 @@ namespace FrameworkMVC.Models
 
                     if (menu.Filhos.Count > 0)
                     {
-                        html.AppendLine("<ul>");
                         html.AppendLine(CriarSubMenu(menu, menus, httpContext));
-                        html.AppendLine("</ul>");
                     }
 
                     html.AppendLine("</li>");
@@ -292,7 +286,7 @@ namespace FrameworkMVC.Models
                         // "Cliente", ""], the empty entry is removed, and the key is "Cliente".
                         var proximaAcesssao = menu.Link.Split('/').ToList();
                         proximaAcesssao.RemoveAll(string.IsNullOrEmpty);
-                        classeStyle = proximaAcesssao.Last();
+                        classeStyle = proximaAcesssao.LastOrDefault();
                     }
 
                     // An item with a program key gets a clickable span. Any other item is a plain
@@ -380,6 +374,12 @@ namespace FrameworkMVC.Models
                     menu = x;
                     if (menu.Filhos.Count > 0)
                     {
+                        if (divFechada)
+                        {
+                            html.AppendLine("</ul>");
+                            html.AppendLine("</div>");
+                            divFechada = false;
+                        }
                         html.AppendLine(CriarSubMenu2(menu, menus, httpContext, true));
                     }
                     else
@@ -412,6 +412,12 @@ namespace FrameworkMVC.Models
                     menu = x;
                     if (menu.Filhos.Count > 0)
                     {
+                        if (divFechada)
+                        {
+                            html.AppendLine("</ul>");
+                            html.AppendLine("</div>");
+                            divFechada = false;
+                        }
                         html.AppendLine(CriarSubMenu2(menu, menus, httpContext, true));
                     }
                     else
