@@ -614,7 +614,7 @@ namespace FrameworkMVC.Repositorio
                     {
                         if (!((System.Data.SqlTypes.SqlBinary)parametro.Value).IsNull)
                         {
-                            cmd.Parameters.Add(parametro.Key.CampoTabela, System.Data.SqlDbType.VarBinary, (parametro.Value as byte[]).Length).Value = parametro.Value;
+                            cmd.Parameters.Add(parametro.Key.CampoTabela, System.Data.SqlDbType.VarBinary, ((System.Data.SqlTypes.SqlBinary)parametro.Value).Length).Value = parametro.Value;
                         }
                         else
                             cmd.Parameters.Add(parametro.Key.CampoTabela, System.Data.SqlDbType.VarBinary).Value = (object)DBNull.Value;
@@ -928,7 +928,7 @@ namespace FrameworkMVC.Repositorio
                             case CampoFormulario.TipoBanco.Decimal:
                                 decimal decimalFiltro = 0;
                                 if (decimal.TryParse(_itemFiltro.Valor.Replace(".", ""), out decimalFiltro))
-                                    strFiltroLine = " = " + _itemFiltro.Valor;
+                                    strFiltroLine = " = " + decimalFiltro.ToString(CultureInfo.InvariantCulture);
                                 else
                                     flagApply = false;
                                 break;
@@ -941,7 +941,7 @@ namespace FrameworkMVC.Repositorio
                                 DateTime dateFiltro;
                                 if (DateTime.TryParse(_itemFiltro.Valor, out dateFiltro))
                                 {
-                                    var date = Convert.ToString(dateFiltro.Month) + "/" + Convert.ToString(dateFiltro.Day) + "/" + Convert.ToString(dateFiltro.Year);
+                                    var date = dateFiltro.ToString("yyyyMMdd", CultureInfo.InvariantCulture);
                                     strFiltroLine = " BETWEEN CAST('" + date + " 00:00:00' AS DATETIME) AND CAST('" + date + " 23:59:59' AS DATETIME)";
                                 }
                                 else
