@@ -273,7 +273,7 @@ namespace FrameworkMVC.Repositorio
                             case CampoFormulario.TipoBanco.Decimal:
                                 decimal valorD = 0;
                                 if (decimal.TryParse(filtrosFormulario.Valor.Replace(".", ""), out valorD))
-                                    operador = " = " + filtrosFormulario.Valor;
+                                    operador = " = " + valorD.ToString(CultureInfo.InvariantCulture);
                                 else
                                     addCondicao = false;
                                 break;
@@ -286,7 +286,7 @@ namespace FrameworkMVC.Repositorio
                                 DateTime dataValida = DateTime.Now; ;
                                 if (DateTime.TryParse(filtrosFormulario.Valor, out dataValida))
                                 {
-                                    string valorPesquisa = Convert.ToString(dataValida.Month) + "/" + Convert.ToString(dataValida.Day) + "/" + Convert.ToString(dataValida.Year);
+                                    string valorPesquisa = dataValida.ToString("yyyyMMdd", CultureInfo.InvariantCulture);
                                     operador = " BETWEEN CAST('" + valorPesquisa + " 00:00:00' AS DATETIME) AND CAST('" + valorPesquisa + " 23:59:59' AS DATETIME)";
                                 }
                                 else
@@ -1072,7 +1072,7 @@ namespace FrameworkMVC.Repositorio
                     // e se o tipe é inteiro faz a chamado.
                     var valorTemp = (string.IsNullOrWhiteSpace(inteiro)) && (parametroComando.TipoParametro == TipoParametroEnum.Integer) ? "0" : inteiro;
 
-                    queryValoresLista += string.Format("{1}{0}{1}", (TipoParametroEnum.String == parametroComando.TipoParametro) ? EscaparAspas(valorTemp) : valorTemp, (TipoParametroEnum.String == parametroComando.TipoParametro) ? "'" : "");
+                    queryValoresLista += string.Format("{1}{0}{1}", (TipoParametroEnum.String == parametroComando.TipoParametro) ? EscaparAspas(valorTemp) : FormatarLiteralValor(valorTemp), (TipoParametroEnum.String == parametroComando.TipoParametro) ? "'" : "");
 
                     if (count < lstComValoresSelecionados.Count())
                     {
