@@ -130,9 +130,9 @@ namespace FrameworkMVC.Repositorio
             {
                 if (Transaction != null)
                 {
-                    // The stored transaction is not cleared here; the next Transaction read still
-                    // returns this finished object until BeginTransaction replaces it.
+                    // The stored transaction is cleared here, so later commands no longer join it.
                     Transaction.Commit();
+                    Transaction = null;
                     Connection.Close();
                     Connection.Dispose();
                     Connection = null;
@@ -149,6 +149,7 @@ namespace FrameworkMVC.Repositorio
                     // Does nothing when no transaction was stored, so it can be called from a
                     // catch block whether or not BeginTransaction ran.
                     Transaction.Rollback();
+                    Transaction = null;
                     Connection.Close();
                     Connection.Dispose();
                     Connection = null;
