@@ -67,7 +67,8 @@ namespace FrameworkMVC.Repositorio
             // harmless.
             menusAux.Append(" union all");
             //Menus dos grupos do Usuário (Aqui podemos ter conflito de permissões, pois dois grupos poderiam dar permissões distintas para um mesmo menu)
-            menusAux.Append(" select pgm.IdMenu, upg.IdPerfilGrupo from fwUsuarioPerfilGrupo upg left join fwPerfilGrupoMenu pgm on (upg.IdPerfilGrupo = pgm.IdPerfilGrupo)");
+            menusAux.Append(" select pgm.IdMenu, upg.IdPerfilGrupo from fwUsuarioPerfilGrupo upg left join fwPerfilGrupoMenu pgm on (upg.IdPerfilGrupo = pgm.IdPerfilGrupo");
+            menusAux.Append("   and not exists (select 1 from fwPerfilUsuario pu where pu.IdUsuario = @IdUsuario and pu.IdMenu = pgm.IdMenu))");
             menusAux.Append(" where upg.IdUsuario = @IdUsuario");
             parametros.Add("IdUsuario", ConfigurationApplication.UsuarioAtual.IdUsuario);
 
@@ -78,8 +79,9 @@ namespace FrameworkMVC.Repositorio
 
             if ((dt != null) && (dt.Rows.Count > 0))
             {
-                //Todos os registros trarão o mesmo PerfilGrupo, então vamos setar com o primeiro registro
-                ConfigurationApplication.UsuarioAtual.GrupoAcesso = Convert.ToInt32(dt.Rows[0]["IdPerfilGrupo"]);
+                //As permissões diretas trazem 99999, então vamos setar com o primeiro registro vindo de um grupo
+                var linhaGrupo = dt.Rows.Cast<DataRow>().FirstOrDefault(r => Convert.ToInt32(r["IdPerfilGrupo"]) != 99999) ?? dt.Rows[0];
+                ConfigurationApplication.UsuarioAtual.GrupoAcesso = Convert.ToInt32(linhaGrupo["IdPerfilGrupo"]);
 
                 foreach (DataRow dataRow in dt.Rows)
                 {
