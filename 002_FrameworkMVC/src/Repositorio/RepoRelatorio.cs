@@ -88,7 +88,7 @@ namespace FrameworkMVC.Repositorio {
             }
             // Only the layout half is filtered by user. Every report row is returned whatever the
             // user's groups.
-            sql.AppendLine("   union all  ");
+            sql.AppendLine("   union  ");
             sql.AppendLine("   select 'L|' + a.IdLayout as IdRelatorio, 'R|' + a.IdRelatorio as IdRelatorioPai,  ");
             sql.AppendLine("   \t   a.Titulo,  ");
             sql.AppendLine("          cast(case when a.TipoRelatorio = 'Matricial' then 'document_text.png'   ");
@@ -96,14 +96,14 @@ namespace FrameworkMVC.Repositorio {
             sql.AppendLine("          cast(a.IdRelatorio + '|' + isnull(a.IdLayout,'')  as varchar(255)) IdNode  ");
             if (_dinamico) {
                 sql.AppendLine("      ,1 Dinamico  ");
-                // This join matches grants on IdRelatorio only, so one grant on any layout of a
-                // report shows all of that report's layouts. Each matching grant row can repeat a
-                // layout row, because union all keeps duplicates.
-                sql.AppendLine("   from fwRelatorioDinamicoLayout a left join fwPerfilGrupoRelatorioDinamico b on (a.IdRelatorio = b.IdRelatorio) left join fwUsuarioPerfilGrupo c on (b.IdPerfilGrupo = c.IdPerfilGrupo) ");
+                // This join matches grants on IdRelatorio and IdLayout, so only layouts granted to
+                // one of the user's groups are shown. The union drops the repeated layout rows that
+                // several matching grants would produce.
+                sql.AppendLine("   from fwRelatorioDinamicoLayout a left join fwPerfilGrupoRelatorioDinamico b on (a.IdRelatorio = b.IdRelatorio and a.IdLayout = b.IdLayout) left join fwUsuarioPerfilGrupo c on (b.IdPerfilGrupo = c.IdPerfilGrupo) ");
             }
             else {
                 sql.AppendLine("      ,0 Dinamico  ");
-                sql.AppendLine("   from fwRelatorioLayout a left join fwPerfilGrupoRelatorio b on (a.IdRelatorio = b.IdRelatorio) left join fwUsuarioPerfilGrupo c on (b.IdPerfilGrupo = c.IdPerfilGrupo) ");
+                sql.AppendLine("   from fwRelatorioLayout a left join fwPerfilGrupoRelatorio b on (a.IdRelatorio = b.IdRelatorio and a.IdLayout = b.IdLayout) left join fwUsuarioPerfilGrupo c on (b.IdPerfilGrupo = c.IdPerfilGrupo) ");
             }
             // The WHERE on the outer-joined table drops layouts that have no grant to a group of
             // the current user.
