@@ -19,6 +19,7 @@ namespace FrameworkMVC.ServiceLog
         private readonly List<LogAplicacao> _logsPendentesGravacao;
         private readonly Thread _threadProcessamentoLog;
         private bool _inicializada;
+        private IDisposable _sessaoLog;
 
         public ProcessadorLog()
         {
@@ -48,12 +49,11 @@ namespace FrameworkMVC.ServiceLog
 
         private void ProcessarLog()
         {
-            Inicializar();
-
             while(true)
             {
                 try
                 {
+                    Inicializar();
                     
                     _lockLogsAGravar.EnterReadLock(); 
                     // Copies the queue under the read lock and saves without holding it, so
@@ -61,31 +61,34 @@ namespace FrameworkMVC.ServiceLog
                     var logsPendentes = _logsPendentesGravacao.ToArray();
                     _lockLogsAGravar.ExitReadLock(); 
                     
+                    // Each entry leaves the queue right after its own save succeeds. If one save
+                    // fails, the entries not yet saved are retried on the next pass.
                     foreach(var log in logsPendentes)
                     {
                         _repoLogAplicacao.Salvar(log);
-                    }
-
-                    // Entries leave the queue only after every save in the batch succeeds. If one
-                    // save fails, the whole batch is retried on the next pass and earlier rows can
-                    // be written again.
-                    foreach(var log in logsPendentes)
-                    {
                         RemoverLogPendenteGravacao(log);
                     }
 
                     // Wait between passes: 0 h, 0 min, 20 s.
                     Thread.Sleep(new TimeSpan(0, 0, 20));
                 }
-                catch(Exception)
+                catch(Exception ex)
                 {
+                    System.Diagnostics.Trace.TraceError(ex.ToString());
+                    if(_sessaoLog != null)
+                    {
+                        try { _sessaoLog.Dispose(); } catch(Exception) { }
+                        _sessaoLog = null;
+                    }
+                    _inicializada = false;
+                    Thread.Sleep(new TimeSpan(0, 0, 20));
                 }
             }
         }
 
         /// <summary>
-        /// Runs on the background thread; it opens a single NHibernate session there and keeps it
-        /// for the life of the thread.
+        /// Runs on the background thread; it opens an NHibernate session there and keeps it
+        /// until a pass fails, after which a new one is opened.
         /// </summary>
         private void Inicializar()
         {
@@ -94,6 +97,7 @@ namespace FrameworkMVC.ServiceLog
                 NHibernateHelper.Configure();
                 var sessionFactory = NHibernateHelper.GetSessionFactory();
                 var session = sessionFactory.OpenSession();
+                _sessaoLog = session;
 
                 _repoLogAplicacao = new RepoLogAplicacao(session);
 
