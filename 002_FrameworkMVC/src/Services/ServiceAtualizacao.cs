@@ -129,18 +129,21 @@ namespace FrameworkMVC.Services
 
         private bool ValidarScriptFramework(FileInfo fileScript)
         {
-            var nomeScript = fileScript.Name.ToLower().Replace("v", "").Replace(".sql", "").Replace(".", "");
+            var partesScript = fileScript.Name.ToLower().Replace("v", "").Replace(".sql", "").Split('.');
+            var nomeScript = partesScript.Length == 3
+                ? String.Format("{0}{1}{2}", partesScript[0], partesScript[1].PadLeft(3, '0'), partesScript[2].PadLeft(3, '0'))
+                : String.Join("", partesScript);
 
             var scriptDecimal = new decimal(0);
             if (decimal.TryParse(nomeScript, out scriptDecimal))
             {
                 // versão atual da aplicação
-                var versaoAplicacao = String.Format("{0}{1}{2}", ConfiguracaoVersaoSistema.Versao, ConfiguracaoVersaoSistema.SubVersao, Convert.ToString(ConfiguracaoVersaoSistema.Patch).PadLeft(3, '0'));
+                var versaoAplicacao = String.Format("{0}{1}{2}", ConfiguracaoVersaoSistema.Versao, Convert.ToString(ConfiguracaoVersaoSistema.SubVersao).PadLeft(3, '0'), Convert.ToString(ConfiguracaoVersaoSistema.Patch).PadLeft(3, '0'));
                 var versaoDecimalAplicacao = decimal.Parse(versaoAplicacao);
 
                 // versão atual do banco de dados
                 var versaoBancoDados = ConfiguracaoVersaoSistema.GetVersao(NHibernateHelper.GetConnectionStringHibernate());
-                var versao = String.Format("{0}{1}{2}", versaoBancoDados.Versao, versaoBancoDados.SubVersao, Convert.ToString(versaoBancoDados.Patch).PadLeft(3, '0'));
+                var versao = String.Format("{0}{1}{2}", versaoBancoDados.Versao, Convert.ToString(versaoBancoDados.SubVersao).PadLeft(3, '0'), Convert.ToString(versaoBancoDados.Patch).PadLeft(3, '0'));
                 var versaoDecimalBancoDados = decimal.Parse(versao);
 
                 // o script vai ser aplicado se for de uma versão inferior a versão atual da aplicação e superior a versão atual do banco de dados
