@@ -12,6 +12,7 @@ namespace FrameworkMVC.Services
     public static class ServiceCache
     {
         private static bool _usarCache;
+        private static readonly object _lockFormularios = new object();
 
         static ServiceCache()
         {
@@ -122,9 +123,15 @@ namespace FrameworkMVC.Services
 
             if (UsarCache && !formularioCshtml)
             {
-                if (Formularios.ContainsKey(idFormulario))
+                Classes.Formulario formularioCache;
+                bool emCache;
+                lock (_lockFormularios)
                 {
-                    formulario = Formularios[idFormulario];
+                    emCache = Formularios.TryGetValue(idFormulario, out formularioCache);
+                }
+                if (emCache)
+                {
+                    formulario = formularioCache;
                 }
                 else
                 {
@@ -143,7 +150,10 @@ namespace FrameworkMVC.Services
                             formulario.ListaTriggers.AddRange(triggers);    
                         }
                     
-                        Formularios.Add(idFormulario, formulario);
+                        lock (_lockFormularios)
+                        {
+                            Formularios[idFormulario] = formulario;
+                        }
                     }
                 }
             }
@@ -311,7 +321,10 @@ namespace FrameworkMVC.Services
 
         public static void LimparCacheFormularios()
         {
-            Formularios.Clear();
+            lock (_lockFormularios)
+            {
+                Formularios.Clear();
+            }
         }
 
         public static void LimparCacheConsultas()
@@ -336,8 +349,11 @@ namespace FrameworkMVC.Services
 
         public static void ClearCacheFormulario(string idFormulario)
         {
-            if(Formularios.ContainsKey(idFormulario))
-                Formularios.Remove(idFormulario);
+            lock (_lockFormularios)
+            {
+                if(Formularios.ContainsKey(idFormulario))
+                    Formularios.Remove(idFormulario);
+            }
         }
         
         public static void ClearCacheConsulta(string idConsulta)
