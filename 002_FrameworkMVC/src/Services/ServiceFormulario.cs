@@ -5,6 +5,7 @@ using FrameworkMVC.Models;
 using FrameworkMVC.Classes;
 using FrameworkMVC.Classes.ObjetoHtml;
 using System.Collections.Generic;
+using System.Collections.Concurrent;
 using System.Globalization;
 using FrameworkMVC.Code;
 using System.Linq;
@@ -171,6 +172,9 @@ namespace FrameworkMVC.Services
             return formularioDto;
         }
 
+        private static readonly ConcurrentDictionary<Type, XmlSerializer> SerializadoresListaObjetos =
+            new ConcurrentDictionary<Type, XmlSerializer>();
+
         /// <summary>
         /// The root element of the upload must be named ListaObjetos, whatever the root name of T.
         /// The file is parsed twice: once to load and once to re-read the text.
@@ -179,7 +183,8 @@ namespace FrameworkMVC.Services
         {
             var stringXml = GetXmlObjeto(file);
 
-            var serializer = new XmlSerializer(typeof(T), new XmlRootAttribute("ListaObjetos"));
+            var serializer = SerializadoresListaObjetos.GetOrAdd(typeof(T),
+                t => new XmlSerializer(t, new XmlRootAttribute("ListaObjetos")));
             var xmlReaderParaObjeto = XDocument.Parse(stringXml).CreateReader();
 
             var container = (T)serializer.Deserialize(xmlReaderParaObjeto);
