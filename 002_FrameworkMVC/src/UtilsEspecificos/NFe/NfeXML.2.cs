@@ -36,7 +36,7 @@ namespace FrameworkMVC.UtilsEspecificos.NFe
                     refNF.serie = nota.Serie;
                     refNF.nNF = nota.NumeroDocumento;
 
-                    refNfs.refEl = refNF;
+                    refNfs.refNF = refNF;
 
                     break;
                 case TipoRefDocumento.NFProdutorRural:
