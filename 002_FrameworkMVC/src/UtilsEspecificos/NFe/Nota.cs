@@ -74,7 +74,7 @@ namespace FrameworkMVC.UtilsEspecificos.NFe
     {
 	    public const int StatusRegistradoVinculado = 135;
 	    public const int StatusRegistradoNaoVinculado = 136;
-        public const int StatusLoteEventoProcessado = 129;
+        public const int StatusLoteEventoProcessado = 128;
     }
     
     public class DistribuicaoRetDto
