@@ -179,6 +179,12 @@ namespace FrameworkMVC.UtilsEspecificos.NFe
         public delegate void receberLoter_afterReceive(IIdentificadorNota identificadorNota, string StatusNota, string XmlNota, string NumeroProtocolo, string MensagemNota);
         public receberLoter_afterReceive MetodoReceberLote_afterReceive;
 
+        private static string LerMembro(IDictionary<string, object> membros, string nome)
+        {
+            object valor;
+            return membros.TryGetValue(nome, out valor) ? valor as string : null;
+        }
+
         public void ReceberLote(IIdentificadorNota identificadorNota, long numeroReciboLote)
         {
             ValidarConfigHost();
@@ -204,9 +210,9 @@ namespace FrameworkMVC.UtilsEspecificos.NFe
                         if (MetodoReceberLote_afterReceive != null)
                         {
                             // Every argument is read from the expando. If the matching element was
-                            // absent from the reply, the member was never set and the dynamic call
-                            // throws instead of passing null.
-                            MetodoReceberLote_afterReceive(identificadorNota, retorno.StatusNota, retorno.XmlNota, retorno.NumeroProtocolo, retorno.MensagemNota);
+                            // absent from the reply, the member was never set and null is passed.
+                            var membros = (IDictionary<string, object>)retorno;
+                            MetodoReceberLote_afterReceive(identificadorNota, LerMembro(membros, "StatusNota"), LerMembro(membros, "XmlNota"), LerMembro(membros, "NumeroProtocolo"), LerMembro(membros, "MensagemNota"));
                         }
                     }
                     else
