@@ -118,7 +118,7 @@ namespace BrilaNex.DataBase.CupomFiscal.Ixvinia2003
                 string query = "";
                 // LEFT JOIN keeps printer rows whose user no longer exists; Apelido is then DBNull
                 // and becomes an empty string.
-                query = "SELECT CodUsuario, si.Empresa, Impressora, usr.Apelido FROM SatImpressao as si LEFT JOIN USUARIOS usr ON usr.Codigo = si.CodUsuario";
+                query = "SELECT CodUsuario, si.Empresa, Impressora, usr.Apelido FROM SatImpressao as si LEFT JOIN USUARIOS usr ON usr.Codigo = si.CodUsuario AND usr.Empresa = si.Empresa";
                 System.Collections.Generic.Dictionary<string, object> parametros = new System.Collections.Generic.Dictionary<string, object>();
                 DataTable resultado = gestor.ExecuteQuery(query, parametros);
                 if (resultado.Rows.Count > 0)
