@@ -57,7 +57,7 @@ namespace BrilaNex.DataBase.CupomFiscal.IxviniaWeb
                 if(Parametros.TipoBanco  != 1)
                     sbSql.AppendLine("Round(FNIImp.ValorBaseICMS * FNIImp.AliqICMS  / 100,2) as ValorICM,      ");//Valor do Imposto do item - Base ICMS
                 else
-                    sbSql.AppendLine("CAST((FNIImp.ValorBaseICMS * FNIImp.AliqICMS  / 100) as varchar(12,2) as ValorICM,      ");//Valor do Imposto do item - Base ICMS
+                    sbSql.AppendLine("CAST((FNIImp.ValorBaseICMS * FNIImp.AliqICMS  / 100) as decimal(12,2)) as ValorICM,      ");//Valor do Imposto do item - Base ICMS
 
                 sbSql.AppendLine(" ");
 
