@@ -207,10 +207,10 @@ namespace BrilaNex.DataBase.CupomFiscal.IxviniaWeb
                     satModel.InfoDestinatario.NumCpfCnpj = Funcoes.GetValueString(row["NumCNPJ"]);
                     satModel.InfoDestinatario.RazaoSocial = Funcoes.GetValueString(row["RazaoSocial"]);
                     EnderecoEntrega = new {
-                        Municipio = Funcoes.GetValueString(row["NomeCidade"]),
+                        Municipio = Funcoes.GetValueString(row["NomeCidadeEntrega"]),
                         Logradouro = Funcoes.GetValueString(row["EntEndEntrega"]).Length <= 1 ? "" : Funcoes.GetValueString(row["EntEndEntrega"]),
                         Bairro = Funcoes.GetValueString(row["EntBairroEntrega"]),
-                        UF = Funcoes.GetValueString(row["UF"]),
+                        UF = Funcoes.GetValueString(row["EstadoEntrega"]),
                         EntEndEntrega = Funcoes.GetValueString(row["EntEndEntrega"]),
                         EntComplementoEntrega = Funcoes.GetValueString(row["EntComplementoEntrega"])
                     };
