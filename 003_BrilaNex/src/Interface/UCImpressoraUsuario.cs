@@ -97,7 +97,7 @@ namespace BrilaNex.Interface
         }
 
         /// <summary>
-        /// Rebuilds the grid from listaSatImpressoes in list order. Row indexes in the grid then
+        /// Rebuilds the grid from listaSatImpressoes in list order. Row indexes in the table then
         /// match list indexes, which the double-click handler relies on. Users cannot add or delete
         /// rows to break this.
         /// </summary>
@@ -133,6 +133,7 @@ namespace BrilaNex.Interface
             // Operacao is 0 for a link started by picking a user, 1 for a link loaded from a grid
             // row and 2 for a delete. AlteraUsuarioImpressao receives it.
             objetoAtual.Operacao = 0;
+            btnExcluir.Enabled = false;
             if (objetoAtual.IdEmpresa != 0)
             {
                 // Pads the company id to two digits, e.g. 7 becomes "07" and 12 stays "12". Zero
@@ -155,6 +156,7 @@ namespace BrilaNex.Interface
             {
                 return;
             }
+            rowIndex = ((DataTable)dgSatImpressao.DataSource).Rows.IndexOf(((DataRowView)dgSatImpressao.Rows[rowIndex].DataBoundItem).Row);
             txtIdEmpresa.Text = Convert.ToString(listaSatImpressoes[rowIndex].IdEmpresa).PadLeft(2, '0');
             Int32 number = 0;
             foreach (ObUsuario obUser in listaUsuarios)
