@@ -38,7 +38,7 @@ namespace FrameworkMVC.Controllers
             var relatorioSalvar = repoRelatorio.GetRelatorio(relatorioDto.Id);
 
             //lança uma exceção caso o relatório não tenha sido encontrado
-            IxviniaWebException.LancarSeNulo(relatorioSalvar, String.Format("O relatório: <b>{0}</b> não foi encontrado", relatorioDto.Id), relatorioSalvar, "");
+            IxviniaWebException.LancarSeNulo(relatorioSalvar, String.Format("O relatório: <b>{0}</b> não foi encontrado", HttpUtility.HtmlEncode(relatorioDto.Id)), relatorioSalvar, "");
 
             //adiciona os parametros do relatorio recebido em relatorioDto ao relatorio recuperado do repositório
             relatorioSalvar.AddParametros(relatorioDto.ListaParametrosRelatorio);

@@ -74,7 +74,7 @@ namespace FrameworkMVC.Controllers
                 // here, before an empty layout is offered for it.
                 var repo = GetRepoFactory.NewRepoRelatorio(dinamico);
                 var relatorio = repo.GetRelatorio(idRelatorio);
-                IxviniaWebException.LancarSeNulo<Classes.Relatorio.RelatorioBase>(relatorio, string.Format("O relatório: <b>{0}</b> não foi encontrado", idRelatorio), relatorio, "");
+                IxviniaWebException.LancarSeNulo<Classes.Relatorio.RelatorioBase>(relatorio, string.Format("O relatório: <b>{0}</b> não foi encontrado", System.Web.HttpUtility.HtmlEncode(idRelatorio)), relatorio, "");
 
                 var layoutDto = new LayoutRelatorioDto();
                 layoutDto.IdRelatorio = idRelatorio;
@@ -95,7 +95,7 @@ namespace FrameworkMVC.Controllers
             {
                 var repo = GetRepoFactory.NewRepoRelatorio(dinamico);
                 var relatorio = repo.GetRelatorio(idRelatorio);
-                IxviniaWebException.LancarSeNulo<Classes.Relatorio.RelatorioBase>(relatorio, string.Format("O relatório: <b>{0}</b> não foi encontrado", idRelatorio), relatorio, "");
+                IxviniaWebException.LancarSeNulo<Classes.Relatorio.RelatorioBase>(relatorio, string.Format("O relatório: <b>{0}</b> não foi encontrado", System.Web.HttpUtility.HtmlEncode(idRelatorio)), relatorio, "");
                 var relatorioDto = RelatorioDto.GetDto(relatorio);
                 ViewBag.RelatorioJson = JsonConvert.SerializeObject(relatorioDto);
                 ViewBag.Relatorio = relatorioDto;
@@ -120,7 +120,7 @@ namespace FrameworkMVC.Controllers
             // repository is tried, so this panel opens for either kind. ViewBag.Dinamico still
             // carries the value the caller sent, not the kind the report was found in.
             var relatorio = repo.GetRelatorio(idRelatorio) ?? GetRepoFactory.NewRepoRelatorio(!dinamico).GetRelatorio(idRelatorio);
-            IxviniaWebException.LancarSeNulo<Classes.Relatorio.RelatorioBase>(relatorio, string.Format("O relatório: <b>{0}</b> não foi encontrado", idRelatorio), relatorio, "");
+            IxviniaWebException.LancarSeNulo<Classes.Relatorio.RelatorioBase>(relatorio, string.Format("O relatório: <b>{0}</b> não foi encontrado", System.Web.HttpUtility.HtmlEncode(idRelatorio)), relatorio, "");
             var relatorioDto = RelatorioDto.GetDto(relatorio);
             ViewBag.RelatorioJson = JsonConvert.SerializeObject(relatorioDto);
             ViewBag.Relatorio = relatorioDto;
@@ -178,7 +178,7 @@ namespace FrameworkMVC.Controllers
             
             //Relatório
             var relatorio = repo.GetRelatorio(idRelatorio);
-            IxviniaWebException.LancarSeNulo<Classes.Relatorio.RelatorioBase>(relatorio, string.Format("O relatório: <b>{0}</b> não foi encontrado", idRelatorio), relatorio, "");
+            IxviniaWebException.LancarSeNulo<Classes.Relatorio.RelatorioBase>(relatorio, string.Format("O relatório: <b>{0}</b> não foi encontrado", System.Web.HttpUtility.HtmlEncode(idRelatorio)), relatorio, "");
 
             //Layout
             LayoutRelatorioBase layout;

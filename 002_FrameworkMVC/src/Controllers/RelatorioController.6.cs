@@ -70,7 +70,7 @@ namespace FrameworkMVC.Controllers
             ConfirmResult result = new ConfirmResult();
             RelatorioBase relatorioAntigo = repo.GetRelatorio(idRelatorio);
 
-            IxviniaWebException.LancarSeNulo<RelatorioBase>(relatorioAntigo, string.Format("O relatório: <b>{0}</b> não foi encontrado", idRelatorio), relatorioAntigo);
+            IxviniaWebException.LancarSeNulo<RelatorioBase>(relatorioAntigo, string.Format("O relatório: <b>{0}</b> não foi encontrado", HttpUtility.HtmlEncode(idRelatorio)), relatorioAntigo);
 
             Relatorio relatorioNovo = new Relatorio();
             relatorioNovo.Id = idNovoRelatorio;
@@ -101,7 +101,7 @@ namespace FrameworkMVC.Controllers
             RepoRelatorio repo = GetRepoFactory.NewRepoRelatorio(dinamico);
             RelatorioBase relatorio = repo.GetRelatorio(layoutRelatorioDto.IdRelatorio);
 
-            IxviniaWebException.LancarSeNulo<RelatorioBase>(relatorio, string.Format("O relatório: <b>{0}</b> não foi encontrado", layoutRelatorioDto.IdRelatorio), relatorio);
+            IxviniaWebException.LancarSeNulo<RelatorioBase>(relatorio, string.Format("O relatório: <b>{0}</b> não foi encontrado", HttpUtility.HtmlEncode(layoutRelatorioDto.IdRelatorio)), relatorio);
 
             //verifica se é um relatório parametrizado ou dinâmico para buscar o layout correto para editar
             LayoutRelatorioBase layoutRelatorio;

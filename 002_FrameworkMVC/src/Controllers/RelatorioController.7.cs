@@ -38,7 +38,7 @@ namespace FrameworkMVC.Controllers
             ConfirmResult confirmResult = new ConfirmResult();
             RelatorioBase relatorio = repo.GetRelatorio(idRelatorio);
 
-            IxviniaWebException.LancarSeNulo(relatorio, String.Format("O relatório: <b>{0}</b> não foi encontrado", idRelatorio), relatorio, "");
+            IxviniaWebException.LancarSeNulo(relatorio, String.Format("O relatório: <b>{0}</b> não foi encontrado", HttpUtility.HtmlEncode(idRelatorio)), relatorio, "");
 
             LayoutRelatorioBase layoutOriginal = (relatorio.GetType() == typeof(Relatorio))
                 ? (LayoutRelatorioBase)(relatorio as Relatorio).LayoutsRelatorio.FirstOrDefault(d => d.Id == idLayout)
@@ -47,7 +47,7 @@ namespace FrameworkMVC.Controllers
             IxviniaWebException.LancarSeNulo(layoutOriginal, String.Format("O layout: <b>{0}</b> não foi encontrado", idLayout), layoutOriginal, "");
 
             var relatorioDestino = repo.GetRelatorio(idRelatorioDestino);
-            IxviniaWebException.LancarSeNulo(relatorioDestino, String.Format("O relatório: <b>{0}</b> não foi encontrado", idRelatorioDestino), relatorioDestino, "");
+            IxviniaWebException.LancarSeNulo(relatorioDestino, String.Format("O relatório: <b>{0}</b> não foi encontrado", HttpUtility.HtmlEncode(idRelatorioDestino)), relatorioDestino, "");
 
             LayoutRelatorioBase novoLayout;
             if (relatorio.GetType() == typeof(Relatorio))
@@ -91,7 +91,7 @@ namespace FrameworkMVC.Controllers
             RepoRelatorio repo = GetRepoFactory.NewRepoRelatorio(dinamico);
             RelatorioBase relatorio = repo.GetRelatorio(relatorioDto.Id);
 
-            IxviniaWebException.LancarSeNulo(relatorio, String.Format("O relatório: <b>{0}</b> não foi encontrado", relatorioDto.Id), relatorio, "");
+            IxviniaWebException.LancarSeNulo(relatorio, String.Format("O relatório: <b>{0}</b> não foi encontrado", HttpUtility.HtmlEncode(relatorioDto.Id)), relatorio, "");
 
             List<FiltroRelatorio> listaFiltro = null;
             foreach (var layoutDto in relatorioDto.ListaLayoutsRelatorio)

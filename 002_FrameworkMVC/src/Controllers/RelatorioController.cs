@@ -101,7 +101,7 @@ namespace FrameworkMVC.Controllers
         public ActionResult Definicao(string id)
         {
             var rl = (Relatorio)GetRepoFactory.NewRepoRelatorio().GetRelatorio(id);
-            IxviniaWebException.LancarSeNulo(rl, string.Format("O relatório: <b>{0}</b> não foi encontrado", id), rl);
+            IxviniaWebException.LancarSeNulo(rl, string.Format("O relatório: <b>{0}</b> não foi encontrado", System.Web.HttpUtility.HtmlEncode(id)), rl);
             var dto = RelatorioDto.GetDto(rl);
             ViewBag.RelatorioJson = JsonConvert.SerializeObject(dto);
             ViewBag.Relatorio = dto;
@@ -111,7 +111,7 @@ namespace FrameworkMVC.Controllers
         public ActionResult DefinicaoDinamico(string id)
         {
             var rl = (RelatorioDinamico)GetRepoFactory.NewRepoRelatorio(true).GetRelatorio(id);
-            IxviniaWebException.LancarSeNulo(rl, string.Format("O relatório: <b>{0}</b> não foi encontrado", id), rl);
+            IxviniaWebException.LancarSeNulo(rl, string.Format("O relatório: <b>{0}</b> não foi encontrado", System.Web.HttpUtility.HtmlEncode(id)), rl);
             var dto = RelatorioDto.GetDto(rl);
             ViewBag.RelatorioJson = JsonConvert.SerializeObject(dto);
             ViewBag.Relatorio = dto;
@@ -125,7 +125,7 @@ namespace FrameworkMVC.Controllers
             //Instanciar relatorio
             var repoRel = GetRepoFactory.NewRepoRelatorio(dinamico);
             var rl = repoRel.GetRelatorio(relatorioDto.Id);
-            IxviniaWebException.LancarSeNulo(rl, string.Format("O relatório: <b>{0}</b> não foi encontrado", relatorioDto.Id), rl);
+            IxviniaWebException.LancarSeNulo(rl, string.Format("O relatório: <b>{0}</b> não foi encontrado", System.Web.HttpUtility.HtmlEncode(relatorioDto.Id)), rl);
 
             LayoutRelatorioBase layout;
             if (rl.GetType() == typeof(Relatorio))
@@ -166,7 +166,7 @@ namespace FrameworkMVC.Controllers
             //Instanciar relatorio
             var repoRel = GetRepoFactory.NewRepoRelatorio(dinamico);
             var rl = repoRel.GetRelatorio(relatorioDto.Id);
-            IxviniaWebException.LancarSeNulo(rl, string.Format("O relatório: <b>{0}</b> não foi encontrado", relatorioDto.Id), rl);
+            IxviniaWebException.LancarSeNulo(rl, string.Format("O relatório: <b>{0}</b> não foi encontrado", System.Web.HttpUtility.HtmlEncode(relatorioDto.Id)), rl);
             rl.AddParametros(relatorioDto.ListaParametrosRelatorio);
             rl.AddComandos(relatorioDto.ListaComandosRelatorio);
             rl.AddRegras(relatorioDto.ListaRegrasRelatorio);
