@@ -63,34 +63,35 @@ namespace FrameworkMVC.Controllers
 
 	                if (status == "insert")
 	                {
-	                    if (!ExecutarTrigger(delStatus, TriggerFormulario.EAcao.Insert, TriggerFormulario.ETipoAcao.Before, formularioValues, out JsonResult error)) return error;
-	                    if (!ExecutarTrigger(delStatus, TriggerFormulario.EAcao.InsertUpdate, TriggerFormulario.ETipoAcao.Before, formularioValues, out error)) return error;
+	                    if (!ExecutarTrigger(delStatus, TriggerFormulario.EAcao.Insert, TriggerFormulario.ETipoAcao.Before, formularioValues, out JsonResult error)) { executor.RollbackTransaction(); return error; }
+	                    if (!ExecutarTrigger(delStatus, TriggerFormulario.EAcao.InsertUpdate, TriggerFormulario.ETipoAcao.Before, formularioValues, out error)) { executor.RollbackTransaction(); return error; }
 
 	                    executor.ComandoSql(formulario.ComandoInsert, dictionaryValores);
 
-	                    if (!ExecutarTrigger(delStatus, TriggerFormulario.EAcao.Insert, TriggerFormulario.ETipoAcao.After, formularioValues, out error)) return error;
-	                    if (!ExecutarTrigger(delStatus, TriggerFormulario.EAcao.InsertUpdate, TriggerFormulario.ETipoAcao.After, formularioValues, out error)) return error;
+	                    if (!ExecutarTrigger(delStatus, TriggerFormulario.EAcao.Insert, TriggerFormulario.ETipoAcao.After, formularioValues, out error)) { executor.RollbackTransaction(); return error; }
+	                    if (!ExecutarTrigger(delStatus, TriggerFormulario.EAcao.InsertUpdate, TriggerFormulario.ETipoAcao.After, formularioValues, out error)) { executor.RollbackTransaction(); return error; }
 	                }
 	                else if (status == "update")
 	                {
 
-	                    if (!ExecutarTrigger(delStatus, TriggerFormulario.EAcao.Update, TriggerFormulario.ETipoAcao.Before, formularioValues, out JsonResult error)) return error;
-	                    if (!ExecutarTrigger(delStatus, TriggerFormulario.EAcao.InsertUpdate, TriggerFormulario.ETipoAcao.Before, formularioValues, out error)) return error;
+	                    if (!ExecutarTrigger(delStatus, TriggerFormulario.EAcao.Update, TriggerFormulario.ETipoAcao.Before, formularioValues, out JsonResult error)) { executor.RollbackTransaction(); return error; }
+	                    if (!ExecutarTrigger(delStatus, TriggerFormulario.EAcao.InsertUpdate, TriggerFormulario.ETipoAcao.Before, formularioValues, out error)) { executor.RollbackTransaction(); return error; }
 
 	                    executor.ComandoSql(formulario.ComandoUpdate, dictionaryValores);
 
-	                    if (!ExecutarTrigger(delStatus, TriggerFormulario.EAcao.Update, TriggerFormulario.ETipoAcao.After, formularioValues, out error)) return error;
-	                    if (!ExecutarTrigger(delStatus, TriggerFormulario.EAcao.InsertUpdate, TriggerFormulario.ETipoAcao.After, formularioValues, out error)) return error;
+	                    if (!ExecutarTrigger(delStatus, TriggerFormulario.EAcao.Update, TriggerFormulario.ETipoAcao.After, formularioValues, out error)) { executor.RollbackTransaction(); return error; }
+	                    if (!ExecutarTrigger(delStatus, TriggerFormulario.EAcao.InsertUpdate, TriggerFormulario.ETipoAcao.After, formularioValues, out error)) { executor.RollbackTransaction(); return error; }
 	                }
 	                else if (status == "delete")
 	                {
 
-	                    if (!ExecutarTrigger(delStatus, TriggerFormulario.EAcao.Delete, TriggerFormulario.ETipoAcao.Before, formularioValues, out JsonResult error)) return error;
+	                    if (!ExecutarTrigger(delStatus, TriggerFormulario.EAcao.Delete, TriggerFormulario.ETipoAcao.Before, formularioValues, out JsonResult error)) { executor.RollbackTransaction(); return error; }
 
+	                    executor.OnSalvarLog -= ExecutorOnSalvarLog ;
 	                    executor.OnSalvarLog += ExecutorOnSalvarLog ;
 
 	                    executor.ComandoSql(formulario.ComandoDelete, dictionaryValores);
-	                    if (!ExecutarTrigger(delStatus, TriggerFormulario.EAcao.Delete, TriggerFormulario.ETipoAcao.After, formularioValues, out error)) return error;
+	                    if (!ExecutarTrigger(delStatus, TriggerFormulario.EAcao.Delete, TriggerFormulario.ETipoAcao.After, formularioValues, out error)) { executor.RollbackTransaction(); return error; }
 	                }
 
 	          
@@ -229,7 +230,7 @@ namespace FrameworkMVC.Controllers
 
 				delStatus.Sucesso = executor.Delete(sequenciaLog);
 
-				if (!ExecutarTrigger(delStatus, TriggerFormulario.EAcao.Delete, TriggerFormulario.ETipoAcao.After, formularioValues, out error)) return error;
+				if (!ExecutarTrigger(delStatus, TriggerFormulario.EAcao.Delete, TriggerFormulario.ETipoAcao.After, formularioValues, out error)) { executor.RollbackTransaction(); return error; }
 
 				delStatus.Mensagem = delStatus.Sucesso ? "Registro excluído com sucesso" : "Erro ao excluir o registro";
 
