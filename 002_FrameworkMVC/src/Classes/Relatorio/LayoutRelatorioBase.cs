@@ -49,6 +49,8 @@ namespace FrameworkMVC.Classes.Relatorio
 
         private List<FiltroRelatorio> listaFiltrosRelatorio;
 
+        private static readonly XmlSerializer SerializadorFiltros = new XmlSerializer(typeof(List<FiltroRelatorio>), GetRoot());
+
         /// <summary>
         /// Lido de XmlFiltros enquanto a lista estiver vazia; devolve a própria lista.
         /// </summary>
@@ -58,7 +60,7 @@ namespace FrameworkMVC.Classes.Relatorio
             {
                 if (!String.IsNullOrEmpty(XmlFiltros) && listaFiltrosRelatorio.Count == 0)
                 {
-                    XmlSerializer s = new XmlSerializer(typeof(List<FiltroRelatorio>), GetRoot());
+                    XmlSerializer s = SerializadorFiltros;
                     using (var reader = new StringReader(XmlFiltros))
                         listaFiltrosRelatorio = (List<FiltroRelatorio>)s.Deserialize(reader);
                 }
@@ -79,7 +81,7 @@ namespace FrameworkMVC.Classes.Relatorio
         {
             if (filtros != null)
             {
-                XmlSerializer xSer = new XmlSerializer(typeof(List<FiltroRelatorio>), GetRoot());
+                XmlSerializer xSer = SerializadorFiltros;
                 StringWriter sw = new StringWriter();
                 XmlWriter writer = XmlWriter.Create(sw);
                 XmlSerializerNamespaces xEmptyNamespaces = new XmlSerializerNamespaces();
