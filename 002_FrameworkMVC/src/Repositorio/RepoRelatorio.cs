@@ -24,6 +24,11 @@ namespace FrameworkMVC.Repositorio {
         private readonly ISession _session;
         private readonly bool _dinamico;
 
+        // An empty root namespace together with the empty prefix mapping keeps xmlns attributes out
+        // of the stored XML. Each serializer is built once, as one built with a root is not cached.
+        private static readonly XmlSerializer SerializadorCampos = new XmlSerializer(typeof(List<CampoRelatorio>), new XmlRootAttribute { ElementName = "ListaCampos", Namespace = "", IsNullable = true });
+        private static readonly XmlSerializer SerializadorConfiguracao = new XmlSerializer(typeof(ConfiguracaoPivotGrid), new XmlRootAttribute { ElementName = "ConfiguracaoPivotGrid", Namespace = "", IsNullable = true });
+
         public RepoRelatorio(ISession session, bool dinamico) {
             _session = session;
             _dinamico = dinamico;
@@ -366,13 +371,7 @@ namespace FrameworkMVC.Repositorio {
             // XmlCampos and XmlConfiguracao already on the grid are saved as they are.
             if (grid.TipoVisualizacao == ETipoVisualizacaoRelatorio.PivotGrid)
             {
-                var root = new XmlRootAttribute();
-                root.ElementName = "ListaCampos";
-                // An empty root namespace together with the empty prefix mapping keeps xmlns
-                // attributes out of the stored XML.
-                root.Namespace = "";
-                root.IsNullable = true;
-                var serializer = new XmlSerializer(typeof(List<CampoRelatorio>), root);
+                var serializer = SerializadorCampos;
                 var textWriter = new StringWriter();
                 var writer = XmlWriter.Create(textWriter);
                 var nsSerializer = new XmlSerializerNamespaces();
@@ -383,11 +382,7 @@ namespace FrameworkMVC.Repositorio {
                 writer.Close();
                 grid.XmlCampos = textWriter.ToString();
 
-                root = new XmlRootAttribute();
-                root.ElementName = "ConfiguracaoPivotGrid";
-                root.Namespace = "";
-                root.IsNullable = true;
-                serializer = new XmlSerializer(typeof(ConfiguracaoPivotGrid), root);
+                serializer = SerializadorConfiguracao;
                 textWriter = new StringWriter();
                 writer = XmlWriter.Create(textWriter);
                 nsSerializer = new XmlSerializerNamespaces();
