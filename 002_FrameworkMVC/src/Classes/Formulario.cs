@@ -1038,8 +1038,8 @@ namespace FrameworkMVC.Classes
 				int coluna = 1;
 				
 				// Integer share of 100 per component in the row. For example, 3 components give 33
-				// each and 7 give 14. An empty row divides by zero and throws.
-				int tamanhoColuna = Convert.ToInt32(100 / cLinha.Count);
+				// each and 7 give 14. An empty row gets no share and its loop does nothing.
+				int tamanhoColuna = cLinha.Count > 0 ? Convert.ToInt32(100 / cLinha.Count) : 0;
 
 				foreach (object componente in cLinha)
 				{
