@@ -22,7 +22,7 @@ namespace FrameworkMVC.Classes.Relatorio
 
             if (layoutContido != null)
             {
-                return layoutRelatorio;
+                return layoutContido;
             }
 
             ListaLayoutsRelatorio.Add(layoutRelatorio);
