@@ -75,6 +75,10 @@ namespace FrameworkMVC.Tests
                 Assert.True((bool)inclusao["Sucesso"]);
                 var id = (string)Grid(b, "Gama " + Sufixo, 10)["Data"][0]["IdCliente"];
                 Assert.Contains("Cliente Gama " + Sufixo + " incluído com o código " + id, (string)inclusao["TriggerResultado"][0]["Mensagens"][0]);
+                // the unified search finds the limit as it is typed, with the thousands dot and the decimal comma
+                var limite = Navegador.Json(b.Post("FormulariosBD/GetRegistrosFormularioGrid", "formularioId=Cliente", "pagenum=0", "pagesize=10", "limit=10",
+                    "sortdatafield=", "sortorder=", "listaParametros=[]", "pesquisaUnificada=true", "filtros=[{\"Campo\":\"Limite\",\"Valor\":\"1.500,75\"}]"));
+                Assert.Contains(id, limite["Data"].Select(x => (string)x["IdCliente"]));
                 Assert.True((bool)SalvaCliente(b, "Update", "IdCliente=" + id, "Nome=Gama2 " + Sufixo, "DataCadastro=12/01/2024", "Limite=99,00")["Sucesso"]);
                 Assert.Equal(99m, (decimal)Grid(b, "Gama2 " + Sufixo, 10)["Data"][0]["Limite"]);
                 var exclusao = Navegador.Json(b.PostJson("FormulariosBD/DeleteRegistroFormulario",

@@ -20,7 +20,7 @@ namespace FrameworkMVC.Tests
         static string Texto(HttpResponseMessage r) => r.Content.ReadAsStringAsync().Result;
 
         // the report ClientesCadastro as the parameter panel posts it: the date (valor único) and, when given, the name
-        static object Dados(string data, string nome, string layout = "Padrao") => new
+        static object Dados(string data, string nome, string layout = "Padrao", string comparacao = "Igual") => new
         {
             relatorioDto = new
             {
@@ -28,7 +28,7 @@ namespace FrameworkMVC.Tests
                 ListaParametrosRelatorio = new object[] {
                     new { IdParametro = "DataInicial", Valor = data },
                     nome == null ? (object)new { IdParametro = "Nome", FlagSelecionado = false }
-                        : new { IdParametro = "Nome", FlagSelecionado = true, Valor = nome, ListaValores = new[] { new { Valor1 = nome, TipoComparacao = "Igual" } } } }
+                        : new { IdParametro = "Nome", FlagSelecionado = true, Valor = nome, ListaValores = new[] { new { Valor1 = nome, TipoComparacao = comparacao } } } }
             },
             idLayout = layout, dinamico = false
         };
@@ -105,6 +105,8 @@ namespace FrameworkMVC.Tests
                 var html = Texto(b.PostJson("Relatorio/GeraRelatorio", Dados("", null)));
                 Assert.Contains(alfa, html);
                 Assert.Contains("Ana Souza", html);
+                // the name as a range whose end is left empty: from the start on
+                Assert.Contains("Nome >= 'Beta'", (string)Navegador.Json(b.PostJson("Relatorio/VisualizaSql", Dados("", "Beta", comparacao: "Between"))));
             }
         }
 
@@ -135,6 +137,13 @@ namespace FrameworkMVC.Tests
                 Assert.Contains("mnt_IdParametro", Texto(b.Post("Relatorio/GetManutencaoParametro", "dinamico=false")));
                 b.Post("Relatorio/SaveRelatorioCopia", "idRelatorio=" + id, "tituloNovoRelatorio=Copia" + Sufixo, "dinamico=false");
                 Assert.Contains("Copia" + Sufixo, Texto(b.Get("Relatorio/GetRelatoriosBase?dinamico=false", true)));
+                // a title past the id's 45 characters, copied twice: the second id ends in 1 within the 45
+                var longo = ("Longo" + Sufixo).Replace("0", "") + new string('x', 45);
+                b.Post("Relatorio/SaveRelatorioCopia", "idRelatorio=" + id, "tituloNovoRelatorio=" + longo, "dinamico=false");
+                b.Post("Relatorio/SaveRelatorioCopia", "idRelatorio=" + id, "tituloNovoRelatorio=" + longo, "dinamico=false");
+                var copias = Texto(b.Get("Relatorio/GetRelatoriosBase?dinamico=false", true));
+                Assert.Contains("\"" + longo.Substring(0, 45) + "\"", copias);
+                Assert.Contains("\"" + longo.Substring(0, 44) + "1\"", copias);
                 var exportado = b.Get("Relatorio/ExportarRelatorios?dados=" + id + ";Lista&dinamico=false").Content.ReadAsByteArrayAsync().Result;
                 b.Post("Relatorio/ExcluirRelatorio", "idRelatorio=" + id, "dinamico=false");
                 Assert.DoesNotContain("\"" + id + "\"", Texto(b.Get("Relatorio/GetRelatoriosBase?dinamico=false", true)));
@@ -146,6 +155,8 @@ namespace FrameworkMVC.Tests
                 Assert.Contains("\"Id\":\"Lista\"", importado);
                 b.Post("Relatorio/ExcluirRelatorio", "idRelatorio=" + id, "dinamico=false");
                 b.Post("Relatorio/ExcluirRelatorio", "idRelatorio=Copia" + Sufixo, "dinamico=false");
+                b.Post("Relatorio/ExcluirRelatorio", "idRelatorio=" + longo.Substring(0, 45), "dinamico=false");
+                b.Post("Relatorio/ExcluirRelatorio", "idRelatorio=" + longo.Substring(0, 44) + "1", "dinamico=false");
             }
         }
 
