@@ -7,6 +7,9 @@ using System.Xml.Linq;
 
 namespace FrameworkMVC.UtilsEspecificos.SAT
 {
+  /// <summary>
+  /// Classe que criarar os XMLs compativeis para especificação do sistema SAT - E-COF 
+  /// </summary>
   public partial class SatXML
   {
     private XmlDocument _xmlDoc;
