@@ -16,7 +16,7 @@ using Xunit;
 
 namespace CentralSAT.Tests
 {
-    // B14: the coupon jobs with TipoBanco=1, on the schema and seed of 003_BrilaNex/Banco/Ixvinia2003Fb.sql, loaded
+    // the coupon jobs with TipoBanco=1, on the schema and seed of 003_BrilaNex/Banco/Ixvinia2003Fb.sql, loaded
     // afresh for each test into a database file of the tests on the Firebird server (003_BrilaNex/Banco/firebird.sh).
     public class FirebirdTests : IDisposable
     {
@@ -54,7 +54,7 @@ namespace CentralSAT.Tests
             }
         }
 
-        // B3 as the program's first pass does it; then the user turns off the print preview and the alert window.
+        // The SAT settings and tables as the program's first pass makes them; then the user turns off the print preview and the alert window.
         private static void Inicia()
         {
             var gestor = new ObGestor();
@@ -69,10 +69,10 @@ namespace CentralSAT.Tests
             return Consulta("SELECT StatusImpCupom, Especie, Modelo, NumCupom, NumEquipamentoCF, ChaveAcessoSat FROM NotasFiscais WHERE Empresa = @p0 AND CodControle = @p1", 1, 1001).Rows[0];
         }
 
-        // B4, B7 and B5: the seeded invoice becomes a coupon (Identificador from the database), its receipt goes to the
+        // the seeded invoice becomes a coupon (Identificador from the database), its receipt goes to the
         // printer of the user who billed it, then the ERP asks for the cancellation.
         [Fact]
-        public void B4_B7_B5_VendaImpressaoECancelamento()
+        public void VendaImpressaoECancelamento()
         {
             Inicia();
             Consulta("INSERT INTO SatImpressao (CodUsuario, Empresa, Impressora) VALUES (@p0, @p1, @p2)", 2, 1, "TERMICA_CAIXA");
@@ -94,9 +94,9 @@ namespace CentralSAT.Tests
             Assert.Equal(6, Nota()["StatusImpCupom"]);
         }
 
-        // B6: the program stopped after the SAT issued the coupon (Status 4) and before the invoice was updated.
+        // the program stopped after the SAT issued the coupon (Status 4) and before the invoice was updated.
         [Fact]
-        public void B6_RecuperaCupomEmitidoENaoGravadoNoErp()
+        public void RecuperaCupomEmitidoENaoGravadoNoErp()
         {
             Inicia();
             IntegracaoSATTests.Processa();
@@ -108,10 +108,10 @@ namespace CentralSAT.Tests
             Assert.Equal(emitida, Nota().ItemArray);
         }
 
-        // B9: UsuarioImpressaoDAO gives user 2 (MARIA) a printer, a second save finds the row (FIRST 1) and changes
+        // UsuarioImpressaoDAO gives user 2 (MARIA) a printer, a second save finds the row (FIRST 1) and changes
         // it, and a delete removes it.
         [Fact]
-        public void B9_SalvaAlteraEExcluiAImpressoraDoUsuario()
+        public void SalvaAlteraEExcluiAImpressoraDoUsuario()
         {
             var gestor = new ObGestor();
             Assert.True(gestor.inicializar());
@@ -127,9 +127,9 @@ namespace CentralSAT.Tests
             gestor.finalizar();
         }
 
-        // M27: an insert whose first attempt fails is tried again with the given text and one RETURNING clause.
+        // an insert whose first attempt fails is tried again with the given text and one RETURNING clause.
         [Fact]
-        public void M27_InsertReturnIdRepeteComUmSoReturning()
+        public void InsertReturnIdRepeteComUmSoReturning()
         {
             var dao = new FactoryFireDAO(new LogFile(Parametros.EnderecoLog));
             // The first attempt meets a connection to a database file that does not exist.

@@ -66,7 +66,7 @@ namespace CentralSAT.Tests
             }
         }
 
-        // B3 as the program's first pass does it; then the user turns off the print preview and the alert window.
+        // The SAT settings and tables as the program's first pass makes them; then the user turns off the print preview and the alert window.
         internal static void Inicia()
         {
             var gestor = new ObGestor();
@@ -95,7 +95,7 @@ namespace CentralSAT.Tests
         }
 
         [Fact]
-        public void B3_CarregaConfiguracoesECriaTabelasSat()
+        public void CarregaConfiguracoesECriaTabelasSat()
         {
             var gestor = new ObGestor();
             Assert.True(gestor.inicializar());
@@ -109,7 +109,7 @@ namespace CentralSAT.Tests
         }
 
         [Fact]
-        public void B4_B7_NotaViraCupomEImprimeOExtrato()
+        public void NotaViraCupomEImprimeOExtrato()
         {
             Inicia();
             Processa();
@@ -130,7 +130,7 @@ namespace CentralSAT.Tests
         }
 
         [Fact]
-        public void B5_CancelaOCupomPedidoPeloErp()
+        public void CancelaOCupomPedidoPeloErp()
         {
             Inicia();
             Processa();
@@ -141,7 +141,7 @@ namespace CentralSAT.Tests
         }
 
         [Fact]
-        public void B6_RecuperaCupomEmitidoENaoGravadoNoErp()
+        public void RecuperaCupomEmitidoENaoGravadoNoErp()
         {
             Inicia();
             Processa();

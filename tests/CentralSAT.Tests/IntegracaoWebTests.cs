@@ -9,7 +9,7 @@ using Xunit;
 
 namespace CentralSAT.Tests
 {
-    // B15: BrilaNex's two loops in web mode (TipoSistema 2): every query goes through the Fiscal API stand-in
+    // BrilaNex's two loops in web mode (TipoSistema 2): every query goes through the Fiscal API stand-in
     // (stubs/FiscalApi) to the schema and seed of 003_BrilaNex/Banco/IxviniaWeb.sql, loaded afresh for each test into the
     // database that the stand-in gives the token BRILANEX-WEB-TESTES.
     public class IntegracaoWebTests : IDisposable
@@ -40,7 +40,7 @@ namespace CentralSAT.Tests
         }
 
         [Fact]
-        public void B15_VendaECancelamentoPeloIxviniaWeb()
+        public void VendaECancelamentoPeloIxviniaWeb()
         {
             var gestor = new ObGestor();
             Assert.True(gestor.inicializar());
@@ -66,7 +66,7 @@ namespace CentralSAT.Tests
         }
 
         [Fact]
-        public void B15_TokenRecusadoPeloIxviniaWeb()
+        public void TokenRecusadoPeloIxviniaWeb()
         {
             Parametros.TokenAcessoSAT = "TOKEN-ERRADO";
             var gestor = new ObGestor();

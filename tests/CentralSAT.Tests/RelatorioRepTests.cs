@@ -8,12 +8,12 @@ using Xunit;
 
 namespace CentralSAT.Tests
 {
-    // B12: RelatorioRep.ConfigurarImpressora prints the sample receipt on the printer the user confirms and keeps
+    // RelatorioRep.ConfigurarImpressora prints the sample receipt on the printer the user confirms and keeps
     // that printer in ..\impConf.prt.
     public class RelatorioRepTests
     {
         [Fact]
-        public void B12_ConfiguraAImpressoraPadrao()
+        public void ConfiguraAImpressoraPadrao()
         {
             IntegracaoSATTests.Recarrega();
             IntegracaoSATTests.Inicia();

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace CentralSAT.Tests
 {
-    // B11: operations 3 and 5-13 requested as the ERP requests them, a SatTransacoes row each (Status 0), carried
+    // operations 3 and 5-13 requested as the ERP requests them, a SatTransacoes row each (Status 0), carried
     // out by a pass of ThreadSAT and recorded in the row.
     public class RequisicoesSATTests
     {
@@ -15,7 +15,7 @@ namespace CentralSAT.Tests
         }
 
         [Fact]
-        public void B11_ExecutaAsOperacoesPedidasPeloErp()
+        public void ExecutaAsOperacoesPedidasPeloErp()
         {
             IntegracaoSATTests.Inicia();
             IntegracaoSATTests.Processa();

@@ -17,9 +17,9 @@ namespace CentralSAT.Tests
     // under Mono they are shown by the main window's thread (CentralSAT.TelaPrincipal, the DevExpress stand-in's preview).
     public class TelaPrincipalTests
     {
-        // B7 with the print preview on: two receipts previewed at once while the log view scrolls, each printed from its preview.
+        // Receipts with the print preview on: two receipts previewed at once while the log view scrolls, each printed from its preview.
         [Fact]
-        public void B7_DuasVisualizacoesImprimemComOLogSendoEscrito()
+        public void DuasVisualizacoesImprimemComOLogSendoEscrito()
         {
             IntegracaoSATTests.Recarrega();
             IntegracaoSATTests.Inicia();
@@ -39,10 +39,10 @@ namespace CentralSAT.Tests
             });
         }
 
-        // B2: with the database out of reach, the main window's coupon list, ThreadSAT and ThreadInterSAT ask at once whether
+        // with the database out of reach, the main window's coupon list, ThreadSAT and ThreadInterSAT ask at once whether
         // to check the settings; Yes opens FormConfiguracoes. Every one of those windows is the main window's thread's.
         [Fact]
-        public void B2_BancoInacessivelLevaAsConfiguracoes()
+        public void BancoInacessivelLevaAsConfiguracoes()
         {
             IntegracaoSATTests.Recarrega();
             Parametros.EnderecoBanco = "127.0.0.1,1499";

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace CentralSAT.Tests
 {
-    // B10: the SAT network panel of UCConfiguracao sends a fixed-IP configuration (operation 4) and shows the answer.
+    // the SAT network panel of UCConfiguracao sends a fixed-IP configuration (operation 4) and shows the answer.
     public class UCConfiguracaoSATTests
     {
         public UCConfiguracaoSATTests()
@@ -16,7 +16,7 @@ namespace CentralSAT.Tests
         }
 
         [Fact]
-        public void B10_EnviaAConfiguracaoDeRedeAoSAT()
+        public void EnviaAConfiguracaoDeRedeAoSAT()
         {
             IntegracaoSATTests.Inicia();
             var tela = Tela.Campo<UCConfiguracaoSAT>(Tela.Abre(new UCConfiguracao()), "ucConfiguracaoSAT");

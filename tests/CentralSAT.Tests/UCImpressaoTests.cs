@@ -9,7 +9,7 @@ using Xunit;
 
 namespace CentralSAT.Tests
 {
-    // B8: UCImpressao on the coupon the program's own passes issue for the seeded invoice 1001.
+    // UCImpressao on the coupon the program's own passes issue for the seeded invoice 1001.
     public class UCImpressaoTests
     {
         public UCImpressaoTests()
@@ -18,7 +18,7 @@ namespace CentralSAT.Tests
         }
 
         [Fact]
-        public void B8_AchaReimprimeExportaEReenviaOCupom()
+        public void AchaReimprimeExportaEReenviaOCupom()
         {
             IntegracaoSATTests.Inicia();
             IntegracaoSATTests.Processa();

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace CentralSAT.Tests
 {
-    // B9: UCImpressoraUsuario gives user 2 (MARIA) of company 1 a printer, changes it, test-prints on it and removes it.
+    // UCImpressoraUsuario gives user 2 (MARIA) of company 1 a printer, changes it, test-prints on it and removes it.
     public class UCImpressoraUsuarioTests
     {
         public UCImpressoraUsuarioTests()
@@ -17,7 +17,7 @@ namespace CentralSAT.Tests
         }
 
         [Fact]
-        public void B9_SalvaAlteraTestaEExcluiAImpressoraDoUsuario()
+        public void SalvaAlteraTestaEExcluiAImpressoraDoUsuario()
         {
             IntegracaoSATTests.Inicia();
             var tela = Tela.Abre(new UCImpressoraUsuario());

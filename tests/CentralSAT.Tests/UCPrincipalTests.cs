@@ -9,18 +9,18 @@ using Xunit;
 
 namespace CentralSAT.Tests
 {
-    // B13: with the default SAT settings (AlertaExecucao on) a job's messages open the alert window, "[FIM]" closes
+    // with the default SAT settings (AlertaExecucao on) a job's messages open the alert window, "[FIM]" closes
     // it, and the main screen shows them in its execution log.
     public class UCPrincipalTests
     {
         [Fact]
-        public void B13_AlertaAbreEFechaEOLogApareceNaTelaPrincipal()
+        public void AlertaAbreEFechaEOLogApareceNaTelaPrincipal()
         {
             IntegracaoSATTests.Recarrega();
             var gestor = new ObGestor();
             Assert.True(gestor.inicializar());
             var principal = (UCPrincipal)new FormBrilaNex().Controls[0];
-            gestor.SetMensagemAlert("OPERACAO: TESTE B13", 5);
+            gestor.SetMensagemAlert("OPERACAO: TESTE ALERTA", 5);
             Assert.True(Espera(() => Application.OpenForms.OfType<FormAlertaExec>().Any()));
             gestor.SetMensagemAlert("[FIM]", -1);
             Assert.True(Espera(() => !WDAlert.ligado && !Application.OpenForms.OfType<FormAlertaExec>().Any()));
@@ -28,7 +28,7 @@ namespace CentralSAT.Tests
 
             Tela.Chama(principal, "timerLog_Tick", null, EventArgs.Empty);
             string log = Tela.Campo<TextBox>(principal, "txtLog").Text;
-            Assert.Contains("> OPERACAO: TESTE B13\r\n", log);
+            Assert.Contains("> OPERACAO: TESTE ALERTA\r\n", log);
             Assert.Contains("> [FIM]\r\n", log);
         }
 

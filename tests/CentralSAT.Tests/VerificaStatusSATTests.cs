@@ -5,11 +5,11 @@ using Xunit;
 
 namespace CentralSAT.Tests
 {
-    // B16: GerenteSAT.VerificaStatusSAT, the health check of the SAT with the settings of the database.
+    // GerenteSAT.VerificaStatusSAT, the health check of the SAT with the settings of the database.
     public class VerificaStatusSATTests
     {
         [Fact]
-        public void B16_VerificaOStatusDoSAT()
+        public void VerificaOStatusDoSAT()
         {
             IntegracaoSATTests.Recarrega();
             var gestor = new ObGestor();

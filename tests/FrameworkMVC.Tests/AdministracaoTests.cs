@@ -11,7 +11,7 @@ using Xunit;
 
 namespace FrameworkMVC.Tests
 {
-    // #13 part B: access rights (W18), form designer (W19), metadata export/import (W12), system update (W21)
+    // access rights, form designer, metadata export/import, system update
     [Collection("Site")]
     public class AdministracaoTests
     {
@@ -20,7 +20,7 @@ namespace FrameworkMVC.Tests
         static object Itens(int valor, params string[] chaves) => chaves.Select(c => new { Key = c, Value = valor }).ToArray();
 
         [Fact]
-        public void W18_DireitosDoGrupoEscondemAcoesMenusERelatorios()
+        public void DireitosDoGrupoEscondemAcoesMenusERelatorios()
         {
             using (var admin = Navegador.Entra("admin", "admin123"))
             {
@@ -64,7 +64,7 @@ namespace FrameworkMVC.Tests
         };
 
         [Fact]
-        public void W19_EditorGravaOLayoutEOFormularioMostra()
+        public void EditorGravaOLayoutEOFormularioMostra()
         {
             using (var admin = Navegador.Entra("admin", "admin123"))
             {
@@ -134,7 +134,7 @@ namespace FrameworkMVC.Tests
         }
 
         [Fact]
-        public void W12_ExportaEImportaNumBancoNovo()
+        public void ExportaEImportaNumBancoNovo()
         {
             string xml;
             using (var admin = Navegador.Entra("admin", "admin123"))
@@ -174,7 +174,7 @@ namespace FrameworkMVC.Tests
         }
 
         [Fact]
-        public void W12_UsuarioComumNaoExporta()
+        public void UsuarioComumNaoExporta()
         {
             using (var usuario = Navegador.Entra("usuario", "usuario123"))
             {
@@ -190,7 +190,7 @@ namespace FrameworkMVC.Tests
 
         // the scripts of stubs/UpdateServer: framework 1.4.2 -> 1.4.3 (the application's), client database 1.4 -> 1.5
         [Fact]
-        public void W21_AtualizacaoAplicaOsScriptsDoServidor()
+        public void AtualizacaoAplicaOsScriptsDoServidor()
         {
             Site.Executa("DROP TABLE IF EXISTS fwAtualizacaoAplicada");
             Site.Executa("UPDATE fwVersao SET Patch = 2");
@@ -222,7 +222,7 @@ namespace FrameworkMVC.Tests
         }
 
         [Fact]
-        public void W21_UsuarioComumNaoAtualiza()
+        public void UsuarioComumNaoAtualiza()
         {
             using (var b = new Navegador())
             {

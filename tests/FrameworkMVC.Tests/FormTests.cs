@@ -9,7 +9,7 @@ using Xunit;
 
 namespace FrameworkMVC.Tests
 {
-    // #12: forms defined in the database (FormulariosBD) and in a Razor view (Formularios): open, grid, save, delete, commands
+    // forms defined in the database (FormulariosBD) and in a Razor view (Formularios): open, grid, save, delete, commands
     [Collection("Site")]
     public class FormTests
     {
@@ -33,7 +33,7 @@ namespace FrameworkMVC.Tests
         }
 
         [Fact]
-        public void W4_AbreFormulariosDoBancoEDaView()
+        public void AbreFormulariosDoBancoEDaView()
         {
             using (var b = Navegador.Entra())
             {
@@ -47,7 +47,7 @@ namespace FrameworkMVC.Tests
         }
 
         [Fact]
-        public void W5_GridPaginaOrdenaFiltraNovoEExcel()
+        public void GridPaginaOrdenaFiltraNovoEExcel()
         {
             using (var b = Navegador.Entra())
             {
@@ -67,7 +67,7 @@ namespace FrameworkMVC.Tests
         }
 
         [Fact]
-        public void W6_InsereAlteraEExcluiComIdentidade()
+        public void InsereAlteraEExcluiComIdentidade()
         {
             using (var b = Navegador.Entra())
             {
@@ -89,7 +89,7 @@ namespace FrameworkMVC.Tests
         }
 
         [Fact]
-        public void W6_TriggerRecusaLimiteAlto()
+        public void TriggerRecusaLimiteAlto()
         {
             using (var b = Navegador.Entra())
             {
@@ -101,7 +101,7 @@ namespace FrameworkMVC.Tests
         }
 
         [Fact]
-        public void W6_CampoRequeridoVazioERecusado()
+        public void CampoRequeridoVazioERecusado()
         {
             using (var b = Navegador.Entra())
             {
@@ -113,7 +113,7 @@ namespace FrameworkMVC.Tests
         }
 
         [Fact]
-        public void W6_ArquivoGravadoEBaixado()
+        public void ArquivoGravadoEBaixado()
         {
             using (var b = Navegador.Entra())
             {
@@ -132,7 +132,7 @@ namespace FrameworkMVC.Tests
         }
 
         [Fact]
-        public void W6_MestreDetalheEInline()
+        public void MestreDetalheEInline()
         {
             using (var b = Navegador.Entra())
             {
@@ -163,7 +163,7 @@ namespace FrameworkMVC.Tests
         }
 
         [Fact]
-        public void W13_ComandosDoFormulario()
+        public void ComandosDoFormulario()
         {
             using (var b = Navegador.Entra())
             {

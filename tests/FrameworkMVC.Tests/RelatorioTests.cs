@@ -11,7 +11,7 @@ using Xunit;
 
 namespace FrameworkMVC.Tests
 {
-    // #14 and #15: reports (W8), their definitions (W9), pivot grid (W10), report grid (W11), client printing (W17), Web API (W20)
+    // reports, their definitions, pivot grid, report grid, client printing, Web API
     [Collection("Site")]
     public class RelatorioTests
     {
@@ -46,7 +46,7 @@ namespace FrameworkMVC.Tests
             "key=\"PastaImpressaoCliente\" value=\"([^\"]*)\"").Groups[1].Value);
 
         [Fact]
-        public void W8_RelatorioMostraAsLinhasDosParametrosEExporta()
+        public void RelatorioMostraAsLinhasDosParametrosEExporta()
         {
             string alfa = NovoCliente("Alfa"), beta = NovoCliente("Beta", "2031-07-01");
             using (var b = Navegador.Entra())
@@ -76,7 +76,7 @@ namespace FrameworkMVC.Tests
         }
 
         [Fact]
-        public void W8_RelatorioVaiPorEmailComOPdf()
+        public void RelatorioVaiPorEmailComOPdf()
         {
             string nome = NovoCliente("Email");
             using (var b = Navegador.Entra())
@@ -93,7 +93,7 @@ namespace FrameworkMVC.Tests
         }
 
         [Fact]
-        public void W8_ParametrosVaziosDeixamAsCondicoesDeFora()
+        public void ParametrosVaziosDeixamAsCondicoesDeFora()
         {
             string alfa = NovoCliente("Vazio");
             using (var b = Navegador.Entra())
@@ -111,7 +111,7 @@ namespace FrameworkMVC.Tests
         }
 
         [Fact]
-        public void W9_DefinicaoCriaCopiaExportaImportaEExclui()
+        public void DefinicaoCriaCopiaExportaImportaEExclui()
         {
             string id = "Def" + Sufixo;
             using (var b = Navegador.Entra())
@@ -161,7 +161,7 @@ namespace FrameworkMVC.Tests
         }
 
         [Fact]
-        public void W10_CuboPorTabelaTotaisSalvaExportaEExclui()
+        public void CuboPorTabelaTotaisSalvaExportaEExclui()
         {
             string nome = NovoCliente("Cubo");
             using (var b = Navegador.Entra())
@@ -187,7 +187,7 @@ namespace FrameworkMVC.Tests
         }
 
         [Fact]
-        public void W10_CamposDoCuboMudamAGradeESaoSalvos()
+        public void CamposDoCuboMudamAGradeESaoSalvos()
         {
             using (var b = Navegador.Entra())
             {
@@ -203,7 +203,7 @@ namespace FrameworkMVC.Tests
         }
 
         [Fact]
-        public void W11_GradeTrocaTabelaESalvaLayout()
+        public void GradeTrocaTabelaESalvaLayout()
         {
             string nome = NovoCliente("Grade");
             using (var b = Navegador.Entra())
@@ -225,7 +225,7 @@ namespace FrameworkMVC.Tests
         }
 
         [Fact]
-        public void W17_TrabalhosDeImpressaoVaoParaAPasta()
+        public void TrabalhosDeImpressaoVaoParaAPasta()
         {
             string nome = NovoCliente("Matricial");
             using (var b = Navegador.Entra())
@@ -260,7 +260,7 @@ namespace FrameworkMVC.Tests
         }
 
         [Fact]
-        public void W20_WebApiDaOLayoutDaSessaoDoDesigner()
+        public void WebApiDaOLayoutDaSessaoDoDesigner()
         {
             using (var b = Navegador.Entra())
             {

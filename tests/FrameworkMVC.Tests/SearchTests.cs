@@ -9,7 +9,7 @@ using Xunit;
 
 namespace FrameworkMVC.Tests
 {
-    // #13: simple searches (W7), server commands (W14), session and utilities with the CEP stand-in (W15), e-mail (W16)
+    // simple searches, server commands, session and utilities with the CEP stand-in, e-mail
     [Collection("Site")]
     public class SearchTests
     {
@@ -30,7 +30,7 @@ namespace FrameworkMVC.Tests
         }
 
         [Fact]
-        public void W7_ConsultaComParametroFiltroEPaginaEPesquisaPorCodigo()
+        public void ConsultaComParametroFiltroEPaginaEPesquisaPorCodigo()
         {
             NovoCliente("Alfa " + Sufixo, 500m);
             var beta = NovoCliente("Beta " + Sufixo, 2000m);
@@ -56,7 +56,7 @@ namespace FrameworkMVC.Tests
         }
 
         [Fact]
-        public void W14_ComandosServerIncluemAlteramConsultamEExcluem()
+        public void ComandosServerIncluemAlteramConsultamEExcluem()
         {
             var id = NovoCliente("Delta " + Sufixo, 10m);
             using (var b = Navegador.Entra())
@@ -76,7 +76,7 @@ namespace FrameworkMVC.Tests
         }
 
         [Fact]
-        public void W14_ComandoDesconhecidoOuSemParametroERecusado()
+        public void ComandoDesconhecidoOuSemParametroERecusado()
         {
             using (var b = Navegador.Entra())
             {
@@ -90,7 +90,7 @@ namespace FrameworkMVC.Tests
         }
 
         [Fact]
-        public void W15_SessaoUtilitariosECep()
+        public void SessaoUtilitariosECep()
         {
             using (var b = Navegador.Entra())
             {
@@ -123,7 +123,7 @@ namespace FrameworkMVC.Tests
         }
 
         [Fact]
-        public void W16_EmailsGuardadosPeloServidor()
+        public void EmailsGuardadosPeloServidor()
         {
             using (var b = Navegador.Entra())
             {

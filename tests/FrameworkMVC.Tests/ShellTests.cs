@@ -3,12 +3,12 @@ using Xunit;
 
 namespace FrameworkMVC.Tests
 {
-    // #11: start, version gate, login and logout, menu (W1-W3)
+    // start, version gate, login and logout, menu
     [Collection("Site")]
     public class ShellTests
     {
         [Fact]
-        public void W1_VersaoDiferenteLevaAAtualizacao()
+        public void VersaoDiferenteLevaAAtualizacao()
         {
             using (var b = new Navegador())
             {
@@ -21,7 +21,7 @@ namespace FrameworkMVC.Tests
         }
 
         [Fact]
-        public void W2_LoginSessaoELogout()
+        public void LoginSessaoELogout()
         {
             using (var b = new Navegador())
             {
@@ -36,7 +36,7 @@ namespace FrameworkMVC.Tests
         }
 
         [Fact]
-        public void W2_SenhaErradaERecusada()
+        public void SenhaErradaERecusada()
         {
             using (var b = new Navegador())
             {
@@ -47,7 +47,7 @@ namespace FrameworkMVC.Tests
         }
 
         [Fact]
-        public void W3_MenuPorGrupoDoUsuario()
+        public void MenuPorGrupoDoUsuario()
         {
             using (var admin = new Navegador())
             using (var usuario = new Navegador())
