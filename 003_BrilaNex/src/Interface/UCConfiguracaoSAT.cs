@@ -178,11 +178,11 @@ namespace BrilaNex.Interface
 
             ob.proxy = proxy;
 
-            string xmlRetornoNFCE;
-            xmlRetornoNFCE = GerenteXML.geraXML(ob, ob.GetType(), gestor.log);
+            string xmlConfiguracaoRede;
+            xmlConfiguracaoRede = GerenteXML.geraXML(ob, ob.GetType(), gestor.log);
 
             ObRequisicao req = new ObRequisicao();
-            req.XmlRequisicao = xmlRetornoNFCE;
+            req.XmlRequisicao = xmlConfiguracaoRede;
 
             req.Operacao = Convert.ToInt32(Operacoes.CodOp.CONFIGURA_REDE).ToString();
 

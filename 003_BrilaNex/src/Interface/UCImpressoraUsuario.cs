@@ -170,9 +170,9 @@ namespace BrilaNex.Interface
                 number++;
             }
             number = 0;
-            foreach (ObImpressora obIimp in listaImpressoras)
+            foreach (ObImpressora obImpressora in listaImpressoras)
             {
-                if (obIimp.Id == listaSatImpressoes[rowIndex].Impressora)
+                if (obImpressora.Id == listaSatImpressoes[rowIndex].Impressora)
                 {
                     cbImpressoras.SelectedIndex = number;
                 }

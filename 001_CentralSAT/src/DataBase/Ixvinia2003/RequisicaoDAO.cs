@@ -76,7 +76,7 @@ namespace CentralSAT.DataBase.Ixvinia2003
         /// </summary>
         public override bool VerificaCondPagamento(ObCondPagamentoRelatorio ocpr)
         {
-            bool primeiraChamada = false;
+            bool aPrazo = false;
 
             try
             {
@@ -108,7 +108,7 @@ namespace CentralSAT.DataBase.Ixvinia2003
                     ocpr.CodEstado = Convert.ToString(dt.Rows[0]["CodEstado"]);
                     if (ocpr.isAVista == 0)
                     {
-                        primeiraChamada = true;
+                        aPrazo = true;
                     }
                 }
                 else
@@ -124,7 +124,7 @@ namespace CentralSAT.DataBase.Ixvinia2003
                 throw ex;
             }
 
-            return primeiraChamada;
+            return aPrazo;
         }
 
         /// <summary>

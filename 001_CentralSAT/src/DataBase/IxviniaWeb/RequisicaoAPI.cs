@@ -85,7 +85,7 @@ namespace CentralSAT.DataBase.IxviniaWeb
         /// </summary>
         public override bool VerificaCondPagamento(ObCondPagamentoRelatorio ocpr)
         {
-            bool temhcondpg = false;
+            bool aPrazo = false;
 
             try
             {
@@ -124,7 +124,7 @@ namespace CentralSAT.DataBase.IxviniaWeb
 
                     if (ocpr.isAVista == 0)
                     {
-                        temhcondpg = true;
+                        aPrazo = true;
                     }
                 }
                 else
@@ -139,7 +139,7 @@ namespace CentralSAT.DataBase.IxviniaWeb
                 throw ex;
             }
 
-            return temhcondpg;
+            return aPrazo;
         }
 
 

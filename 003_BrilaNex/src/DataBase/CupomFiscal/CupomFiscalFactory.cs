@@ -232,11 +232,11 @@ namespace BrilaNex.DataBase.CupomFiscal
             {
                 // Row limit syntax differs: TipoBanco 0 uses SQL Server "top", anything else uses
                 // Firebird "first".
-                var desc = Parametros.TipoBanco == 0 ? "top" : "first"; // SQL SERVER : FIREBIRD
+                var top = Parametros.TipoBanco == 0 ? "top" : "first"; // SQL SERVER : FIREBIRD
                 obNotaFiscal.TipoControle = "2";
                 // idEmpresa is an int, so concatenating it cannot inject text; only one row is
                 // handled per call.
-                var strConsulta = @"SELECT " + desc + @"  1 Operacao, NumeroSessao, NumeroCupom, CodControle, XmlResposta " +
+                var strConsulta = @"SELECT " + top + @"  1 Operacao, NumeroSessao, NumeroCupom, CodControle, XmlResposta " +
                                       "FROM SatTransacoes WHERE Operacao=1 AND Status=4 AND IdEmpresa=" + idEmpresa;
 
                 var dt = gestor.ExecuteQuery1(strConsulta);

@@ -88,26 +88,26 @@ namespace BrilaNex.DataBase.CupomFiscal {
         public bool ProcessaCupomFiscalCancelamento(ObNotaFiscal obnf, ObRequisicao obre, ObGestor gestor) {
             var flag = false;
             try {
-                var str1 = new Cortes(obre.XmlResposta).ExtraiDado2("<dest>", "</dest>", false);
-                if (str1.Contains("<xNome>")) {
-                    var str2 = new Cortes(str1).ExtraiDado2("<xNome>", "</xNome>", false);
-                    str1 = str1.Replace("<xNome>" + str2 + "</xNome>", "");
+                var dest = new Cortes(obre.XmlResposta).ExtraiDado2("<dest>", "</dest>", false);
+                if (dest.Contains("<xNome>")) {
+                    var nome = new Cortes(dest).ExtraiDado2("<xNome>", "</xNome>", false);
+                    dest = dest.Replace("<xNome>" + nome + "</xNome>", "");
                 }
                 // Whatever was extracted from <dest> is discarded here. The cancellation always
                 // sends an empty <dest> element, so the lines above have no effect on the XML.
-                str1 = "";
+                dest = "";
                 // The cancellation request names the original receipt by chCanc, taken from
                 // obre.ChaveAcessoNFe. That must be the access key saved when the receipt was
                 // issued.
-                string str3 = "<CFeCanc><infCFe chCanc=\"" + obre.ChaveAcessoNFe + "\"><ide><CNPJ>" +
+                string xmlCancelamento = "<CFeCanc><infCFe chCanc=\"" + obre.ChaveAcessoNFe + "\"><ide><CNPJ>" +
                            CentralSAT.Suporte.Parametros.ConfiguracaoSAT.CNPJ_SH + "</CNPJ><signAC>" +
                            CentralSAT.Suporte.Parametros.ConfiguracaoSAT.NomeAplicativo +
-                           "</signAC><numeroCaixa>001</numeroCaixa></ide><emit></emit><dest>" + str1 +
+                           "</signAC><numeroCaixa>001</numeroCaixa></ide><emit></emit><dest>" + dest +
                            "</dest><total></total></infCFe></CFeCanc>";
                 gestor.log.write("TAMANHO SIGNAC: " +
                                  CentralSAT.Suporte.Parametros.ConfiguracaoSAT.NomeAplicativo.Length);
-                gestor.log.write("XML CANCEL: " + str3);
-                obre.XmlRequisicao = str3;
+                gestor.log.write("XML CANCEL: " + xmlCancelamento);
+                obre.XmlRequisicao = xmlCancelamento;
                 obre.Operacao = "2";
                 // Convert.ToInt32 throws on a non-numeric or empty NumDocumento. That surfaces
                 // through the catch below as a rethrown exception before anything is inserted.
@@ -166,9 +166,9 @@ namespace BrilaNex.DataBase.CupomFiscal {
             try {
                 // TipoBanco 0 uses the unsized varchar type. Any other value needs an explicit
                 // length, so the date is cast to varchar(50).
-                var str = Parametros.TipoBanco == 0 ? "varchar" : "varchar(50)";
+                var tipoVarchar = Parametros.TipoBanco == 0 ? "varchar" : "varchar(50)";
                 var sqlQuery =
-                    "SELECT Identificador, XmlRequisicao, Operacao, Status, CAST(DataHoraCadastro as " + str +
+                    "SELECT Identificador, XmlRequisicao, Operacao, Status, CAST(DataHoraCadastro as " + tipoVarchar +
                     ") FROM SatTransacoes WHERE Status=0 AND IdEmpresa=" + Parametros.IdEmpresa;
                 var dataTable = gestor.ExecuteQuery1(sqlQuery);
                 if (dataTable.Rows.Count > 0) {
@@ -223,8 +223,8 @@ namespace BrilaNex.DataBase.CupomFiscal {
                 var sqlQuery2 = Parametros.TipoBanco == 0 ? "CONVERT(datetime, DataHoraResposta, 113)" : "CAST(DataHoraResposta as varchar(50))";
                 // Row limiting is "top 1" on TipoBanco 0 and "first 1" otherwise. Combined with
                 // ORDER BY Identificador DESC, this picks the most recent issue.
-                var str = Parametros.TipoBanco == 0 ? "top" : "first";
-                var sqlQuery = "SELECT " + str + " 1 XmlResposta, " + sqlQuery1 + " dtc, " + sqlQuery2 + " dtr, " +
+                var top = Parametros.TipoBanco == 0 ? "top" : "first";
+                var sqlQuery = "SELECT " + top + " 1 XmlResposta, " + sqlQuery1 + " dtc, " + sqlQuery2 + " dtr, " +
                                "Identificador FROM SatTransacoes WHERE Status=2 AND Operacao=1 AND NumeroCupom='" +
                                TrataValorSql(obnf.NumDocumento) + "' AND IdEmpresa=" + Parametros.IdEmpresa +
                                " ORDER BY Identificador DESC";
@@ -251,9 +251,9 @@ namespace BrilaNex.DataBase.CupomFiscal {
                             var cortes = new Cortes(obRequisicao.XmlResposta);
                             obRequisicao.ChaveAcessoNFe = cortes.ExtraiDado2("<infCFe Id=\"", "\"", false);
                             cortes.ExtraiDado2("<dest>", "</dest>", false);
-                            string str3 = "<CFeCanc><infCFe chCanc=\"" + obRequisicao.ChaveAcessoNFe + "\"><ide><CNPJ>" + CentralSAT.Suporte.Parametros.ConfiguracaoSAT.CNPJ_SH + "</CNPJ><signAC>" + CentralSAT.Suporte.Parametros.ConfiguracaoSAT.NomeAplicativo + "</signAC><numeroCaixa>001</numeroCaixa></ide><emit></emit><dest></dest><total></total></infCFe></CFeCanc>";
-                            gestor.log.write("XML CANCEL: " + str3);
-                            obRequisicao.XmlRequisicao = str3;
+                            string xmlCancelamento = "<CFeCanc><infCFe chCanc=\"" + obRequisicao.ChaveAcessoNFe + "\"><ide><CNPJ>" + CentralSAT.Suporte.Parametros.ConfiguracaoSAT.CNPJ_SH + "</CNPJ><signAC>" + CentralSAT.Suporte.Parametros.ConfiguracaoSAT.NomeAplicativo + "</signAC><numeroCaixa>001</numeroCaixa></ide><emit></emit><dest></dest><total></total></infCFe></CFeCanc>";
+                            gestor.log.write("XML CANCEL: " + xmlCancelamento);
+                            obRequisicao.XmlRequisicao = xmlCancelamento;
                             obRequisicao.Operacao = "2";
                             obRequisicao.NumeroCupom = Convert.ToInt32(obnf.NumDocumento);
                             gestor.obRequisicao = obRequisicao;
@@ -320,16 +320,16 @@ namespace BrilaNex.DataBase.CupomFiscal {
                     obr.XmlResposta = obr.XmlResposta.Replace("'", "\"");
                 // The response time is taken from the database clock, not the client clock:
                 // getDate() on TipoBanco 0 and a 'Now' timestamp otherwise.
-                var sqlQuery1 = Parametros.TipoBanco == 0 ? "getDate()" : "Cast('Now' as timestamp)";
-                var sqlQuery2 = "UPDATE SatTransacoes SET XmlResposta='" + TrataValorSql(obr.XmlResposta) + "' , Status='" + TrataValorSql(obr.Status) +
+                var agora = Parametros.TipoBanco == 0 ? "getDate()" : "Cast('Now' as timestamp)";
+                var sqlUpdate = "UPDATE SatTransacoes SET XmlResposta='" + TrataValorSql(obr.XmlResposta) + "' , Status='" + TrataValorSql(obr.Status) +
                                 "' , CodigoRetornoSEFAZ='" + TrataValorSql(obr.CodigoRetornoSEFAZ) + "' , MensagemRetornoSEFAZ='" +
                                 TrataValorSql(obr.MensagemRetornoSEFAZ) + "' , CodigoRetorno='" + TrataValorSql(obr.CodigoRetorno) +
                                 "' , MensagemRetorno='" + TrataValorSql(obr.MensagemRetorno) + "' , CodigoProximaEtapa='" +
                                 TrataValorSql(obr.CodigoProximaEtapa) + "' , MensagemProximaEtapa='" + TrataValorSql(obr.MensagemProximaEtapa) +
-                                "' , NumeroSessao='" + TrataValorSql(obr.NumeroSessao) + "' , DataHoraResposta=" + sqlQuery1 +
+                                "' , NumeroSessao='" + TrataValorSql(obr.NumeroSessao) + "' , DataHoraResposta=" + agora +
                                 " WHERE Identificador='" + TrataValorSql(obr.Identificador) + "' AND IdEmpresa=" +
                                 Parametros.IdEmpresa;
-                gestor.ExecuteQuery1(sqlQuery2);
+                gestor.ExecuteQuery1(sqlUpdate);
                 flag = true;
             }
 
@@ -351,14 +351,14 @@ namespace BrilaNex.DataBase.CupomFiscal {
         public bool InsereRequisicao(ObRequisicao obr, ObNotaFiscal obnf, ObGestor gestor) {
             var flag = false;
             try {
-                var sqlQuery1 = Parametros.TipoBanco == 0 ? "getDate()" : "Cast('Now' as timestamp)";
-                var str = "INSERT INTO SatTransacoes (XmlRequisicao,Operacao,DataHoraCadastro, Status, CodControle, IdEmpresa) VALUES (@XmlRequisicao, '" + TrataValorSql(obr.Operacao) + "', " + sqlQuery1 + ", 0, '" + TrataValorSql(obnf.CodControle) + "', " + Parametros.IdEmpresa + ")";
+                var agora = Parametros.TipoBanco == 0 ? "getDate()" : "Cast('Now' as timestamp)";
+                var sqlInsert = "INSERT INTO SatTransacoes (XmlRequisicao,Operacao,DataHoraCadastro, Status, CodControle, IdEmpresa) VALUES (@XmlRequisicao, '" + TrataValorSql(obr.Operacao) + "', " + agora + ", 0, '" + TrataValorSql(obnf.CodControle) + "', " + Parametros.IdEmpresa + ")";
                 var dictionary = new Dictionary<string, object>();
                 // Only the request XML is passed as a parameter, since it can be large and contain
                 // quotes. The other values are inlined through TrataValorSql, which doubles single
                 // quotes.
                 dictionary.Add("XmlRequisicao", obr.XmlRequisicao);
-                LastInsertedId = gestor.InsertReturnId(str, dictionary);
+                LastInsertedId = gestor.InsertReturnId(sqlInsert, dictionary);
                 if (LastInsertedId != -1)
                     flag = true;
             }
@@ -381,11 +381,11 @@ namespace BrilaNex.DataBase.CupomFiscal {
         public bool InsereRequisicaoFalha(ObRequisicao obr, ObNotaFiscal obnf, ObGestor gestor) {
             var flag = false;
             try {
-                var sqlQuery1 = Parametros.TipoBanco == 0 ? "getDate()" : "Cast('Now' as timestamp)";
-                var str = "INSERT INTO SatTransacoes (XmlRequisicao,Operacao,DataHoraCadastro, Status, CodControle, IdEmpresa) VALUES (@XmlRequisicao, '" + TrataValorSql(obr.Operacao) + "', " + sqlQuery1 + ", '" + TrataValorSql(gestor.obRequisicao.Status) + "', '" + TrataValorSql(obnf.CodControle) + "', " + Parametros.IdEmpresa + ")";
+                var agora = Parametros.TipoBanco == 0 ? "getDate()" : "Cast('Now' as timestamp)";
+                var sqlInsert = "INSERT INTO SatTransacoes (XmlRequisicao,Operacao,DataHoraCadastro, Status, CodControle, IdEmpresa) VALUES (@XmlRequisicao, '" + TrataValorSql(obr.Operacao) + "', " + agora + ", '" + TrataValorSql(gestor.obRequisicao.Status) + "', '" + TrataValorSql(obnf.CodControle) + "', " + Parametros.IdEmpresa + ")";
                 var dictionary = new Dictionary<string, object>();
                 dictionary.Add("XmlRequisicao", obr.XmlRequisicao);
-                LastInsertedId = gestor.InsertReturnId(str, dictionary);
+                LastInsertedId = gestor.InsertReturnId(sqlInsert, dictionary);
                 obr.Identificador = Convert.ToString(LastInsertedId);
                 if (LastInsertedId != -1)
                     flag = true;

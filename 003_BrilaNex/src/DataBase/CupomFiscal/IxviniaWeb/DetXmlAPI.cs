@@ -80,10 +80,10 @@ namespace BrilaNex.DataBase.CupomFiscal.IxviniaWeb
                 // Lines with no quantity served are left out of the receipt.
                 sbSql.AppendLine(" and FNI.QuantAtendida > 0  ");
 
-                Dictionary<string, object> dp = new Dictionary<string, object>();
-                dp.Add("IdEmpresa", obnf.IdEmpresa);
-                dp.Add("CodControle", obnf.CodControle);
-                dtItens = gestor.ExecuteQuery(sbSql.ToString(), dp);
+                Dictionary<string, object> parametros = new Dictionary<string, object>();
+                parametros.Add("IdEmpresa", obnf.IdEmpresa);
+                parametros.Add("CodControle", obnf.CodControle);
+                dtItens = gestor.ExecuteQuery(sbSql.ToString(), parametros);
 
                 if (dtItens.Rows.Count > 0)
                 {
@@ -108,35 +108,35 @@ namespace BrilaNex.DataBase.CupomFiscal.IxviniaWeb
                     }
                     foreach (DataRow drItens in dtItens.Rows)
                     {
-                        string CodBarra = Funcoes.GetValueString(drItens["NumFabricante"]);
-                        string descricao = (CodBarra.Length > 0 ? CodBarra + "-" : "" ) + Funcoes.GetValueString(drItens["Descricao"]);
+                        string numFabricante = Funcoes.GetValueString(drItens["NumFabricante"]);
+                        string descricao = (numFabricante.Length > 0 ? numFabricante + "-" : "" ) + Funcoes.GetValueString(drItens["Descricao"]);
 
-                        InfoItem pak = new InfoItem();
-                        pak.CodProduto = Funcoes.GetValueString(drItens["IdProduto"]);
-                        pak.Descricao = descricao;
-                        pak.Cfop = Funcoes.GetValueString(drItens["IdCFOP"]).Replace(".","");
-                        pak.UnidadeVenda = Funcoes.GetValueString(drItens["Unidade"]);
-                        pak.QuantAtendida = Funcoes.GetValueDecimal(drItens["QuantAtendida"]);
-                        pak.ValorLiquido = Funcoes.GetValueDecimal(drItens["ValorLiquido"]);
+                        InfoItem dadosItem = new InfoItem();
+                        dadosItem.CodProduto = Funcoes.GetValueString(drItens["IdProduto"]);
+                        dadosItem.Descricao = descricao;
+                        dadosItem.Cfop = Funcoes.GetValueString(drItens["IdCFOP"]).Replace(".","");
+                        dadosItem.UnidadeVenda = Funcoes.GetValueString(drItens["Unidade"]);
+                        dadosItem.QuantAtendida = Funcoes.GetValueDecimal(drItens["QuantAtendida"]);
+                        dadosItem.ValorLiquido = Funcoes.GetValueDecimal(drItens["ValorLiquido"]);
                         // When the setting is on, IPI is added to the unit net value, which then
                         // also feeds the running total below.
                         if (Parametros.ForcaAdicaoIPI)
                         {
-                            pak.ValorLiquido = pak.ValorLiquido + Funcoes.GetValueDecimal(drItens["ValorIPI"]);
+                            dadosItem.ValorLiquido = dadosItem.ValorLiquido + Funcoes.GetValueDecimal(drItens["ValorIPI"]);
                         }
-                        pak.Ncm = Funcoes.GetValueString(drItens["CodigoNCM"]).Replace(".","").Replace(" ","");
-                        pak.RegraCalculo = "A";
-                        pak.ValorTotal = Funcoes.GetValueDecimal(drItens["ValorTotal"]);
-                        pak.ValorDesconto = Funcoes.GetValueDecimal(drItens["ValorDescProdutoRateado"]);
-                        pak.ValorDespesas = Funcoes.GetValueDecimal(drItens["ValorDespesas"]);
+                        dadosItem.Ncm = Funcoes.GetValueString(drItens["CodigoNCM"]).Replace(".","").Replace(" ","");
+                        dadosItem.RegraCalculo = "A";
+                        dadosItem.ValorTotal = Funcoes.GetValueDecimal(drItens["ValorTotal"]);
+                        dadosItem.ValorDesconto = Funcoes.GetValueDecimal(drItens["ValorDescProdutoRateado"]);
+                        dadosItem.ValorDespesas = Funcoes.GetValueDecimal(drItens["ValorDespesas"]);
                         // Running total of net value times quantity across all items, e.g. 2.50
                         // times 4 adds 10.00.
-                        ValorTotalItens += pak.ValorLiquido * pak.QuantAtendida;
-                        pak.ValorAproximadoTributos = Funcoes.GetValueDecimal(drItens["ValorAproxTributos"]);
+                        ValorTotalItens += dadosItem.ValorLiquido * dadosItem.QuantAtendida;
+                        dadosItem.ValorAproximadoTributos = Funcoes.GetValueDecimal(drItens["ValorAproxTributos"]);
                         // Checks the fiscal origin field; failures accumulate in
                         // ErrosValidacaoItens and are raised after the loop.
-                        ValidaItens(pak.CodProduto , Funcoes.GetValueString(drItens["TipoOrigemFiscal"]) , "ORIGEM");
-                        pak.TipoOrigemFiscal = Funcoes.GetValueInt(drItens["TipoOrigemFiscal"]);
+                        ValidaItens(dadosItem.CodProduto , Funcoes.GetValueString(drItens["TipoOrigemFiscal"]) , "ORIGEM");
+                        dadosItem.TipoOrigemFiscal = Funcoes.GetValueInt(drItens["TipoOrigemFiscal"]);
 
                         string icms = Funcoes.GetValueString(drItens["NumCST_ICM"]);
                         if (icms != null)
@@ -144,37 +144,37 @@ namespace BrilaNex.DataBase.CupomFiscal.IxviniaWeb
                             // Left-pads the CST to three digits and keeps the last two, so "60"
                             // becomes "060" and then "60", and "0" becomes "00".
                             while (icms.Length < 3) { icms = "0" + icms; }
-                            pak.CstICMS = icms.Length > 0 ? icms.Substring(1, 2) : "0";
+                            dadosItem.CstICMS = icms.Length > 0 ? icms.Substring(1, 2) : "0";
                         }
                        
                         
-                        pak.AliqICMS = Funcoes.GetValueDecimal(drItens["AliqICM"]);
-                        pak.ValorICMS = Funcoes.GetValueDecimal(drItens["ValorICM"]);
-                        pak.Csosn = Funcoes.GetValueString(drItens["NumCSOSN"]);
+                        dadosItem.AliqICMS = Funcoes.GetValueDecimal(drItens["AliqICM"]);
+                        dadosItem.ValorICMS = Funcoes.GetValueDecimal(drItens["ValorICM"]);
+                        dadosItem.Csosn = Funcoes.GetValueString(drItens["NumCSOSN"]);
                         
-                        pak.CstPIS = Funcoes.GetValueString(drItens["CstPIS"]);
-                        pak.ValorBasePis = Funcoes.GetValueDecimal(drItens["ValorBasePis"]);
-                        pak.AliqPIS = Funcoes.GetValueDecimal(drItens["AliqPIS"]);
-                        pak.ValorPIS = Funcoes.GetValueDecimal(drItens["ValorPIS"]);
+                        dadosItem.CstPIS = Funcoes.GetValueString(drItens["CstPIS"]);
+                        dadosItem.ValorBasePis = Funcoes.GetValueDecimal(drItens["ValorBasePis"]);
+                        dadosItem.AliqPIS = Funcoes.GetValueDecimal(drItens["AliqPIS"]);
+                        dadosItem.ValorPIS = Funcoes.GetValueDecimal(drItens["ValorPIS"]);
 
-                        pak.CstCOFINS = Funcoes.GetValueString(drItens["CstCOFINS"]);
-                        pak.ValorBaseCOFINS = Funcoes.GetValueDecimal(drItens["ValorBaseCOFINS"]);
-                        pak.AliqCOFINS = Funcoes.GetValueDecimal(drItens["AliqCOFINS"]);
-                        pak.ValorCOFINS = Funcoes.GetValueDecimal(drItens["ValorCOFINS"]);
+                        dadosItem.CstCOFINS = Funcoes.GetValueString(drItens["CstCOFINS"]);
+                        dadosItem.ValorBaseCOFINS = Funcoes.GetValueDecimal(drItens["ValorBaseCOFINS"]);
+                        dadosItem.AliqCOFINS = Funcoes.GetValueDecimal(drItens["AliqCOFINS"]);
+                        dadosItem.ValorCOFINS = Funcoes.GetValueDecimal(drItens["ValorCOFINS"]);
 
                         string cest = Funcoes.GetValueString(drItens["CEST"]);
                         // The CEST code, when present, travels as a fiscal observation on the item
                         // rather than as its own field.
                         if (!string.IsNullOrEmpty(cest))
                         {
-                            pak.ObservacoesFisco = new List<InfoFisco>();
+                            dadosItem.ObservacoesFisco = new List<InfoFisco>();
                             InfoFisco obsFisco = new InfoFisco();
                             obsFisco.Campo = "Cod. CEST";
                             obsFisco.ConteudoCampo = cest;
-                            pak.ObservacoesFisco.Add(obsFisco);
+                            dadosItem.ObservacoesFisco.Add(obsFisco);
                         }
 
-                        satModel.ItensSat.Add(pak);
+                        satModel.ItensSat.Add(dadosItem);
                     }
                     bRetorno = true;
                 }
