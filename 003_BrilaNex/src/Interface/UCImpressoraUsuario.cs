@@ -132,7 +132,7 @@ namespace BrilaNex.Interface
             objetoAtual.NomeUsuario = listaUsuarios[cbUsuario.SelectedIndex].Apelido;
             // Operacao is 0 for a link started by picking a user, 1 for a link loaded from a grid
             // row and 2 for a delete. AlteraUsuarioImpressao receives it.
-            objetoAtual.Operacao = 0;
+            objetoAtual.Operacao = ObSatImpressao.INSERT;
             btnExcluir.Enabled = false;
             if (objetoAtual.IdEmpresa != 0)
             {
@@ -186,7 +186,7 @@ namespace BrilaNex.Interface
             objetoAtual.IdEmpresa = listaUsuarios[cbUsuario.SelectedIndex].IdEmpresa;
             objetoAtual.NomeUsuario = listaUsuarios[cbUsuario.SelectedIndex].Apelido;
             objetoAtual.Impressora = listaSatImpressoes[rowIndex].Impressora;
-            objetoAtual.Operacao = 1;
+            objetoAtual.Operacao = ObSatImpressao.UPDATE;
             btnExcluir.Enabled = true;
         }
 
@@ -244,7 +244,7 @@ namespace BrilaNex.Interface
         {
             // Deletes the link loaded by the last grid double-click. The delete button is enabled
             // only after such a double-click.
-            objetoAtual.Operacao = 2;
+            objetoAtual.Operacao = ObSatImpressao.DELETE;
             listaSatImpressoes = usuarioImpressaoFc.AlteraUsuarioImpressao(objetoAtual);
             montaGrid();
             objetoAtual = new ObSatImpressao();

@@ -75,31 +75,31 @@ namespace BrilaNex.SatFrame
         {
             var dadosSat = _satModel.IdentificacaoEValoresSat;
             XmlElement dataElement = _xmlDoc.CreateElement("infCFe");
-            XmlAttribute chaveAtributte = _xmlDoc.CreateAttribute("versaoDadosEnt");
+            XmlAttribute versaoAtributo = _xmlDoc.CreateAttribute("versaoDadosEnt");
 
             // Unknown versions fall back to "0.06", the same as Versao006.
             switch (_satModel.VersaoSat)
             {
                 case EnumVersaoSat.Versao006:
                     {
-                        chaveAtributte.Value = "0.06";
+                        versaoAtributo.Value = "0.06";
                         break;
                     }
                 case EnumVersaoSat.Versao007:
                     {
-                        chaveAtributte.Value = "0.07";
+                        versaoAtributo.Value = "0.07";
                         break;
                     }
                 default:
                     {
-                        chaveAtributte.Value = "0.06";
+                        versaoAtributo.Value = "0.06";
                         break;
                     }
             }
 
 
 
-            dataElement.Attributes.Append(chaveAtributte);
+            dataElement.Attributes.Append(versaoAtributo);
 
             XmlElement identificacaoSatElement = GerarElementoIde(dadosSat);
             dataElement.AppendChild(identificacaoSatElement);
@@ -534,8 +534,8 @@ namespace BrilaNex.SatFrame
 
         private XmlElement GerarElementoTotal()
         {
-            dynamic destNode = new System.Dynamic.ExpandoObject();
-            dynamic vItens = new System.Dynamic.ExpandoObject();
+            dynamic totalNode = new System.Dynamic.ExpandoObject();
+            dynamic descAcrEntrNode = new System.Dynamic.ExpandoObject();
 
             // Only the subtotal surcharge is written, and only when it is greater than zero.
             // Otherwise total is an empty element.
@@ -543,13 +543,13 @@ namespace BrilaNex.SatFrame
             {
                 if (_satModel.Total.vAcresSubtot > 0)
                 {
-                    vItens.vAcresSubtot = string.Format(CultureInfo.GetCultureInfo("en-US"), "{0:0.00}", _satModel.Total.vAcresSubtot).Replace(',', '.');
-                    destNode.DescAcrEntr = vItens;
+                    descAcrEntrNode.vAcresSubtot = string.Format(CultureInfo.GetCultureInfo("en-US"), "{0:0.00}", _satModel.Total.vAcresSubtot).Replace(',', '.');
+                    totalNode.DescAcrEntr = descAcrEntrNode;
                 }
             }
 
-            var xDet = (XElement)DynamicHelper.ConvertToXml(destNode, "total");
-            return _xmlDoc.ReadNode(xDet.CreateReader()) as XmlElement;
+            var xTotal = (XElement)DynamicHelper.ConvertToXml(totalNode, "total");
+            return _xmlDoc.ReadNode(xTotal.CreateReader()) as XmlElement;
         }
 
         private XmlElement GerarElementosPagamento()
@@ -557,9 +557,9 @@ namespace BrilaNex.SatFrame
             var vPagtos = GerarElementoPgto();
 
             var pagtos = _xmlDoc.CreateElement("pgto");
-            foreach (var pagtoRateado in vPagtos)
+            foreach (var pagto in vPagtos)
             {
-                pagtos.AppendChild(pagtoRateado);
+                pagtos.AppendChild(pagto);
             }
 
             return pagtos;
@@ -585,9 +585,9 @@ namespace BrilaNex.SatFrame
                 if (pg.CredenciadoraCartao > 0)
                     pagItem.cAdmC = pg.CredenciadoraCartao.ToString().PadLeft(3, '0');
 
-                var vMP = (XElement)DynamicHelper.ConvertToXml(pagItem, "MP");
-                var paging = _xmlDoc.ReadNode(vMP.CreateReader()) as XmlElement;
-                vPagtos.Add(paging);
+                var xMP = (XElement)DynamicHelper.ConvertToXml(pagItem, "MP");
+                var mp = _xmlDoc.ReadNode(xMP.CreateReader()) as XmlElement;
+                vPagtos.Add(mp);
             }
             return vPagtos;
         }

@@ -343,9 +343,9 @@ namespace CentralSAT.DataBase.Ixvinia2003
 
                 // The cast to int throws when the insert produced no identity, because the scalar
                 // is DBNull. That failure is retried.
-                int liAffected = (int) cmd.ExecuteScalar();
+                int idInserido = (int) cmd.ExecuteScalar();
                 falhou = false;
-                return liAffected;
+                return idInserido;
             }
             catch (Exception err)
             {

@@ -22,14 +22,14 @@ namespace CentralSAT.SAT.Comunicadores
         protected LogFile log;
 
         private string NumeroAtivacao = "12345678";
-        private string constNomeAplicativo = "APLICATIVO TESTE SAT";
+        private string nomeAplicativo = "APLICATIVO TESTE SAT";
 
         protected FactoryComSAT(LogFile log)
         {
             // The configured activation code replaces the field's default and is sent with every
             // command that takes one.
             NumeroAtivacao = Convert.ToString(Parametros.ConfiguracaoSAT.NumeroAtivacao);
-            constNomeAplicativo = Parametros.ConfiguracaoSAT.NomeAplicativo;
+            nomeAplicativo = Parametros.ConfiguracaoSAT.NomeAplicativo;
             retornoSAT = new RetornoSAT();
             this.log = log;
         }
@@ -60,7 +60,7 @@ namespace CentralSAT.SAT.Comunicadores
                 // The two CNPJs are concatenated with no separator, so each must already be in the
                 // fixed-length form the device expects.
                 string vtEntrada = CnpjSH+CnpjCli;
-                IntPtr data = XAssociarAssinatura(NumSessao, NumeroAtivacao, vtEntrada, constNomeAplicativo);
+                IntPtr data = XAssociarAssinatura(NumSessao, NumeroAtivacao, vtEntrada, nomeAplicativo);
                 if(retornoSAT.decodificaRetorno(getMensagemPTR(data), log))
                 {
                     resp = true;

@@ -79,13 +79,13 @@ namespace CentralSAT.SAT.Operacoes
                         // 14098 and a failed call retry through execNovaTentativa; codes not
                         // listed return false with no outcome set here.
                         case 14098:
-                            return execNovaTentativa(3, tentativa);
+                            return execNovaTentativa(Enum_CODCFe.DEFAULT, tentativa);
 
                     }
                 }
                 else
                 {
-                    return execNovaTentativa(3, tentativa);
+                    return execNovaTentativa(Enum_CODCFe.DEFAULT, tentativa);
                 }
             }
             else

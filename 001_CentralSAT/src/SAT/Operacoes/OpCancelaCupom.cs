@@ -114,13 +114,13 @@ namespace CentralSAT.SAT.Operacoes
                     // Codes outside these cases are not retried and return false without an
                     // outcome set in this method.
                     case 7098: //-- Recursao até a tentativa 3;
-                        return execNovaTentativa(3, tentativa);
+                        return execNovaTentativa(Enum_CODCFe.DEFAULT, tentativa);
                 }
                     
             }
             else
             {
-                return execNovaTentativa(3, tentativa);
+                return execNovaTentativa(Enum_CODCFe.DEFAULT, tentativa);
             }
                 
 

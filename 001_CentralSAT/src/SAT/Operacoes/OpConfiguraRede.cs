@@ -89,13 +89,13 @@ namespace CentralSAT.SAT.Operacoes
                     // Only this code and a failed call are retried; any code not listed falls
                     // through and returns false with no outcome set here.
                     case 12098: //-- Recursao até a tentativa 3;
-                        return execNovaTentativa(3, tentativa);
+                        return execNovaTentativa(Enum_CODCFe.DEFAULT, tentativa);
                 }
                 
             }
             else
             {
-                return execNovaTentativa(3, tentativa);
+                return execNovaTentativa(Enum_CODCFe.DEFAULT, tentativa);
             }
             
             return false;

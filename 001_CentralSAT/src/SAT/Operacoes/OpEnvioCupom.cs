@@ -123,13 +123,13 @@ namespace CentralSAT.SAT.Operacoes
                         break;
                     // Unlisted codes fall through to return false with no outcome set here.
                     case 6098: //-- Recursao até a tentativa 3;
-                        return execNovaTentativa(3, tentativa);
+                        return execNovaTentativa(Enum_CODCFe.DEFAULT, tentativa);
                 }
                 
             }
             else
             {
-                return execNovaTentativa(3, tentativa);
+                return execNovaTentativa(Enum_CODCFe.DEFAULT, tentativa);
             }                
 
             return false;

@@ -79,13 +79,13 @@ namespace CentralSAT.SAT.Operacoes
                         // 15098 and a failed call retry through execNovaTentativa; any code not
                         // listed returns false with no outcome set here.
                         case 15098:
-                            return execNovaTentativa(3, tentativa);
+                            return execNovaTentativa(Enum_CODCFe.DEFAULT, tentativa);
 
                     }
                 }
                 else
                 {
-                    return execNovaTentativa(3, tentativa);
+                    return execNovaTentativa(Enum_CODCFe.DEFAULT, tentativa);
                 }
             }
             else

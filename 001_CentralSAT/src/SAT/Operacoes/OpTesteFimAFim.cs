@@ -85,13 +85,13 @@ namespace CentralSAT.SAT.Operacoes
                         // code not listed falls out of the switch and returns false without
                         // setting an outcome here.
                         case 9098:
-                            return execNovaTentativa(3, tentativa);
+                            return execNovaTentativa(Enum_CODCFe.DEFAULT, tentativa);
 
                     }
                 }
                 else
                 {
-                    return execNovaTentativa(3, tentativa);
+                    return execNovaTentativa(Enum_CODCFe.DEFAULT, tentativa);
                 }
             }
             else

@@ -85,13 +85,13 @@ namespace CentralSAT.SAT.Operacoes
                         // codes not listed leave the switch and return false with no outcome set
                         // here.
                         case 18098:
-                            return execNovaTentativa(3, tentativa);
+                            return execNovaTentativa(Enum_CODCFe.DEFAULT, tentativa);
 
                     }
                 }
                 else
                 {
-                    return execNovaTentativa(3, tentativa);
+                    return execNovaTentativa(Enum_CODCFe.DEFAULT, tentativa);
                 }
             }
             else

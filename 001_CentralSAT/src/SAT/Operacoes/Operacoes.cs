@@ -184,7 +184,7 @@ namespace CentralSAT.SAT.Operacoes
                     return verificaStatus(tentativa);
                 case 2:
                     return verificaStatusOperacional(tentativa);
-                case 3:
+                case Enum_CODCFe.DEFAULT:
                     return ExecutarFP(tentativa);
                 default:
                     break;                

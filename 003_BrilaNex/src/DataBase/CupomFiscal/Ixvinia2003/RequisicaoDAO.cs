@@ -94,13 +94,13 @@ namespace BrilaNex.DataBase.CupomFiscal.Ixvinia2003
             try
             {
                 // SQL Server uses "exec"; any other configured database gets "execute procedure".
-                string scmExec = (Parametros.TipoBanco == (int)DataBaseEnum.TipoBancoDados.MSSQL ? "exec" : "execute procedure"); 
+                string cmdExec = (Parametros.TipoBanco == (int)DataBaseEnum.TipoBancoDados.MSSQL ? "exec" : "execute procedure"); 
 
                 gestor.log.write("NUMERO SERIE: " + obr.nserieSAT);
                 // Arguments are joined into the SQL text; only the two quoted strings pass through
                 // EscapaTexto, while the numeric ids go in as their ToString values.
-                gestor.log.write("QUERY ATUALIZACAO PROC: " + scmExec + " AtualizarCupomFiscal " + obnf.IdEmpresa + ", " + obnf.TipoControle + ", " + obnf.CodControle + ", '" + EscapaTexto(obr.nCFe) + "', '" + EscapaTexto(obr.nserieSAT) + "'");
-                gestor.gerDB.executeQuery2(scmExec + " AtualizarCupomFiscal " + obnf.IdEmpresa + ", " + obnf.TipoControle + ", " + obnf.CodControle + ", '" + EscapaTexto(obr.nCFe) + "', '" + EscapaTexto(obr.nserieSAT) + "'");
+                gestor.log.write("QUERY ATUALIZACAO PROC: " + cmdExec + " AtualizarCupomFiscal " + obnf.IdEmpresa + ", " + obnf.TipoControle + ", " + obnf.CodControle + ", '" + EscapaTexto(obr.nCFe) + "', '" + EscapaTexto(obr.nserieSAT) + "'");
+                gestor.gerDB.executeQuery2(cmdExec + " AtualizarCupomFiscal " + obnf.IdEmpresa + ", " + obnf.TipoControle + ", " + obnf.CodControle + ", '" + EscapaTexto(obr.nCFe) + "', '" + EscapaTexto(obr.nserieSAT) + "'");
                 retorno = true;
             }
             catch (Exception exc)

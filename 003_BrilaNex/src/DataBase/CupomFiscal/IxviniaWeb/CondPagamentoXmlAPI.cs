@@ -20,23 +20,21 @@ namespace BrilaNex.DataBase.CupomFiscal.IxviniaWeb
 
         public override int getTipoRecebimento()
         {
-            int p = -1;
-            p = 1;
-            return p;
+            return 1;
         }
 
         public override bool getDetalhesRecebimento()
         {
-            bool s = false;
+            bool retorno = false;
             try
             {
-                var p = new Dictionary<string, object>();
-                p.Add("CodControle", obnf.CodControle);
-                StringBuilder str = new StringBuilder();
-                str.Clear();
-                str.Clear();
-                str.AppendLine("Select CodigoFormaPagto, Valor from dbo.GetFormasPagamentoNotaFiscal(@CodControle)");
-                DataTable tbl = gestor.ExecuteQuery(str.ToString(), p);
+                var parametros = new Dictionary<string, object>();
+                parametros.Add("CodControle", obnf.CodControle);
+                StringBuilder sql = new StringBuilder();
+                sql.Clear();
+                sql.Clear();
+                sql.AppendLine("Select CodigoFormaPagto, Valor from dbo.GetFormasPagamentoNotaFiscal(@CodControle)");
+                DataTable tbl = gestor.ExecuteQuery(sql.ToString(), parametros);
                 if (tbl.Rows.Count > 0)
                 {
                     foreach (DataRow drItens in tbl.Rows)
@@ -53,7 +51,7 @@ namespace BrilaNex.DataBase.CupomFiscal.IxviniaWeb
                     }
                     // Success only when at least one payment row was read; an empty result returns
                     // false without touching the model.
-                    s = true;
+                    retorno = true;
                 }
                 else
                     gestor.log.write("NAO OBTEVE RESPOSTA NA CONSULTA DE CONDICAO DE PAGAMENTO");
@@ -63,7 +61,7 @@ namespace BrilaNex.DataBase.CupomFiscal.IxviniaWeb
                 gestor.log.write("Falha getTipoRecebimento", e);
                 throw;
             }
-            return s;
+            return retorno;
         }
     }
 }

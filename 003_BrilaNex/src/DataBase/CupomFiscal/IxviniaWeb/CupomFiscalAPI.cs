@@ -59,12 +59,12 @@ namespace BrilaNex.DataBase.CupomFiscal.IxviniaWeb
                         gestor.DisparaWarning(sbAviso.ToString());
                         gestor.log.write("[GetDadosNotaFiscal] " + sbAviso.ToString());
 
-                        ObRequisicao retorno = new ObRequisicao();
-                        retorno.Operacao = "1";
-                        retorno.CodControle = obNotaFiscal.CodControle;
-                        retorno.Status = "1";
-                        retorno.Identificador = Convert.ToString(satId);
-                        AtualizaDadosNotaFiscalCupomEmitidoAnteriormente(obNotaFiscal, retorno);
+                        ObRequisicao objRequisicao = new ObRequisicao();
+                        objRequisicao.Operacao = "1";
+                        objRequisicao.CodControle = obNotaFiscal.CodControle;
+                        objRequisicao.Status = "1";
+                        objRequisicao.Identificador = Convert.ToString(satId);
+                        AtualizaDadosNotaFiscalCupomEmitidoAnteriormente(obNotaFiscal, objRequisicao);
                         // Returning false here keeps the caller from sending the same receipt to
                         // the device a second time.
                         return false;
@@ -179,7 +179,7 @@ namespace BrilaNex.DataBase.CupomFiscal.IxviniaWeb
             try
             {                
                 string xStatusCUPOMFISCAL = "";
-                string xTipoNotaFiscal = "";
+                string xStatusNotaFiscal = "";
                 string msg = "";
 
                 // Maps the requested status to pairs of values: 2 to (2,2), 6 to (4,6), 7 to
@@ -188,19 +188,19 @@ namespace BrilaNex.DataBase.CupomFiscal.IxviniaWeb
                 if (Status == 2)
                 {
                     xStatusCUPOMFISCAL = "2";
-                    xTipoNotaFiscal = "2";
+                    xStatusNotaFiscal = "2";
                     msg = "Cupom esta sendo processado pelo SAT";
                 }
                 else if (Status == 6)
                 {
                     xStatusCUPOMFISCAL = "4";
-                    xTipoNotaFiscal = "6";
+                    xStatusNotaFiscal = "6";
                     msg = "Cupom cancelado através do SAT";
                 }
                 else if (Status == 7)
                 {
                     xStatusCUPOMFISCAL = "5";
-                    xTipoNotaFiscal = "3";
+                    xStatusNotaFiscal = "3";
                     msg = "Falha no cancelamento do cupo através do SAT";
                 }                              
 
@@ -215,7 +215,7 @@ namespace BrilaNex.DataBase.CupomFiscal.IxviniaWeb
                 // just the receipt row.
                 if(obNotaFiscal.TipoProcessamento == 2)
                 {
-                    sSql = "UPDATE fiNotaFiscal SET NFeStatusNota=" + xTipoNotaFiscal + " WHERE IdNotaFiscal='" + codControle + "'";
+                    sSql = "UPDATE fiNotaFiscal SET NFeStatusNota=" + xStatusNotaFiscal + " WHERE IdNotaFiscal='" + codControle + "'";
                     gestor.log.write("QUERY ATUALIZACAO Nota: " + sSql);
                     gestor.ExecuteQuery1(sSql);
                 }
