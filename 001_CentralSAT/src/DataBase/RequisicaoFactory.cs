@@ -36,7 +36,7 @@ namespace CentralSAT.DataBase
             {
                 // TipoBanco 0 takes a bare varchar cast, while any other engine is given an
                 // explicit length of 50.
-                string tipoAux = Parametros.TipoBanco == 0 ? "varchar" : "varchar(50)";
+                string tipoAux = Parametros.TipoBanco == (int)DataBaseEnum.TipoBancoDados.MSSQL ? "varchar" : "varchar(50)";
                 string sql = @"SELECT Identificador, XmlRequisicao, Operacao, Status, CAST(DataHoraCadastro as "+ tipoAux + @") as dtc, COALESCE(NumeroSessao, 0) as ns, CodControle FROM SatTransacoes WHERE Status=" + 0 + " AND IdEmpresa=" + Parametros.IdEmpresa;
                 DataTable dt = gestor.ExecuteQuery1(sql);
                 if (dt.Rows.Count > 0)
@@ -137,7 +137,7 @@ namespace CentralSAT.DataBase
                     gestor.obRequisicao.XmlResposta = gestor.obRequisicao.XmlResposta.Replace("'", "\"");
                 }
                 // TipoBanco 0 uses getDate(); any other value uses the timestamp cast of 'Now'.
-                string horaSTR = Parametros.TipoBanco == 0 ? "getDate()" : "Cast('Now' as timestamp)";
+                string horaSTR = Parametros.TipoBanco == (int)DataBaseEnum.TipoBancoDados.MSSQL ? "getDate()" : "Cast('Now' as timestamp)";
                 string sql = @"UPDATE SatTransacoes SET XmlResposta='" + escapaSql(gestor.obRequisicao.XmlResposta)
                     + @"' , Status='" + escapaSql(gestor.obRequisicao.Status)
                     + @"' , CodigoRetornoSEFAZ='" + escapaSql(gestor.obRequisicao.CodigoRetornoSEFAZ)

@@ -384,7 +384,7 @@ namespace CentralSAT.Objetos
             {
                 // TipoBanco 1 skips table creation entirely. The statements below use SQL Server
                 // syntax.
-                if (Parametros.TipoBanco == 1)
+                if (Parametros.TipoBanco == (int)DataBaseEnum.TipoBancoDados.FIREBIRD)
                 {
                     return true;
                 }

@@ -38,7 +38,7 @@ namespace BrilaNex.Interface
         {
             UCPrincipal uc = new UCPrincipal();
             MostraTela(uc);
-            uc.lbTituloLog.Text = "Log de Execução: " + (Parametros.isWebApi() ? "Ixvinia Web" : (Parametros.TipoBanco == 0 ? "Ixvinia 2003" : "Ixvinia 2003 Fb"));
+            uc.lbTituloLog.Text = "Log de Execução: " + (Parametros.isWebApi() ? "Ixvinia Web" : (Parametros.TipoBanco == (int)DataBaseEnum.TipoBancoDados.MSSQL ? "Ixvinia 2003" : "Ixvinia 2003 Fb"));
         }
     }
 }

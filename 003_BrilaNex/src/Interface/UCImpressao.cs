@@ -71,7 +71,7 @@ namespace BrilaNex.Interface
 
             uc.BackColor = Parametros.isWebApi() ? System.Drawing.SystemColors.ActiveCaption : SystemColors.GradientActiveCaption;
 
-            uc.lbTituloLog.Text = "Log de Execução: " + (Parametros.isWebApi() ? "Ixvinia Web" : (Parametros.TipoBanco == 0 ? "Ixvinia 2003" : "Ixvinia 2003 Fb"));
+            uc.lbTituloLog.Text = "Log de Execução: " + (Parametros.isWebApi() ? "Ixvinia Web" : (Parametros.TipoBanco == (int)DataBaseEnum.TipoBancoDados.MSSQL ? "Ixvinia 2003" : "Ixvinia 2003 Fb"));
 
             uc.Show();
             // Size is assigned last, so the form ends up at the control's height plus 30. The
@@ -123,7 +123,7 @@ namespace BrilaNex.Interface
 
             uc.BackColor = Parametros.isWebApi() ? System.Drawing.SystemColors.ActiveCaption : SystemColors.GradientActiveCaption;
 
-            uc.lbTituloLog.Text = "Log de Execução: " + (Parametros.isWebApi() ? "Ixvinia Web" : (Parametros.TipoBanco == 0 ? "Ixvinia 2003" : "Ixvinia 2003 Fb"));
+            uc.lbTituloLog.Text = "Log de Execução: " + (Parametros.isWebApi() ? "Ixvinia Web" : (Parametros.TipoBanco == (int)DataBaseEnum.TipoBancoDados.MSSQL ? "Ixvinia 2003" : "Ixvinia 2003 Fb"));
 
             uc.Show();
             form.Width = uc.Width + 15;

@@ -61,7 +61,7 @@ namespace BrilaNex.Interface
             {
                 if (!gestor.inicializar())
                     return;
-                string top = (Parametros.isWebApi() || Parametros.TipoBanco == 0) ? "top" : "first";
+                string top = (Parametros.isWebApi() || Parametros.TipoBanco == (int)DataBaseEnum.TipoBancoDados.MSSQL) ? "top" : "first";
                 DataTable dt = gestor.ExecuteQuery("SELECT " + top + " 20 Identificador, CodControle, NumeroCupom, Status, DataHoraResposta FROM SatTransacoes WHERE IdEmpresa=@IdEmpresa AND Operacao=1 ORDER BY Identificador DESC",
                     new Dictionary<string, object> { { "IdEmpresa", Parametros.IdEmpresa } });
                 if (dt != null)

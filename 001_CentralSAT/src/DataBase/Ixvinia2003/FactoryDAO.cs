@@ -31,7 +31,7 @@ namespace CentralSAT.DataBase.Ixvinia2003
         /// </summary>
         public static FactoryDAO getInstancia(int tipo, LogFile log)
         {
-            if (tipo == 0)
+            if (tipo == (int)DataBaseEnum.TipoBancoDados.MSSQL)
             {
                 return new FactorySqlDAO(log);
             }

@@ -30,7 +30,7 @@ namespace CentralSAT.DataBase.Ixvinia2003
                 // fail on databases without it. The query differs between SQL Server and Firebird
                 // system catalogs.
                 String sqlTodos = "SELECT count(*) QTDE FROM dbo.SYSOBJECTS WHERE XTYPE = 'U' AND NAME = 'SatImpressao'";
-                if (Parametros.TipoBanco != 0)
+                if (Parametros.TipoBanco != (int)DataBaseEnum.TipoBancoDados.MSSQL)
                 {
                     sqlTodos = "SELECT COUNT(*) QTDE FROM RDB$RELATIONS WHERE RDB$FLAGS=1 and RDB$RELATION_NAME='SATIMPRESSAO'";
                 }
@@ -82,7 +82,7 @@ namespace CentralSAT.DataBase.Ixvinia2003
             {
                 // SQL Server limits rows with TOP and Firebird with FIRST. Both are written before
                 // the column list.
-                string top = (Parametros.TipoBanco == 0 ? "top" : "first");
+                string top = (Parametros.TipoBanco == (int)DataBaseEnum.TipoBancoDados.MSSQL ? "top" : "first");
 
                 // Only successful transactions (Status 2) whose invoice was printed
                 // (StatusImpCupom 1) count. The LEFT JOINs let the customer fields come back as

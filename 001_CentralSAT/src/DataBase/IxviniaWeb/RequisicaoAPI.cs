@@ -91,7 +91,7 @@ namespace CentralSAT.DataBase.IxviniaWeb
             {
                 // TipoBanco 0 uses the TOP syntax and any other value uses FIRST, so the same text
                 // runs on both engines.
-                string topfirst = (Parametros.TipoBanco == 0 ? "top" : "first");
+                string topfirst = (Parametros.TipoBanco == (int)DataBaseEnum.TipoBancoDados.MSSQL ? "top" : "first");
 
                 // Only Status 2 transactions whose fiscal receipt has StatusImpCupom 1 count.
                 // Sorting by response time descending with a single row keeps the latest attempt.

@@ -232,7 +232,7 @@ namespace BrilaNex.DataBase.CupomFiscal
             {
                 // Row limit syntax differs: TipoBanco 0 uses SQL Server "top", anything else uses
                 // Firebird "first".
-                var top = Parametros.TipoBanco == 0 ? "top" : "first"; // SQL SERVER : FIREBIRD
+                var top = Parametros.TipoBanco == (int)DataBaseEnum.TipoBancoDados.MSSQL ? "top" : "first"; // SQL SERVER : FIREBIRD
                 obNotaFiscal.TipoControle = "2";
                 // idEmpresa is an int, so concatenating it cannot inject text; only one row is
                 // handled per call.

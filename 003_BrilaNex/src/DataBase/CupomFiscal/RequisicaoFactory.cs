@@ -166,7 +166,7 @@ namespace BrilaNex.DataBase.CupomFiscal {
             try {
                 // TipoBanco 0 uses the unsized varchar type. Any other value needs an explicit
                 // length, so the date is cast to varchar(50).
-                var tipoVarchar = Parametros.TipoBanco == 0 ? "varchar" : "varchar(50)";
+                var tipoVarchar = Parametros.TipoBanco == (int)DataBaseEnum.TipoBancoDados.MSSQL ? "varchar" : "varchar(50)";
                 var sqlQuery =
                     "SELECT Identificador, XmlRequisicao, Operacao, Status, CAST(DataHoraCadastro as " + tipoVarchar +
                     ") FROM SatTransacoes WHERE Status=0 AND IdEmpresa=" + Parametros.IdEmpresa;
@@ -219,11 +219,11 @@ namespace BrilaNex.DataBase.CupomFiscal {
             try {
                 // On TipoBanco 0, style 113 formats the date as "dd mon yyyy hh:mi:ss:mmm". On
                 // other databases both columns are a plain varchar cast.
-                var sqlQuery1 = Parametros.TipoBanco == 0 ? "CONVERT(varchar(max), DataHoraResposta, 113)" : "CAST(DataHoraResposta as varchar(50))";
-                var sqlQuery2 = Parametros.TipoBanco == 0 ? "CONVERT(datetime, DataHoraResposta, 113)" : "CAST(DataHoraResposta as varchar(50))";
+                var sqlQuery1 = Parametros.TipoBanco == (int)DataBaseEnum.TipoBancoDados.MSSQL ? "CONVERT(varchar(max), DataHoraResposta, 113)" : "CAST(DataHoraResposta as varchar(50))";
+                var sqlQuery2 = Parametros.TipoBanco == (int)DataBaseEnum.TipoBancoDados.MSSQL ? "CONVERT(datetime, DataHoraResposta, 113)" : "CAST(DataHoraResposta as varchar(50))";
                 // Row limiting is "top 1" on TipoBanco 0 and "first 1" otherwise. Combined with
                 // ORDER BY Identificador DESC, this picks the most recent issue.
-                var top = Parametros.TipoBanco == 0 ? "top" : "first";
+                var top = Parametros.TipoBanco == (int)DataBaseEnum.TipoBancoDados.MSSQL ? "top" : "first";
                 var sqlQuery = "SELECT " + top + " 1 XmlResposta, " + sqlQuery1 + " dtc, " + sqlQuery2 + " dtr, " +
                                "Identificador FROM SatTransacoes WHERE Status=2 AND Operacao=1 AND NumeroCupom='" +
                                TrataValorSql(obnf.NumDocumento) + "' AND IdEmpresa=" + Parametros.IdEmpresa +
@@ -320,7 +320,7 @@ namespace BrilaNex.DataBase.CupomFiscal {
                     obr.XmlResposta = obr.XmlResposta.Replace("'", "\"");
                 // The response time is taken from the database clock, not the client clock:
                 // getDate() on TipoBanco 0 and a 'Now' timestamp otherwise.
-                var agora = Parametros.TipoBanco == 0 ? "getDate()" : "Cast('Now' as timestamp)";
+                var agora = Parametros.TipoBanco == (int)DataBaseEnum.TipoBancoDados.MSSQL ? "getDate()" : "Cast('Now' as timestamp)";
                 var sqlUpdate = "UPDATE SatTransacoes SET XmlResposta='" + TrataValorSql(obr.XmlResposta) + "' , Status='" + TrataValorSql(obr.Status) +
                                 "' , CodigoRetornoSEFAZ='" + TrataValorSql(obr.CodigoRetornoSEFAZ) + "' , MensagemRetornoSEFAZ='" +
                                 TrataValorSql(obr.MensagemRetornoSEFAZ) + "' , CodigoRetorno='" + TrataValorSql(obr.CodigoRetorno) +
@@ -351,7 +351,7 @@ namespace BrilaNex.DataBase.CupomFiscal {
         public bool InsereRequisicao(ObRequisicao obr, ObNotaFiscal obnf, ObGestor gestor) {
             var flag = false;
             try {
-                var agora = Parametros.TipoBanco == 0 ? "getDate()" : "Cast('Now' as timestamp)";
+                var agora = Parametros.TipoBanco == (int)DataBaseEnum.TipoBancoDados.MSSQL ? "getDate()" : "Cast('Now' as timestamp)";
                 var sqlInsert = "INSERT INTO SatTransacoes (XmlRequisicao,Operacao,DataHoraCadastro, Status, CodControle, IdEmpresa) VALUES (@XmlRequisicao, '" + TrataValorSql(obr.Operacao) + "', " + agora + ", 0, '" + TrataValorSql(obnf.CodControle) + "', " + Parametros.IdEmpresa + ")";
                 var dictionary = new Dictionary<string, object>();
                 // Only the request XML is passed as a parameter, since it can be large and contain
@@ -381,7 +381,7 @@ namespace BrilaNex.DataBase.CupomFiscal {
         public bool InsereRequisicaoFalha(ObRequisicao obr, ObNotaFiscal obnf, ObGestor gestor) {
             var flag = false;
             try {
-                var agora = Parametros.TipoBanco == 0 ? "getDate()" : "Cast('Now' as timestamp)";
+                var agora = Parametros.TipoBanco == (int)DataBaseEnum.TipoBancoDados.MSSQL ? "getDate()" : "Cast('Now' as timestamp)";
                 var sqlInsert = "INSERT INTO SatTransacoes (XmlRequisicao,Operacao,DataHoraCadastro, Status, CodControle, IdEmpresa) VALUES (@XmlRequisicao, '" + TrataValorSql(obr.Operacao) + "', " + agora + ", '" + TrataValorSql(gestor.obRequisicao.Status) + "', '" + TrataValorSql(obnf.CodControle) + "', " + Parametros.IdEmpresa + ")";
                 var dictionary = new Dictionary<string, object>();
                 dictionary.Add("XmlRequisicao", obr.XmlRequisicao);

@@ -54,7 +54,7 @@ namespace BrilaNex.DataBase.CupomFiscal.IxviniaWeb
                 // gives 16.2.
                 sbSql.AppendLine("FNIImp.AliqICMS*(100- FNIImp.PercReducaoBaseICMS)/100 as 'AliqICM' ,  ");
                 // The ICMS value expression depends on the database type setting.
-                if(Parametros.TipoBanco  != 1)
+                if(Parametros.TipoBanco  != (int)DataBaseEnum.TipoBancoDados.FIREBIRD)
                     sbSql.AppendLine("Round(FNIImp.ValorBaseICMS * FNIImp.AliqICMS  / 100,2) as ValorICM,      ");//Valor do Imposto do item - Base ICMS
                 else
                     sbSql.AppendLine("CAST((FNIImp.ValorBaseICMS * FNIImp.AliqICMS  / 100) as decimal(12,2)) as ValorICM,      ");//Valor do Imposto do item - Base ICMS
