@@ -203,7 +203,7 @@ namespace CentralSAT.Objetos
                         ConfiguracaoEmitente.RazaoSocial = obEmitenteSistema.RazaoSocial;
                         ConfiguracaoEmitente.Telefone = obEmitenteSistema.Telefone;
                         String JSON = Funcoes.EncodeJSON(ConfiguracaoEmitente);
-                        ConfiguracaoFactory.atualizaConfiguracaoEmitente(Funcoes.EncodeJSON(ConfiguracaoEmitente), this);
+                        ConfiguracaoFactory.atualizaConfiguracaoEmitente(JSON, this);
                     }
                 }
             }

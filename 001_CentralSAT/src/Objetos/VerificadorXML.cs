@@ -39,7 +39,7 @@ namespace CentralSAT.Objetos
                 settings.ValidationEventHandler += new System.Xml.Schema.ValidationEventHandler(ReaderValidationEventHandler);
 
                 MemoryStream stream = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(xml));
-                XmlReader xmlReader = XmlReader.Create((Stream)stream, settings);
+                XmlReader xmlReader = XmlReader.Create(stream, settings);
 
                 // Loop through the entire XML document; Schema validation occurs when you access a node
                 while (xmlReader.Read()) { }
@@ -47,8 +47,7 @@ namespace CentralSAT.Objetos
                 // The prefix is added once, after every schema error has been appended.
                 if (isFalhaValidacao == true)
                 {
-                    string msgAux = MsgFalhaValidacao;
-                    MsgFalhaValidacao = "Falha nos dados do cupom: " + msgAux;
+                    MsgFalhaValidacao = "Falha nos dados do cupom: " + MsgFalhaValidacao;
                 }
             }
             catch (Exception e)
@@ -78,15 +77,14 @@ namespace CentralSAT.Objetos
                 settings.ValidationEventHandler += new System.Xml.Schema.ValidationEventHandler(ReaderValidationEventHandler);
 
                 MemoryStream stream = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(xml));
-                XmlReader xmlReader = XmlReader.Create((Stream)stream, settings);
+                XmlReader xmlReader = XmlReader.Create(stream, settings);
 
                 // Loop through the entire XML document; Schema validation occurs when you access a node
                 while (xmlReader.Read()) { }
 
                 if (isFalhaValidacao == true)
                 {
-                    string msgAux = MsgFalhaValidacao;
-                    MsgFalhaValidacao = "Falha nos dados do cupom: " + msgAux;
+                    MsgFalhaValidacao = "Falha nos dados do cupom: " + MsgFalhaValidacao;
                 }
             }
             catch (Exception e)

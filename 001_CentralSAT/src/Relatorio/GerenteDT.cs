@@ -182,17 +182,17 @@ namespace CentralSAT.Relatorio {
 
                 //Montando a string para Impressão do Documento CPF/CNPJ
                 string documentoAdquirente = "", NomeCliente = "", NumeroDocumento = "";
-                string NT = corta.ExtraiDado2("<dest>", "</dest>", false);
-                if (NT.Contains("<CNPJ>")) {
-                    Cortes c1 = new Cortes(NT);
+                string dest = corta.ExtraiDado2("<dest>", "</dest>", false);
+                if (dest.Contains("<CNPJ>")) {
+                    Cortes c1 = new Cortes(dest);
                     NumeroDocumento = c1.ExtraiDado2("<CNPJ>", "</CNPJ>", false);
                     NomeCliente = c1.ExtraiDado2("<xNome>", "</xNome>", false);                    
                     // Convert.ToUInt64 throws on a non-numeric or empty CNPJ/CPF. That aborts the
                     // whole header, leaving dtHeaderRodape without a row and not added to
                     // DsRelatorio.
                     documentoAdquirente = Convert.ToUInt64(NumeroDocumento).ToString(@"00\.000\.000\/0000\-00");
-                } else if (NT.Contains("<CPF>")) {
-                    Cortes c1 = new Cortes(NT);
+                } else if (dest.Contains("<CPF>")) {
+                    Cortes c1 = new Cortes(dest);
                     NumeroDocumento = c1.ExtraiDado2("<CPF>", "</CPF>", false);
                     NomeCliente = c1.ExtraiDado2("<xNome>", "</xNome>", false);   
                     documentoAdquirente = Convert.ToUInt64(NumeroDocumento).ToString(@"000\.000\.000\-00");

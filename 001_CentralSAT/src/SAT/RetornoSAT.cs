@@ -68,12 +68,12 @@ namespace CentralSAT.SAT
                 // here.
                 if (camposResp.Length > 5)
                 {
-                    String stn="";
+                    String complementares="";
                     for (int i = 5; i < camposResp.Length; i++)
                     {
-                        stn += "<" + camposResp[i] + ">";
+                        complementares += "<" + camposResp[i] + ">";
                     }
-                    DadosComplementares = stn;
+                    DadosComplementares = complementares;
                 }
 
                 // 10001 shows a modal warning on this process's desktop and blocks until it is

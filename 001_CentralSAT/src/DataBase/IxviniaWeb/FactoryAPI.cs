@@ -107,8 +107,7 @@ namespace CentralSAT.DataBase.IxviniaWeb
 
             System.Net.Http.Headers.MediaTypeHeaderValue contentType = new System.Net.Http.Headers.MediaTypeHeaderValue("application/json");
             System.Net.Http.Formatting.JsonMediaTypeFormatter formatoJSON = new System.Net.Http.Formatting.JsonMediaTypeFormatter();
-            var content = new System.Net.Http.ObjectContent<T>(data, formatoJSON, contentType);
-            return content;
+            return new System.Net.Http.ObjectContent<T>(data, formatoJSON, contentType);
         }
 
         /// <summary>
@@ -121,7 +120,7 @@ namespace CentralSAT.DataBase.IxviniaWeb
             bool ret = false;
             try
             {
-                WebResponse lpszResponse = null;
+                WebResponse webResponse = null;
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(Parametros.EnderecoAPI + metodo);
                 request.Method = "POST";
                 // Token goes in last because AddParametros rebuilds postData on every call, so it
@@ -133,12 +132,12 @@ namespace CentralSAT.DataBase.IxviniaWeb
                 Stream dataStream = request.GetRequestStream();
                 dataStream.Write(byteArray, 0, byteArray.Length);
                 dataStream.Close();
-                lpszResponse = request.GetResponse();
+                webResponse = request.GetResponse();
 
                 MemoryStream memStr = new MemoryStream();
-                if (lpszResponse != null)
+                if (webResponse != null)
                 {
-                    Stream resStream = lpszResponse.GetResponseStream();
+                    Stream resStream = webResponse.GetResponseStream();
                     int unidmax = 1024;
                     byte[] local = new byte[unidmax];
                     int run = 0;
