@@ -11,14 +11,14 @@ namespace FrameworkMVC.Code
 {
     public class XmlResult<T> : ActionResult
     {
-        private T bbl;
+        private T dados;
 
         private static readonly XmlSerializer serializerCache = new XmlSerializer(typeof(T), new XmlRootAttribute("ListaObjetos"));
         
         public T Data
         {
-            private get => bbl;
-            set => bbl = value;
+            private get => dados;
+            set => dados = value;
         }
 
         public override void ExecuteResult(ControllerContext context)

@@ -155,10 +155,10 @@ namespace FrameworkMVC.Controllers
 
         public JsonResult GetVariavelSessao(string nomeVariavel)
         {
-            var var = HttpContext.Session[nomeVariavel] ;
-            if (var == null)
+            var valor = HttpContext.Session[nomeVariavel] ;
+            if (valor == null)
                 return Json("", JsonRequestBehavior.AllowGet);
-            return Json(var, JsonRequestBehavior.AllowGet);
+            return Json(valor, JsonRequestBehavior.AllowGet);
         }
 
 
@@ -363,7 +363,7 @@ namespace FrameworkMVC.Controllers
 
             var iTabela = Executor.ExecuteSelect(parametros);
 
-            var sold = new List<Dictionary<string, object>>();
+            var registros = new List<Dictionary<string, object>>();
 
             foreach (DataRow dr in iTabela.Rows)
             {
@@ -372,12 +372,12 @@ namespace FrameworkMVC.Controllers
                 {
                     dict.Add(col.ColumnName, dr[col]);
                 }
-                sold.Add(dict);
+                registros.Add(dict);
             }
 
             
             var applicationState = HttpContext.Application;
-            applicationState[Session.SessionID] = sold;
+            applicationState[Session.SessionID] = registros;
 
 
             return Json(Session.SessionID, JsonRequestBehavior.AllowGet);
@@ -388,7 +388,7 @@ namespace FrameworkMVC.Controllers
         {
             var result = new ConfirmResult();
             var application = HttpContext.Application;
-            List<Dictionary<string, Object>> sold = (List<Dictionary<string, Object>>)application[sid];
+            List<Dictionary<string, Object>> registros = (List<Dictionary<string, Object>>)application[sid];
             
             try
             {
@@ -397,7 +397,7 @@ namespace FrameworkMVC.Controllers
                 StringBuilder cmds = new StringBuilder();
 
                 
-                foreach (var item in sold)
+                foreach (var item in registros)
                 {
                     
                     foreach(var item2 in item)

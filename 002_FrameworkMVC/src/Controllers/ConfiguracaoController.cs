@@ -338,9 +338,9 @@ namespace FrameworkMVC.Controllers
         [AllowAnonymous]
         public ActionResult VerificaVersao()
         {
-            string sessionId = NHibernateHelper.GetConnectionStringHibernate();
+            string connectionString = NHibernateHelper.GetConnectionStringHibernate();
 
-            if (!ConfiguracaoVersaoSistema.VersaoSistemaEhValida(sessionId))
+            if (!ConfiguracaoVersaoSistema.VersaoSistemaEhValida(connectionString))
             {
                 return RedirectToAction("AtualizacaoSistema");
             }
@@ -410,11 +410,11 @@ namespace FrameworkMVC.Controllers
             try
             {
                 XmlSerializer serializer = new XmlSerializer(typeof(ConfiguracaoConexao), "");
-                string patch = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Configs/ConfigConexao.xml");
+                string caminho = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Configs/ConfigConexao.xml");
 
-                if (System.IO.File.Exists(patch))
+                if (System.IO.File.Exists(caminho))
                 {
-                    reader = XmlReader.Create(patch);
+                    reader = XmlReader.Create(caminho);
 
                     ConfiguracaoConexao config = serializer.Deserialize(reader) as ConfiguracaoConexao;
 
@@ -545,18 +545,18 @@ namespace FrameworkMVC.Controllers
                 object parametros = serializer.Deserialize(listaParametros, typeof(List<CampoValor>));
                 valoresForm.SetValoresCampos((List<CampoValor>)parametros);
 
-                Executor ex = new ExecutorFactory().NewExecutor(ref valoresForm);
+                Executor executor = new ExecutorFactory().NewExecutor(ref valoresForm);
                 object f = serializer.Deserialize(filtros, typeof(List<FiltrosFormulario>));
 
                 if (!string.IsNullOrEmpty(formulario.OrdemSelect))
-                    ds = ex.Select((List<FiltrosFormulario>)f, -1, -1, -1, formulario.OrdemSelect, pesquisaUnificada);
+                    ds = executor.Select((List<FiltrosFormulario>)f, -1, -1, -1, formulario.OrdemSelect, pesquisaUnificada);
                 else
                 {
                     //Ordenar pela chave, é possível que se o o fomulário tenha 50mil registros, e nÃo tenha ordenacao isso gere um estouro de memória no client
                     string camposChave = formulario.CamposChave.Aggregate("",
                     (current, campoChave) => current == "" ? campoChave.CampoFormulario.CampoTabela : current + ("," + campoChave.CampoFormulario.CampoTabela));
 
-                    ds = ex.Select((List<FiltrosFormulario>)f, -1, -1, -1, camposChave, pesquisaUnificada);
+                    ds = executor.Select((List<FiltrosFormulario>)f, -1, -1, -1, camposChave, pesquisaUnificada);
                 }
             }
 

@@ -418,7 +418,7 @@ namespace FrameworkMVC.Controllers
 
 				formularioForm.ListaCampos = listaCampos;
 				
-				var tessss = new
+				var retorno = new
 				{
 					modelPrincipal = formularioDto,
 					idDetail = formularioIdDetail,
@@ -426,7 +426,7 @@ namespace FrameworkMVC.Controllers
 					formulario = formularioForm
 				};
 
-				return Json(tessss, JsonRequestBehavior.AllowGet);
+				return Json(retorno, JsonRequestBehavior.AllowGet);
 
 
 			}

@@ -30,13 +30,13 @@ namespace FrameworkMVC.Controllers {
 
 				JavaScriptSerializer serializer = new JavaScriptSerializer();
 				serializer.RegisterConverters(new[] { new DynamicJsonConverter() });
-				dynamic staff = serializer.Deserialize(dadosDetail, typeof(object));
+				dynamic dados = serializer.Deserialize(dadosDetail, typeof(object));
 
 				List<FormularioValues> valuesDetails = new List<FormularioValues>();
 				string idFormularioDetail = null;
 				// The posted detail data is an array of objects, each mapping a detail form id to
 				// a list of row dictionaries; several ids may appear across the array.
-				foreach (dynamic item in staff) {
+				foreach (dynamic item in dados) {
 					var obj = (DynamicJsonConverter.DynamicJsonObject)item;
 					foreach (var detail in obj.Dictionary) {
 						var idFormDet = detail.Key;

@@ -214,8 +214,8 @@ namespace FrameworkMVC.Controllers
                     {
                         // Each parameter is expected as "name=value". Everything after a second
                         // '=' is dropped, and a repeated name makes Add throw.
-                        string[] afetado = parametro.Split('=');
-                        lParams.Add(afetado[0], afetado[1]);
+                        string[] itensParametro = parametro.Split('=');
+                        lParams.Add(itensParametro[0], itensParametro[1]);
                     }
 
                 EventoArgs eventoArgs = new EventoArgs() { ExecutorBase = executor, FormularioDto = formularioDto, Parametros = lParams, Confirm = resultado };

@@ -27,9 +27,9 @@ namespace FrameworkMVC.Controllers
 
             ViewBag.DireitosUsuario = true;
 
-            foreach (var menuBanco in listaMenusConfig)
+            foreach (var menuConfig in listaMenusConfig)
             {
-                existeMenu = VerificaMenuExiste(id, menuBanco);
+                existeMenu = VerificaMenuExiste(id, menuConfig);
 
                 if (existeMenu)
                     break;

@@ -22,8 +22,8 @@ namespace FrameworkMVC.Controllers
         {
             // This is null when nomeIframe is absent, and Convert.ToString turns that null into an
             // empty string.
-            var idDoObjeto = Request.QueryString["nomeIframe"];
-            ViewBag.NomeIframe = Convert.ToString(idDoObjeto);
+            var nomeIframe = Request.QueryString["nomeIframe"];
+            ViewBag.NomeIframe = Convert.ToString(nomeIframe);
 
             var repoFormulario = new RepoFactory().NewRepoFormulario();
 

@@ -17,9 +17,9 @@ namespace FrameworkMVC.Controllers
         {
             ViewBag.IdSessionPivotGrid = idSessionPivotGrid;
 
-            var cRelatorio = GetRepoFactory.NewRepoRelatorio(dinamico);
+            var repoRelatorio = GetRepoFactory.NewRepoRelatorio(dinamico);
 
-            var cubo = cRelatorio.GetGrid(idCubo);
+            var cubo = repoRelatorio.GetGrid(idCubo);
 
             Session["cuboPivotGrid" + idSessionPivotGrid] = cubo;
 
@@ -78,22 +78,22 @@ namespace FrameworkMVC.Controllers
 
             Session["cuboPivotGrid" + idSessionPivotGrid] = cubo;
 
-            var dictGrids = cRelatorio.GetListaGridsLayout(idRelatorio, idLayout, ds.Tables[i].TableName, dinamico, ETipoVisualizacaoRelatorio.PivotGrid);
+            var dictGrids = repoRelatorio.GetListaGridsLayout(idRelatorio, idLayout, ds.Tables[i].TableName, dinamico, ETipoVisualizacaoRelatorio.PivotGrid);
             var dtDataSource = ((DataSet)Session["ds" + idSessionPivotGrid]).Tables[i];
 
             ViewBag.ListaCubosLayout = dictGrids;
-            string strLCL = string.Empty;
+            string listaCubosLayoutJson = string.Empty;
             // Builds "key;value" pairs joined by "|", e.g. {3:"A", 5:"B"} gives "3;A|5;B"; an
             // empty dictionary gives an empty string.
             foreach (KeyValuePair<int, string> pair in dictGrids)
             {
-                if (strLCL == string.Empty)
-                    strLCL = pair.Key + ";" + pair.Value;
+                if (listaCubosLayoutJson == string.Empty)
+                    listaCubosLayoutJson = pair.Key + ";" + pair.Value;
                 else
-                    strLCL += "|" + pair.Key + ";" + pair.Value;
+                    listaCubosLayoutJson += "|" + pair.Key + ";" + pair.Value;
             }
 
-            ViewBag.ListaCubosLayoutJson = strLCL;
+            ViewBag.ListaCubosLayoutJson = listaCubosLayoutJson;
 
             ViewBag.CuboSelecionado = idCubo;
             ViewBag.TabelaSelecionada = i;

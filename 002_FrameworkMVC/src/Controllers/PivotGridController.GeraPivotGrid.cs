@@ -75,13 +75,13 @@ namespace FrameworkMVC.Controllers {
 
                 Session["dtPivotGrid" + ViewBag.IdSessionPivotGrid] = ds.Tables[0];
 
-                Dictionary<int, String> listaCubosLayout = new Dictionary<int, String>();
+                Dictionary<int, String> tabelas = new Dictionary<int, String>();
                 int i = 0;
                 foreach (DataTable dataTable in ds.Tables) {
-                    listaCubosLayout.Add(i, dataTable.TableName);
+                    tabelas.Add(i, dataTable.TableName);
                     i++;
                 }
-                ViewBag.Tabelas = listaCubosLayout;
+                ViewBag.Tabelas = tabelas;
             } else {
                 Session["dtPivotGrid" + ViewBag.IdSessionPivotGrid] = null;
                 ds.Tables.Add(new DataTable());
@@ -97,28 +97,28 @@ namespace FrameworkMVC.Controllers {
                 GridRelatorio gridRelatorio = repoRelatorio.GetGrid(mapTable.First().Key);
 
                 int ordem = gridRelatorio.ListaCamposRelatorio.Count;
-                var t = new List<CampoRelatorio>();
+                var camposRelatorio = new List<CampoRelatorio>();
                 var camposNovos = new List<CampoRelatorio>();
-                t.AddRange(gridRelatorio.ListaCamposRelatorio);
+                camposRelatorio.AddRange(gridRelatorio.ListaCamposRelatorio);
                 foreach (DataColumn dataColumn in ds.Tables[0].Columns) {
-                    if (!t.Exists(x => x.Name.ToLower() == dataColumn.ColumnName.ToLower())) {
-                        CampoRelatorio dt = new CampoRelatorio();
-                        dt.Name = dataColumn.ColumnName;
-                        dt.Ordem = ordem;
-                        dt.Visible = false;
-                        dt.Caption = dataColumn.Caption;
-                        dt.IdCampo = dataColumn.ColumnName + ordem;
-                        dt.PivotArea = PivotArea.FilterArea;
-                        dt.PivotSummaryDisplayType = PivotSummaryDisplayType.Default;
-                        dt.PivotSummaryType = PivotSummaryType.Sum;
-                        dt.FormatString = "";
-                        dt.FormatType = FormatType.None;
-                        t.Add(dt);
+                    if (!camposRelatorio.Exists(x => x.Name.ToLower() == dataColumn.ColumnName.ToLower())) {
+                        CampoRelatorio novoCampo = new CampoRelatorio();
+                        novoCampo.Name = dataColumn.ColumnName;
+                        novoCampo.Ordem = ordem;
+                        novoCampo.Visible = false;
+                        novoCampo.Caption = dataColumn.Caption;
+                        novoCampo.IdCampo = dataColumn.ColumnName + ordem;
+                        novoCampo.PivotArea = PivotArea.FilterArea;
+                        novoCampo.PivotSummaryDisplayType = PivotSummaryDisplayType.Default;
+                        novoCampo.PivotSummaryType = PivotSummaryType.Sum;
+                        novoCampo.FormatString = "";
+                        novoCampo.FormatType = FormatType.None;
+                        camposRelatorio.Add(novoCampo);
                         ordem++;
                     }
                 }
 
-                foreach (CampoRelatorio campoRelatorio in t) {
+                foreach (CampoRelatorio campoRelatorio in camposRelatorio) {
                     bool tem = ds.Tables[0].Columns.Cast<DataColumn>().Any(x => x.ColumnName.ToLower() == campoRelatorio.Name.ToLower());
                     if (tem) {
                         camposNovos.Add(campoRelatorio);
@@ -131,18 +131,18 @@ namespace FrameworkMVC.Controllers {
                 List<CampoRelatorio> listaCampos = new List<CampoRelatorio>();
                 int ordem = 0;
                 foreach (DataColumn dataColumn in ds.Tables[0].Columns) {
-                    CampoRelatorio dt = new CampoRelatorio();
-                    dt.Name = dataColumn.ColumnName;
-                    dt.Ordem = ordem;
-                    dt.Visible = false;
-                    dt.Caption = dataColumn.Caption;
-                    dt.IdCampo = dataColumn.ColumnName + ordem;
-                    dt.PivotArea = PivotArea.FilterArea;
-                    dt.PivotSummaryDisplayType = PivotSummaryDisplayType.Default;
-                    dt.PivotSummaryType = PivotSummaryType.Sum;
-                    dt.FormatString = "";
-                    dt.FormatType = FormatType.None;
-                    listaCampos.Add(dt);
+                    CampoRelatorio novoCampo = new CampoRelatorio();
+                    novoCampo.Name = dataColumn.ColumnName;
+                    novoCampo.Ordem = ordem;
+                    novoCampo.Visible = false;
+                    novoCampo.Caption = dataColumn.Caption;
+                    novoCampo.IdCampo = dataColumn.ColumnName + ordem;
+                    novoCampo.PivotArea = PivotArea.FilterArea;
+                    novoCampo.PivotSummaryDisplayType = PivotSummaryDisplayType.Default;
+                    novoCampo.PivotSummaryType = PivotSummaryType.Sum;
+                    novoCampo.FormatString = "";
+                    novoCampo.FormatType = FormatType.None;
+                    listaCampos.Add(novoCampo);
                     ordem++;
                 }
 

@@ -118,7 +118,7 @@ namespace FrameworkMVC.Controllers
 
 
             bool layoutEncontrado = false;
-            string xmlPesquisa = "";
+            string layoutXml = "";
 
             if (relatorio.GetType() == typeof(Classes.Relatorio.Relatorio))
             {
@@ -127,7 +127,7 @@ namespace FrameworkMVC.Controllers
                     if (layout.Id == idLayout)
                     {
                         Session["XmlCompilado"] = layout.XmlCompilado;
-                        xmlPesquisa = layout.Xml;
+                        layoutXml = layout.Xml;
                         if (!string.IsNullOrEmpty(layout.XmlCompilado))
                             layoutEncontrado = true;
                     }
@@ -140,7 +140,7 @@ namespace FrameworkMVC.Controllers
                     if (layout.Id == idLayout)
                     {
                         Session["XmlCompilado"] = layout.XmlCompilado;
-                        xmlPesquisa = layout.Xml;
+                        layoutXml = layout.Xml;
                         if (!string.IsNullOrEmpty(layout.XmlCompilado))
                             layoutEncontrado = true;
                     }
@@ -159,10 +159,10 @@ namespace FrameworkMVC.Controllers
             else
             {
                 dxr = new XtraReport();
-                if (!String.IsNullOrEmpty(xmlPesquisa))
+                if (!String.IsNullOrEmpty(layoutXml))
                 {
                     
-                    byte[] byteArray = System.Text.Encoding.UTF8.GetBytes(xmlPesquisa);
+                    byte[] byteArray = System.Text.Encoding.UTF8.GetBytes(layoutXml);
                     var stream = new MemoryStream(byteArray);
                     dxr.LoadLayout(stream);
                 }
@@ -249,12 +249,12 @@ namespace FrameworkMVC.Controllers
                 Session["parametros_" + idRelatorio + "_" + idLayout] = null;
 
                 var service = new ServiceRelatorio(idRelatorio, idLayout, dinamico);
-                var pdfName = service.GerarPdf(parametros);
+                var pdf = service.GerarPdf(parametros);
 
                 var ret = new PdfResult
                 {
                     NomeArquivo = idRelatorio,
-                    Data = pdfName
+                    Data = pdf
                 };
 
                 return ret;
@@ -305,8 +305,8 @@ namespace FrameworkMVC.Controllers
 
         public ActionResult ReportViewerPartial(string id)
         {
-            object dr = Session["report" + id];
-            ViewData["Report"] = dr;
+            object report = Session["report" + id];
+            ViewData["Report"] = report;
             
             return PartialView("ReportViewerPartial", new PartialReportViewer()
                                                             {
@@ -318,8 +318,8 @@ namespace FrameworkMVC.Controllers
         }
         public ActionResult ExportReportViewer(string id)
         {
-            object dr = Session["report" + id];
-            ViewData["Report"] = dr;
+            object report = Session["report" + id];
+            ViewData["Report"] = report;
             return DevExpress.Web.Mvc.ReportViewerExtension.ExportTo((XtraReport)Session["report" + id]);
         }
         public JsonResult GetRelatorios(bool dinamico)

@@ -190,14 +190,14 @@ namespace FrameworkMVC.Controllers
                                 {
                                     foreach (var layout in ((Relatorio)relatorio).LayoutsRelatorio)
                                     {
-                                        var temLayout = true;
+                                        var removerLayout = true;
                                         var layoutsSelecionados = dados.Select(reg => reg.Split(';')).Where(rel => relatorio.Id == rel[0] && layout.Id == rel[1]);
                                         foreach (string[] rel in layoutsSelecionados)
                                         {
-                                            temLayout = false;
+                                            removerLayout = false;
                                         }
 
-                                        if (temLayout)
+                                        if (removerLayout)
                                         {
                                             ((Relatorio)relatorio).RemoveLayout(layout, repoRelatorio);
                                         }
@@ -207,14 +207,14 @@ namespace FrameworkMVC.Controllers
                                 {
                                     foreach (var layout in ((RelatorioDinamico)relatorio).LayoutsRelatorio)
                                     {
-                                        var temLayout = true;
+                                        var removerLayout = true;
                                         var layoutsSelecionados = dados.Select(reg => reg.Split(';')).Where(rel => relatorio.Id == rel[0] && layout.Id == rel[1]);
                                         foreach (string[] rel in layoutsSelecionados)
                                         {
-                                            temLayout = false;
+                                            removerLayout = false;
                                         }
 
-                                        if (temLayout)
+                                        if (removerLayout)
                                         {
                                             ((RelatorioDinamico)relatorio).RemoveLayout(layout, repoRelatorio);
                                         }

@@ -64,15 +64,15 @@ namespace FrameworkMVC.Controllers
 
             string[] parametrosFinal = parametros.ToArray();
 
-            string noDDA = "Pedido";
-            string noDDA2 = "Pedido gerado pelo Sistema";
+            string assunto = "Pedido";
+            string corpoEmail = "Pedido gerado pelo Sistema";
 
             List<string> Cc = new List<string>();
             
-            bool editar = false;
+            bool dinamico = false;
 
 
-            var rep = GetRepoFactory.NewRepoRelatorio(editar);
+            var rep = GetRepoFactory.NewRepoRelatorio(dinamico);
             Classes.Relatorio.RelatorioBase relatorio = rep.GetRelatorio(idRelatorio);
 
             relatorio.SetComandoConfiguracaoGeral();
@@ -135,15 +135,15 @@ namespace FrameworkMVC.Controllers
 
             foreach (LigacaoRelatorio ligacao in relatorio.ListaLigacoesRelatorio)
             {
-                List<DataColumn> ici = new List<DataColumn>();
-                List<DataColumn> idf = new List<DataColumn>();
+                List<DataColumn> colunasPai = new List<DataColumn>();
+                List<DataColumn> colunasFilho = new List<DataColumn>();
                 foreach (ItemLigacaoRelatorio item in ligacao.ItemsLigacao)
                 {
-                    ici.Add(dsRelatorio.Tables[ligacao.ComandoPai].Columns[item.CampoPai]);
-                    idf.Add(dsRelatorio.Tables[ligacao.ComandoFilho].Columns[item.CampoFilho]);
+                    colunasPai.Add(dsRelatorio.Tables[ligacao.ComandoPai].Columns[item.CampoPai]);
+                    colunasFilho.Add(dsRelatorio.Tables[ligacao.ComandoFilho].Columns[item.CampoFilho]);
                 }
                 DataRelation rel = new DataRelation(string.Format("{0}#{1}", ligacao.ComandoPai, ligacao.ComandoFilho),
-                    ici.ToArray(), idf.ToArray(), false);
+                    colunasPai.ToArray(), colunasFilho.ToArray(), false);
                 dsRelatorio.Relations.Add(rel);
             }
 
@@ -158,7 +158,7 @@ namespace FrameworkMVC.Controllers
                 dsRelatorio.Tables["ConfiguracaoRelatorio"].Rows[0][img.Nome] = imgb;
             }
 
-            bool storeada = false;
+            bool layoutCompilado = false;
             string xml = "";
 
             if (relatorio.GetType() == typeof(Classes.Relatorio.Relatorio))
@@ -170,7 +170,7 @@ namespace FrameworkMVC.Controllers
                         Session["XmlCompilado"] = lr.XmlCompilado;
                         xml = lr.Xml;
 
-                        if (!String.IsNullOrEmpty(lr.XmlCompilado)) storeada = true;
+                        if (!String.IsNullOrEmpty(lr.XmlCompilado)) layoutCompilado = true;
                     }
                 }
             }
@@ -183,14 +183,14 @@ namespace FrameworkMVC.Controllers
                         Session["XmlCompilado"] = lr.XmlCompilado;
                         xml = lr.Xml;
 
-                        if (!String.IsNullOrEmpty(lr.XmlCompilado)) storeada = true;
+                        if (!String.IsNullOrEmpty(lr.XmlCompilado)) layoutCompilado = true;
                     }
                 }
             }
 
             XtraReport report;
             
-            if(storeada)
+            if(layoutCompilado)
             {
                 CustomReportStorage reportStorage = new CustomReportStorage();
                 ReportStorageExtension.RegisterExtensionGlobal(reportStorage);
@@ -228,8 +228,8 @@ namespace FrameworkMVC.Controllers
             Session[("report" + numberExibicao)] = report;
             Session["idRelatorio"] = relatorioDtoAgenda.Id;
             Session["idLayout"] = idLayout;
-            ViewBag.Assunto = noDDA;
-            ViewBag.CorpoEmail = noDDA2;
+            ViewBag.Assunto = assunto;
+            ViewBag.CorpoEmail = corpoEmail;
             ViewBag.Destinatarios = Cc;
 
             if (imprimirPedidoDireto == true)

@@ -179,8 +179,8 @@ namespace FrameworkMVC.Controllers
                 {
                     var processador = new ProcessadorRelatorioSql(rl.ListaRegrasRelatorio, rl.ListaParametrosRelatorio, comandoRelatorio.Comando) {ApenasXsd = true};
                     var comando = processador.Analisar();
-                    var qdrRelatorio = new ExecutorConsultaSimples(ConfigurationApplication.ConexaoBancoAtual.ConnectionString(), false);
-                    qdrRelatorio.ExecutarDataSet(comando, comandoRelatorio.Id, null, lista);
+                    var executorConsulta = new ExecutorConsultaSimples(ConfigurationApplication.ConexaoBancoAtual.ConnectionString(), false);
+                    executorConsulta.ExecutarDataSet(comando, comandoRelatorio.Id, null, lista);
                 } 
                 foreach (var ligacaoRelatorio in rl.ListaLigacoesRelatorio)
                 {

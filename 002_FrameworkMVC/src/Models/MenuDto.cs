@@ -284,9 +284,9 @@ namespace FrameworkMVC.Models
                         // Uses the last non-empty path segment of Link as the program key passed
                         // to SelecionarPrograma. "Cadastro/Cliente/" splits to ["Cadastro",
                         // "Cliente", ""], the empty entry is removed, and the key is "Cliente".
-                        var proximaAcesssao = menu.Link.Split('/').ToList();
-                        proximaAcesssao.RemoveAll(string.IsNullOrEmpty);
-                        classeStyle = proximaAcesssao.LastOrDefault();
+                        var partesLink = menu.Link.Split('/').ToList();
+                        partesLink.RemoveAll(string.IsNullOrEmpty);
+                        classeStyle = partesLink.LastOrDefault();
                     }
 
                     // An item with a program key gets a clickable span. Any other item is a plain
@@ -316,11 +316,11 @@ namespace FrameworkMVC.Models
                     classeStyle = string.Empty;
                     if (menu.Link != null)
                     {
-                        var proximaAcesssao = menu.Link.Split('/').ToList();
-                        proximaAcesssao.RemoveAll(string.IsNullOrEmpty);
+                        var partesLink = menu.Link.Split('/').ToList();
+                        partesLink.RemoveAll(string.IsNullOrEmpty);
                         // LastOrDefault yields null when Link has only slashes, and the item then
                         // falls through to the plain label.
-                        classeStyle = proximaAcesssao.LastOrDefault();
+                        classeStyle = partesLink.LastOrDefault();
                     }
 
                     if (!string.IsNullOrEmpty(classeStyle))
@@ -351,21 +351,21 @@ namespace FrameworkMVC.Models
         public static string CriarSubMenu2(MenuDto menuPai, IList<MenuDto> menus, System.Web.HttpContextBase httpContext, bool imprimeCabecalho)
         {
             var html = new StringBuilder();
-            bool divFechada = false;
+            bool divAberta = false;
             string link = string.Empty;
             MenuDto menu;
 
             if (MvcApplication.Configuracao.MenuAplicacao == null || MvcApplication.Configuracao.MenuAplicacao.Count == 0)
             {
                 // The col_1 div is opened only when the parent has at least one leaf child and at
-                // least one child in the source being scanned. divFechada records that the div was
+                // least one child in the source being scanned. divAberta records that the div was
                 // opened, so the closing tags below match it.
                 if (menuPai.Filhos.Where(x => x.Filhos.Count == 0).Count() > 0 && menus.Where(x => x.MenuPai.Id == menuPai.Id).Count() > 0)
                 {
                     html.AppendLine("<div class='col_1'>");
                     if (imprimeCabecalho) html.AppendLine(string.Format("<h3>{0}{1}</h3>", menuPai.Nome, menuPai.Atalho));
                     html.AppendLine("<ul>");
-                    divFechada = true;
+                    divAberta = true;
                 }
 
                 //Percorre reordenando e botando os links primeiro
@@ -374,11 +374,11 @@ namespace FrameworkMVC.Models
                     menu = x;
                     if (menu.Filhos.Count > 0)
                     {
-                        if (divFechada)
+                        if (divAberta)
                         {
                             html.AppendLine("</ul>");
                             html.AppendLine("</div>");
-                            divFechada = false;
+                            divAberta = false;
                         }
                         html.AppendLine(CriarSubMenu2(menu, menus, httpContext, true));
                     }
@@ -390,7 +390,7 @@ namespace FrameworkMVC.Models
                     }
                 }
 
-                if (divFechada)
+                if (divAberta)
                 {
                     html.AppendLine("</ul>");
                     html.AppendLine("</div>");
@@ -403,7 +403,7 @@ namespace FrameworkMVC.Models
                     html.AppendLine("<div class='col_1'>");
                     if (imprimeCabecalho) html.AppendLine(string.Format("<h3>{0}{1}</h3>", menuPai.Nome, menuPai.Atalho));
                     html.AppendLine("<ul>");
-                    divFechada = true;
+                    divAberta = true;
                 }
 
                 //Percorre reordenando e botando os links primeiro
@@ -412,11 +412,11 @@ namespace FrameworkMVC.Models
                     menu = x;
                     if (menu.Filhos.Count > 0)
                     {
-                        if (divFechada)
+                        if (divAberta)
                         {
                             html.AppendLine("</ul>");
                             html.AppendLine("</div>");
-                            divFechada = false;
+                            divAberta = false;
                         }
                         html.AppendLine(CriarSubMenu2(menu, menus, httpContext, true));
                     }
@@ -428,7 +428,7 @@ namespace FrameworkMVC.Models
                     }
                 }
 
-                if (divFechada)
+                if (divAberta)
                 {
                     html.AppendLine("</ul>");
                     html.AppendLine("</div>");

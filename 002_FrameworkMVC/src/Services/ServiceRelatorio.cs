@@ -87,10 +87,10 @@ namespace FrameworkMVC.Services
                             foreach (string parametroRelatorio in parametros)
                             {
                                 string line = parametroRelatorio;
-                                string[] author = line.Split('=');
-                                if (parametroRelatorioAtual.IdParametro == author[0])
+                                string[] itensParametro = line.Split('=');
+                                if (parametroRelatorioAtual.IdParametro == itensParametro[0])
                                 {
-                                    parametroRelatorioAtual.Valor = author[1];
+                                    parametroRelatorioAtual.Valor = itensParametro[1];
                                     parametroRelatorioAtual.FlagValorUnico = true;
                                     parametroRelatorioAtual.TipoCampo = ParametroRelatorio.TipoCampoEnum.String;
                                 }
@@ -103,10 +103,10 @@ namespace FrameworkMVC.Services
                     foreach (string parametroRelatorio in parametros)
                     {
                         string line = parametroRelatorio;
-                        string[] author = line.Split('=');
-                        if (parametroRelatorioAtual.IdParametro == author[0])
+                        string[] itensParametro = line.Split('=');
+                        if (parametroRelatorioAtual.IdParametro == itensParametro[0])
                         {
-                            parametroRelatorioAtual.Valor = author[1];
+                            parametroRelatorioAtual.Valor = itensParametro[1];
                         }
                     }
 
@@ -216,10 +216,10 @@ namespace FrameworkMVC.Services
                             foreach (string parametroRelatorio in parametros)
                             {
                                 string line = parametroRelatorio;
-                                string[] author = line.Split('=');
-                                if (parametroRelatorioAtual.IdParametro == author[0])
+                                string[] itensParametro = line.Split('=');
+                                if (parametroRelatorioAtual.IdParametro == itensParametro[0])
                                 {
-                                    parametroRelatorioAtual.Valor = author[1];
+                                    parametroRelatorioAtual.Valor = itensParametro[1];
                                     parametroRelatorioAtual.FlagValorUnico = true;
                                     parametroRelatorioAtual.TipoCampo = ParametroRelatorio.TipoCampoEnum.String;
                                 }
@@ -232,10 +232,10 @@ namespace FrameworkMVC.Services
                     foreach (string parametroRelatorio in parametros)
                     {
                         string line = parametroRelatorio;
-                        string[] author = line.Split('=');
-                        if (parametroRelatorioAtual.IdParametro == author[0])
+                        string[] itensParametro = line.Split('=');
+                        if (parametroRelatorioAtual.IdParametro == itensParametro[0])
                         {
-                            parametroRelatorioAtual.Valor = author[1];
+                            parametroRelatorioAtual.Valor = itensParametro[1];
                         }
                     }
 
@@ -387,10 +387,10 @@ namespace FrameworkMVC.Services
                                 foreach (string parametroExecucao in parametros)
                                 {
                                     string line = parametroExecucao;
-                                    string[] author = line.Split('=');
-                                    if (parametroRelatorio.IdParametro == author[0])
+                                    string[] itensParametro = line.Split('=');
+                                    if (parametroRelatorio.IdParametro == itensParametro[0])
                                     {
-                                        parametroRelatorio.Valor = author[1];
+                                        parametroRelatorio.Valor = itensParametro[1];
                                         parametroRelatorio.FlagValorUnico = true;
                                         parametroRelatorio.TipoCampo = ParametroRelatorio.TipoCampoEnum.String;
                                     }
@@ -403,17 +403,17 @@ namespace FrameworkMVC.Services
                         foreach (string parametroExecucao in parametros)
                         {
                             string line = parametroExecucao;
-                            string[] author = line.Split('=');
-                            if (parametroRelatorio.IdParametro == author[0])
+                            string[] itensParametro = line.Split('=');
+                            if (parametroRelatorio.IdParametro == itensParametro[0])
                             {
-                                parametroRelatorio.Valor = author[1];
+                                parametroRelatorio.Valor = itensParametro[1];
                             }
                         }
 
                     }
                 }
 
-                var compandos = new List<string>();
+                var comandos = new List<string>();
                 var cnomes = new List<string>();
                 var cligacoes = new List<string>();
 
@@ -425,7 +425,7 @@ namespace FrameworkMVC.Services
                             relatorioBase.ListaParametrosRelatorio, comandoRelatorio.Comando);
                     string sql = processador.Analisar();
 
-                    compandos.Add(sql);
+                    comandos.Add(sql);
                     cnomes.Add(comandoRelatorio.Id);
                 }
 
@@ -461,8 +461,8 @@ namespace FrameworkMVC.Services
                         CodificaString(ConfigurationApplication.ConexaoBancoAtual.BancoDados, chave),
                         CodificaString(ConfigurationApplication.ConexaoBancoAtual.Usuario, chave),
                         CodificaString(ConfigurationApplication.ConexaoBancoAtual.Senha, chave), _idRelatorio, _idLayout, pasta,
-                        compandos.ToArray(),
-                        cnomes.ToArray(), compandos.Count, cligacoes.ToArray(), cligacoes.Count,
+                        comandos.ToArray(),
+                        cnomes.ToArray(), comandos.Count, cligacoes.ToArray(), cligacoes.Count,
                         layout.QtdLinhas == 0 ? 33 : layout.QtdLinhas, layout.QtdColunas == 0 ? 132 : layout.QtdColunas, out saida);
                 }
                 catch (Exception ex)

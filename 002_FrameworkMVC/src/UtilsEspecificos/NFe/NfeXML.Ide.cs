@@ -15,75 +15,75 @@ namespace FrameworkMVC.UtilsEspecificos.NFe
         /// </summary>
         private XmlElement GerarElementoIde(IdentificacaoEValoresDaNFe dadosNFe)
         {
-            dynamic incNFe = new ExpandoObject();
-            incNFe.cUF = dadosNFe.CodUF;
+            dynamic ide = new ExpandoObject();
+            ide.cUF = dadosNFe.CodUF;
             // Pads the key field to eight digits, e.g. 1234 becomes "00001234".
-            incNFe.cNF = string.Format("{0:D8}", dadosNFe.CampoChaveNfe);
-            incNFe.natOp = Uteis.FormataValor(dadosNFe.NatOperacao, 60);
+            ide.cNF = string.Format("{0:D8}", dadosNFe.CampoChaveNfe);
+            ide.natOp = Uteis.FormataValor(dadosNFe.NatOperacao, 60);
 
-            incNFe.indPag = dadosNFe.IndFormaPagto;
-            incNFe.mod = dadosNFe.Modelo;
-            incNFe.serie = dadosNFe.Serie;
-            incNFe.nNF = dadosNFe.NumeroDocumento;
+            ide.indPag = dadosNFe.IndFormaPagto;
+            ide.mod = dadosNFe.Modelo;
+            ide.serie = dadosNFe.Serie;
+            ide.nNF = dadosNFe.NumeroDocumento;
             // Only layouts 200 and 310 are handled; any other version throws before anything else
             // is written.
             switch (_notaModel.VersaoNfe)
             {
                 case EnumVersaoNfe.Versao200:
-                    incNFe.dEmi = dadosNFe.DataEmissao;
+                    ide.dEmi = dadosNFe.DataEmissao;
                     break;
 
                 case EnumVersaoNfe.Versao310:
-                    incNFe.dhEmi = dadosNFe.DataHoraEmissaoUtc;
+                    ide.dhEmi = dadosNFe.DataHoraEmissaoUtc;
                     break;
                 default:
                     throw new ArgumentOutOfRangeException();
             }
-            incNFe.tpNF = dadosNFe.TipoMovimento;
+            ide.tpNF = dadosNFe.TipoMovimento;
             if (_notaModel.VersaoNfe == EnumVersaoNfe.Versao310)
             {
                 // "EX" is checked first so a foreign destination yields 3 regardless of the
                 // issuer's state.
                 if (_notaModel.InformacoesDestinatario.UF == "EX")
                 {
-                    incNFe.idDest = 3;
+                    ide.idDest = 3;
                 }
                 else if (_notaModel.InformacoesEmitente.UF == _notaModel.InformacoesDestinatario.UF)
                 {
-                    incNFe.idDest = 1;
+                    ide.idDest = 1;
                 }
                 else if (_notaModel.InformacoesEmitente.UF != _notaModel.InformacoesDestinatario.UF)
                 {
-                    incNFe.idDest = 2;
+                    ide.idDest = 2;
                 }
             }
-            incNFe.cMunFG = dadosNFe.CodMunicipio;
-            incNFe.tpImp = TipoImpressao;
-            incNFe.tpEmis = TipoEmissao;
-            incNFe.cDV = DigitoVerficador;
-            incNFe.tpAmb = TipoAmbiente;
-            incNFe.finNFe = dadosNFe.FinalidadeNFe;
+            ide.cMunFG = dadosNFe.CodMunicipio;
+            ide.tpImp = TipoImpressao;
+            ide.tpEmis = TipoEmissao;
+            ide.cDV = DigitoVerficador;
+            ide.tpAmb = TipoAmbiente;
+            ide.finNFe = dadosNFe.FinalidadeNFe;
             if (_notaModel.VersaoNfe == EnumVersaoNfe.Versao310)
             {
                 // Any flag value other than 1 is written as 0.
-                incNFe.indFinal = (_notaModel.InformacoesDestinatario.FlagConsumidorFinal == 1 ? 1 : 0);
+                ide.indFinal = (_notaModel.InformacoesDestinatario.FlagConsumidorFinal == 1 ? 1 : 0);
                 // Purpose 1 gets presence 9; every other purpose gets 0.
                 if (dadosNFe.FinalidadeNFe == 1)
                 {
-                    incNFe.indPres = 9;
+                    ide.indPres = 9;
                 }
                 else
                 {
-                    incNFe.indPres = 0;
+                    ide.indPres = 0;
                 }
             }
 
-            incNFe.procEmi = ProcessoEmissao;
-            incNFe.verProc = Uteis.FormataValor(VersaoProcessoEmissao, 20);
+            ide.procEmi = ProcessoEmissao;
+            ide.verProc = Uteis.FormataValor(VersaoProcessoEmissao, 20);
 
-            XElement xEmit = DynamicHelper.ConvertToXml(incNFe, "ide");
+            XElement xIde = DynamicHelper.ConvertToXml(ide, "ide");
             // Imports the node into _xmlDoc so the caller can append it to that document.
-            return _xmlDoc.ReadNode(xEmit.CreateReader()) as XmlElement;
+            return _xmlDoc.ReadNode(xIde.CreateReader()) as XmlElement;
         }
 
     }

@@ -273,33 +273,33 @@ namespace FrameworkMVC.UtilsEspecificos.NFe
             }
 
             // Procura as notas que fazem parte do lote
-            var notaFaturaBy = xmlRoot.SelectSingleNode("descendant::NotasDoLote[Nota]");
+            var notasDoLote = xmlRoot.SelectSingleNode("descendant::NotasDoLote[Nota]");
 
-            if (notaFaturaBy != null)
+            if (notasDoLote != null)
             {
                 // Procura o status da Nota Fatura
-                var statusNota = notaFaturaBy.SelectSingleNode("descendant::StatusNota");
+                var statusNota = notasDoLote.SelectSingleNode("descendant::StatusNota");
                 if (statusNota != null)
                 {
                     retorno.StatusNota = statusNota.InnerXml;
                 }
 
                 // Procura a mensagem da Nota Fatura
-                var mensagemNota = notaFaturaBy.SelectSingleNode("descendant::MensagemNota");
+                var mensagemNota = notasDoLote.SelectSingleNode("descendant::MensagemNota");
                 if (mensagemNota != null)
                 {
                     retorno.MensagemNota = mensagemNota.InnerXml;
                 }
 
                 // Procura o número de protocolo da Nota Fatura
-                var numeroProtocolo = notaFaturaBy.SelectSingleNode("descendant::NumeroProtocolo");
+                var numeroProtocolo = notasDoLote.SelectSingleNode("descendant::NumeroProtocolo");
                 if (numeroProtocolo != null)
                 {
                     retorno.NumeroProtocolo = numeroProtocolo.InnerXml;
                 }
 
                 // Procura o XML da Nota Fatura
-                var xmlNota = notaFaturaBy.SelectSingleNode("descendant::XmlDistribuicaoNota");
+                var xmlNota = notasDoLote.SelectSingleNode("descendant::XmlDistribuicaoNota");
                 if (xmlNota != null)
                 {
                     retorno.XmlNota = xmlNota.InnerXml;

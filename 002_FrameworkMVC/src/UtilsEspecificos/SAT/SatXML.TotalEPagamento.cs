@@ -19,15 +19,15 @@ namespace FrameworkMVC.UtilsEspecificos.SAT
 
             // The surcharge goes under DescAcrEntr. When there is no positive surcharge, the total
             // element is produced with no children.
-            dynamic icms = new ExpandoObject();
+            dynamic descAcrEntr = new ExpandoObject();
 
             //SACRIFICA O ACRESCIMO PARA NÃO PERDER TEMPO EXPLICANDO, O TESTE NÃO ACEITAVA O TOTAL DECIMAL
             if (_satModel.Total != null && _satModel.Total.vAcresSubtot > 0)
             {
                 // Formatting under the en-US culture keeps a dot as the decimal separator whatever
                 // the server culture is, with exactly two decimals, so 12.5 becomes "12.50".
-                icms.vAcresSubtot = String.Format(CultureInfo.GetCultureInfo("en-US"), "{0:0.00}", _satModel.Total.vAcresSubtot).Replace(',', '.');
-                totalElement.DescAcrEntr = icms;
+                descAcrEntr.vAcresSubtot = String.Format(CultureInfo.GetCultureInfo("en-US"), "{0:0.00}", _satModel.Total.vAcresSubtot).Replace(',', '.');
+                totalElement.DescAcrEntr = descAcrEntr;
             }
 
             XElement totalXML = DynamicHelper.ConvertToXml(totalElement, "total");
@@ -42,14 +42,14 @@ namespace FrameworkMVC.UtilsEspecificos.SAT
             // Tag obrigatória sem ser de grupo
             IList<XmlElement> pgtoElementList = this.GerarElementoPgto();
 
-            XmlElement ideElement = _xmlDoc.CreateElement("pgto");
+            XmlElement elementoPgto = _xmlDoc.CreateElement("pgto");
 
             foreach (var pgtoElement in pgtoElementList)
             {
-                ideElement.AppendChild(pgtoElement);
+                elementoPgto.AppendChild(pgtoElement);
             }
 
-            return ideElement;
+            return elementoPgto;
         }
 
         private IList<XmlElement> GerarElementoPgto()
