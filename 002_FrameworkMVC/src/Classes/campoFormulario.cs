@@ -439,15 +439,15 @@ namespace FrameworkMVC.Classes
                 // A new list is built on every read. It is empty, never null, when there is no
                 // Formulario or no events, and changing it does not touch
                 // Formulario.EventosObjeto.
-                List<EventoObjeto> eventoObjetoIeEnumerable = new List<EventoObjeto>();
+                List<EventoObjeto> listaEventos = new List<EventoObjeto>();
                 if (Formulario != null && Formulario.EventosObjeto != null)
                 {
                     // Matching is by Id, not by reference, so a clone or a reloaded copy of this
                     // field sees the same events. Every event of type CampoFormulario is expected
                     // to carry its CampoFormulario.
-                    eventoObjetoIeEnumerable = Formulario.EventosObjeto.Where(x => x.TipoEvento == EventoObjeto.TipoEventoEnum.CampoFormulario && x.CampoFormulario.Id == this.Id).ToList();
+                    listaEventos = Formulario.EventosObjeto.Where(x => x.TipoEvento == EventoObjeto.TipoEventoEnum.CampoFormulario && x.CampoFormulario.Id == this.Id).ToList();
                 }
-                return eventoObjetoIeEnumerable;
+                return listaEventos;
             }
         }
 

@@ -658,12 +658,12 @@ namespace FrameworkMVC.Repositorio
 
                 if (comando.IndexOf("/*%WHERE%*/", StringComparison.OrdinalIgnoreCase) > 0 || comando.IndexOf("/*%ANDWHERE%*/", StringComparison.OrdinalIgnoreCase) > 0)
                 {
-                    var readerIndex = comando.IndexOf("/*%WHERE%*/", StringComparison.OrdinalIgnoreCase);
-                    if (readerIndex > 0)
-                        comando = comando.Replace(comando.Substring(readerIndex, 11), where);
-                    var readerIndex2 = comando.IndexOf("/*%ANDWHERE%*/", StringComparison.OrdinalIgnoreCase);
-                    if (readerIndex2 > 0)
-                        comando = comando.Replace(comando.Substring(readerIndex2, 14), filtro);
+                    var posicaoAuxWhere = comando.IndexOf("/*%WHERE%*/", StringComparison.OrdinalIgnoreCase);
+                    if (posicaoAuxWhere > 0)
+                        comando = comando.Replace(comando.Substring(posicaoAuxWhere, 11), where);
+                    var posicaoAuxAndWhere = comando.IndexOf("/*%ANDWHERE%*/", StringComparison.OrdinalIgnoreCase);
+                    if (posicaoAuxAndWhere > 0)
+                        comando = comando.Replace(comando.Substring(posicaoAuxAndWhere, 14), filtro);
                 }
                 else
                 {
@@ -874,16 +874,16 @@ namespace FrameworkMVC.Repositorio
 
             if (sqlComando.IndexOf("/*%WHERE%*/", StringComparison.OrdinalIgnoreCase) > 0 || sqlComando.IndexOf("/*%ANDWHERE%*/", StringComparison.OrdinalIgnoreCase) > 0)
             {
-                var readerIndex = sqlComando.IndexOf("/*%WHERE%*/", StringComparison.OrdinalIgnoreCase);
-                if (readerIndex > 0)
+                var posicaoAuxWhere = sqlComando.IndexOf("/*%WHERE%*/", StringComparison.OrdinalIgnoreCase);
+                if (posicaoAuxWhere > 0)
                 {
-                    sqlComando = sqlComando.Replace(sqlComando.Substring(readerIndex, 11), strWhere);
+                    sqlComando = sqlComando.Replace(sqlComando.Substring(posicaoAuxWhere, 11), strWhere);
                     sqlComando += " /*%WHERE%*/";
                 }
-                var readerIndex2 = sqlComando.IndexOf("/*%ANDWHERE%*/", StringComparison.OrdinalIgnoreCase);
-                if (readerIndex2 > 0)
+                var posicaoAuxAndWhere = sqlComando.IndexOf("/*%ANDWHERE%*/", StringComparison.OrdinalIgnoreCase);
+                if (posicaoAuxAndWhere > 0)
                 {
-                    sqlComando = sqlComando.Replace(sqlComando.Substring(readerIndex2, 14), strFiltro);
+                    sqlComando = sqlComando.Replace(sqlComando.Substring(posicaoAuxAndWhere, 14), strFiltro);
                     sqlComando += " /*%ANDWHERE%*/";
                 }
             }
@@ -984,13 +984,13 @@ namespace FrameworkMVC.Repositorio
 
             if (sqlComando.IndexOf("/*%WHERE%*/", StringComparison.OrdinalIgnoreCase) > 0 || sqlComando.IndexOf("/*%ANDWHERE%*/", StringComparison.OrdinalIgnoreCase) > 0)
             {
-                var readerIndex = sqlComando.IndexOf("/*%WHERE%*/", StringComparison.OrdinalIgnoreCase);
-                if (readerIndex > 0)
-                    sqlComando = sqlComando.Replace(sqlComando.Substring(readerIndex, 11), strWhere);
+                var posicaoAuxWhere = sqlComando.IndexOf("/*%WHERE%*/", StringComparison.OrdinalIgnoreCase);
+                if (posicaoAuxWhere > 0)
+                    sqlComando = sqlComando.Replace(sqlComando.Substring(posicaoAuxWhere, 11), strWhere);
 
-                var readerIndex2 = sqlComando.IndexOf("/*%ANDWHERE%*/", StringComparison.OrdinalIgnoreCase);
-                if (readerIndex2 > 0)
-                    sqlComando = sqlComando.Replace(sqlComando.Substring(readerIndex2, 14), strFiltro);
+                var posicaoAuxAndWhere = sqlComando.IndexOf("/*%ANDWHERE%*/", StringComparison.OrdinalIgnoreCase);
+                if (posicaoAuxAndWhere > 0)
+                    sqlComando = sqlComando.Replace(sqlComando.Substring(posicaoAuxAndWhere, 14), strFiltro);
             }
             else
             {

@@ -1066,11 +1066,11 @@ namespace FrameworkMVC.Repositorio
             var queryValoresLista = "";
             if (lstComValoresSelecionados.Count > 0)
             {
-                foreach (var inteiro in lstComValoresSelecionados)
+                foreach (var valor in lstComValoresSelecionados)
                 {
                     //Verifico se o valor que as duas condições base (verifica se o valor recebido não é nulo ou vazio
                     // e se o tipe é inteiro faz a chamado.
-                    var valorTemp = (string.IsNullOrWhiteSpace(inteiro)) && (parametroComando.TipoParametro == TipoParametroEnum.Integer) ? "0" : inteiro;
+                    var valorTemp = (string.IsNullOrWhiteSpace(valor)) && (parametroComando.TipoParametro == TipoParametroEnum.Integer) ? "0" : valor;
 
                     queryValoresLista += string.Format("{1}{0}{1}", (TipoParametroEnum.String == parametroComando.TipoParametro) ? EscaparAspas(valorTemp) : FormatarLiteralValor(valorTemp), (TipoParametroEnum.String == parametroComando.TipoParametro) ? "'" : "");
 

@@ -30,8 +30,8 @@ namespace FrameworkMVC.Repositorio
         {
             // Returns null when no row has that key; may come from the session's first-level
             // cache.
-            var campanha = _session.Get(typeof(ConsultaSimples), id);
-            return (ConsultaSimples)campanha;
+            var consulta = _session.Get(typeof(ConsultaSimples), id);
+            return (ConsultaSimples)consulta;
         }
 
         public ConsultaSimples GetConsulta(string id)
@@ -39,8 +39,8 @@ namespace FrameworkMVC.Repositorio
             ICriteria crit = _session.CreateCriteria(typeof(ConsultaSimples)).SetCacheable(false);
             // UniqueResult throws if more than one row matches and returns null if none does.
             crit.Add(Restrictions.Eq("Id", id)); 
-            var campanha = crit.UniqueResult();
-            return (ConsultaSimples)campanha;
+            var consulta = crit.UniqueResult();
+            return (ConsultaSimples)consulta;
         }
 
         public CampoConsulta GetCampoConsulta(string idConsulta, string id)

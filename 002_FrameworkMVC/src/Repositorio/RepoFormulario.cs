@@ -65,13 +65,13 @@ namespace FrameworkMVC.Repositorio
 
         }
 
-        public void SaveTrigger(TriggerFormulario formulario)
+        public void SaveTrigger(TriggerFormulario trigger)
         {
             ITransaction t = null;
             try
             {
                 t = _session.BeginTransaction();
-                _session.SaveOrUpdate(formulario);
+                _session.SaveOrUpdate(trigger);
                 t.Commit();
             }
             catch (System.Exception)
@@ -127,7 +127,7 @@ namespace FrameworkMVC.Repositorio
         /// </summary>
         /// <param name="idFormulario">Id do Formulario a ser procurado lista de validação</param>
         /// <returns>Lista de Validações</returns>
-        public IList<Validacao> GetListaValicacao(string idFormulario)
+        public IList<Validacao> GetListaValidacao(string idFormulario)
         {
             // If no form matches, objFormulario is null and the query is filtered by a null form.
             Formulario objFormulario = GetFormulario(idFormulario);

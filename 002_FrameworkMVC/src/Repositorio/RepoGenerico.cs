@@ -26,8 +26,7 @@ namespace FrameworkMVC.Repositorio
         {
             // Returns null when no company has that id; no query runs if it is already in the
             // session.
-            var usuario = _session.Get<Empresa>(idEmpresa);
-            return usuario;
+            return _session.Get<Empresa>(idEmpresa);
         }
     }
 }

@@ -79,10 +79,10 @@ namespace FrameworkMVC.Classes.ObjetoHtml
         {
             // Comparison is ordinal and case-sensitive, so "Valor" and "valor" become two series;
             // two null fields count as equal.
-            var coluna = this.ListaSeries.FirstOrDefault(x => x.Campo == campo);
-            if (coluna != null)
+            var serieExistente = this.ListaSeries.FirstOrDefault(x => x.Campo == campo);
+            if (serieExistente != null)
             {
-                return coluna;
+                return serieExistente;
             }
 
             var serie = new Serie
@@ -134,10 +134,10 @@ namespace FrameworkMVC.Classes.ObjetoHtml
             // null call returns that same blank field if its Id is still null.
             if (filtroCampoLista == null) filtroCampoLista = new CampoFormulario();
 
-            var coluna = this.ListaCamposFiltros.FirstOrDefault(x => x.Id == filtroCampoLista.Id);
-            if (coluna != null)
+            var filtroExistente = this.ListaCamposFiltros.FirstOrDefault(x => x.Id == filtroCampoLista.Id);
+            if (filtroExistente != null)
             {
-                return coluna;
+                return filtroExistente;
             }
 
             this.ListaCamposFiltros.Add(filtroCampoLista);

@@ -119,10 +119,10 @@ namespace FrameworkMVC.Classes.ObjetoHtml
         {
             if (filtroCampoLista == null) filtroCampoLista = new CampoFormulario();
 
-            var coluna = this.ListaCamposFiltros.FirstOrDefault(x => x.Id == filtroCampoLista.Id);
-            if (coluna != null)
+            var filtroExistente = this.ListaCamposFiltros.FirstOrDefault(x => x.Id == filtroCampoLista.Id);
+            if (filtroExistente != null)
             {
-                return coluna;
+                return filtroExistente;
             }
 
             this.ListaCamposFiltros.Add(filtroCampoLista);
@@ -152,10 +152,10 @@ namespace FrameworkMVC.Classes.ObjetoHtml
 
             acaoLista.Lista = this;
 
-            var coluna = this.ListaAcoes.FirstOrDefault(x => x.Id == acaoLista.Id);
-            if (coluna != null)
+            var acaoExistente = this.ListaAcoes.FirstOrDefault(x => x.Id == acaoLista.Id);
+            if (acaoExistente != null)
             {
-                return coluna;
+                return acaoExistente;
             }
 
             this.ListaAcoes.Add(acaoLista);

@@ -20,11 +20,11 @@ namespace FrameworkMVC.Classes.ObjetoHtml
 			this.Posicionamento = new Posicionamento();
 		}
 
-		Posicionamento pl;
+		Posicionamento posicionamento;
 		public virtual Posicionamento Posicionamento
 		{
-			get { return pl; }
-			set { pl = value; }
+			get { return posicionamento; }
+			set { posicionamento = value; }
 		}
 
 		public FwPainel(string id, string titulo)

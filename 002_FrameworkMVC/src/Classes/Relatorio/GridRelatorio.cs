@@ -79,12 +79,12 @@ namespace FrameworkMVC.Classes.Relatorio
                     string requestString = document.ToString(SaveOptions.None);
 
                     XmlSerializer serializer = serializadorCampos ?? (serializadorCampos = new XmlSerializer(typeof(List<CampoRelatorio>), xRoot));
-                    XmlReader stringReader1 = XDocument.Parse(requestString).CreateReader();
-                    // Closes only the first reader; the serializer still reads from stringReader1,
+                    XmlReader readerDocumento = XDocument.Parse(requestString).CreateReader();
+                    // Closes only the first reader; the serializer still reads from readerDocumento,
                     // which is built on the reparsed document.
                     reader.Close();
 
-                    return (List<CampoRelatorio>)serializer.Deserialize(stringReader1);
+                    return (List<CampoRelatorio>)serializer.Deserialize(readerDocumento);
                 }
 
                 return new List<CampoRelatorio>();
@@ -117,10 +117,10 @@ namespace FrameworkMVC.Classes.Relatorio
                     string requestString = document.ToString(SaveOptions.None);
 
                     XmlSerializer serializer = serializadorConfiguracao ?? (serializadorConfiguracao = new XmlSerializer(typeof(ConfiguracaoPivotGrid), xRoot));
-                    XmlReader stringReader1 = XDocument.Parse(requestString).CreateReader();
+                    XmlReader readerDocumento = XDocument.Parse(requestString).CreateReader();
                     reader.Close();
 
-                    return (ConfiguracaoPivotGrid)serializer.Deserialize(stringReader1);
+                    return (ConfiguracaoPivotGrid)serializer.Deserialize(readerDocumento);
                 }
                 else
                 {

@@ -17,8 +17,8 @@ namespace FrameworkMVC.Classes.Relatorio.Services
         const string ctAbreSqlCampo = "{";
         const string ctFechaSqlCampo = "}";
         const string ctLinhaCondicional = "#";
-        const string ctAbreConficaoRegra = "$SE";
-        const string ctFechaConficaoRegra = ":";
+        const string ctAbreCondicaoRegra = "$SE";
+        const string ctFechaCondicaoRegra = ":";
 
         readonly List<RegraRelatorio> _regras;
         readonly IList<ParametroRelatorio> _listaParametros;
@@ -141,13 +141,13 @@ namespace FrameworkMVC.Classes.Relatorio.Services
                 nomeCampo = nomeCampo.Replace(ctAbreCampo, "").Replace(ctFechaCampo, "");
                 nomeCampo = nomeCampo.Replace(ctAbreSqlCampo, "").Replace(ctFechaSqlCampo, "");
 
-                //verifica se não tem parecer
-                var parecerId = string.Empty;
-                var postParecer = nomeCampo.IndexOf(":");
-                if (postParecer > 0)
+                //verifica se não tem indice
+                var indice = string.Empty;
+                var posicaoDoisPontos = nomeCampo.IndexOf(":");
+                if (posicaoDoisPontos > 0)
                 {
-                    parecerId = nomeCampo.Substring(postParecer + 1, 1);
-                    nomeCampo = nomeCampo.Substring(0, postParecer);
+                    indice = nomeCampo.Substring(posicaoDoisPontos + 1, 1);
+                    nomeCampo = nomeCampo.Substring(0, posicaoDoisPontos);
                 }
 
                 var parametroRelatorio = _listaParametros.FirstOrDefault(x => x.IdParametro.Trim().Equals(nomeCampo, StringComparison.InvariantCultureIgnoreCase));
@@ -157,9 +157,9 @@ namespace FrameworkMVC.Classes.Relatorio.Services
                     if (ApenasXsd) strValor = "null";
                     else
                     {                        
-                        if (!string.IsNullOrEmpty(parecerId))
+                        if (!string.IsNullOrEmpty(indice))
                         {
-                            strValor = parametroRelatorio.GetValorParametroListaBetweenSql(parecerId);
+                            strValor = parametroRelatorio.GetValorParametroListaBetweenSql(indice);
                         }
                         else
                         {
@@ -224,7 +224,7 @@ namespace FrameworkMVC.Classes.Relatorio.Services
             {
                 sbRegraMontada.Clear();
                 string nomeRegra = match.Groups[0].Value.Replace(ctAbreRegra, "").Replace(ctFechaRegra, "");
-                RegraRelatorio regraRelatorio = LocalizaRegraHieraquicamente(nomeRegra);
+                RegraRelatorio regraRelatorio = LocalizaRegraHierarquicamente(nomeRegra);
                 regraRelatorio.SetResultado(sbRegraMontada, _listaParametros);
                 string strRegraMontada = sbRegraMontada.ToString();
                 sbRegraMontada.Clear();
@@ -233,7 +233,7 @@ namespace FrameworkMVC.Classes.Relatorio.Services
             }
         }
 
-        RegraRelatorio LocalizaRegraHieraquicamente(string nomeRegra)
+        RegraRelatorio LocalizaRegraHierarquicamente(string nomeRegra)
         {
             foreach (var regraRelatorio in _regras)
             {

@@ -582,21 +582,21 @@ namespace FrameworkMVC.Classes.Relatorio.ValueObjects
                     {
                         // These CSS classes select the client-side behaviour of the input. String
                         // and Checkbox get none. Decimal also gets decimal='2'.
-                        string datePiker = "";
+                        string classeCss = "";
                         string format = "";
                         switch (parametroRelatorio.TipoCampo)
                         {
                             case ParametroRelatorio.TipoCampoEnum.Inteiro:
-                                datePiker += " numero";
+                                classeCss += " numero";
                                 break;
                             case ParametroRelatorio.TipoCampoEnum.Date:
-                                datePiker += " datepicker";
+                                classeCss += " datepicker";
                                 break;
                             case ParametroRelatorio.TipoCampoEnum.DateTime:
-                                datePiker += " datetimepicker";
+                                classeCss += " datetimepicker";
                                 break;
                             case ParametroRelatorio.TipoCampoEnum.Decimal:
-                                datePiker += " money";
+                                classeCss += " money";
                                 format = "decimal='2'";
                                 break;
                         }
@@ -607,7 +607,7 @@ namespace FrameworkMVC.Classes.Relatorio.ValueObjects
                         builder.AppendLine(string.Format("<input type='text' name='{0}_1' id='{0}_1' title='{1}' value='{4}' class='{2}{5}' style='height: 20px; float: left;' {3} title='{6}'/>",
                             id,
                             parametroRelatorio.Label,
-                            datePiker,
+                            classeCss,
                             format,
                             parametroRelatorio.ValorDefault1 ?? "",
                             parametroRelatorio.FlagObrigatorio && parametroRelatorio.FlagValorUnico ? " requerido" : "",
@@ -616,7 +616,7 @@ namespace FrameworkMVC.Classes.Relatorio.ValueObjects
                         builder.AppendLine(string.Format("<input type='text' name='{0}_2' id='{0}_2' title='{1}' style='height: 20px; float: left; display: none;' value='{4}' class='{2}{5}' {3} title='{6}'/>",
                             id,
                             parametroRelatorio.Label,
-                            datePiker,
+                            classeCss,
                             format,
                             parametroRelatorio.ValorDefault2 ?? "",
                             parametroRelatorio.FlagObrigatorio && parametroRelatorio.FlagValorUnico ? " requerido" : "",
@@ -689,9 +689,9 @@ namespace FrameworkMVC.Classes.Relatorio.ValueObjects
                             // trailing ';', adds a blank option.
                             if (!string.IsNullOrEmpty(parametroRelatorio.ListaPesquisa))
                             {
-                                var liskPesquisa = parametroRelatorio.ListaPesquisa;
-                                var arrySql = liskPesquisa.Split(';');
-                                foreach (var ax in arrySql)
+                                var listaPesquisa = parametroRelatorio.ListaPesquisa;
+                                var itensLista = listaPesquisa.Split(';');
+                                foreach (var ax in itensLista)
                                 {
                                     if (string.IsNullOrEmpty(ax))
                                     {

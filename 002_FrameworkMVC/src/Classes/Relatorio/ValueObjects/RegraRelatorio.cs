@@ -107,10 +107,10 @@ namespace FrameworkMVC.Classes.Relatorio.ValueObjects {
         private string TratarRegra(StringBuilder regraEncontrada, IList<ParametroRelatorio> listaParametros) {
             // Tabs and "\n" are removed so a block spread over several lines becomes one string
             // that the patterns, which lack Singleline, can match.
-            string discorregarBreaks = regraEncontrada.ToString().Replace("\t", "").Replace("\n", "").Replace("\r\n", "");
-            Match regexBlocoSe = GetRegexBlocoSe(discorregarBreaks);
-            Match regexBlocoSenaoSe = GetRegexBlocoSenaoSe(discorregarBreaks);
-            Match regexBlocoSenao = GetRegexBlocoSenao(discorregarBreaks);
+            string regraSemQuebras = regraEncontrada.ToString().Replace("\t", "").Replace("\n", "").Replace("\r\n", "");
+            Match regexBlocoSe = GetRegexBlocoSe(regraSemQuebras);
+            Match regexBlocoSenaoSe = GetRegexBlocoSenaoSe(regraSemQuebras);
+            Match regexBlocoSenao = GetRegexBlocoSenao(regraSemQuebras);
             Match regexCondicaoBlocoSe;
             Match regexCondicaoBlocoSenaoSe;
             string condicao;
