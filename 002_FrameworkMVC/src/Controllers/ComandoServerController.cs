@@ -280,7 +280,7 @@ namespace FrameworkMVC.Controllers
                 var inner = e.InnerException != null ? e.InnerException.ToString() : "";
 
                 result.Sucesso = false;
-                result.Mensagem = e.Message.ToString()+inner;
+                result.Mensagem = e.Message+inner;
 
                 return Json(result, JsonRequestBehavior.AllowGet);
 
@@ -475,14 +475,13 @@ namespace FrameworkMVC.Controllers
                 string path = Path.Combine(dir, "Temp");
                 string filePath = Path.Combine(path, "PDPf" + sid + ".pdf");
 
-                string localFilePath = filePath;
 
-                string fileNameApp = Guid.NewGuid().ToString("N") + Path.GetExtension(localFilePath);
+                string fileNameApp = Guid.NewGuid().ToString("N") + Path.GetExtension(filePath);
                 // Create a ClientPrintJob
                 ClientPrintJob cpj = new ClientPrintJob();
 
                 //Set PrintFile object: file to send
-                cpj.PrintFile = new PrintFile(localFilePath, fileNameApp);
+                cpj.PrintFile = new PrintFile(filePath, fileNameApp);
                 // Set ClientPrinter object
                 if (string.IsNullOrEmpty(printerName))
                 {

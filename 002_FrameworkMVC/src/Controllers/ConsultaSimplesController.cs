@@ -411,8 +411,7 @@ namespace FrameworkMVC.Controllers {
             foreach (var parametro in consulta.Parametros) {
                 foreach (var chave in listaChave)
                 {
-                    var chave1 = chave;
-                    var idParametroChave = chave1.Key.Replace("Inicial", "").Replace("Final", "");
+                    var idParametroChave = chave.Key.Replace("Inicial", "").Replace("Final", "");
                         if(parametro.IdParametro == idParametroChave)
                         {
                             if(parametro.TipoComplexo == TipoComplexoParametroEnum.Comum) {

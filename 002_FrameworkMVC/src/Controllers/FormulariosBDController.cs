@@ -455,7 +455,7 @@ namespace FrameworkMVC.Controllers
 
             try
             {
-                var isInsert = formulario.TipoOperacao.ToString() == TipoOperacaoEnum.Insert.ToString();
+                var isInsert = formulario.TipoOperacao == TipoOperacaoEnum.Insert;
 
                 JsonResult resultTrigger;
 

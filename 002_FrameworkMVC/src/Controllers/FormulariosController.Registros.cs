@@ -389,7 +389,7 @@ namespace FrameworkMVC.Controllers
                 executor.OnSalvarLog += ExecutorOnSalvarLog;
                 // Any operation other than Insert, including an unset one, follows the update
                 // path.
-                bool fInsert = formulario.TipoOperacao.ToString() == "Insert";
+                bool fInsert = formulario.TipoOperacao == TipoOperacaoEnum.Insert;
                 JsonResult retornoErro;
 
                 // Antes da gravação, verifica se existe algum evento

@@ -62,7 +62,7 @@ namespace FrameworkMVC.Controllers
                 ViewBag.Tabelas = dicTabelas;
             }
             else
-                ((HttpSessionStateBase)Session)["dtPivotGrid" + ViewBag.IdSessionPivotGrid] = null;
+                Session["dtPivotGrid" + ViewBag.IdSessionPivotGrid] = null;
 
             RepoRelatorio repo = GetRepoFactory.NewRepoRelatorio(dinamico);
             Dictionary<int, String> dicCubos = repo.GetListaGridsLayout(idRelatorio, idLayout, ds.Tables[tabela].TableName, dinamico, ETipoVisualizacaoRelatorio.PivotGrid);
@@ -115,7 +115,7 @@ namespace FrameworkMVC.Controllers
                 }
 
                 grid.AddCampo(lstTemp);
-                ((HttpSessionStateBase)Session)["cuboPivotGrid" + ViewBag.IdSessionPivotGrid] = grid;
+                Session["cuboPivotGrid" + ViewBag.IdSessionPivotGrid] = grid;
             }
             else
             {
@@ -154,7 +154,7 @@ namespace FrameworkMVC.Controllers
 
                 dicCubos.Add(0, "Padrão");
 
-                ((HttpSessionStateBase)Session)["cuboPivotGrid" + ViewBag.IdSessionPivotGrid] = grid;
+                Session["cuboPivotGrid" + ViewBag.IdSessionPivotGrid] = grid;
             }
 
             DataTable tabelaGrid = ((DataSet)Session["ds" + idSessionPivotGrid]).Tables[tabela];
@@ -176,9 +176,9 @@ namespace FrameworkMVC.Controllers
 
             ViewBag.ListaCubosLayoutJson = listaCuboJSon;
             ViewBag.CuboSelecionado = dicCubos.First().Key;
-            ViewBag.Modelo = (GridRelatorio)((HttpSessionStateBase)Session)["cuboPivotGrid" + ViewBag.IdSessionPivotGrid];
+            ViewBag.Modelo = (GridRelatorio)Session["cuboPivotGrid" + ViewBag.IdSessionPivotGrid];
             // The VisualizarTotalTree value is passed to the view as its integer value.
-            ViewBag.TotalSelecionado = (int)(((HttpSessionStateBase)Session)["cuboPivotGrid" + ViewBag.IdSessionPivotGrid] as GridRelatorio).ConfiguracaoPivotGrid.VisualizarTotalTree;
+            ViewBag.TotalSelecionado = (int)(Session["cuboPivotGrid" + ViewBag.IdSessionPivotGrid] as GridRelatorio).ConfiguracaoPivotGrid.VisualizarTotalTree;
             return View("GeraPivotGrid", tabelaGrid);
         }
     }

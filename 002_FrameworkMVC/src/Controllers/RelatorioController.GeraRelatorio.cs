@@ -289,7 +289,6 @@ namespace FrameworkMVC.Controllers
 
             ViewBag.DataSet = ds;
 
-            var r = report;
 
             Session["report"+id] = report;
             Session["idRelatorio"] = relatorioDto.Id;
@@ -298,7 +297,7 @@ namespace FrameworkMVC.Controllers
             ViewBag.CorpoEmail = corpoEmail;
             ViewBag.Destinatarios = destinatarios;
 
-            return View("GeraRelatorio", r);
+            return View("GeraRelatorio", report);
         }
     }
 }

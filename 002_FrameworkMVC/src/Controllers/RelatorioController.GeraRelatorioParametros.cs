@@ -194,11 +194,10 @@ namespace FrameworkMVC.Controllers
             ViewData["Report"] = dxr;
             var rand = new Random();
             var num = Convert.ToString(rand.Next(99999));
-            ((dynamic)ViewBag).IdSessionReport = num;
-            ((dynamic)Session)["ds" + ((dynamic)ViewBag).IdSessionReport] = ds;
+            ViewBag.IdSessionReport = num;
+            Session["ds" + ViewBag.IdSessionReport] = ds;
             ViewBag.DataSet = ds;
 
-            var report = dxr;
 
             Session["report" + num] = dxr;
             Session["idRelatorio"] = dto.Id;
@@ -211,7 +210,7 @@ namespace FrameworkMVC.Controllers
             ViewBag.Destinatarios = destinatarios;
 
             if (!imprimirDireto)
-                return View("GeraRelatorio", report);
+                return View("GeraRelatorio", dxr);
             else
             {
                 string dirPadrao = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Temp");
@@ -222,10 +221,10 @@ namespace FrameworkMVC.Controllers
                     System.IO.File.Delete(pdfPadrao);
                 }
 
-                report.ExportToPdf(pdfPadrao);
+                dxr.ExportToPdf(pdfPadrao);
 
                 Session["ArquivoImpressaoPDF"] = pdfPadrao;
-                return View("GeraRelatorioPDF", report);
+                return View("GeraRelatorioPDF", dxr);
             }
         }
 

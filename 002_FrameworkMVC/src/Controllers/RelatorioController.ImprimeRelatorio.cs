@@ -224,7 +224,6 @@ namespace FrameworkMVC.Controllers
             Session["ds" + ViewBag.IdSessionReport] = dsRelatorio;
             ViewBag.DataSet = dsRelatorio;
 
-            var r = report;
             Session[("report" + numberExibicao)] = report;
             Session["idRelatorio"] = relatorioDtoAgenda.Id;
             Session["idLayout"] = idLayout;
@@ -249,11 +248,11 @@ namespace FrameworkMVC.Controllers
 
                 Session["ArquivoImpressaoPDF"] = caminhoRelatorioPDF;
 
-                return View("GeraRelatorioPDF", r);
+                return View("GeraRelatorioPDF", report);
             }
             else
             {
-                return View("GeraRelatorio", r);
+                return View("GeraRelatorio", report);
             }
         }
     }

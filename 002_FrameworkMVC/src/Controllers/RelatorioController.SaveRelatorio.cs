@@ -387,7 +387,7 @@ namespace FrameworkMVC.Controllers
             ref1++;
             sbControlsColunas.AppendLine("          <DataBindings> ");
             // The count label binds to a fixed DataMember, not to a column taken from the dataset.
-            sbControlsColunas.AppendLine("            <Item1 Ref=\"" + Convert.ToString(ref1) + "\" PropertyName=\"Text\" DataMember=\"" + Convert.ToString("tabela.primeiroCampo") + "\" /> ");
+            sbControlsColunas.AppendLine("            <Item1 Ref=\"" + Convert.ToString(ref1) + "\" PropertyName=\"Text\" DataMember=\"" + "tabela.primeiroCampo" + "\" /> ");
             ref1++;
             sbControlsColunas.AppendLine("          </DataBindings> ");
             sbControlsColunas.AppendLine("          <StylePriority Ref=\"" + Convert.ToString(ref1) + "\" UseFont=\"false\" /> ");

@@ -212,17 +212,17 @@ namespace FrameworkMVC.Models
                             // Time fields show only the clock part, for example "14:05:09".
                             if (campo.Tipo == CampoFormulario.TipoBanco.Time)
                             {
-                                strData = (row[column.ColumnName] != DBNull.Value) ? Convert.ToDateTime((DateTime)row[column.ColumnName]).ToString("HH:mm:ss") : "";
+                                strData = (row[column.ColumnName] != DBNull.Value) ? ((DateTime)row[column.ColumnName]).ToString("HH:mm:ss") : "";
                             }
                             else if (campo.Tipo == CampoFormulario.TipoBanco.Date)
                             {
-                                strData = (row[column.ColumnName] != DBNull.Value) ? Convert.ToDateTime((DateTime)row[column.ColumnName]).ToString("dd/MM/yyyy") : "";
+                                strData = (row[column.ColumnName] != DBNull.Value) ? ((DateTime)row[column.ColumnName]).ToString("dd/MM/yyyy") : "";
                             }
                             else
                             {
                                 if (row[column.ColumnName] != DBNull.Value)
                                 {
-                                    DateTime dtConvertida = Convert.ToDateTime((DateTime)row[column.ColumnName]);
+                                    DateTime dtConvertida = (DateTime)row[column.ColumnName];
                                     // Plain datetime fields drop the time when it is exactly
                                     // midnight, so a date-only value keeps the short form.
                                     if (dtConvertida.Hour > 0 || dtConvertida.Minute > 0 || dtConvertida.Second > 0 || dtConvertida.Millisecond > 0)

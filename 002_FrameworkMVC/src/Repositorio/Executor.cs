@@ -617,7 +617,7 @@ namespace FrameworkMVC.Repositorio
                             cmd.Parameters.Add(parametro.Key.CampoTabela, System.Data.SqlDbType.VarBinary, ((System.Data.SqlTypes.SqlBinary)parametro.Value).Length).Value = parametro.Value;
                         }
                         else
-                            cmd.Parameters.Add(parametro.Key.CampoTabela, System.Data.SqlDbType.VarBinary).Value = (object)DBNull.Value;
+                            cmd.Parameters.Add(parametro.Key.CampoTabela, System.Data.SqlDbType.VarBinary).Value = DBNull.Value;
                     }
                     else
                     {

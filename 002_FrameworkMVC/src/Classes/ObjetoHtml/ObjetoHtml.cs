@@ -1160,9 +1160,8 @@ namespace FrameworkMVC.Classes.ObjetoHtml
                 /*********************
                 ///Series do grafico
                 **********************/
-                foreach (FwGrafico.Serie s in grafico.Series())
+                foreach (FwGrafico.Serie serie in grafico.Series())
                 {
-                    FwGrafico.Serie serie = s;
                     // These statements have no semicolons and depend on each one being on its own
                     // line, which AppendLine provides.
                     sb.AppendLine(" var s = {} ");
@@ -1201,7 +1200,7 @@ namespace FrameworkMVC.Classes.ObjetoHtml
                 sb.AppendLine("                     { ");
                 sb.AppendLine("                         dataField: '" + grafico.DadosEixoX.Campo + "', ");
                 // An axis type of 0 is written as 'default', and any other value as the enum name.
-                sb.AppendLine("           type: '" + ((int)grafico.DadosEixoX.Tipo == 0 ? "default" : grafico.DadosEixoX.Tipo.ToString()) + "',");
+                sb.AppendLine("           type: '" + (grafico.DadosEixoX.Tipo == FwGrafico.ETipoCampoEixo.padrao ? "default" : grafico.DadosEixoX.Tipo.ToString()) + "',");
                 sb.AppendLine("                         textRotationAngle: -75, ");
                 if (grafico.DadosEixoX.BaseUnidade != null)
                     sb.AppendLine("                         baseUnit: '" + grafico.DadosEixoX.BaseUnidade + "', ");
@@ -1218,9 +1217,8 @@ namespace FrameworkMVC.Classes.ObjetoHtml
                 sb.AppendLine("                             type: '" + grafico.TipoGrafico.ToString() + "', ");
                 sb.AppendLine("                             series: [ ");
 
-                foreach (FwGrafico.Serie s in grafico.Series())
+                foreach (FwGrafico.Serie serie in grafico.Series())
                 {
-                    FwGrafico.Serie serie = s;
                     sb.AppendLine("                                     { dataField: '" + serie.Campo + "', displayText: '" + serie.Label + "' }, ");
                 }
 

@@ -42,7 +42,7 @@ namespace FrameworkMVC.UtilsEspecificos.NFe
             {
                 MaxBufferPoolSize = long.MaxValue,
                 MaxBufferSize = int.MaxValue,
-                MaxReceivedMessageSize = 2147483647,
+                MaxReceivedMessageSize = int.MaxValue,
                 ReaderQuotas =
                 {
                     MaxStringContentLength = int.MaxValue,
