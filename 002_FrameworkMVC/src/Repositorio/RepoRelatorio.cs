@@ -24,11 +24,6 @@ namespace FrameworkMVC.Repositorio {
         private readonly ISession _session;
         private readonly bool _dinamico;
 
-        // An empty root namespace together with the empty prefix mapping keeps xmlns attributes out
-        // of the stored XML. Each serializer is built once, as one built with a root is not cached.
-        private static readonly XmlSerializer SerializadorCampos = new XmlSerializer(typeof(List<CampoRelatorio>), new XmlRootAttribute { ElementName = "ListaCampos", Namespace = "", IsNullable = true });
-        private static readonly XmlSerializer SerializadorConfiguracao = new XmlSerializer(typeof(ConfiguracaoPivotGrid), new XmlRootAttribute { ElementName = "ConfiguracaoPivotGrid", Namespace = "", IsNullable = true });
-
         public RepoRelatorio(ISession session, bool dinamico) {
             _session = session;
             _dinamico = dinamico;
@@ -371,25 +366,9 @@ namespace FrameworkMVC.Repositorio {
             // XmlCampos and XmlConfiguracao already on the grid are saved as they are.
             if (grid.TipoVisualizacao == ETipoVisualizacaoRelatorio.PivotGrid)
             {
-                var serializer = SerializadorCampos;
-                var textWriter = new StringWriter();
-                var writer = XmlWriter.Create(textWriter);
-                var nsSerializer = new XmlSerializerNamespaces();
-                nsSerializer.Add("", "");
-                serializer.Serialize(writer, grid.ListaCamposRelatorio, nsSerializer);
-                // Close flushes the XmlWriter. Without it, the StringWriter may not yet hold the
-                // full document.
-                writer.Close();
-                grid.XmlCampos = textWriter.ToString();
-
-                serializer = SerializadorConfiguracao;
-                textWriter = new StringWriter();
-                writer = XmlWriter.Create(textWriter);
-                nsSerializer = new XmlSerializerNamespaces();
-                nsSerializer.Add("", "");
-                serializer.Serialize(writer, grid.ConfiguracaoPivotGrid, nsSerializer);
-                writer.Close();
-                grid.XmlConfiguracao = textWriter.ToString();
+                // The same serialization AddCampo and SetConfiguracao do, with their serializers.
+                grid.AddCampo(grid.ListaCamposRelatorio);
+                grid.SetConfiguracao(grid.ConfiguracaoPivotGrid);
             }
             StringBuilder strSQL = new StringBuilder();
             var comando = new ExecutorConsultaSimples(NHibernateHelper.GetConnectionString(), false);
