@@ -118,10 +118,14 @@ namespace CentralSAT.Tests
         }
 
         [Fact]
-        public void VendaSemPagamentoERecusadaPeloXSD()
+        public void ItemComEanPassaEVendaSemPagamentoERecusadaPeloXSD()
         {
-            // No payment makes SatXML write an empty <pgto>; the schema refuses it before the device is called.
+            // The EAN follows the product code, as the schema orders them.
             SatModel venda = NovaVenda();
+            venda.ItensSat[0].CodEan = "7891234567895";
+            VerificadorXML comEan = new VerificadorXML();
+            Assert.False(comEan.VerificarXMLEnvio(Xml(venda)), comEan.MsgFalhaValidacao);
+            // No payment makes SatXML write an empty <pgto>; the schema refuses it before the device is called.
             venda.PagamentosSat.Clear();
             VerificadorXML verificador = new VerificadorXML();
             Assert.True(verificador.VerificarXMLEnvio(Xml(venda)));

@@ -241,9 +241,9 @@ namespace BrilaNex.SatFrame
             {
                 dynamic prodNode = new System.Dynamic.ExpandoObject();
                 prodNode.cProd = Left(item.CodProduto, 60);
-                prodNode.xProd = Left(item.Descricao, 60);
                 if (!string.IsNullOrEmpty(item.CodEan))
                     prodNode.cEAN = item.CodEan;
+                prodNode.xProd = Left(item.Descricao, 60);
                 prodNode.NCM = item.Ncm;
                 prodNode.CFOP = item.Cfop;
                 prodNode.uCom = Left(item.UnidadeVenda, 6);

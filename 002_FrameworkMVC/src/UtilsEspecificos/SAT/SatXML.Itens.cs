@@ -21,11 +21,11 @@ namespace FrameworkMVC.UtilsEspecificos.SAT {
             foreach (InfoItem item in itens) {
                 dynamic det = new ExpandoObject();
                 det.cProd = Left(item.CodProduto, 60);
-                det.xProd = Left(item.Descricao, 60);
 
                 // An empty or null EAN leaves the cEAN tag out rather than writing it empty.
                 if (!string.IsNullOrEmpty(item.CodEan))
                     det.cEAN = item.CodEan;
+                det.xProd = Left(item.Descricao, 60);
 
                 det.NCM = item.Ncm;
 
