@@ -89,6 +89,13 @@ namespace CentralSAT.Tests
             }));
         }
 
+        // The receipt printed to the spool, once the print thread has written it.
+        private static string Extrato()
+        {
+            for (int i = 0; i < 40 && !(Directory.Exists(spool) && Directory.GetFiles(spool).Length > 0); i++) Thread.Sleep(250);
+            return File.ReadAllText(Directory.GetFiles(spool).Single());
+        }
+
         private static DataRow Nota()
         {
             return Consulta("SELECT StatusImpCupom, Especie, Modelo, NumCupom, NumEquipamentoCF, ChaveAcessoSat FROM NotasFiscais WHERE Empresa = @p0 AND CodControle = @p1", 1, 1001).Rows[0];
@@ -106,6 +113,45 @@ namespace CentralSAT.Tests
             Assert.Contains("\"CNPJ_CLI\":\"14200166000166\"", (string)Consulta("SELECT Configuracao FROM SatConfiguracoes WHERE Nome = 'EMITENTE'").Rows[0][0]);
             Assert.Equal(0, Consulta("SELECT COUNT(*) FROM SatTransacoes").Rows[0][0]);
             Assert.Equal(0, Consulta("SELECT COUNT(*) FROM SatImpressao").Rows[0][0]);
+
+            // Emptied issuer settings are written again from the system issuer.
+            Consulta("UPDATE SatConfiguracoes SET Configuracao = '' WHERE Nome = 'EMITENTE'");
+            var vazio = new ObGestor();
+            Assert.True(vazio.inicializar());
+            vazio.DefineConfiguracaoEmitente();
+            vazio.finalizar();
+            Assert.Contains("\"CNPJ_CLI\":\"14200166000166\"", (string)Consulta("SELECT Configuracao FROM SatConfiguracoes WHERE Nome = 'EMITENTE'").Rows[0][0]);
+
+            // A company with no issuer is warned of once, and the start goes on.
+            Parametros.IdEmpresa = 99;
+            var semEmitente = new ObGestor();
+            Assert.True(Dialogos.Fechando(() => System.Threading.Tasks.Task.Run(() => semEmitente.inicializar()).Wait(20000)));
+        }
+
+        [Fact]
+        public void FormasDePagamentoSemAssociacaoNaoGeramCupom()
+        {
+            Inicia();
+            Consulta("UPDATE FormaPagamento SET FormaPagamentoSAT = 0");
+            Processa();
+            Assert.Equal(0, Consulta("SELECT COUNT(*) FROM SatTransacoes").Rows[0][0]);
+        }
+
+        [Fact]
+        public void DescontoDoItemLevaOCentavoDoArredondamentoEOExtratoFecha()
+        {
+            Inicia();
+            // 10 x 0.499 makes 4.99, less 1.00 off, plus 2.00 of expenses; at the price rounded to 0.50 the discount takes the cent more.
+            Consulta("UPDATE MovEstoque SET ValorUnitario = 0.499, ValorTotal = 4.99 WHERE NumLancamento = 1");
+            Consulta("UPDATE MovEstoqueImposto SET ValorDesconto = 1.00, ValorDespesas = 2.00 WHERE NumLancamento = 1");
+            Consulta("UPDATE NotasFiscais SET ValorTotal = 31.79");
+            Consulta("UPDATE Duplicatas SET ValorDuplicata = 11.79 WHERE NumDuplicata = 1");
+            Processa();
+            string xml = (string)Consulta("SELECT XmlRequisicao FROM SatTransacoes").Rows[0][0];
+            Assert.Contains("<vDesc>1.01</vDesc>", xml);
+            // the receipt's discount is net of the expenses: 30,80 - (-0,99) = 31,79
+            string extrato = Extrato();
+            Assert.Contains("valorTotal=31,79; valorDescontos=-0,99", extrato);
         }
 
         [Fact]
@@ -122,8 +168,7 @@ namespace CentralSAT.Tests
             Assert.Equal(((int)sat["NumeroCupom"]).ToString("000000"), chave.Substring(31, 6));
             Assert.Equal(2, Consulta("SELECT COUNT(*) FROM Duplicatas WHERE NumCupom = @p0", sat["NumeroCupom"]).Rows[0][0]);
 
-            for (int i = 0; i < 40 && !(Directory.Exists(spool) && Directory.GetFiles(spool).Length > 0); i++) Thread.Sleep(250);
-            string extrato = File.ReadAllText(Directory.GetFiles(spool).Single());
+            string extrato = Extrato();
             foreach (string trecho in new[] { "CodigoBarras=" + chave, "PARAFUSO SEXTAVADO 1/4; Quantidade=10", "CHAVE DE FENDA 6MM; Quantidade=2",
                 "valorTotal=30,80", "Dinheiro: R$ 10.80", "Cartão de Crédito: R$ 20.00" })
                 Assert.Contains(trecho, extrato);

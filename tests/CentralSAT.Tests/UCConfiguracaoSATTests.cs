@@ -28,9 +28,16 @@ namespace CentralSAT.Tests
             var fim = new ManualResetEvent(false);
             var sat = new Thread(() => { while (!fim.WaitOne(500)) Program.PassoSAT(); });
             sat.Start();
+            // the panel answers while it waits: a timer of its thread ticks at once
+            var relogio = System.Diagnostics.Stopwatch.StartNew();
+            TimeSpan atendida = TimeSpan.MaxValue;
+            var timer = new System.Windows.Forms.Timer { Interval = 200 };
+            timer.Tick += (s, e) => { timer.Stop(); atendida = relogio.Elapsed; };
+            timer.Start();
             Dialogos.Fechando(() => { Tela.Chama(tela, "btnEnviar_Click", null, EventArgs.Empty); return 0; });
             fim.Set();
             sat.Join();
+            Assert.True(atendida < TimeSpan.FromSeconds(2), atendida.ToString());
 
             var pedido = IntegracaoSATTests.Consulta("SELECT XmlRequisicao, Status, CodigoRetorno FROM SatTransacoes WHERE Operacao = 4").Rows[0];
             Assert.Equal("<config><tipoInter>ETHE</tipoInter><tipoLan>IPFIX</tipoLan><lanIP>192.168.001.010</lanIP><lanMask>255.255.255.000</lanMask>" +

@@ -137,11 +137,9 @@ namespace CentralSAT.Objetos
                 obEmitenteSistema = ConfiguracaoFactory.getInstancia(this).getConfiguracaoEmitenteSistema(Parametros.IdEmpresa, this);
                 if (obEmitenteSistema == null)
                 {
+                    // One warning per call; the issuer stays null until the configuration names
+                    // a stored company.
                     DisparaWarning("Não foram encontrados os dados da Empresa " + Parametros.IdEmpresa + "\r\n\r\nVerifique o Id da Empresa no arquivo de configuração");
-                    // This call repeats after every warning, so the method does not return until
-                    // the lookup yields an issuer. The user gets one warning dialog per failed
-                    // attempt.
-                    VerificaEmitenteSistema();
                 }
             }
         }
@@ -157,15 +155,15 @@ namespace CentralSAT.Objetos
             try
             {
                 dynamic objeto = Funcoes.DecodeJSON(strConfiguracaoEmitente);
+                // An existing ConfiguracaoEmitente object is reused and overwritten field by
+                // field. If the decoded JSON is null, the object keeps its earlier values, or
+                // starts empty.
+                if (ConfiguracaoEmitente == null)
+                {
+                    ConfiguracaoEmitente = new ObEmitenteSistema();
+                }
                 if (objeto != null)
                 {
-                    // An existing ConfiguracaoEmitente object is reused and overwritten field by
-                    // field. If the decoded JSON is null, the object keeps its earlier values, or
-                    // stays null.
-                    if (ConfiguracaoEmitente == null)
-                    {
-                        ConfiguracaoEmitente = new ObEmitenteSistema();
-                    }
                     ConfiguracaoEmitente.CNPJ_CLI = objeto.CNPJ_CLI;
                     ConfiguracaoEmitente.Cidade = objeto.Cidade;
                     ConfiguracaoEmitente.Endereco = objeto.Endereco;

@@ -255,16 +255,16 @@ namespace CentralSAT.Relatorio {
                     Cortes c1 = new Cortes(Extraido);
                     vICMS = c1.ExtraiDado2("<vOutro>", "</vOutro>", false).Replace(".", ",");
                     vICMS = Funcoes.formataDinheiro(vICMS);
-                    // vOutro and vAcresSubtot are added into the same sum as vDesc, so the printed
-                    // discount figure is the sum of all three.
-                    descontos += Convert.ToDecimal(vICMS);
+                    // vOutro and vAcresSubtot are surcharges, so they are taken off the sum of
+                    // vDesc: the printed discount figure is the discount net of surcharges.
+                    descontos -= Convert.ToDecimal(vICMS);
                     gestor.log.write("vOutro> " + vICMS);
                 }
                 if (Extraido.Contains("<vAcresSubtot>")) {
                     Cortes c1 = new Cortes(Extraido);
                     vICMS = c1.ExtraiDado2("<vAcresSubtot>", "</vAcresSubtot>", false).Replace(".", ",");
                     vICMS = Funcoes.formataDinheiro(vICMS);
-                    descontos += Convert.ToDecimal(vICMS);
+                    descontos -= Convert.ToDecimal(vICMS);
                     gestor.log.write("vAcresSubtot> " + vICMS);
                 }
                 //Extrair o valor total da venda

@@ -203,16 +203,18 @@ namespace BrilaNex.Interface
 
                 bool recebido = false;
 
-                // Polls at most about twenty seconds: each pass sleeps five seconds, so the check
-                // runs up to four times, and the first check only comes after the first sleep. On
+                // Polls at most about twenty seconds: each pass waits five seconds, so the check
+                // runs up to four times, and the first check only comes after the first wait. On
                 // timeout the request stays queued; nothing here removes it.
                 while (!recebido && stopWatch.ElapsedMilliseconds < 20000)
                 {
-                    Application.DoEvents();
-                    // Thread.Sleep blocks the UI thread for the whole five seconds; DoEvents only
-                    // lets queued messages run once per pass, so the panel stays frozen between
-                    // checks.
-                    Thread.Sleep(5000);
+                    // The five seconds pass in short sleeps with DoEvents between them, so the
+                    // panel keeps answering while it waits.
+                    for (int espera = 0; espera < 50; espera++)
+                    {
+                        Application.DoEvents();
+                        Thread.Sleep(100);
+                    }
                     recebido = rf.VerificaRetornoRequisicao(req, gestor);
                 }
 

@@ -444,9 +444,8 @@ namespace CentralSAT.DataBase.Ixvinia2003
                 DataTable ret = new DataTable();
 
                 da.Fill(ret);
-                // An empty result throws IndexOutOfRange. It is retried like a connection error
-                // and ends in the exhaustion exception.
-                string value = ret.Rows[0][0].ToString();
+                // An empty result gives null.
+                string value = ret.Rows.Count > 0 ? ret.Rows[0][0].ToString() : null;
 
                 falhou = false;
                 return value;

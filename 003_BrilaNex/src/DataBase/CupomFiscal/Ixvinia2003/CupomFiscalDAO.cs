@@ -88,9 +88,8 @@ namespace BrilaNex.DataBase.CupomFiscal.Ixvinia2003
 
                 DataTable dt4 = gestor.gerDB.executeQuery(cmd.ToString());
 
-                // COUNT returns one row even when nothing matches, so this test only fires if the
-                // query itself returns no rows.
-                if (dt4.Rows.Count == 0)
+                // COUNT returns one row even when nothing matches, so its value is what is tested.
+                if (Convert.ToInt32(dt4.Rows[0][0]) == 0)
                 {
                     msg += "- É necessário realizar a associação das formas de pagamento com as formas de pagamento do SAT, através do programa 'Formas de Pagamento'\r\n";
                 }

@@ -201,13 +201,12 @@ namespace BrilaNex.DataBase.CupomFiscal.Ixvinia2003
 
                         gestor.log.write("VALOR TOTAL ITEM CALCULADO : " + valorCalculadoItem);
                         gestor.log.write("VALOR TOTAL : " + dadosItem.ValorTotal + " = " + (dadosItem.ValorTotal - dadosItem.ValorDesconto));
-                        // If the computed total is above the stored net total, the difference
-                        // becomes the discount. This overwrites the stored discount, it does not
-                        // add to it. Example: computed 10.05 against stored 10.00 gives a discount
-                        // of 0.05.
+                        // If the computed total is above the stored net total, the difference is
+                        // added to the stored discount. Example: computed 10.05 against stored
+                        // 10.00 with a discount of 1.00 gives a discount of 1.05.
                         if (valorCalculadoItem > (dadosItem.ValorTotal - dadosItem.ValorDesconto))
                         {
-                            dadosItem.ValorDesconto = valorCalculadoItem - (dadosItem.ValorTotal - dadosItem.ValorDesconto);
+                            dadosItem.ValorDesconto += valorCalculadoItem - (dadosItem.ValorTotal - dadosItem.ValorDesconto);
                             gestor.log.write("COLOCANDO DESCONTO : " + dadosItem.ValorDesconto);
                         }
                         else if (valorCalculadoItem < (dadosItem.ValorTotal - dadosItem.ValorDesconto))
