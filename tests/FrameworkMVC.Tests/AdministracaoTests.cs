@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
@@ -153,13 +154,21 @@ namespace FrameworkMVC.Tests
                 {
                     b.Texto("");
                     b.Texto("Configuracao/RealizarLogin?idUsuario=1&idEmpresa=1&idConexao=1");
-                    var arquivo = new MultipartFormDataContent();
-                    arquivo.Add(new StringContent(xml, Encoding.UTF8, "text/xml"), "arquivo", "exportacao.xml");
-                    var mensagens = Navegador.Json(b.Http.PostAsync("Export/Importar", arquivo).Result).Select(x => (string)x).ToList();
+                    List<string> Importa()
+                    {
+                        var arquivo = new MultipartFormDataContent();
+                        arquivo.Add(new StringContent(xml, Encoding.UTF8, "text/xml"), "arquivo", "exportacao.xml");
+                        return Navegador.Json(b.Http.PostAsync("Export/Importar", arquivo).Result).Select(x => (string)x).ToList();
+                    }
+                    var mensagens = Importa();
                     Assert.All(mensagens, x => Assert.Contains("com sucesso", x));
                     Assert.Equal(4, mensagens.Count);
                     Assert.Contains("Cliente", Navegador.Json(b.Get("Export/GetFormularios", true)).Select(x => (string)x["Id"]));
+                    // imported again over a menu changed since
+                    Escalar(banco.ConnectionString, "UPDATE fwMenu SET Nome = 'Outro' WHERE IdMenu = 'CAD'");
+                    Assert.Contains("Menu: CAD importado com sucesso", Importa());
                 }
+                Assert.Equal(Escalar(Site.ConnectionString, "SELECT Nome FROM fwMenu WHERE IdMenu = 'CAD'"), Escalar(banco.ConnectionString, "SELECT Nome FROM fwMenu WHERE IdMenu = 'CAD'"));
                 Assert.Equal("IdCliente", Escalar(banco.ConnectionString, "SELECT c.IdCampo FROM fwCampoChave k JOIN fwCampoFormulario c ON c.IdCampoFormulario = k.IdCampoFormulario WHERE k.IdFormulario = 'Cliente'"));
                 Assert.Equal(2, Convert.ToInt32(Escalar(banco.ConnectionString, "SELECT COUNT(*) FROM fwTriggerFormulario WHERE IdFormulario = 'Cliente'")));
                 Assert.Equal(Escalar(Site.ConnectionString, "SELECT COUNT(*) FROM fwMenu WHERE IdMenuPai = 'CAD'"), Escalar(banco.ConnectionString, "SELECT COUNT(*) FROM fwMenu WHERE IdMenuPai = 'CAD'"));

@@ -73,6 +73,19 @@ namespace FrameworkMVC.Tests
             }
             using (var b = Navegador.Entra("usuario", "usuario123"))
                 Assert.DoesNotContain("L|", Texto(b.Get("Relatorio/GetRelatorios?dinamico=false", true)));
+            // a layout granted to two of the user's groups is listed once
+            Site.Executa("INSERT INTO fwPerfilGrupoRelatorio (IdPerfilGrupo, IdRelatorio, IdLayout) VALUES (2, 'ClientesCadastro', 'Padrao')");
+            Site.Executa("INSERT INTO fwUsuarioPerfilGrupo (IdUsuario, IdPerfilGrupo) VALUES (1, 2)");
+            try
+            {
+                using (var b = Navegador.Entra())
+                    Assert.Equal(2, ((JArray)Navegador.Json(b.Get("Relatorio/GetLayoutRelatorioBase?idRelatorio=ClientesCadastro&dinamico=false", true))).Count);
+            }
+            finally
+            {
+                Site.Executa("DELETE FROM fwUsuarioPerfilGrupo WHERE IdUsuario = 1 AND IdPerfilGrupo = 2");
+                Site.Executa("DELETE FROM fwPerfilGrupoRelatorio WHERE IdPerfilGrupo = 2 AND IdRelatorio = 'ClientesCadastro'");
+            }
         }
 
         [Fact]

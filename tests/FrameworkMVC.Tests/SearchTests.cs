@@ -99,6 +99,9 @@ namespace FrameworkMVC.Tests
                 Assert.Equal("1", (string)Navegador.Json(b.Get("ComandoServer/GetVariavelSessao?nomeVariavel=a" + Sufixo)));
                 b.Get("ComandoServer/LimparVariavelSessao?nomeVariavel=a" + Sufixo + ";b" + Sufixo);
                 Assert.Equal("", (string)Navegador.Json(b.Get("ComandoServer/GetVariavelSessao?nomeVariavel=b" + Sufixo)));
+                // a page's variable named as a value the server keeps leaves the signed-in connection alone
+                b.Get("ComandoServer/SetVariavelSessao?nomeVariavel=ConexaoAtual&valor=1");
+                Assert.Equal("1", (string)Navegador.Json(b.Get("ComandoServer/GetVariavelSessao?nomeVariavel=ConexaoAtual")));
 
                 Assert.Equal(DateTime.Now.AddDays(1).ToString("dd/MM/yyyy"), (string)Navegador.Json(b.Get("Configuracao/GetDataServidor?dias=1")));
                 Assert.Equal("Registro gravado com sucesso.", (string)Navegador.Json(b.Get("Configuracao/GetMensagemPersonalizada?codigo=M1"))["Descricao"]);

@@ -132,9 +132,13 @@ namespace FrameworkMVC.Controllers
         }
 
 
+        // The page's variables are kept under their own prefix, apart from the values the server
+        // keeps in the session (user, company, connection).
+        private const string PrefixoVariavelSessao = "VariavelSessao_";
+
         public void SetVariavelSessao(string nomeVariavel, string valor)
         {
-            HttpContext.Session[nomeVariavel] = valor;
+            HttpContext.Session[PrefixoVariavelSessao + nomeVariavel] = valor;
         }
         
         public void LimparVariavelSessao(string nomeVariavel)
@@ -146,16 +150,16 @@ namespace FrameworkMVC.Controllers
                 var variaveis = nomeVariavel.Split(';');
                 foreach (var variavel in variaveis.Where(variavel => !string.IsNullOrEmpty(variavel)))
                 {
-                    HttpContext.Session.Remove(variavel);
+                    HttpContext.Session.Remove(PrefixoVariavelSessao + variavel);
                 }
             }
             else
-                HttpContext.Session.Remove(nomeVariavel);            
+                HttpContext.Session.Remove(PrefixoVariavelSessao + nomeVariavel);            
         }
 
         public JsonResult GetVariavelSessao(string nomeVariavel)
         {
-            var valor = HttpContext.Session[nomeVariavel] ;
+            var valor = HttpContext.Session[PrefixoVariavelSessao + nomeVariavel] ;
             if (valor == null)
                 return Json("", JsonRequestBehavior.AllowGet);
             return Json(valor, JsonRequestBehavior.AllowGet);

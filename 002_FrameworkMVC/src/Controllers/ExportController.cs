@@ -607,6 +607,15 @@ namespace FrameworkMVC.Controllers
                 Menu menuBanco = repoMenu.GetMenu(menu.Id);
                 if (menuBanco != null)
                 {
+                    menuBanco.Nome = menu.Nome;
+                    menuBanco.Link = menu.Link;
+                    menuBanco.EhLinkExterno = menu.EhLinkExterno;
+                    menuBanco.Ordem = menu.Ordem;
+                    menuBanco.AcaoCrud = menu.AcaoCrud;
+                    foreach (var menuFilho in menu.MenusFilho)
+                    {
+                        menuBanco.AdicionarMenuFilho(menuFilho);
+                    }
                     repoMenu.SaveMenu(menuBanco);
                 }
                 else

@@ -223,7 +223,7 @@ namespace FrameworkMVC.Controllers
                                         }
                                     }
 
-                                    confirmTrigger = ExecutaTrigger(formularioDetailValues, formulario.TipoOperacao.ToString(), TriggerFormulario.ETipoAcao.After);
+                                    confirmTrigger = ExecutaTrigger(formularioDetailValues, operacao, TriggerFormulario.ETipoAcao.After);
                                     // Se for um erro retorna o erro na controller...
                                     if (confirmTrigger != null && !confirmTrigger.Sucesso)
                                     {
@@ -320,6 +320,7 @@ namespace FrameworkMVC.Controllers
         public ConfirmResult DeleteFormulario(Executor executor, FormularioValues formularioValues, int? idLog )
         {
             var confirm = new ConfirmResult();
+            executor.OnSalvarLog -= ExecutorOnSalvarLog;
             executor.OnSalvarLog += ExecutorOnSalvarLog;
             try
             {
@@ -403,6 +404,7 @@ namespace FrameworkMVC.Controllers
 
             try
             {
+                executor.OnSalvarLog -= ExecutorOnSalvarLog;
                 executor.OnSalvarLog += ExecutorOnSalvarLog;
                 confirm.Sucesso = operacaoInsert ? executor.Insert(idLog) : executor.Update(idLog);
 

@@ -11,6 +11,9 @@ namespace FrameworkMVC.Repositorio
     {
         #region Atributos
         private string _ConnectionString;
+        // Outside a web request the connection and transaction are kept on the provider itself.
+        private SqlConnection _Connection;
+        private SqlTransaction _Transaction;
         #endregion
 
         #region Propriedades
@@ -35,7 +38,7 @@ namespace FrameworkMVC.Repositorio
                     return transacao; 
                 }
                 else
-                    return null;
+                    return _Transaction;
             }
             set
             {
@@ -43,6 +46,8 @@ namespace FrameworkMVC.Repositorio
                 {
                     HttpContext.Current.Session["SqlTransaction"] = value;
                 }
+                else
+                    _Transaction = value;
             }
         }
 
@@ -52,13 +57,12 @@ namespace FrameworkMVC.Repositorio
             {
                 if (HttpContext.Current != null && HttpContext.Current.Session != null)
                 {
-                    // Yields null when nothing is stored, while outside a request a fresh unstored
-                    // connection comes back, so a connection opened there is never kept.
+                    // Yields null when nothing is stored.
                     SqlConnection conexao = HttpContext.Current.Session["ConnectionTransaction"] as SqlConnection;
                     return conexao;
                 }
                 else
-                    return new SqlConnection();
+                    return _Connection;
             }
             set
             {
@@ -66,6 +70,8 @@ namespace FrameworkMVC.Repositorio
                 {
                     HttpContext.Current.Session["ConnectionTransaction"] = value;
                 }
+                else
+                    _Connection = value;
             }
         }
         #endregion

@@ -193,8 +193,9 @@ namespace FrameworkMVC.Repositorio {
             StringBuilder sql = new StringBuilder();
 
             // Maps the stored type text to a number: Matricial 0, Grafico 1, GraficoReportBuilder
-            // 2, anything else -1.
-            sql.AppendLine("   select a.IdLayout, a.Titulo, Case When a.TipoRelatorio = 'Matricial' Then 0 When a.TipoRelatorio = 'Grafico' Then 1 When a.TipoRelatorio = 'GraficoReportBuilder' Then 2 else -1 end TipoRelatorio ");
+            // 2, anything else -1. Distinct lists a layout once when several of the user's groups
+            // are granted it.
+            sql.AppendLine("   select distinct a.IdLayout, a.Titulo, Case When a.TipoRelatorio = 'Matricial' Then 0 When a.TipoRelatorio = 'Grafico' Then 1 When a.TipoRelatorio = 'GraficoReportBuilder' Then 2 else -1 end TipoRelatorio ");
             // Unlike GetRelatorios, this join also matches IdLayout, so only layouts granted
             // individually to one of the user's groups are listed.
             if (_dinamico)

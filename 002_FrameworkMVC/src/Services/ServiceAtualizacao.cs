@@ -25,7 +25,7 @@ namespace FrameworkMVC.Services
         private readonly bool _atualizarBancoCliente;
 
         // servidores de atualização (HTTP e FTP): Web.config, appSettings EnderecoAtualizacaoHttp e EnderecoAtualizacaoFtp
-        private static string EnderecoHttp => ConfigurationManager.AppSettings["EnderecoAtualizacaoHttp"] ?? "http://files.example/updates/";
+        private static string EnderecoHttp => ConfigurationManager.AppSettings["EnderecoAtualizacaoHttp"] ?? "https://files.example/updates/";
         private static string EnderecoFtp => ConfigurationManager.AppSettings["EnderecoAtualizacaoFtp"] ?? "ftp://ftp.example/updates/";
 
         public ServiceAtualizacao(bool atualizarBancoCliente)
