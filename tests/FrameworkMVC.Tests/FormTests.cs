@@ -25,10 +25,10 @@ namespace FrameworkMVC.Tests
         static JToken SalvaCliente(Navegador b, string operacao, params string[] campos) =>
             Navegador.Json(b.PostJson("FormulariosBD/SaveRegistroFormulario", new { formulario = Dto("Cliente", operacao, campos) }));
 
-        static JToken Grid(Navegador b, string filtro, int pagesize, string ordem = "")
+        static JToken Grid(Navegador b, string filtro, int pagesize, string ordem = "", string parametros = "[]")
         {
             return Navegador.Json(b.Post("FormulariosBD/GetRegistrosFormularioGrid", "formularioId=Cliente", "pagenum=0", "pagesize=" + pagesize, "limit=" + pagesize,
-                "sortdatafield=" + (ordem == "" ? "" : "Nome"), "sortorder=" + ordem, "listaParametros=[]", "pesquisaUnificada=false",
+                "sortdatafield=" + (ordem == "" ? "" : "Nome"), "sortorder=" + ordem, "listaParametros=" + parametros, "pesquisaUnificada=false",
                 "filtros=[{\"Campo\":\"Nome\",\"Operador\":\"Contenha\",\"Valor\":\"" + filtro + "\"}]"));
         }
 
@@ -60,6 +60,12 @@ namespace FrameworkMVC.Tests
                 var registro = JArray.Parse((string)Navegador.Json(b.PostJson("FormulariosBD/GetRegistroFormulario",
                     new { formularioId = "Cliente", listaParametros = new[] { new { CampoTabela = "IdCliente", ValorCampo = id } } }))["Registros"]);
                 Assert.Equal("11/01/2024", (string)registro[0]["DataCadastro"]);
+                // a key value given with the filter keeps its restriction, in the grid and in the plain list
+                var chave = "[{\"CampoTabela\":\"IdCliente\",\"ValorCampo\":\"" + id + "\"}]";
+                Assert.Equal(1, (int)Grid(b, Sufixo, 10, "", chave)["Rows"]);
+                var lista = (JArray)Navegador.Json(b.PostJson("FormulariosBD/GetRegistrosFormulario", new { formularioId = "Cliente",
+                    listaParametros = JArray.Parse(chave), filtros = new[] { new { Campo = "Nome", Operador = "Contenha", Valor = Sufixo } }, limit = -1 }));
+                Assert.Equal("Beta " + Sufixo, (string)lista.Single()["Nome"]);
                 var novo = Navegador.Json(b.PostJson("FormulariosBD/GetRegistroFormularioNovo", new { formularioId = "Cliente" }));
                 Assert.Equal(DateTime.Now.ToString("dd/MM/yyyy"), (string)novo["Registros"]["ListaCampos"].First(c => (string)c["Id"] == "DataCadastro")["Valor"]);
                 Assert.Contains("Alfa " + Sufixo, b.Texto("Configuracao/ExportToExcel?formularioId=Cliente&listaParametros=%5B%5D&filtros=%5B%5D&pesquisaUnificada=false"));

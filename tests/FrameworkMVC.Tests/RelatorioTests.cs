@@ -170,6 +170,10 @@ namespace FrameworkMVC.Tests
                 b.Post("Relatorio/ExcluirRelatorio", "idRelatorio=Copia" + Sufixo, "dinamico=false");
                 b.Post("Relatorio/ExcluirRelatorio", "idRelatorio=" + longo.Substring(0, 45), "dinamico=false");
                 b.Post("Relatorio/ExcluirRelatorio", "idRelatorio=" + longo.Substring(0, 44) + "1", "dinamico=false");
+                // a new report saved with the dynamic flag is a dynamic one
+                b.Post("Relatorio/SaveRelatorio", "relatorioDto.Id=" + id, "relatorioDto.Titulo=Dinâmico " + Sufixo, "dinamico=true");
+                Assert.Contains("\"" + id + "\"", Texto(b.Get("Relatorio/GetRelatoriosBase?dinamico=true", true)));
+                b.Post("Relatorio/ExcluirRelatorio", "idRelatorio=" + id, "dinamico=true");
             }
         }
 

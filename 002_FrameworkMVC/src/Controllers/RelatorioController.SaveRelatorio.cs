@@ -42,11 +42,11 @@ namespace FrameworkMVC.Controllers
             RepoRelatorio repo = GetRepoFactory.NewRepoRelatorio(dinamico);
             RelatorioBase relatorio = repo.GetRelatorio(relatorioDto.Id);
 
-            // An id that isn't found creates a new parameterized Relatorio, even when dinamico is
-            // true. Only the title is taken from the DTO.
+            // An id that isn't found creates a new report of the kind dinamico names. Only the title
+            // is taken from the DTO.
             if (relatorio == null)
             {
-                relatorio = new Relatorio();
+                relatorio = dinamico ? (RelatorioBase)new RelatorioDinamico() : new Relatorio();
                 relatorio.Id = relatorioDto.Id;
             }
 

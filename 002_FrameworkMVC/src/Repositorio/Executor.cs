@@ -58,7 +58,7 @@ namespace FrameworkMVC.Repositorio
         {
             if ((filtros != null) && (filtros.Count > 0))
             {
-                comandoSelect = pesquisaUnificada ? MontaFiltrosSelectUnificado(filtros) : MontaFiltrosSelect(filtros);
+                comandoSelect = ObterCommandSelect(pesquisaUnificada ? MontaFiltrosSelectUnificado(filtros) : MontaFiltrosSelect(filtros), _formularioValues.GetListaValoresCampos()).CommandText;
             }
 
             StringBuilder sqlBuilder = new StringBuilder();
@@ -74,7 +74,7 @@ namespace FrameworkMVC.Repositorio
         {
             if ((filtros != null) && (filtros.Count > 0))
             {
-                comandoSelect = pesquisaUnificada ? MontaFiltrosSelectUnificado(filtros) : MontaFiltrosSelect(filtros);
+                comandoSelect = ObterCommandSelect(pesquisaUnificada ? MontaFiltrosSelectUnificado(filtros) : MontaFiltrosSelect(filtros), _formularioValues.GetListaValoresCampos()).CommandText;
             }
 
             StringBuilder sqlBuilder = new StringBuilder();
@@ -878,10 +878,10 @@ namespace FrameworkMVC.Repositorio
                 if (posicaoAuxWhere > 0)
                 {
                     sqlComando = sqlComando.Replace(sqlComando.Substring(posicaoAuxWhere, 11), strWhere);
-                    sqlComando += " /*%WHERE%*/";
+                    sqlComando += " /*%ANDWHERE%*/";
                 }
                 var posicaoAuxAndWhere = sqlComando.IndexOf("/*%ANDWHERE%*/", StringComparison.OrdinalIgnoreCase);
-                if (posicaoAuxAndWhere > 0)
+                if (posicaoAuxAndWhere > 0 && posicaoAuxWhere <= 0)
                 {
                     sqlComando = sqlComando.Replace(sqlComando.Substring(posicaoAuxAndWhere, 14), strFiltro);
                     sqlComando += " /*%ANDWHERE%*/";
@@ -889,7 +889,7 @@ namespace FrameworkMVC.Repositorio
             }
             else
             {
-                sqlComando += strWhere;
+                sqlComando += strWhere + " /*%ANDWHERE%*/";
             }
 
             return sqlComando;
@@ -986,15 +986,15 @@ namespace FrameworkMVC.Repositorio
             {
                 var posicaoAuxWhere = sqlComando.IndexOf("/*%WHERE%*/", StringComparison.OrdinalIgnoreCase);
                 if (posicaoAuxWhere > 0)
-                    sqlComando = sqlComando.Replace(sqlComando.Substring(posicaoAuxWhere, 11), strWhere);
+                    sqlComando = sqlComando.Replace(sqlComando.Substring(posicaoAuxWhere, 11), strWhere + " /*%ANDWHERE%*/");
 
                 var posicaoAuxAndWhere = sqlComando.IndexOf("/*%ANDWHERE%*/", StringComparison.OrdinalIgnoreCase);
-                if (posicaoAuxAndWhere > 0)
-                    sqlComando = sqlComando.Replace(sqlComando.Substring(posicaoAuxAndWhere, 14), strFiltro);
+                if (posicaoAuxAndWhere > 0 && posicaoAuxWhere <= 0)
+                    sqlComando = sqlComando.Replace(sqlComando.Substring(posicaoAuxAndWhere, 14), strFiltro + " /*%ANDWHERE%*/");
             }
             else
             {
-                sqlComando += strWhere;
+                sqlComando += strWhere + " /*%ANDWHERE%*/";
             }
 
             return sqlComando;
